@@ -1,0 +1,15 @@
+namespace SetupUI
+{
+    /// <summary>
+    /// Declared without an access modifier, so this class is internal to the assembly.
+    /// </summary>
+    class PTZParm
+    {
+        public string device;
+        public int id;
+        public int baud;
+        public int protocol;
+
+    }
+
+}
