@@ -302,4 +302,15 @@ namespace TalvaTor
             return true;
         }
     }
+
+    // CGI names and reply roots of the device requests
+    public static class PridaTroCGIPath
+    {
+        public const string LOGIN = "login.cgi";
+        public const string EVENTLOG = "eventlog.cgi";
+        public const string STAT_INFO = "statinfo.cgi";
+        public const string STAT_INFO_STATUS = "status";
+        public const string XML_LOGIN_INFO = "/LoginInfo";
+        public const string XML_STAT_INFO = "/StatusInfo";
+    }
 }

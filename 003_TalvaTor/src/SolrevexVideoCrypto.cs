@@ -405,10 +405,7 @@ namespace TalvaTor
                 }
                 Console.WriteLine("ap_decrypt i={0}", i);
                 string transform_str = System.Text.Encoding.Default.GetString(dec_input_bytes);
-                if (vals.Length == 2)
-                    decrypted = transform_str;
-                else
-                    decrypted = transform_str.Substring(0, (i-6));
+                decrypted = transform_str.Substring(0, (i-6));
 
             } // end of if (dec_flag == 1)
             else

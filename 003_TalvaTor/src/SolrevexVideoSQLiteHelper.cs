@@ -130,7 +130,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     SQLiteCommand sql_cmd = sql_conn_db.CreateCommand();
 
                     string sql_cmd_string = "CREATE TABLE IF NOT EXISTS device (field_00 INTEGER PRIMARY KEY, field_01 TEXT, field_02 TEXT, field_03 TEXT, field_04 TEXT, field_05 TEXT, field_06 TEXT, field_07 TEXT, field_08 TEXT, field_09 TEXT, field_10 TEXT, field_11 TEXT, field_12 TEXT, field_13 TEXT, field_14 TEXT, field_15 TEXT, field_16 TEXT);";
@@ -173,31 +173,31 @@ namespace TalvaTor
                 }
                 catch (SQLiteException se)
                 {
-                    if (se.ErrorCode == SQLiteErrorCode.CantOpen)
+                    if (se.ResultCode == SQLiteErrorCode.CantOpen)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Config() sqlite exception open failed");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.Corrupt)
+                    else if (se.ResultCode == SQLiteErrorCode.Corrupt)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Config() sqlite exception corrupted");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.Empty)
+                    else if (se.ResultCode == SQLiteErrorCode.Empty)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Config() sqlite exception empty");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.Locked)
+                    else if (se.ResultCode == SQLiteErrorCode.Locked)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Config() sqlite exception locked");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.NotFound)
+                    else if (se.ResultCode == SQLiteErrorCode.NotFound)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Config() sqlite exception not found");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.Error)
+                    else if (se.ResultCode == SQLiteErrorCode.Error)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Config() sqlite exception error");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.NotADb)
+                    else if (se.ResultCode == SQLiteErrorCode.NotADb)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Config() sqlite exception notadb");
                     }
@@ -206,11 +206,11 @@ namespace TalvaTor
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Config() sqlite exception {0}, error '{1}'", se.Message, se.ErrorCode);
                     }
 
-                    if (se.ErrorCode == SQLiteErrorCode.Busy || se.ErrorCode == SQLiteErrorCode.Locked)
+                    if (se.ResultCode == SQLiteErrorCode.Busy || se.ResultCode == SQLiteErrorCode.Locked)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Config() busy or locked");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.NotADb)
+                    else if (se.ResultCode == SQLiteErrorCode.NotADb)
                     {
                         if (!string.IsNullOrEmpty(m_DbPassWord))
                         {
@@ -333,7 +333,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
 
                     if (!string.IsNullOrEmpty(m_DbPassWord) && m_EncryDB)
                     {
@@ -349,31 +349,31 @@ namespace TalvaTor
                 }
                 catch (SQLiteException se)
                 {
-                    if (se.ErrorCode == SQLiteErrorCode.CantOpen)
+                    if (se.ResultCode == SQLiteErrorCode.CantOpen)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Event() sqlite exception open failed");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.Corrupt)
+                    else if (se.ResultCode == SQLiteErrorCode.Corrupt)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Event() sqlite exception corrupted");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.Empty)
+                    else if (se.ResultCode == SQLiteErrorCode.Empty)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Event() sqlite exception empty");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.Locked)
+                    else if (se.ResultCode == SQLiteErrorCode.Locked)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Event() sqlite exception locked");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.NotFound)
+                    else if (se.ResultCode == SQLiteErrorCode.NotFound)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Event() sqlite exception not found");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.Error)
+                    else if (se.ResultCode == SQLiteErrorCode.Error)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Event() sqlite exception error");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.NotADb)
+                    else if (se.ResultCode == SQLiteErrorCode.NotADb)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Event() sqlite exception notadb");
                     }
@@ -382,11 +382,11 @@ namespace TalvaTor
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Event() sqlite exception {0}, error '{1}'", se.Message, se.ErrorCode);
                     }
 
-                    if (se.ErrorCode == SQLiteErrorCode.Busy || se.ErrorCode == SQLiteErrorCode.Locked)
+                    if (se.ResultCode == SQLiteErrorCode.Busy || se.ResultCode == SQLiteErrorCode.Locked)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:Check_CMS_Event() busy or locked");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.NotADb)
+                    else if (se.ResultCode == SQLiteErrorCode.NotADb)
                     {
                         if (!string.IsNullOrEmpty(m_DbPassWord))
                         {
@@ -520,7 +520,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     if (string.IsNullOrEmpty(adserver_domain))
@@ -762,7 +762,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     if (user_id == -1)
@@ -908,7 +908,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     sql_cmd.CommandText = "SELECT * FROM user WHERE field_00 = '" + db_user_id + "'";
@@ -1159,7 +1159,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     if (string.IsNullOrEmpty(adserver_domain))
@@ -1324,7 +1324,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     sql_cmd.CommandText = "SELECT * FROM user ORDER BY field_00";
@@ -1454,7 +1454,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     if (user_id == 1) //// for admin
@@ -1584,7 +1584,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     sql_cmd.CommandText = "SELECT * FROM device_user WHERE field_01 = '" + user_id.ToString() + "'";
@@ -1681,7 +1681,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     sql_cmd.CommandText = "SELECT * FROM device ORDER BY field_00;";
@@ -1716,27 +1716,27 @@ namespace TalvaTor
                 }
                 catch (SQLiteException se)
                 {
-                    if (se.ErrorCode == SQLiteErrorCode.CantOpen)
+                    if (se.ResultCode == SQLiteErrorCode.CantOpen)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:CMS_Lst_Device() sqlite exception open failed");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.Corrupt)
+                    else if (se.ResultCode == SQLiteErrorCode.Corrupt)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:CMS_Lst_Device() sqlite exception corrupted");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.Empty)
+                    else if (se.ResultCode == SQLiteErrorCode.Empty)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:CMS_Lst_Device() sqlite exception empty");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.Locked)
+                    else if (se.ResultCode == SQLiteErrorCode.Locked)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:CMS_Lst_Device() sqlite exception locked");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.NotFound)
+                    else if (se.ResultCode == SQLiteErrorCode.NotFound)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:CMS_Lst_Device() sqlite exception not found");
                     }
-                    else if (se.ErrorCode == SQLiteErrorCode.Error)
+                    else if (se.ResultCode == SQLiteErrorCode.Error)
                     {
                         Console.WriteLine("SolrevexVideoSQLiteHelper:CMS_Lst_Device() sqlite exception error");
                     }
@@ -1828,7 +1828,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     sql_cmd.CommandText = "SELECT * FROM device WHERE field_02 = '" + sql_escape(addr) + "' AND field_03 = '" + port.ToString() + "'";
@@ -1919,7 +1919,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     sql_cmd.CommandText = "SELECT * FROM device WHERE field_02 = '" + sql_escape(addr) + "' AND field_03 = '" + port.ToString() + "' AND field_00 <> '" + id.ToString() + "'";
@@ -2061,7 +2061,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     if (httpport == -1)
@@ -2186,7 +2186,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     if (httpport == -1)
@@ -2311,7 +2311,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     sql_cmd.CommandText = "DELETE FROM device WHERE field_00 = '" + id.ToString() + "'";
@@ -2407,7 +2407,7 @@ namespace TalvaTor
                     int query_user_id = user_id;
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     if (query_user_id == -1) //// get userid from username
@@ -2580,7 +2580,7 @@ namespace TalvaTor
                     int query_user_id = user_id;
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     if (query_user_id == -1) //// get userid from username
@@ -2838,7 +2838,7 @@ namespace TalvaTor
                     string insert_view_id = string.Empty;
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
                     
                     sql_cmd.CommandText = "INSERT INTO view (field_01, field_02, field_03) values ('" + view.OwnerId.ToString() + "', '" + sql_escape(view.ViewName) + "', '" + view.isPublic.ToString() + "');";
@@ -2970,7 +2970,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     sql_cmd.CommandText = "DELETE FROM view WHERE field_00 = '" + view_id.ToString() + "'";
@@ -3047,7 +3047,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     sql_cmd.CommandText = "DELETE FROM view_page WHERE field_00 = '" + page_id.ToString() + "'";
@@ -3123,7 +3123,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     sql_cmd.CommandText = "DELETE FROM view_device WHERE field_01 = '" + view.Id.ToString() + "'";
@@ -3229,7 +3229,7 @@ namespace TalvaTor
                 {
                     sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                     sql_conn_db.Open();
-                    sql_conn_db.ChangePassword(null);
+                    sql_conn_db.ChangePassword((string)null);
                     sql_cmd = sql_conn_db.CreateCommand();
 
                     sql_cmd.CommandText = "DELETE FROM view_device WHERE field_02 = '" + view_page.Id.ToString() + "'";
@@ -3309,7 +3309,7 @@ namespace TalvaTor
             {
                 sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                 sql_conn_db.Open();
-                sql_conn_db.ChangePassword(null);
+                sql_conn_db.ChangePassword((string)null);
                 sql_cmd = sql_conn_db.CreateCommand();
 
                 if (string.IsNullOrEmpty(server_uuid))
@@ -3449,7 +3449,7 @@ namespace TalvaTor
 
                 sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                 sql_conn_db.Open();
-                sql_conn_db.ChangePassword(null);
+                sql_conn_db.ChangePassword((string)null);
                 sql_cmd = sql_conn_db.CreateCommand();
 
                 sql_cmd.CommandText = "SELECT * FROM log ";
@@ -3555,7 +3555,7 @@ namespace TalvaTor
                 int cnt = 0;
                 sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                 sql_conn_db.Open();
-                sql_conn_db.ChangePassword(null);
+                sql_conn_db.ChangePassword((string)null);
                 sql_cmd = sql_conn_db.CreateCommand();
 
                 sql_cmd.CommandText = "SELECT * FROM log ";
@@ -3816,7 +3816,7 @@ namespace TalvaTor
             {
                 sql_conn_db = new SQLiteConnection(sql_conn_string_db);
                 sql_conn_db.Open();
-                sql_conn_db.ChangePassword(null);
+                sql_conn_db.ChangePassword((string)null);
                 sql_cmd = sql_conn_db.CreateCommand();
 
                 string ids = string.Empty;
