@@ -1016,7 +1016,7 @@ namespace LanriVik
         {
             for (int i = 0; i < maxCamsPerPage; i++)
             {
-                core[i].sskey = sskey;
+                core[i].set_sskey(sskey);
             }
         }
 
@@ -1124,7 +1124,7 @@ namespace LanriVik
             {
                 foreach (UIElement childcore in child.Children)
                 {
-                    (childcore as MediaElementCore).sync_base_time_l = seek_time;
+                    (childcore as MediaElementCore).set_sync_base_time_l(seek_time);
                 }
             }
         }
@@ -1154,7 +1154,7 @@ namespace LanriVik
             {
                 foreach (UIElement childcore in child.Children)
                 {
-                    (childcore as MediaElementCore).playback_sync_mode = mode;
+                    (childcore as MediaElementCore).set_playback_sync_mode(mode);
                 }
             }
         }
@@ -1246,7 +1246,7 @@ namespace LanriVik
             Console.WriteLine("MediaElement set_read_mode {0}", mode);
             for (int i = 0; i < maxCamsPerPage; i++)
             {
-                core[i].read_mode = mode;
+                core[i].set_read_mode(mode);
             }
         }
 
@@ -1260,7 +1260,7 @@ namespace LanriVik
             playUse2ndStream = mode;
             for (int i = 0; i < maxCamsPerPage; i++)
             {
-                core[i].use_2nd_stream = (byte)playUse2ndStream;
+                core[i].set_use_2nd_stream((byte)playUse2ndStream);
             }
         }
 
@@ -1313,7 +1313,7 @@ namespace LanriVik
                     {
                         MediaElementCore core = (childcore as MediaElementCore);
                         core.play();
-                        core.deinterlace_mode = do_deinterlace;
+                        core.set_deinterlace_mode(do_deinterlace);
                         i++;
                     }
                 }
@@ -1355,7 +1355,7 @@ namespace LanriVik
             {
                 foreach (UIElement childcore in child.Children)
                 {
-                    (childcore as MediaElementCore).freeze_video = mode;
+                    (childcore as MediaElementCore).set_freeze_video(mode);
                 }
             }
         }
@@ -1402,7 +1402,7 @@ namespace LanriVik
             {
                 foreach (UIElement childcore in child.Children)
                 {
-                    (childcore as MediaElementCore).keep_aspect_ratio = keep;
+                    (childcore as MediaElementCore).set_keep_aspect_ratio(keep);
                 }
             }
             
@@ -1414,7 +1414,7 @@ namespace LanriVik
             {
                 foreach (UIElement childcore in child.Children)
                 {
-                    (childcore as MediaElementCore).transcode_mode = transcode;
+                    (childcore as MediaElementCore).set_transcode_mode(transcode);
                 }
             }
         }
@@ -1427,7 +1427,7 @@ namespace LanriVik
             {
                 foreach (UIElement childcore in child.Children)
                 {
-                    (childcore as MediaElementCore).deinterlace_mode = do_deinterlace;
+                    (childcore as MediaElementCore).set_deinterlace_mode(do_deinterlace);
                 }
             }
         }
@@ -1438,7 +1438,7 @@ namespace LanriVik
             {
                 foreach (UIElement childcore in child.Children)
                 {
-                    (childcore as MediaElementCore).freeze_video = freeze;
+                    (childcore as MediaElementCore).set_freeze_video(freeze);
                 }
             }
         }
@@ -1458,7 +1458,7 @@ namespace LanriVik
                     foreach (UIElement childcore in child.Children)
                     {
                         MediaElementCore core = (childcore as MediaElementCore);
-                        core.focus = type;
+                        core.set_focus(type);
                         core.play_audio(this.playAudio);
                     }
                 }
@@ -1468,7 +1468,7 @@ namespace LanriVik
                     foreach (UIElement childcore in child.Children)
                     {
                         MediaElementCore core = (childcore as MediaElementCore);
-                        core.focus = 0;
+                        core.set_focus(0);
                         core.play_audio(0);
                     }
                     // Placeholder canvases are recognised by identity against cvnull, since they
@@ -1522,13 +1522,13 @@ namespace LanriVik
         }
 
         /// <summary>
-        /// The double speed is stored in playSpeedD, but the cores receive the integer playSpeed
-        /// from the last integer call.
+        /// The double speed is stored in playSpeedD; the cores receive its whole part.
         /// </summary>
         public void set_playback_cmd(int state, double speed)
         {
             playState = state;
             playSpeedD = speed;
+            playSpeed = (int)speed;
 
             for (int i = 0; i < maxCamsPerPage; i++)
             {
@@ -1547,7 +1547,7 @@ namespace LanriVik
             {
                 if (core[i] != null)
                 {
-                    core[i].single_frame_cmd = direction;
+                    core[i].set_single_frame_cmd(direction);
                 }
             }
         }
@@ -1562,8 +1562,8 @@ namespace LanriVik
             {
                 for (int i = 0; i < maxCamsPerPage; i++)
                 {
-                    core[i].decode_speed_level = 65536;
-                    core[i].decode_speed_level = level;
+                    core[i].set_decode_speed_level(65536);
+                    core[i].set_decode_speed_level(level);
                 }
             }
         }
@@ -1643,7 +1643,7 @@ namespace LanriVik
             this.border = border;
             for (int i = 0; i < maxCamsPerPage; i++)
             {
-                core[i].border = border;
+                core[i].set_border(border);
             }
         }
 
@@ -1651,7 +1651,7 @@ namespace LanriVik
         {
             for (int i = 0; i < maxCamsPerPage; i++)
             {
-                core[i].set_panel(mode);
+                core[i].set_panel(mode, core[i].myVideoStatusPanelMask);
             }
         }
 
@@ -1688,7 +1688,7 @@ namespace LanriVik
         {
             for (int i = 0; i < maxCamsPerPage; i++)
             {
-                core[i].tag_linenum = num;
+                core[i].set_tag_linenum(num);
             }
         }
 
@@ -1696,7 +1696,7 @@ namespace LanriVik
         {
             for (int i = 0; i < maxCamsPerPage; i++)
             {
-                core[i].tag_scrolling = scroll;
+                core[i].set_tag_scrolling(scroll);
             }
         }
 
@@ -1854,12 +1854,12 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 2);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 2);
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                     }
 
@@ -1878,12 +1878,12 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 2);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
+                            this.core[ii].set_decode_speed_level(-1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -1951,10 +1951,10 @@ namespace LanriVik
                     canvass[idx].SetValue(Grid.RowSpanProperty, 2);
                     canvass[idx].SetValue(Grid.RowProperty, idx_yy);
                     canvass[idx].SetValue(Grid.ColumnProperty, idx_xx);
-                    this.core[idx].decode_speed_level = -1;
+                    this.core[idx].set_decode_speed_level(-1);
                     // The enlarged tile switches to the main stream, and the tiles left visible
                     // return to the secondary stream.
-                    this.core[idx].use_2nd_stream = 0;
+                    this.core[idx].set_use_2nd_stream(0);
 
                     for (ii = 0; ii < viewMode; ii++)
                     {
@@ -1979,7 +1979,7 @@ namespace LanriVik
                                 canvass[ii].SetValue(Grid.RowProperty, ii / 3);
                                 canvass[ii].SetValue(Grid.ColumnProperty, ii % 3); ;
                                 canvass[ii].Visibility = Visibility.Hidden;
-                                this.core[ii].decode_speed_level = 0;
+                                this.core[ii].set_decode_speed_level(0);
                             }
                             else
                             {
@@ -1988,8 +1988,8 @@ namespace LanriVik
                                 canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                                 canvass[ii].SetValue(Grid.RowProperty, ii / 3);
                                 canvass[ii].SetValue(Grid.ColumnProperty, ii % 3); ;
-                                this.core[ii].decode_speed_level = 65536;
-                                this.core[ii].use_2nd_stream = 1;
+                                this.core[ii].set_decode_speed_level(65536);
+                                this.core[ii].set_use_2nd_stream(1);
                             }
                         }
                     }
@@ -2010,13 +2010,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 3);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
-                            this.core[ii].use_2nd_stream = 0;
+                            this.core[ii].set_decode_speed_level(-1);
+                            this.core[ii].set_use_2nd_stream(0);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -2036,8 +2036,8 @@ namespace LanriVik
                         canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                         canvass[ii].SetValue(Grid.RowProperty, ii / 3);
                         canvass[ii].SetValue(Grid.ColumnProperty, ii % 3);
-                        this.core[ii].decode_speed_level = 65536;
-                        this.core[ii].use_2nd_stream = 1;
+                        this.core[ii].set_decode_speed_level(65536);
+                        this.core[ii].set_use_2nd_stream(1);
                     }
 
                     if (this.fullscrMode == 1)
@@ -2060,14 +2060,14 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 4);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 4);
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
 
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                     }
                     if (this.fullscrMode == 1)
@@ -2085,13 +2085,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 3);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
-                            this.core[ii].use_2nd_stream = 0;
+                            this.core[ii].set_decode_speed_level(-1);
+                            this.core[ii].set_use_2nd_stream(0);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -2116,13 +2116,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 4);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 4);
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                     }
 
@@ -2141,12 +2141,12 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 4);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
+                            this.core[ii].set_decode_speed_level(-1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -2171,8 +2171,8 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 2);
                             canvass[ii].SetValue(Grid.RowProperty, hiderow * 2);
                             canvass[ii].SetValue(Grid.ColumnProperty, hidecol * 2);
-                            this.core[ii].decode_speed_level = -1;
-                            this.core[ii].use_2nd_stream = 0;
+                            this.core[ii].set_decode_speed_level(-1);
+                            this.core[ii].set_use_2nd_stream(0);
                         }
                         else
                         {
@@ -2182,7 +2182,7 @@ namespace LanriVik
                             if (hcol == hidecol && hrow == hiderow)
                             {
                                 canvass[ii].Visibility = Visibility.Hidden;
-                                this.core[ii].decode_speed_level = 0;
+                                this.core[ii].set_decode_speed_level(0);
                             }
                         }
                     }
@@ -2207,14 +2207,14 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 8);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 8);
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
 
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                     }
 
@@ -2233,13 +2233,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 8);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
-                            this.core[ii].use_2nd_stream = 0;
+                            this.core[ii].set_decode_speed_level(-1);
+                            this.core[ii].set_use_2nd_stream(0);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -2266,7 +2266,7 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 4);
                             canvass[ii].SetValue(Grid.RowProperty, hiderow * 4);
                             canvass[ii].SetValue(Grid.ColumnProperty, hidecol * 4);
-                            this.core[ii].use_2nd_stream = 0;
+                            this.core[ii].set_use_2nd_stream(0);
                         }
                         else
                         {
@@ -2275,7 +2275,7 @@ namespace LanriVik
                             if (colno == hidecol && rowno == hiderow)
                             {
                                 canvass[ii].Visibility = Visibility.Hidden;
-                                this.core[ii].decode_speed_level = 0;
+                                this.core[ii].set_decode_speed_level(0);
                             }
                         }
                     }
@@ -2310,7 +2310,7 @@ namespace LanriVik
                             if (colno == hidecol && rowno == hiderow)
                             {
                                 canvass[ii].Visibility = Visibility.Hidden;
-                                this.core[ii].decode_speed_level = 0;
+                                this.core[ii].set_decode_speed_level(0);
                             }
                         }
                     }
@@ -2335,13 +2335,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 6);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 6);
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                     }
 
@@ -2360,13 +2360,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 6);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
-                            this.core[ii].use_2nd_stream = 0;
+                            this.core[ii].set_decode_speed_level(-1);
+                            this.core[ii].set_use_2nd_stream(0);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -2393,8 +2393,8 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 3);
                             canvass[ii].SetValue(Grid.RowProperty, hiderow * 3);
                             canvass[ii].SetValue(Grid.ColumnProperty, hidecol * 3);
-                            this.core[ii].decode_speed_level = -1;
-                            this.core[ii].use_2nd_stream = 0;
+                            this.core[ii].set_decode_speed_level(-1);
+                            this.core[ii].set_use_2nd_stream(0);
                         }
                         else
                         {
@@ -2403,7 +2403,7 @@ namespace LanriVik
                             if (colno == hidecol && rowno == hiderow)
                             {
                                 canvass[ii].Visibility = Visibility.Hidden;
-                                this.core[ii].decode_speed_level = 0;
+                                this.core[ii].set_decode_speed_level(0);
                             }
                         }
                     }
@@ -2428,13 +2428,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 5);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 5);
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                     }
 
@@ -2453,13 +2453,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 5);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
-                            this.core[ii].use_2nd_stream = 0;
+                            this.core[ii].set_decode_speed_level(-1);
+                            this.core[ii].set_use_2nd_stream(0);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -2481,13 +2481,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 7);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 7);
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                     }
 
@@ -2506,13 +2506,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 7);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
-                            this.core[ii].use_2nd_stream = 0;
+                            this.core[ii].set_decode_speed_level(-1);
+                            this.core[ii].set_use_2nd_stream(0);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -2568,12 +2568,12 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 3);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
+                            this.core[ii].set_decode_speed_level(-1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -2624,12 +2624,12 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 3);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
+                            this.core[ii].set_decode_speed_level(-1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -2680,12 +2680,12 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 3);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
+                            this.core[ii].set_decode_speed_level(-1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -2736,12 +2736,12 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 4);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
+                            this.core[ii].set_decode_speed_level(-1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -2792,12 +2792,12 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 4);
                             canvass[ii].SetValue(Grid.RowProperty, 0);
                             canvass[ii].SetValue(Grid.ColumnProperty, 0);
-                            this.core[ii].decode_speed_level = -1;
+                            this.core[ii].set_decode_speed_level(-1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                     }
 
@@ -2878,12 +2878,12 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 2);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 2);
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                     }
 
@@ -2920,8 +2920,8 @@ namespace LanriVik
                         canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                         canvass[ii].SetValue(Grid.RowProperty, ii / 3);
                         canvass[ii].SetValue(Grid.ColumnProperty, ii % 3);
-                        this.core[ii].decode_speed_level = 65536;
-                        this.core[ii].use_2nd_stream = 1;
+                        this.core[ii].set_decode_speed_level(65536);
+                        this.core[ii].set_use_2nd_stream(1);
                     }
 
                     if (this.fullscrMode == 1)
@@ -2971,8 +2971,8 @@ namespace LanriVik
                     canvass[idx].SetValue(Grid.RowSpanProperty, 1);
                     canvass[idx].SetValue(Grid.RowProperty, idx / 3);
                     canvass[idx].SetValue(Grid.ColumnProperty, idx % 3);
-                    this.core[idx].decode_speed_level = 65536;
-                    this.core[idx].use_2nd_stream = 1;
+                    this.core[idx].set_decode_speed_level(65536);
+                    this.core[idx].set_use_2nd_stream(1);
 
                     // Cells inside the block become visible again. Their position and span were
                     // reset when the block was made.
@@ -2981,7 +2981,7 @@ namespace LanriVik
                         if (dispall[ii] != idx)
                         {
                             canvass[dispall[ii]].Visibility = Visibility.Visible;
-                            this.core[dispall[ii]].decode_speed_level = 65536;
+                            this.core[dispall[ii]].set_decode_speed_level(65536);
                         }
                     }
 
@@ -3017,13 +3017,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 4);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 4);
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                     }
 
@@ -3063,7 +3063,7 @@ namespace LanriVik
                     canvass[idx].SetValue(Grid.RowSpanProperty, 2);
                     canvass[idx].SetValue(Grid.RowProperty, hiderow * 2);
                     canvass[idx].SetValue(Grid.ColumnProperty, hidecol * 2);
-                    this.core[idx].decode_speed_level = -1;
+                    this.core[idx].set_decode_speed_level(-1);
 
                     for (ii = 0; ii < viewMode; ii++)
                     {
@@ -3079,7 +3079,7 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.ColumnProperty, dispplist[cnt, 0] * 2);
 
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = -1;
+                            this.core[ii].set_decode_speed_level(-1);
                             cnt++;
                         }
                     }
@@ -3090,7 +3090,7 @@ namespace LanriVik
                         if ((int)canvass[ii].GetValue(Grid.ColumnSpanProperty) == 1)
                         {
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
 
                             idxcol = (ii / 2) % 2;
                             idxrow = ii / 8;
@@ -3101,7 +3101,7 @@ namespace LanriVik
                                 if (idxcol == dispplist[jj, 0] && idxrow == dispplist[jj, 1])
                                 {
                                     canvass[ii].Visibility = Visibility.Hidden;
-                                    this.core[ii].decode_speed_level = 0;
+                                    this.core[ii].set_decode_speed_level(0);
                                     break;
                                 }
                             }
@@ -3129,8 +3129,8 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 4);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 4);
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
                         }
                         else
                         {
@@ -3139,7 +3139,7 @@ namespace LanriVik
                             if (idxcol == hidecol && idxrow == hiderow)
                             {
                                 canvass[ii].Visibility = Visibility.Visible;
-                                this.core[ii].decode_speed_level = 65536;
+                                this.core[ii].set_decode_speed_level(65536);
                             }
                         }
                     }
@@ -3190,7 +3190,7 @@ namespace LanriVik
                             canvass[idx].SetValue(Grid.RowSpanProperty, 4);
                             canvass[idx].SetValue(Grid.RowProperty, hiderow * 4);
                             canvass[idx].SetValue(Grid.ColumnProperty, hidecol * 4);
-                            this.core[idx].decode_speed_level = -1;
+                            this.core[idx].set_decode_speed_level(-1);
 
                             dispplist[plistcnt, 0] = (ii % 8) / 4;
                             dispplist[plistcnt, 1] = ii / 32;
@@ -3203,7 +3203,7 @@ namespace LanriVik
                         if (idxcol == hidecol && idxrow == hiderow)
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                             continue;
                         }
 
@@ -3214,7 +3214,7 @@ namespace LanriVik
                             dispplist[plistcnt, 1] = ii / 32;
 
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = -1;
+                            this.core[ii].set_decode_speed_level(-1);
                             plistcnt++;
                         }
 
@@ -3242,13 +3242,13 @@ namespace LanriVik
                                 if (ishide == 1)
                                 {
                                     canvass[ii].Visibility = Visibility.Hidden;
-                                    this.core[ii].decode_speed_level = 0;
+                                    this.core[ii].set_decode_speed_level(0);
                                 }
                                 else if (ncols2 == 2)
                                 {
                                     canvass[ii].Visibility = Visibility.Visible;
-                                    this.core[ii].decode_speed_level = 65536;
-                                    this.core[ii].use_2nd_stream = 1;
+                                    this.core[ii].set_decode_speed_level(65536);
+                                    this.core[ii].set_use_2nd_stream(1);
 
                                     disppsublist[plistcnt, 0] = (ii % 8) / 2;
                                     disppsublist[plistcnt, 1] = ii / 16;
@@ -3295,13 +3295,13 @@ namespace LanriVik
                                 if (ishide == 0)
                                 {
                                     canvass[ii].Visibility = Visibility.Visible;
-                                    this.core[ii].decode_speed_level = 65536;
-                                    this.core[idx].use_2nd_stream = 1;
+                                    this.core[ii].set_decode_speed_level(65536);
+                                    this.core[idx].set_use_2nd_stream(1);
                                 }
                                 else
                                 {
                                     canvass[ii].Visibility = Visibility.Hidden;
-                                    this.core[ii].decode_speed_level = 0;
+                                    this.core[ii].set_decode_speed_level(0);
                                 }
                             }
                         }
@@ -3337,8 +3337,8 @@ namespace LanriVik
                             canvass[idx].SetValue(Grid.RowSpanProperty, 2);
                             canvass[idx].SetValue(Grid.RowProperty, rowrow);
                             canvass[idx].SetValue(Grid.ColumnProperty, colcol);
-                            this.core[idx].decode_speed_level = 65536;
-                            this.core[idx].use_2nd_stream = 1;
+                            this.core[idx].set_decode_speed_level(65536);
+                            this.core[idx].set_use_2nd_stream(1);
 
                             disppsublist[plistcnt, 0] = (ii % 8) / 2;
                             disppsublist[plistcnt, 1] = ii / 16;
@@ -3355,8 +3355,8 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowProperty, disppsublist[plistcnt, 1] * 2);
                             canvass[ii].SetValue(Grid.ColumnProperty, disppsublist[plistcnt, 0] * 2);
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
                             plistcnt++;
                         }
 
@@ -3383,13 +3383,13 @@ namespace LanriVik
                             if (ishide == 0)
                             {
                                 canvass[ii].Visibility = Visibility.Visible;
-                                this.core[ii].decode_speed_level = 65536;
-                                this.core[ii].use_2nd_stream = 1;
+                                this.core[ii].set_decode_speed_level(65536);
+                                this.core[ii].set_use_2nd_stream(1);
                             }
                             else
                             {
                                 canvass[ii].Visibility = Visibility.Hidden;
-                                this.core[ii].decode_speed_level = 0;
+                                this.core[ii].set_decode_speed_level(0);
                             }
                         }
                     }
@@ -3413,8 +3413,8 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 8);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 8);
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
                         }
                         else
                         {
@@ -3424,8 +3424,8 @@ namespace LanriVik
                             if (hcol == idxcol && hrow == idxrow)
                             {
                                 canvass[ii].Visibility = Visibility.Visible;
-                                this.core[ii].decode_speed_level = 65536;
-                                this.core[idx].use_2nd_stream = 1;
+                                this.core[ii].set_decode_speed_level(65536);
+                                this.core[idx].set_use_2nd_stream(1);
                             }
                         }
                     }
@@ -3470,8 +3470,8 @@ namespace LanriVik
                             canvass[idx].SetValue(Grid.RowSpanProperty, 3);
                             canvass[idx].SetValue(Grid.RowProperty, hiderow * 3);
                             canvass[idx].SetValue(Grid.ColumnProperty, hidecol * 3);
-                            this.core[idx].decode_speed_level = 65536;
-                            this.core[idx].use_2nd_stream = 0;
+                            this.core[idx].set_decode_speed_level(65536);
+                            this.core[idx].set_use_2nd_stream(0);
 
                             dispplist[plistcnt, 0] = (ii % 6) / 3;
                             dispplist[plistcnt, 1] = ii / 18;
@@ -3484,15 +3484,15 @@ namespace LanriVik
                         if (idxcol == hidecol && idxrow == hiderow)
                         {
                             canvass[ii].Visibility = Visibility.Hidden;
-                            this.core[ii].decode_speed_level = 0;
+                            this.core[ii].set_decode_speed_level(0);
                         }
                         else if ((int)canvass[ii].GetValue(Grid.ColumnSpanProperty) == 3)
                         {
                             dispplist[plistcnt, 0] = (ii % 6) / 3;
                             dispplist[plistcnt, 1] = ii / 18;
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 0;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(0);
                             plistcnt++;
                         }
                     }
@@ -3516,13 +3516,13 @@ namespace LanriVik
                             if (ishide == 1)
                             {
                                 canvass[ii].Visibility = Visibility.Hidden;
-                                this.core[ii].decode_speed_level = 0;
+                                this.core[ii].set_decode_speed_level(0);
                             }
                             else
                             {
                                 canvass[ii].Visibility = Visibility.Visible;
-                                this.core[ii].decode_speed_level = 65536;
-                                this.core[ii].use_2nd_stream = 1;
+                                this.core[ii].set_decode_speed_level(65536);
+                                this.core[ii].set_use_2nd_stream(1);
                             }
                         }
                     }
@@ -3549,8 +3549,8 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 6);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 6);
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
                         }
                         else
                         {
@@ -3559,8 +3559,8 @@ namespace LanriVik
                             if (idxcol == hidecol && idxrow == hiderow)
                             {
                                 canvass[ii].Visibility = Visibility.Visible;
-                                this.core[ii].decode_speed_level = 65536;
-                                this.core[idx].use_2nd_stream = 1;
+                                this.core[ii].set_decode_speed_level(65536);
+                                this.core[idx].set_use_2nd_stream(1);
                             }
                         }
                     }
@@ -3597,13 +3597,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 5);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 5);
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                     }
 
@@ -3639,13 +3639,13 @@ namespace LanriVik
                             canvass[ii].SetValue(Grid.RowSpanProperty, 1);
                             canvass[ii].SetValue(Grid.RowProperty, idx / 7);
                             canvass[ii].SetValue(Grid.ColumnProperty, idx % 7);
-                            this.core[ii].decode_speed_level = 65536;
-                            this.core[ii].use_2nd_stream = 1;
+                            this.core[ii].set_decode_speed_level(65536);
+                            this.core[ii].set_use_2nd_stream(1);
                         }
                         else
                         {
                             canvass[ii].Visibility = Visibility.Visible;
-                            this.core[ii].decode_speed_level = 65536;
+                            this.core[ii].set_decode_speed_level(65536);
                         }
                     }
 
@@ -3678,7 +3678,7 @@ namespace LanriVik
                 for (ii = 1; ii < 3; ii++)
                 {
                     canvass[ii].Visibility = Visibility.Visible;
-                    this.core[ii].decode_speed_level = 65536;
+                    this.core[ii].set_decode_speed_level(65536);
                 }
 
 
@@ -3696,7 +3696,7 @@ namespace LanriVik
                 for (ii = 1; ii < 4; ii++)
                 {
                     canvass[ii].Visibility = Visibility.Visible;
-                    this.core[ii].decode_speed_level = 65536;
+                    this.core[ii].set_decode_speed_level(65536);
                 }
 
                 if (this.fullscrMode == 1)
@@ -3713,7 +3713,7 @@ namespace LanriVik
                 for (ii = 1; ii < 6; ii++)
                 {
                     canvass[ii].Visibility = Visibility.Visible;
-                    this.core[ii].decode_speed_level = 65536;
+                    this.core[ii].set_decode_speed_level(65536);
                 }
 
                 if (this.fullscrMode == 1)
@@ -3730,7 +3730,7 @@ namespace LanriVik
                 for (ii = 1; ii < 8; ii++)
                 {
                     canvass[ii].Visibility = Visibility.Visible;
-                    this.core[ii].decode_speed_level = 65536;
+                    this.core[ii].set_decode_speed_level(65536);
                 }
 
                 if (this.fullscrMode == 1)
@@ -3748,7 +3748,7 @@ namespace LanriVik
                 for (ii = 1; ii < 13; ii++)
                 {
                     canvass[ii].Visibility = Visibility.Visible;
-                    this.core[ii].decode_speed_level = 65536;
+                    this.core[ii].set_decode_speed_level(65536);
                 }
 
                 if (this.fullscrMode == 1)
@@ -4104,8 +4104,8 @@ namespace LanriVik
             for (i = 0; i < maxCamsPerPage; i++)
             {
                 core[i] = new MediaElementCore(base_ + i, sourceType, customVendor);
-                core[i].lscale_cb = new MediaElementCore.ScaleCallBack(core_lscale_cb);
-                core[i].rscale_cb = new MediaElementCore.ScaleCallBack(core_rscale_cb);
+                core[i].set_lscale_cb(new MediaElementCore.ScaleCallBack(core_lscale_cb));
+                core[i].set_rscale_cb(new MediaElementCore.ScaleCallBack(core_rscale_cb));
 
                 core[i].MouseUpHandler -= new VideoMediaElementCore.MediaElementCore.MouseUpEventHandler(cv_mouse_up);
                 core[i].MouseUpHandler += new VideoMediaElementCore.MediaElementCore.MouseUpEventHandler(cv_mouse_up);
@@ -4114,15 +4114,15 @@ namespace LanriVik
                 // instead.
                 if (sourceType == 0)
                 {
-                    core[i].alarm_style_cb = new MediaElementCore.AlarmStyleCallBack(core_alarm_style_cb);
-                    core[i].control_ptz_cb = new MediaElementCore.ControlPTZCB(core_control_ptz_cb);
+                    core[i].set_alarm_style_cb(new MediaElementCore.AlarmStyleCallBack(core_alarm_style_cb));
+                    core[i].set_control_ptz_cb(new MediaElementCore.ControlPTZCB(core_control_ptz_cb));
                 }
                 else
                 {
-                    core[i].update_playtime_cb = new MediaElementCore.UpdatePlayTimeCB(core_update_playtime_cb);
+                    core[i].set_update_playtime_cb(new MediaElementCore.UpdatePlayTimeCB(core_update_playtime_cb));
                 }
 
-                core[i].snap_shot_cb = new MediaElementCore.SnapShotViewCB(core_snapshot_cb);
+                core[i].set_snap_shot_cb(new MediaElementCore.SnapShotViewCB(core_snapshot_cb));
 
                 canvass[i] = new Canvas();
                 canvass[i].Children.Add(core[i]);
@@ -4204,9 +4204,7 @@ namespace LanriVik
             for (i = 0; i < maxCamsPerPage; i++)
             {
                 Grid.SetColumn(cvpage[i], (i % ncol));
-                // The row is computed with nrow, where set_view uses ncol. The two agree only for
-                // square grids; set_view places the tiles again before they are used.
-                Grid.SetRow(cvpage[i], (i / nrow));
+                Grid.SetRow(cvpage[i], (i / ncol));
                 cvpage[i].SetValue(Grid.ColumnSpanProperty, 1);
                 cvpage[i].SetValue(Grid.RowSpanProperty, 1);
                 cvpage[i].Visibility = Visibility.Visible;
@@ -4364,7 +4362,7 @@ namespace LanriVik
             cv.Background = nowb; 
             foreach (MediaElementCore core in cv.Children)
             {
-                core.focus = 1;
+                core.set_focus(1);
                 core.play_audio(this.playAudio);
             }
 
@@ -4406,7 +4404,7 @@ namespace LanriVik
                 {
                     if (ii != this.focusIdx)
                     {
-                        child2.focus = 0;
+                        child2.set_focus(0);
                         child2.play_audio(0);
                     }
                 }

@@ -16,7 +16,8 @@ namespace VideoMediaElementCore
         STATE_PLAY,
         STATE_TRYDISCONN,
         STATE_READYDISCONN,
-        STATE_DISCONNBYSERV
+        STATE_DISCONNBYSERV,
+        STATE_PAUSE
     }
 
     internal partial class APVSockClient

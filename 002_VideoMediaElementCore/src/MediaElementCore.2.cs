@@ -6,8 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using Microsoft.Shell;
-using VideoClientCore;
 using System.ComponentModel;
 using System.Threading;
 using System.Windows.Threading;

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.ComponentModel;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
+using NAudio.Wave;
 
 
 namespace VideoMediaElementCore

@@ -11,50 +11,6 @@ namespace VideoMediaElementCore
 {
     public sealed partial class MediaElementCore : UserControl, INotifyPropertyChanged
     {
-        private bool m_isVisible;
-        
-        public int SyncMode { get; set; }
-
-        private int do_deinterlace;
-
-        public int ReportTime { get; set; }
-        private int index; //this is originally the MediaElementCore index
-        private int print_msg; //used to print debugging messages
-        private StreamInfo sinfo;
-        
-        private int isFocus;
-
-        private int sizeChg1; 
-        private int sizeChg2; 
-
-        private Image videoImage;
-        private WriteableBitmap videoBmp = null;
-        
-        private int keepAspectRatonChg;
-        private int freezeVideo;
-        
-        private int snapShotReq;
-        private string snapShotPath;
-
-        /// <summary>
-        /// VideoWorkerThread Related params
-        /// </summary>
-        private SolrevexVideoSourceReader client;
-        private DecoderLib vDecoder;
-        private byte[] video_enc_data = null;
-        private ReadMode readMode;
-        private int videoThrStop;
-        private int videoThrRunning;
-        private int playState;
-        private int playSpeed;
-        private int playSyncMode;
-        private int decodeSpeedLevel;
-        private int decodeMode;
-        private CameraInfo m_caminfo;
-
-        public UpdatePlayTimeCB updateplaytimecb = null;
-        public SnapShotViewCB snapshotcb = null;
-
         /// <summary>
         /// Background loop for one core: it reads encoded frames, decodes them, paces them and
         /// shows them until videoThrStop is set. In sync mode (playSyncMode 1) frames are gated by

@@ -6,8 +6,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.IO;
 using System.Threading;
-using VideoMediaElement;
-using solrevex_sd_file;
 using System.Windows.Shapes;
 using System.Collections;
 using System.Windows.Markup;
@@ -365,8 +363,8 @@ namespace VideoMediaElementCore
 
         SolrevexVideoSourceReader client;
         apfParser parser;
-        apfParser.ApfInfo apfinfo = null;
-        FileStreamInfo fileinfo = null;
+        apfParser.ApfInfo apfinfo;
+        FileStreamInfo fileinfo;
 
         DecoderLib vDecoder;
         DecoderLib aDecoder;

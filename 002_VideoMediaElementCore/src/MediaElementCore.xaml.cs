@@ -9,8 +9,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using System.Windows.Resources;
-using OpenCvSharp;
-using OpenCvSharp.Extensions;
 using System.Drawing;
 
 namespace VideoMediaElementCore

@@ -1756,7 +1756,7 @@ namespace VideoMediaElementCore
                                 {
                                     if (vlist.Count < 30 &&
                                         playState == (int)PlayState.PLAY &&
-                                        ((index > 0 && this.playState > 1) ||
+                                        ((index > 0 && this.playSpeed > 1) ||
                                         (index == 0 && playSpeed > 32)))
                                     {
                                         r = ReqType.REQ_NEXT_IFRAME;

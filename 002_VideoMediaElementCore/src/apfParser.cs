@@ -188,7 +188,7 @@ namespace VideoMediaElementCore
 
             string check_tag = "";
             char[] ArrayChar;
-            ArrayChar = NVR_TAG.ToCharArray();
+            ArrayChar = NVR_TAG.Substring(0, 8).ToCharArray();   // the header's tag field holds 8 bytes
             Array.Reverse(ArrayChar);
             foreach (char d in ArrayChar)
             {

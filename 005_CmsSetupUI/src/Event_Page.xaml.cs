@@ -210,18 +210,18 @@ namespace CmsSetupUI
 
             foreach (SetupHelperDll.EventConfig ev in event_list)
 	    {
-		string ev_type_str = ev.event_type_str;
+		string ev_type_str = ev.get_event_type_str();
 		// Event type names without a language resource are shown as the raw string.
-		if (this.TryFindResource (ev.event_type_str) != null)
-		    ev_type_str = this.FindResource (ev.event_type_str) as string;
+		if (this.TryFindResource (ev.get_event_type_str()) != null)
+		    ev_type_str = this.FindResource (ev.get_event_type_str()) as string;
 		
                 EventListData p = new EventListData()
 		{
 		    select = false,
                     event_type_str = ev_type_str,
                     source_idx_str = ev_get_source_index_str (ev),
-                    start_time = ev.start_time_str,
-                    end_time = ev.end_time_str,
+                    start_time = ev.get_start_time_str(),
+                    end_time = ev.get_end_time_str(),
                     actions = ev_get_action_strs (ev),
                     event_idx = event_idx,
                 };
@@ -329,17 +329,17 @@ namespace CmsSetupUI
 	    // The new row's event_idx is the current row count. This matches its event_list position
 	    // only because the caller appends to event_list right before this call.
 	    int event_idx = listView_event.Items.Count;
-	    string ev_type_str = ev.event_type_str;
-	    if (this.TryFindResource (ev.event_type_str) != null)
-	    	ev_type_str = this.FindResource (ev.event_type_str) as string;
+	    string ev_type_str = ev.get_event_type_str();
+	    if (this.TryFindResource (ev.get_event_type_str()) != null)
+	    	ev_type_str = this.FindResource (ev.get_event_type_str()) as string;
 		
             EventListData p = new EventListData()
 	    {
                 select = false,
                 event_type_str = ev_type_str,
                 source_idx_str = this.ev_get_source_index_str (ev),
-                start_time = ev.start_time_str,
-                end_time = ev.end_time_str,
+                start_time = ev.get_start_time_str(),
+                end_time = ev.get_end_time_str(),
                 actions = this.ev_get_action_strs (ev),
                 event_idx = event_idx,
             };
@@ -551,13 +551,13 @@ namespace CmsSetupUI
 
             EventConfig ev = event_list[event_idx];
 
-            cbox_event_type.SelectedIndex = ev.cms_event_type_index;
+            cbox_event_type.SelectedIndex = ev.get_cms_event_type_index();
             chk_active.IsChecked = (ev.active == 1);
             chk_sche_active.IsChecked = (ev.sche_active == 1);
-            cbox_from_hh.SelectedIndex = ev.start_time_HH;
-            cbox_from_mm.SelectedIndex = ev.start_time_mm;
-            cbox_to_hh.SelectedIndex = ev.end_time_HH;
-            cbox_to_mm.SelectedIndex = ev.end_time_mm;
+            cbox_from_hh.SelectedIndex = ev.get_start_time_HH();
+            cbox_from_mm.SelectedIndex = ev.get_start_time_mm();
+            cbox_to_hh.SelectedIndex = ev.get_end_time_HH();
+            cbox_to_mm.SelectedIndex = ev.get_end_time_mm();
 
 	    int type = SetupHelperDll.EventTypeStrTbl.get_source_type (ev.event_type);
 	    cbox_source_idx.IsEnabled = true;

@@ -962,7 +962,7 @@ namespace CmsSetupUI
            
                 ret = adsrv.ParseConfig();
              
-                chk_enable.IsChecked = adsrv.domain_enabled;
+                chk_enable.IsChecked = adsrv.get_domain_enabled();
 
                 ad_tree.ParseConfig(ad_tree);
             }

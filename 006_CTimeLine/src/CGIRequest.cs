@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
 using System.Windows.Controls;
+using SetupHelperDll;
 
 namespace CTimeLine
 {
@@ -830,7 +831,7 @@ namespace CTimeLine
 			set_cgi_param("decending","1");
 			set_cgi_param("lang", lang);
 			// msglog with events
-			for (int i = 0; elogcdtn != null && i < elogcdtn.events.Count(); i++) {
+			for (int i = 0; elogcdtn != null && i < elogcdtn.n_events; i++) {
 				set_cgi_param(string.Format("event{0}", i), elogcdtn.events[i]);
 				set_cgi_param(string.Format("arg{0}", i), elogcdtn.arg[i]);
 				Console.WriteLine("{0} {1}", elogcdtn.events[i], elogcdtn.arg[i]);

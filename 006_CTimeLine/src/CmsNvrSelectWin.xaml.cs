@@ -108,12 +108,8 @@ namespace CTimeLine
 
         private void btn_apply_Click(object sender, RoutedEventArgs e)
         {
-            // Entries are appended in list order, and anything already in list_data is kept ahead
-            // of them.
-            if (list_data == null)
-            {
-                list_data = new System.Collections.Generic.List<DeviceInfoData>();
-            }
+            // The list shown (restored from list_data on load) replaces the earlier choice.
+            list_data = new System.Collections.Generic.List<DeviceInfoData>();
             DeviceInfoData dev_info;
             for (int i = 0; i < list_camera_sel.Items.Count; i++)
             {
@@ -337,7 +333,7 @@ namespace CTimeLine
         {
             CMS_Device dev = dev_list[idx];
 
-            AplusVideoCrypto av_crypt = new AplusVideoCrypto();
+            SolrevexVideoCrypto av_crypt = new SolrevexVideoCrypto();
             // On a CMS server the stored password goes through ap_decrypt first. Otherwise it is
             // sent as stored.
             string pass =  (IS_CMS_SERVER) ? av_crypt.ap_decrypt(dev.LoginPass + ":" + dev.LoginPass) : dev.LoginPass;

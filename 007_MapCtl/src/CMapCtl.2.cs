@@ -25,7 +25,7 @@ namespace MapCtl
         /// </summary>
         private void check_din_alarm_video_configurations(CMS_Device dev, int index, int icon_type)
         {
-            PridaTroCrypto cry = new PridaTroCrypto();
+            SolrevexVideoCrypto cry = new SolrevexVideoCrypto();
             String dec_pwd = cry.ap_decrypt(dev.LoginPass + ":" + dev.LoginPass);
             Console.WriteLine("====================+> check_alarm_video_configurations ip = {0} name={1} IS_CMS={2}", dev.IPAddress, dev.LoginUser, IS_CMS);
             // A CMS client that is not the CMS server sends the stored password as it is. In every
@@ -65,7 +65,7 @@ namespace MapCtl
                                         // examined.
                                         for (int i = 0; i < cam_num; i++)
                                         {
-                                            if ((act.ac_view.cam_mask & (1 << i)) != 0)
+                                            if ((act.ac_view.cam_mask & (1UL << i)) != 0)
                                             {
                                                 TriggerAlarmAction(dev.IPAddress, i, 1, act);
                                             }

@@ -497,13 +497,14 @@ namespace MapCtl
             cgi.set_cgi_param("action", "get");
             if (cgi.GetResponse(5) != 0)
                 return -1;
-            if (cgi.ParseXmlToConfigData(diocfg_list) != 0)
+            List<DioConfig> dio = new List<DioConfig>();
+            if (cgi.ParseXmlToConfigData(dio) != 0)
                 return -1;
-            if (diocfg_list == null)
+            if (dio.Count == 0)
                 return -1;
-            if (idx < diocfg_list[0].dout_stats.Count)
+            if (idx < dio[0].dout_stats.Count)
             {
-                return diocfg_list[0].dout_stats[idx];
+                return dio[0].dout_stats[idx];
             }
 
             return -1;
@@ -634,6 +635,7 @@ namespace MapCtl
 
         private int cms_get_dout_state(CMS_Device dev, int idx)
         {
+            CGIRequest cgi2;
             if (dev.Type == 2)
             {
                 CGIRequest cgi;
@@ -655,22 +657,25 @@ namespace MapCtl
                 cgi.set_cgi_param("dev_pass", dev.LoginPass);
                 cgi.set_cgi_param("dev_port", ((dev.UseSSL == 1) ? dev.HttpsPort : dev.HttpPort).ToString());
                 cgi.set_cgi_param("dev_use_https", dev.UseSSL.ToString());
-                return 0;
+                cgi2 = cgi;
             }
-
-            CGIRequest cgi2 = new CGIRequest(dev.IPAddress, (int)dev.HttpPort, (int)dev.HttpsPort, dev.LoginUser, dev.LoginPass, "dio.cgi", (dev.UseSSL == 1 ? true : false));
-            cgi2.set_cgi_param("name", dev.LoginUser);
-            cgi2.set_cgi_param("passwd", dev.LoginPass);
-            cgi2.set_cgi_param("action", "get");
+            else
+            {
+                cgi2 = new CGIRequest(dev.IPAddress, (int)dev.HttpPort, (int)dev.HttpsPort, dev.LoginUser, dev.LoginPass, "dio.cgi", (dev.UseSSL == 1 ? true : false));
+                cgi2.set_cgi_param("name", dev.LoginUser);
+                cgi2.set_cgi_param("passwd", dev.LoginPass);
+                cgi2.set_cgi_param("action", "get");
+            }
             if (cgi2.GetResponse(5) != 0)
                 return -1;
-            if (cgi2.ParseXmlToConfigData(diocfg_list) != 0)
+            List<DioConfig> dio = new List<DioConfig>();
+            if (cgi2.ParseXmlToConfigData(dio) != 0)
                 return -1;
-            if (diocfg_list == null)
+            if (dio.Count == 0)
                 return -1;
-            if (idx < diocfg_list[0].dout_stats.Count)
+            if (idx < dio[0].dout_stats.Count)
             {
-                return diocfg_list[0].dout_stats[idx];
+                return dio[0].dout_stats[idx];
             }
 
             return -1;
@@ -756,7 +761,7 @@ namespace MapCtl
             cgi.set_cgi_param("name", user_name);
             cgi.set_cgi_param("passwd", user_pass);
             cgi.set_cgi_param("action", "set_dout");
-            // The index sent is the real DIO index, while the read-back uses source_index.
+            // The index sent and read back is the real DIO index, counted across all DIO devices.
             int dio_idx = get_dio_real_idx(obj);
             Console.WriteLine("set_dout : cur_select_obj_idx = {0} ip={1} real_idx={2} obj.source_ip={3}",
                 cur_select_obj_idx, remote_ip, dio_idx, obj.source_ip);
@@ -765,7 +770,7 @@ namespace MapCtl
             Mouse.OverrideCursor = Cursors.Wait;
             if (cgi.GetResponse(5) != 0)
                 return -1;
-            if (get_dout_state(obj.source_index) == -1)
+            if (get_dout_state(dio_idx) == -1)
             {
                 MessageBox.Show(this.FindResource("Couldn't get the Dout status!") as string);
             }

@@ -975,7 +975,7 @@ namespace MapCtl
 
             foreach (CMS_Device d in dev)
             {
-                AplusVideoCrypto crypto = new AplusVideoCrypto();
+                SolrevexVideoCrypto crypto = new SolrevexVideoCrypto();
                 // On a CMS server the stored password is decrypted before use. Otherwise it is
                 // used as stored.
                 string dev_login_pass = (IS_CMS_SERVER) ? crypto.ap_decrypt(d.LoginPass + ":" + d.LoginPass) : d.LoginPass;

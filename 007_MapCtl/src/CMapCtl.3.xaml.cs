@@ -245,7 +245,7 @@ namespace MapCtl
             string lpass = dev.LoginPass; // CMS
             if( IS_CMS_SERVER)
             {
-              PridaTroCrypto avc = new PridaTroCrypto();
+              SolrevexVideoCrypto avc = new SolrevexVideoCrypto();
               lpass = avc.ap_decrypt(dev.LoginPass+":" + dev.LoginPass);
             }
             
@@ -523,9 +523,8 @@ namespace MapCtl
 
             // use object ID to find combo box index
             cbox_source_device.SelectedIndex = (source_device + ((dev_list != null) ? dev_list.Count : 0));
-            // Always reads the input or output count from the first DIO configuration and its
-            // first device, whichever device was picked.
-            int iconut_count = ((obj.type == IconTab.OBJ_TYPE.OBJ_DIN) ? cms_diocfg_list[0].dev[0].num_di : cms_diocfg_list[0].dev[0].num_do);
+            // The input or output count of the chosen DIO device.
+            int iconut_count = ((obj.type == IconTab.OBJ_TYPE.OBJ_DIN) ? cms_diocfg_list[0].dev[source_device].num_di : cms_diocfg_list[0].dev[source_device].num_do);
             cbox_sourc_index.Items.Clear();
             for (int i = 0; i < iconut_count; i++)
             {

@@ -13,7 +13,6 @@ using System.Windows.Markup;
 
 using Microsoft.Win32;
 
-using SetupHelper;
 using TalvaTor;
 
 namespace MapCtl

@@ -15,7 +15,6 @@ using System.Diagnostics;  // StopWatch
 using System.Net.NetworkInformation; //Ping
 using System.Xml.Linq;
 
-using ConfigManage;
 using SetupHelperDll; // for CGIRequest
 using TalvaTor;
 using System.Timers;
@@ -508,7 +507,7 @@ namespace MapCtl
             md.pb_slider = pb_slider;
 
 
-            md.cam_media.snap_shot_cb = snap_shot_callback;
+            md.cam_media.set_snap_shot_cb(snap_shot_callback);
         }
 
         public void snap_shot_callback(int camid, string cam_name, string image_time, byte[] img_data, int size, int ww, int hh, int fmt)

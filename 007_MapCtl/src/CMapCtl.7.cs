@@ -43,6 +43,23 @@ namespace MapCtl
             FIELD_SERNO
         }
 
+        /// <summary>
+        /// Source kinds returned by EventTypeStrTbl.get_source_type.
+        /// </summary>
+        private static class NVRIcon
+        {
+            public const int TYPE_CAMERA = 1;
+            public const int TYPE_DIN = 2;
+        }
+
+        /// <summary>
+        /// PTZ permission bit of control_auth (the account's PTZ right).
+        /// </summary>
+        private enum RIGHT_PTZ_CONTROL
+        {
+            RPC_PRESET_CAMERA = 8192,
+        }
+
         internal enum VideoFmt
         {
             VIDEO_RGB565,

@@ -16,7 +16,6 @@ using System.Windows.Shapes;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
-using System.Windows.Forms;
 using System.Timers;
 using TalvaTor;
 
@@ -442,7 +441,7 @@ namespace MapCtl
             req.set_cgi_param("name", user_name);
             req.set_cgi_param("passwd", user_pass);
             req.set_cgi_param("action", "get");
-            if (req.GetResponse() != 0)
+            if (req.GetResponse(5) != 0)
                 return -1;
 
             cms_diocfg_list = new List<DioConfig>();

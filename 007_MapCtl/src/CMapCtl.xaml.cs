@@ -545,9 +545,9 @@ namespace MapCtl {
                 return;
             }
 
-            if (map_file_list.Count > 0)
+            if (cur_transfer_map_idx < map_file_list.Count)
             {
-                xml_info.download_map_file_from_server(map_file_list[0]);
+                xml_info.download_map_file_from_server(map_file_list[cur_transfer_map_idx]);
             }
 
         }
@@ -607,8 +607,10 @@ namespace MapCtl {
             // reload happens.
             if (download_fail_retry < 3)
             {
-                xml_data_download_map_file();
+                MapXml xml_info = new MapXml(this);
+                xml_info.set_server_source(remote_ip, web_port, user_name, user_pass);
                 download_fail_retry++;
+                xml_info.download_map_xml_from_server();
             }
             else
             {
@@ -909,7 +911,7 @@ namespace MapCtl {
                     {
                         if (map != null && img_src.uuid == map.uuid.ToString())
                         {
-                            return img_src.image_source;
+                            return (BitmapSource)img_src.image_source;
                         }
                     }
                 }
@@ -1179,7 +1181,7 @@ namespace MapCtl {
 
                         if (map_node_added != null)
                         {
-                            map_node_added(SetupHelperDll.IconTab.OBJ_TYPE.OBJ_MAP,
+                            map_node_added(IconTab.OBJ_TYPE.OBJ_MAP,
                                0, 0, cur_map.map_name, cur_map.uuid.ToString(), null);
                         }
                         trail_list_append(cur_map);

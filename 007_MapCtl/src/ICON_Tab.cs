@@ -24,6 +24,23 @@ namespace MapCtl
             /// Count sentinel used as the loop bound, not a real kind. New kinds must go before it.
             /// </summary>
             N_OBJ_TYPE,
+            /// <summary>
+            /// Net I/O object, tested where DIO boxes are offered as sources; not a placeable kind.
+            /// </summary>
+            OBJ_NET,
+            /// <summary>
+            /// Event type of an event line that follows every event of its source, not an icon kind.
+            /// </summary>
+            GLOBAL_ALARM,
+        };
+
+        /// <summary>
+        /// Icon ids with a job of their own: DIN is the fire-log sensor, whose double-click opens
+        /// the device's event log.
+        /// </summary>
+        public enum IDX
+        {
+            DIN = 201,
         };
         public static string[] obj_type_name =
         {

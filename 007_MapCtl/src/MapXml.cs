@@ -310,7 +310,7 @@ namespace MapCtl
                 Console.WriteLine("webClient_DownloadFileCompleted: e={0}",e.Error);
 				return;
 			}
-			mapCntl.download_map_file_completed();
+			mapCntl.download_map_file_completed0();
 		}
 
 		private MapInfo parseXmlDataToMapInfo(XmlNode map_node, MapInfo parent)
@@ -648,10 +648,10 @@ namespace MapCtl
 			writer.WriteElementString("icon_id", obj.icon_id.ToString());
 
 			writer.WriteStartElement("geometry");
-			writer.WriteAttributeString("x", obj.x.ToString());
-			writer.WriteAttributeString("y", obj.y.ToString());
-			writer.WriteAttributeString("w", obj.w.ToString());
-			writer.WriteAttributeString("h", obj.h.ToString());
+			writer.WriteAttributeString("x", obj.x.ToString(CultureInfo.InvariantCulture));
+			writer.WriteAttributeString("y", obj.y.ToString(CultureInfo.InvariantCulture));
+			writer.WriteAttributeString("w", obj.w.ToString(CultureInfo.InvariantCulture));
+			writer.WriteAttributeString("h", obj.h.ToString(CultureInfo.InvariantCulture));
 			writer.WriteEndElement();
 
 			if (type == 6)
@@ -675,10 +675,10 @@ namespace MapCtl
 			writer.WriteElementString("source_index", line.source_index.ToString());
 
 			writer.WriteStartElement("geometry");
-			writer.WriteAttributeString("X1", line.X1.ToString());
-			writer.WriteAttributeString("Y1", line.Y1.ToString());
-			writer.WriteAttributeString("X2", line.X2.ToString());
-			writer.WriteAttributeString("Y2", line.Y2.ToString());
+			writer.WriteAttributeString("X1", line.X1.ToString(CultureInfo.InvariantCulture));
+			writer.WriteAttributeString("Y1", line.Y1.ToString(CultureInfo.InvariantCulture));
+			writer.WriteAttributeString("X2", line.X2.ToString(CultureInfo.InvariantCulture));
+			writer.WriteAttributeString("Y2", line.Y2.ToString(CultureInfo.InvariantCulture));
 			writer.WriteEndElement();
 
 			writer.WriteEndElement();

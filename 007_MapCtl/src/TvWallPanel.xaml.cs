@@ -67,7 +67,7 @@ namespace MapCtl
 
             foreach (CMS_Device dev in dev_list)
             {
-                AplusVideoCrypto crypto = new AplusVideoCrypto();
+                SolrevexVideoCrypto crypto = new SolrevexVideoCrypto();
                 string pass = dev.LoginPass;
 
                 CGIRequest cgi = new CGIRequest(dev.IPAddress, (int)dev.HttpPort, (int)dev.HttpsPort, dev.LoginUser, pass, "camera.cgi", (dev.UseSSL == 1 ? true : false));

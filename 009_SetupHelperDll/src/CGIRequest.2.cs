@@ -7,7 +7,6 @@ using System.DirectoryServices;
 using System.DirectoryServices.Protocols;
 using System.Collections.Specialized;
 using System.Security.Cryptography;
-using Solrevex.Video;
 
 namespace SetupHelperDll {
     public partial class CGIRequest {

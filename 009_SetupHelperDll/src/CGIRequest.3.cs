@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 
-using Apls;
 
 namespace SetupHelperDll
 {
@@ -823,6 +822,135 @@ namespace SetupHelperDll
             sys = sysc[0];
 
             return 0;
+        }
+    
+
+        /// <summary>
+        /// Each output is set only if its element is present in /SysInfo. Missing elements leave
+        /// the caller's values unchanged while the method still returns 0.
+        /// </summary>
+        public int get_redundant_info( ref string nvrstate_ip, ref string nvrstate_netmask )
+        {
+            clear_cgi_param();
+            set_cgi_param( "name", name );
+            set_cgi_param( "passwd", passwd );
+            set_cgi_param( "action", "get_redundant" );
+            if ( 0 != GetResponse( 3 ) )
+                return -1;
+
+            if ( xml_doc == null )
+                return -1;
+
+            if ( xml_doc == null )
+                return -1;
+
+            XmlNode nvrstate_ip_node = xml_doc.SelectSingleNode( "/SysInfo/nvrstate_ip" );
+            if ( nvrstate_ip_node != null )
+                nvrstate_ip = nvrstate_ip_node.InnerText;
+
+            nvrstate_ip_node = xml_doc.SelectSingleNode( "/SysInfo/nvrstate_netmask" );
+            if ( nvrstate_ip_node != null )
+                nvrstate_netmask = nvrstate_ip_node.InnerText;
+
+            return 0;
+        }
+        /// <summary>
+        /// Every ref output is written only when its /SysInfo element exists. Callers should
+        /// pre-set defaults so they can tell "absent" from a real value.
+        /// </summary>
+        public int get_sys_auth_data( ref int rtspd_auth, ref int hls_auth, ref int ip_forward,
+            ref int rtspd_port, ref int sshd_port, ref int nvrstate_port, ref int enable_ftp,
+            ref int enable_vnc )
+        
+        {
+            clear_cgi_param();
+            set_cgi_param( "name", name );
+            set_cgi_param( "passwd", passwd );
+            set_cgi_param( "action", "get" );
+            set_cgi_param( "type", "auth" );
+            if ( 0 != GetResponse( 4 ) )
+                return -1;
+
+            if ( xml_doc == null )
+                return -1;
+
+            XmlNode node = xml_doc.SelectSingleNode( "/SysInfo/rtspd_auth" );
+            if ( node != null )
+                rtspd_auth = Convert.ToInt32( node.InnerText );
+
+            node = xml_doc.SelectSingleNode( "/SysInfo/hls_auth" );
+            if ( node != null )
+                hls_auth = Convert.ToInt32( node.InnerText );
+
+            node = xml_doc.SelectSingleNode( "/SysInfo/ip_forward" );
+            if ( node != null )
+                ip_forward = Convert.ToInt32( node.InnerText );
+
+            node = xml_doc.SelectSingleNode( "/SysInfo/rtspd_port" );
+            if ( node != null )
+                rtspd_port = Convert.ToInt32( node.InnerText );
+
+            node = xml_doc.SelectSingleNode( "/SysInfo/sshd_port" );
+            if ( node != null )
+                sshd_port = Convert.ToInt32( node.InnerText );
+
+            node = xml_doc.SelectSingleNode( "/SysInfo/nvrstate_port" );
+            if ( node != null )
+                nvrstate_port = Convert.ToInt32( node.InnerText );
+
+            node = xml_doc.SelectSingleNode( "/SysInfo/enable_ftp" );
+            if ( node != null )
+                enable_ftp = Convert.ToInt32( node.InnerText );
+
+            node = xml_doc.SelectSingleNode( "/SysInfo/enable_vnc" );
+            if ( node != null )
+                enable_vnc = Convert.ToInt32( node.InnerText );
+
+            return 0;
+        }
+
+        /// <summary>
+        /// -1 means "leave unchanged" for the integer options, and those parameters are omitted
+        /// from the request. nvrstate_ip and nvrstate_netmask have no such sentinel and are always
+        /// sent.
+        /// </summary>
+        public int set_sys_auth_data( int rtspd_auth, int hls_auth,
+            int ip_forward, int rtspd_port, int sshd_port, int nvrstate_port,
+            int enable_ftp, int enable_vnc, string nvrstate_ip, string nvrstate_netmask )
+        {
+            clear_cgi_param();
+            set_cgi_param( "name", name );
+            set_cgi_param( "passwd", passwd );
+            set_cgi_param( "action", "set" );
+            set_cgi_param( "type", "auth" );
+            if ( rtspd_auth != ( -1 ) )
+                set_cgi_param( "rtspd_auth", rtspd_auth.ToString() );
+            if ( hls_auth != ( -1 ) )
+                set_cgi_param( "hls_auth", hls_auth.ToString() );
+            if ( rtspd_port != ( -1 ) )
+                set_cgi_param( "rtspd_port", rtspd_port.ToString() );
+            if ( sshd_port != ( -1 ) )
+                set_cgi_param( "sshd_port", sshd_port.ToString() );
+            if ( nvrstate_port != ( -1 ) )
+                set_cgi_param( "nvrstate_port", nvrstate_port.ToString() );
+            if ( ip_forward != ( -1 ) )
+                set_cgi_param( "ip_forward", ip_forward.ToString() );
+            if ( enable_ftp != ( -1 ) )
+                set_cgi_param( "enable_ftp", enable_ftp.ToString() );
+
+            set_cgi_param( "nvrstate_ip", nvrstate_ip );
+            set_cgi_param( "nvrstate_netmask", nvrstate_netmask );
+
+            if ( enable_vnc != ( -1 ) )
+                set_cgi_param( "enable_vnc", enable_vnc.ToString() );
+
+            if ( 0 != GetResponse( 4 ) )
+                return -1;
+
+            if ( xml_doc == null )
+                return -1;
+
+            return GetXmlErrorCode();
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Net.Sockets;
 using System.Xml;
-using AplusAdams;
 
 namespace SetupHelperDll
 {

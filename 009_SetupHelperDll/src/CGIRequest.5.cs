@@ -18,6 +18,7 @@ namespace SetupHelperDll
         {
             // name and passwd go first because every request here carries credentials. action=get
             // marks this as a read of the same endpoint that set_cgi_param_list uses for writing.
+            clear_cgi_param();
             set_cgi_param("name", name);           // 認証用username
             set_cgi_param("passwd", passwd);       // 認証用password
             set_cgi_param("action", "get");        // 取得

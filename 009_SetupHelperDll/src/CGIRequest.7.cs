@@ -430,7 +430,7 @@ namespace SetupHelperDll
 		/// Adds a device when id is 0 or negative, and updates the device with that id when id is
 		/// positive.
 		/// </summary>
-		public int updateCmsDevice(int id, string dev_name, string addr, int use_ssl, short port, short https_port, short data_port, string login_name, string login_passwd, int ch_num, int di_num, int do_num, int type, string url)
+		public int updateCmsDevice(int id, string dev_name, string addr, int use_ssl, short port, short https_port, short data_port, string login_name, string login_passwd, int ch_num, int di_num, int do_num, int type = 0, string url = "")
 		{
 			clear_cgi_param ();
 			set_cgi_param("name", name);
@@ -749,7 +749,7 @@ namespace SetupHelperDll
                     {
                         if (error_node.Name == "error")
                         {
-                            int err = Convert.ToInt32(sub_node.InnerText);
+                            int err = Convert.ToInt32(error_node.InnerText);
                             return err;
                         }
                     }
@@ -772,7 +772,7 @@ namespace SetupHelperDll
                     {
                         if (error_node.Name == "error")
                         {
-                            int err = Convert.ToInt32(sub_node.InnerText);
+                            int err = Convert.ToInt32(error_node.InnerText);
                             return err;
                         }
                     }

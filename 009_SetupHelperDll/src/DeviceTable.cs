@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using AplusVideo;
 
 namespace SetupHelperDll
 {
@@ -81,6 +80,79 @@ namespace SetupHelperDll
             }
             return -1;
         }
+
+        /// <summary>
+        /// The profile id a camera's second stream takes.
+        /// </summary>
+        public const int STREAM2_PROFILE_ID = 1;
+
+        /// <summary>
+        /// Vendor codes (get_vendor_id) the setup UI tests for, in the SetupUI VENDOR_ID numbering.
+        /// </summary>
+        public enum ID
+        {
+            CM_VENDOR_ID_VIVOTEK = 63,
+            CM_VENDOR_ID_LAT = 117,
+            CM_VENDOR_ID_SHINSEG = 118,
+            CM_VENDOR_ID_VIVOTEK2 = 119
+        }
+
+        /// <summary>
+        /// DTV camera models: the position of their channel table.
+        /// </summary>
+        public enum DTV_ID
+        {
+            SPC_6000SH = 0
+        }
+
+        /// <summary>
+        /// Position in dev_list of the entry named vendor_name exactly; -1 when none is.
+        /// </summary>
+        public static int get_vendor_idx_by_vendor_name(String vendor_name)
+        {
+            for (int i = 0; i < dev_list.Count; i++)
+            {
+                if (dev_list[i].vendor_name == vendor_name)
+                    return i;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// Position of model_name in the vendor's model_list (case ignored); -1 when the vendor
+        /// index is -1 or no model has that name.
+        /// </summary>
+        public static int get_model_idx_by_model_name(int vendor_idx, String model_name)
+        {
+            if (vendor_idx < 0 || vendor_idx >= dev_list.Count || model_name == null)
+                return -1;
+            List<string> models = dev_list[vendor_idx].model_list;
+            for (int i = 0; i < models.Count; i++)
+            {
+                if (string.Equals(models[i], model_name, StringComparison.OrdinalIgnoreCase))
+                    return i;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The vendor's default login into user and passwd. Returns 0 when the vendor's entry
+        /// names a default user, -1 otherwise (the arguments are then left as they are).
+        /// </summary>
+        public static int get_default_user_password(int vendor_id, int model_id, ref string user, ref string passwd)
+        {
+            foreach (DeviceEntry entry in dev_list)
+            {
+                if ((int)entry.vendor_id == vendor_id && !string.IsNullOrEmpty(entry.user))
+                {
+                    user = entry.user;
+                    passwd = entry.pass;
+                    return 0;
+                }
+            }
+            return -1;
+        }
+
         /// <summary>
         /// Matches when the entry's vendor_name appears anywhere inside vendor_name, ignoring case,
         /// so "AXIS Communications" finds "AXIS". The first entry in dev_list order wins, so list
@@ -283,7 +355,7 @@ namespace SetupHelperDll
 
             // A-Plus
             new DeviceEntry(){
-                vendor_id = VENDOR_ID.VENDOR_APLUS,
+                vendor_id = VENDOR_ID.VENDOR_SOLREVEX,
                 vendor_name = "A-PLUS",
                 model_list =
                 {
@@ -728,5 +800,19 @@ namespace SetupHelperDll
                 channel_num_list = {(int)(N_MODEL_CHANNEL.N_IP2125P)}
             },
         };
+    }
+
+    /// <summary>
+    /// One vendor of DeviceTable.dev_list: its models and, in the same order, their channel counts.
+    /// </summary>
+    public class DeviceEntry
+    {
+        public VENDOR_ID vendor_id;
+        public string vendor_name;
+        public List<string> model_list = new List<string>();
+        public List<int> channel_num_list = new List<int>();
+        // the vendor's default login
+        public string user = "";
+        public string pass = "";
     }
 }

@@ -55,6 +55,10 @@ namespace SetupHelperDll {
 		public int state;
 		public int failover;
 		public ulong stime;  /// equal modtime due to bugs of nvrwebs.
+
+		// Values of <failover> and <state> in system.cgi type=failover; 0 is off/standby.
+		public enum FailoverStat { F_FAILOVER_RECORDING = 1 }
+		public enum State { STATE_RUNNING = 1 }
 	}
 
 	public class VideoInfoOsdCfg {

@@ -11,8 +11,15 @@ namespace SetupHelperDll {
 
 		public static List<string> dio_name = new List<string>() { 
 			"AP-SIO20", "PCI-1762", "Arlotto DIO", "EX9043/EX9053", 
-			"ZIGBEE DIO", "SLMC DIO", "FITI DIO"
+			"ZIGBEE DIO", "SLMC DIO", "FITI DIO",
+			"EM13", "EM7060", "EM13W", "EM13D", "EM13DD", "ERE0008", "AMC_H301D",
+			"Local DIO", "Disable", "I-7041", "I-7041CP", "I-7050", "I-7055", "I-7055CP", "I-8050",
+			"I-8055", "I-8111", "I-8111CP", "I-8112", "I-8112CP", "IP I-7041", "IP I-7055", "IP I-51XX",
+			"H2V 7041", "H2V 7055", "A-4150", "IIS MODBUS", "HTTP DIO", "IPCAM CGI", "IPCAM ONVIF",
+			"RENRALIO DIO"
 		};
+		// output slots of the NVR
+		public const int MAX_DOUTS = EVENT_CONST_DEFS.MAX_DOUTS;
 
 		public enum DIO_TYPE {
 			E_P232_X_DIO = 1,
@@ -21,7 +28,46 @@ namespace SetupHelperDll {
 			TOPSCCC_9043_9053 = 4,
 			ZIGBEE_DIO = 5,
 			SLMC_DIO = 6,
-			IPUX_IPCAM =7
+			IPUX_IPCAM =7,
+			// value = position in dio_name + 1 (get_dio_type_by_name)
+			EM13 = 8,
+			EM7060 = 9,
+			EM13W = 10,
+			EM13D = 11,
+			EM13DD = 12,
+			ERE0008 = 13,
+			AMC_H301D = 14,
+			DIO_LOCAL = 15,
+			DIO_DISABLE = 16,
+			I_7041 = 17,
+			I_7041CP = 18,
+			I_7050 = 19,
+			I_7055 = 20,
+			I_7055CP = 21,
+			I_8050 = 22,
+			I_8055 = 23,
+			I_8111 = 24,
+			I_8111CP = 25,
+			I_8112 = 26,
+			I_8112CP = 27,
+			IP_I_7041 = 28,
+			IP_I_7055 = 29,
+			IP_I_51XX = 30,
+			H2V_7041 = 31,
+			H2V_7055 = 32,
+			A_4150 = 33,
+			IIS_MODBUS = 34,
+			HTTP_DIO = 35,
+			IPCAM_CGI = 36,
+			IPCAM_ONVIF = 37,
+			RENRALIO_DIO = 38,
+			// no module
+			DIO_NONE = 0
+		}
+
+		// an IP camera's own DIO, reached through ONVIF events
+		public static bool check_ipcam_onvif_dio(DIO_TYPE dio_type) {
+			return dio_type == DIO_TYPE.IPCAM_ONVIF;
 		}
 		public List<DevConfig> dev;
 		public List<int> din_is_nc;

@@ -1,6 +1,5 @@
 namespace SetupHelperDll {
     using System;
-	using SolrevexPlayer;
 
     /// <summary>
     /// Setup_Wz_Demo_dotnet 所使用的全局設定

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Xml;
 using System.Windows;
+using SetupHelperDll;
 
 namespace SetupUI
 {

@@ -5,6 +5,7 @@ using System.Xml;
 
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
+using SetupHelperDll;
 
 namespace SetupUI
 {

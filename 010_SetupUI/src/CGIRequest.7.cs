@@ -1,4 +1,3 @@
-using MiscUtility;
 using System;
 using System.Xml;
 using System.Collections.Generic;

@@ -10,7 +10,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace SetupUI
 {
-    class CGIRequest
+    partial class CGIRequest
     {
         public static bool HttpsServerCertificateValidationCallback = false;
         public string URL;

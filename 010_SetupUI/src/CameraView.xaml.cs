@@ -9,14 +9,10 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Threading;
+using SetupHelperDll;
 
-using OnvifTestTool;
-using Vendor_special;
 
-using Petzold.Media2D;
-using Xceed.Wpf.Toolkit;
 
-using MyControl;
 
 
 namespace SetupUI
@@ -25,11 +21,7 @@ namespace SetupUI
     {
 #region local variables
 
-        bool PAGE_LOADED = false;
         bool query_cam_done = false;
-        cam_query_profile_list_t cam_query_profile_list = new cam_query_profile_list_t();
-        Thread get_camcfg_data_thread = null;
-        CGIRequest cgi_request = null;
 
         /// <summary>
         /// Returns 1 when this path handled the preview, or when no renralio player exists. Returns
@@ -99,19 +91,19 @@ namespace SetupUI
 		bool model_name_filter(string model_name, DeviceEntry dev_entry)
 		{
 			if (model_name.IndexOf("ANVR") == 0) {
-				if (dev_entry.vendor_id == VENDOR_ID.VENDOR_SOLRALIO ||
-					dev_entry.vendor_id == VENDOR_ID.VENDOR_ONVIF_GENERIC ||
-                    dev_entry.vendor_id == VENDOR_ID.VENDOR_AXIS)
+				if ((int)dev_entry.vendor_id == (int)VENDOR_ID.VENDOR_SOLRALIO ||
+					(int)dev_entry.vendor_id == (int)VENDOR_ID.VENDOR_ONVIF_GENERIC ||
+                    (int)dev_entry.vendor_id == (int)VENDOR_ID.VENDOR_AXIS)
 					return true;
 				else
 					return false;
 			} else if (model_name.IndexOf("HDVR1600") == 0) {
-				if (dev_entry.vendor_id == VENDOR_ID.VENDOR_RENRALIO)
+				if ((int)dev_entry.vendor_id == (int)VENDOR_ID.VENDOR_RENRALIO)
 					return true;
 				else
 					return false;
 			} else {
-				if (dev_entry.vendor_id == VENDOR_ID.VENDOR_RENRALIO)
+				if ((int)dev_entry.vendor_id == (int)VENDOR_ID.VENDOR_RENRALIO)
 					return false;
 				else
 					return true;

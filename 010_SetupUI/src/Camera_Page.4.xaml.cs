@@ -8,8 +8,8 @@ using System.Windows.Input;
 using System.Threading ;
 using System.Net.NetworkInformation;
 using System.Windows.Threading;
-using Xceed.Wpf.Toolkit;
 using MessageBox = System.Windows.MessageBox;
+using SetupHelperDll;
 
 
 namespace SetupUI
@@ -467,7 +467,7 @@ namespace SetupUI
             if (DeviceTable.get_vendor_id(cam.device.dev_id) != (int)DEVID.DEV_SHINSOFT )
                 return false;
 
-            CamCfg cam_ctx = ui_get_shinsoft_camcfg_data();
+            CamCfg cam_ctx = ui_get_zenlario_camcfg_data();
             // dev_id and channel come from the existing row, since the form builder does not carry
             // them. chan_idx is set to the row index.
             cam_ctx.device.dev_id = cam.device.dev_id;

@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
+using SetupHelperDll;
 
 namespace SetupUI
 {
@@ -325,7 +326,7 @@ namespace SetupUI
             }
 
             // custom apply, provided by client customization
-            if (zenlario_apply())
+            if (shinsoft_apply())
             {
                 return;
             }

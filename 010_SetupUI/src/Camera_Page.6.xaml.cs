@@ -12,6 +12,7 @@ using System.Windows.Shapes;
 using System.Collections.Specialized;
 using System.Net;
 using System.Windows.Controls.Primitives;
+using SetupHelperDll;
 
 
 namespace SetupUI

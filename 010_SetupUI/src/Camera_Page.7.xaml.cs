@@ -3,13 +3,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Net.Sockets;
-using TalbeRa;
 using Microsoft.Win32;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using MapCtl;
 using System.Collections.Generic;
 using System.Threading;
+using SetupHelperDll;
 
 namespace SetupUI
 {

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using WelsatoClass;
 
-using CCurlLib;
-using SolrevexPageUIComponent;
 using System.Runtime.Remoting.Messaging;
 
 namespace SetupUI

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using System.Linq; // for lamda expression
 
-using TalbeRa;
 
 namespace SetupUI
 {

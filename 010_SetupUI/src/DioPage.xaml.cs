@@ -9,9 +9,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
-
-using TalbeRa;
-using setupui_globals = SetupUI.SetupUICtl;
+using SetupHelperDll;
 
 namespace SetupUI {
     public partial class Dio_Page : Page {

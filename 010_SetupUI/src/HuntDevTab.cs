@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Windows;
-using TalbeRa;
 using System.Windows.Controls;
-using MapCtl.Map;
 using MapCtl;
 using System.Net.NetworkInformation;
 

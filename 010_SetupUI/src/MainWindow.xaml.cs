@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 using NameValueCollection = System.Collections.Generic.Dictionary<string, string>;
 using MapCtl;
 using System.Xml.Serialization;
-using Xceed.Wpf.Toolkit;
 
 namespace SetupUI
 {
@@ -74,6 +73,12 @@ namespace SetupUI
         STREAM_SCALE_UHD,
         
         STREAM_SCALE_UNDEF = 128,
+
+        // no stream (a disabled stream of a capture card), and a capture card's full and half size
+        STREAM_SCALE_NONE = STREAM_SCALE_UNDEF,
+        SCALE_DISABLE = STREAM_SCALE_UNDEF,
+        SCALE_FULL = STREAM_SCALE_D1,
+        SCALE_HALF = STREAM_SCALE_HD1,
     };
 
     internal enum STREAM_RATE_TYPE
@@ -252,6 +257,10 @@ namespace SetupUI
         REC_EVENT,		
         
         REC_SCHEDULE,		
+
+        // the names the schedule grid uses
+        RECORD_ALWAYS = REC_ALWAYS,
+        RECORD_WHEN_EVENT = REC_EVENT,
     };
     
     //for PTZ
@@ -601,12 +610,45 @@ namespace SetupUI
         VENDOR_DIVIO,
         
         VENDOR_TELEXPER,
+
+        VENDOR_AVZ,
+
+        VENDOR_IPSTAR,
+
+        VENDOR_VSTARCAM,
+
+        VENDOR_MIC,
+
+        VENDOR_SOLRALIO,
+
+        VENDOR_AVC,
+
+        VENDOR_A_TEC,
+
+        VENDOR_ATEME,
+
+        VENDOR_SUNNY,
+
+        VENDOR_ZENLARIO_KRONDER,
+
+        VENDOR_TVT,
+
+        VENDOR_NVR_LOOP,
+
+        VENDOR_LAT,
+
+        VENDOR_SHINSEG,
+
+        VENDOR_VIVOTEK2,
         
         /// <summary>
         /// VENDOR_NUM equals the number of vendors listed before it and is not a vendor itself; new
         /// vendors go above it so that existing values stay the same.
         /// </summary>
-        VENDOR_NUM
+        VENDOR_NUM,
+
+        // the capture card maker under the other spelling the code uses
+        VENDOR_GPSTAR = VENDOR_GPSSTAR
     };
 
     /// <summary>

@@ -288,6 +288,11 @@ namespace SetupUI
         /// </summary>
         private void frame_setup_Loaded(object sender, RoutedEventArgs e)
         {
+            // The setup tabs are built on the first showing, after the host has called set_source,
+            // set_tab_page and hide_tab_header.
+            if (frame_setup.Content == null)
+                frame_setup.Navigate(new setup_main());
+
             setup_main.map_page_switched += new setup_main.map_page_switch_Delegate(setup_tab_map_page_switched);
             setup_main.http_port_changed += new setup_main.http_port_changed_Delegate(setup_main_http_port_changed);
             setup_main.system_rebooted += new setup_main.system_rebooted_Delegate(setup_main_system_rebooted);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SetupHelperDll;
 
 namespace SetupUI
 {
@@ -33,33 +34,5 @@ namespace SetupUI
         public int iscsi_auth;
         public string iscsi_user;
         public string iscsi_pass;
-    }
-
-    public class DISKConfig
-    {
-        public int disk_id;
-        public string status;
-        public string total_100MB;
-        public string free_100MB;
-    }
-
-    public class SMARTConfig
-    {
-        public string dev_name;
-        public int disk_id;
-        public string model;
-        public string serial_no;
-        public string user_capacity;
-        public string health;
-        /// <summary>
-        /// Starts as an empty list, so readers can iterate it without a null check.
-        /// </summary>
-        public List<DISK_Attribute> attribute = new List<DISK_Attribute>();
-    }
-
-    public class DISK_Attribute
-    {
-        public string name;
-        public string value;
     }
 }

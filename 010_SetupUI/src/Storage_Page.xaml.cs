@@ -11,7 +11,7 @@ using System.Net;
 using System.Timers;
 using System.Threading;
 using Microsoft.Win32;
-using SolrevexWin;
+using SetupHelperDll;
 
 
 namespace SetupUI

@@ -11,6 +11,7 @@ using System.Windows.Media;
 using System.IO;
 using System.Xml.Serialization;
 using System.Threading;
+using SetupHelperDll;
 
 namespace SetupUI
 {
@@ -161,7 +162,7 @@ namespace SetupUI
 
         private int check_extra_vendor_model( int vendor_idx, CamProbe cam)
         {
-            if (DeviceTable.dev_list[vendor_idx].vendor_id == VENDOR_ID.VENDOR_HUNT)
+            if ((int)DeviceTable.dev_list[vendor_idx].vendor_id == (int)VENDOR_ID.VENDOR_HUNT)
             {
                 return hunt_query_device_model(vendor_idx, cam.modelName);
             }
@@ -264,7 +265,7 @@ namespace SetupUI
                 // For this vendor the recorder is asked directly, and the answer overrides the
                 // table value. A failed query yields 0 channels, which leaves the channel list
                 // empty.
-                if (vendor_idx != -1 && DeviceTable.dev_list[vendor_idx].vendor_id == VENDOR_ID.VENDOR_SOLREVEX)
+                if (vendor_idx != -1 && (int)DeviceTable.dev_list[vendor_idx].vendor_id == (int)VENDOR_ID.VENDOR_SOLREVEX)
                     number_of_channel = query_solrevex_channel_no(cam.IP, cam.web_port);
 
                 for (int ii = 0; ii < number_of_channel; ii++)

@@ -13,6 +13,7 @@ using System.Windows.Shapes;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
+using SetupHelperDll;
 
 namespace SetupUI
 {
@@ -26,7 +27,7 @@ namespace SetupUI
         {
             // If the camera-specific cancel handler deals with the event, the generic restore is
             // skipped.
-            if (shinsoft_image_cancel())
+            if (zenlario_image_cancel())
                 return;
 
             imgattr_new.bright = imgattr_orig.bright;
@@ -173,7 +174,7 @@ namespace SetupUI
                 // For this one vendor the match is also accepted the other way round, when the
                 // reported name appears inside the table model. A short or empty model_name would
                 // then match the first model.
-                if (DeviceTable.dev_list[vendor_idx].vendor_id == VENDOR_ID.VENDOR_IPUX &&
+                if ((int)DeviceTable.dev_list[vendor_idx].vendor_id == (int)VENDOR_ID.VENDOR_IPUX &&
                         (model.IndexOf(model_name, StringComparison.OrdinalIgnoreCase) >= 0))
                 {
                     return list_idx;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SetupHelperDll;
 
 namespace SetupUI {
 	internal class CONST_DEFS {

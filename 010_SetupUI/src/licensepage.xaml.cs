@@ -9,9 +9,6 @@ using System.Windows.Media;
 using System.Net;
 using System.IO;
 using System.ComponentModel;
-using SolrevexXmlRequest;
-using SolrevexCommonLib;
-using SolrevexApiLib;
 
 namespace SetupUI
 {

@@ -23,6 +23,22 @@ namespace SetupUI
         {
             InitializeComponent();
 
+            // Each tab's frame shows its page, in the tab order that SetupUICtl.SETUP_PAGE_ID
+            // numbers (the Traffic tab comes last).
+            frame1.Navigate(new Camera_Page());
+            frame2.Navigate(new Recd_Page());
+            frame3.Navigate(new Event_Page());
+            frame4.Navigate(new AccountPage());
+            frame5.Navigate(new Storage_Page());
+            frame6.Navigate(new Network_Page());
+            frame7.Navigate(new SystemPage());
+            frame8.Navigate(new Dio_Page());
+            frame9.Navigate(new Eventlog_Page());
+            frame10.Navigate(new Page1());
+            frame_map.Navigate(new map_setup());
+            frame_view.Navigate(new View_Page());
+            frame_traffic.Navigate(new SetupUIDll.traffic());
+
             // These are static events and this class never removes the handlers, so every
             // constructed setup_main receives and forwards each event once.
             TabCursor.restoreCursor += new TabCursor.cursorChangedDelegate(tab_setup_restore_cursor);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using TalbeRa;
-using VAST.MediaElement;
 using MapCtl;
 
 namespace SetupUI
@@ -260,6 +258,55 @@ namespace SetupUI
     };
 
     /// <summary>
+    /// The EVENT_TYPE codes under the names the event rules use.
+    /// </summary>
+    enum EventType
+    {
+        VIDEO_MOTION = (int)EVENT_TYPE.EVENT_MOTION,
+        DIN_TRIGGER = (int)EVENT_TYPE.EVENT_DINS,
+        VIDEO_LOSS = (int)EVENT_TYPE.EVENT_VIDEOLOSS,
+        CAMERA_BLIND = (int)EVENT_TYPE.EVENT_BLIND,
+        FACE_DETECT = (int)EVENT_TYPE.EVENT_FACE,
+        CAMERA_TAMPER = (int)EVENT_TYPE.EVENT_TAMPER,
+        E_FENSE = (int)EVENT_TYPE.EVENT_EFENSE,
+        TRIP_ZONE = (int)EVENT_TYPE.EVENT_TRIP_ZONE,
+        PEOPLE_DENSITY = (int)EVENT_TYPE.EVENT_PEOPLEDENSITY,
+        SOUND = (int)EVENT_TYPE.EVENT_SOUND,
+        LPR_WHITE = (int)EVENT_TYPE.EVENT_LPR_WHITE,
+        LPR_BLACK = (int)EVENT_TYPE.EVENT_LPR_BLACK,
+        LPR_OTHER = (int)EVENT_TYPE.EVENT_LPR_NONE,
+        REGION_ENTRANCE = (int)EVENT_TYPE.EVENT_REGION_ENTRANCE,
+        REGION_EXITING = (int)EVENT_TYPE.EVENT_REGION_EXITING,
+        LOITERING = (int)EVENT_TYPE.EVENT_LOITERING,
+        HUMAN_DETECT = (int)EVENT_TYPE.EVENT_HUMAN,
+        PEOPLE_COUNTING = (int)EVENT_TYPE.EVENT_PEOPLE_COUNTING,
+        VIDEO_ABNORMAL = (int)EVENT_TYPE.EVENT_VIDEO_ABNORMAL,
+        OBJECT_LOST = (int)EVENT_TYPE.EVENT_OBJECT_LOST,
+        OBJECT_STAY = (int)EVENT_TYPE.EVENT_OBJECT_STAY,
+        USER_EVENT1 = (int)EVENT_TYPE.EVENT_USR1,
+        USER_EVENT2 = (int)EVENT_TYPE.EVENT_USR2,
+        USER_EVENT3 = (int)EVENT_TYPE.EVENT_USR3
+    };
+
+    /// <summary>
+    /// What an event rule's source is (EventTypeStrTbl.get_source_type).
+    /// </summary>
+    static class UI_consts
+    {
+        public const int EVENT_SOURCE_NONE = 0;
+        public const int EVENT_SOURCE_CAM = 1;
+        public const int EVENT_SOURCE_DIN = 2;
+    }
+
+    /// <summary>
+    /// setupui_globals.new_ui_style values.
+    /// </summary>
+    static class SetupUINewStyle
+    {
+        public const int DEFAULT = 0;
+    }
+
+    /// <summary>
     /// A bit field with one bit per kind of event, so several can be combined with |. The highest
     /// bit in use is 1 &lt;&lt; 11, which is 2048.
     /// </summary>
@@ -332,7 +379,13 @@ namespace SetupUI
         STREAM_CODE_H264 = 1,
         STREAM_CODEC_MPG4,
         STREAM_CODEC_MJPG,
-        STREAM_CODEC_HEVC
+        STREAM_CODEC_HEVC,
+
+        // the names the camera page uses
+        CODEC_H264 = STREAM_CODE_H264,
+        CODEC_MPEG4 = STREAM_CODEC_MPG4,
+        CODEC_MJPG = STREAM_CODEC_MJPG,
+        CODEC_H265 = STREAM_CODEC_HEVC
     };
 
     enum LOGIN_TYPE

@@ -29,7 +29,7 @@ namespace SetupUI
     /// </summary>
     public partial class WinPatchInfo : Window
     {
-        public List<PatchInfo> patch_list;
+        public List<SetupHelperDll.PatchInfo> patch_list;
         private List<PatchInfoData> patch_item_list = new List<PatchInfoData>();
         private string patch_fname = "";
         private string last_sortBy = "";
@@ -128,7 +128,7 @@ namespace SetupUI
                 return;
             }
             int idx = 0;
-            foreach(PatchInfo info in patch_list)
+            foreach(SetupHelperDll.PatchInfo info in patch_list)
             {
                 PatchInfoData patch_item = new PatchInfoData()
                 {
@@ -145,7 +145,8 @@ namespace SetupUI
         private void ui_patch_info_reload()
         {
             int idx = 0;
-            CGIRequest client = new CGIRequest(setupui_globals.nvr_ip, setupui_globals.web_port, setupui_globals.login_name, setupui_globals.login_passwd, "debug.cgi");
+            SetupHelperDll.CGIRequest client = new SetupHelperDll.CGIRequest(setupui_globals.nvr_ip, setupui_globals.web_port, setupui_globals.https_port,
+                setupui_globals.login_name, setupui_globals.login_passwd, "debug.cgi", setupui_globals.using_https);
             patch_list.Clear();
             listView_patch.ItemsSource = null;
             patch_item_list.Clear();
@@ -156,7 +157,7 @@ namespace SetupUI
 
             if (client.get_patch_info(patch_list) == 0)
             {
-                foreach (PatchInfo info in patch_list)
+                foreach (SetupHelperDll.PatchInfo info in patch_list)
                 {
                     PatchInfoData patch_item = new PatchInfoData()
                     {

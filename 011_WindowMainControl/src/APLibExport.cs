@@ -4,8 +4,28 @@ using System.Runtime.InteropServices;
 
 namespace Window_Main_Control
 {
-	class APLibExport
+	// Two-way talk on aplib.dll; page_main's APLibExport hands it the server and starts/stops the talk.
+	class PridaTroAudioTalkHelper
 	{
+        private string m_Addr = string.Empty;
+        private int m_Port = 0;
+
+        public void SetServerInfo(string addr, int port, string user, string pass, bool use_ssl)
+        {
+            m_Addr = addr;
+            m_Port = port;
+        }
+
+        public int StartTalk()
+        {
+            return Start_Talk(m_Addr, m_Port, 0);
+        }
+
+        public int StopTalk()
+        {
+            return Stop_Talk();
+        }
+
         /// <summary>
         /// The address is marshalled as a narrow ANSI string, so non-ASCII host names are converted
         /// with the system code page.

@@ -3,9 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Window_Main_Control.XMLParser;
 using System.Windows.Threading;
-using Window_Main_Control.ChildWindow;
 
 
 namespace Window_Main_Control

@@ -674,6 +674,20 @@ namespace Window_Main_Control
 
 		private static int _streamOpt = 0;
 
+		// Codes the pages compare with CGI replies and stream acks.
+		public const int AP_OK = 0;							// errno/error of a CGI reply that went through
+		public const int AP_ERR_GET_SSKEY = -2;				// login.cgi action=get_sskey refused: log in plainly
+		public const int AP_ERR_SESSION_TIMEOUT = -3;		// devinfo.cgi: the session key has expired
+		public const int AP_LOGIN_FAIL = 0;					// data port kept for a device whose login failed
+		public const int AP_ACT_UPDATE_OP_FIN = 1;			// list/tree lock: release (0 takes it)
+		public const int AP_HTTP_MODE_HTTP = 0;
+		public const int AP_HTTP_MODE_HTTPS = 1;
+		public const int AP_HTTP_MAX_BUF_SIZE = 4096;		// receive buffer of the event stream
+		public const int AP_ACK_KEEP_ALIVE = 0x28;			// AckType.ACK_ISALIVE
+		public const int AP_ACK_NVR_EVENT = 0x40;			// AckType.ACK_EVENT_DATA
+		public const int AP_ACK_NVR_GPS = 0x41;				// AckType.ACK_GPS_DATA
+		public const int AP_CMS_DEFAULT_STREAMING_PORT = 8888;
+
 // private function
 
 		private const int ACC_REMOTE_LIVE		= 0x00000020;

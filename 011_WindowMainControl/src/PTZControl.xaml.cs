@@ -221,7 +221,7 @@ namespace Window_Main_Control
             {
                 if (!string.IsNullOrEmpty(ptzCmd1))
                 {
-                    var reqCmd = new PridaTroCGIRequest(ptzServerIp, ptzServerPort, AppInfo.user, AppInfo.sskey, "ptz.cgi");
+                    var reqCmd = new SolrevexVideoCGIRequest(ptzServerIp, ptzServerPort, AppInfo.user, AppInfo.sskey, "ptz.cgi");
                     reqCmd.set_cgi_param("name", AppInfo.user);
                     reqCmd.set_cgi_param("passwd", AppInfo.pass);
                     reqCmd.set_cgi_param("action", ptzCmd1);
@@ -234,7 +234,7 @@ namespace Window_Main_Control
             {
                 if (!string.IsNullOrEmpty(ptzCmd1))
                 {
-                    var cmd1 = new PridaTroCGIRequest(ptzServerIp, ptzServerPort, AppInfo.user, AppInfo.sskey, "ptz.cgi");
+                    var cmd1 = new SolrevexVideoCGIRequest(ptzServerIp, ptzServerPort, AppInfo.user, AppInfo.sskey, "ptz.cgi");
                     cmd1.set_cgi_param("name", AppInfo.user);
                     cmd1.set_cgi_param("passwd", AppInfo.pass);
                     cmd1.set_cgi_param("action", ptzCmd1);
@@ -245,7 +245,7 @@ namespace Window_Main_Control
 
                 if (!string.IsNullOrEmpty(ptzCmd2))
                 {
-                    var cmd2 = new PridaTroCGIRequest(ptzServerIp, ptzServerPort, AppInfo.user, AppInfo.sskey, "ptz.cgi");
+                    var cmd2 = new SolrevexVideoCGIRequest(ptzServerIp, ptzServerPort, AppInfo.user, AppInfo.sskey, "ptz.cgi");
                     cmd2.set_cgi_param("name", AppInfo.user);
                     cmd2.set_cgi_param("passwd", AppInfo.pass);
                     cmd2.set_cgi_param("action", ptzCmd2);

@@ -87,6 +87,14 @@ namespace Window_Main_Control {
     enum AppContainerType {
         TYPE_WINDOW     = 0,
         TYPE_BROWSER    = 1,
+        // Other names the pages use for the same two hosts.
+        TYPE_APP        = TYPE_WINDOW,
+        TYPE_WIN        = TYPE_WINDOW,
+        TYPE_STANDALONE = TYPE_WINDOW,
+        CONTAINER_STANDALONE = TYPE_WINDOW,
+        TYPE_NATIVE     = TYPE_WINDOW,
+        TYPE_DIRECT     = TYPE_WINDOW,
+        TYPE_SILVERLIGHT = TYPE_WINDOW,
     };
     enum AppFunction {
         FUNC_UNKNOWN = -1,
@@ -102,6 +110,11 @@ namespace Window_Main_Control {
         /// need this size, and any new function must go before it.
         /// </summary>
         FUNC_NUM        = 7,
+        // Other names the pages use for live view (the device search box and the view list
+        // work in live view).
+        FUNC_VIDEO      = FUNC_LIVE,
+        FUNC_VIEW       = FUNC_LIVE,
+        FUNC_SEARCH     = FUNC_LIVE,
     };
     /// <summary>
     /// The members take the implicit values 0 to 3, so reordering them changes any stored or
@@ -112,6 +125,14 @@ namespace Window_Main_Control {
         TYPE_CMS,
         TYPE_CMS_P,
         TYPE_VDU,
+        // Other names the pages use for the single-NVR client.
+        TYPE_NVR_IPUX   = TYPE_NVR,
+        TYPE_WEB        = TYPE_NVR,
+        TYPE_VIEWER     = TYPE_NVR,
+        TYPE_SINGLE     = TYPE_NVR,
+        TYPE_COMMON     = TYPE_NVR,
+        TYPE_LOCAL      = TYPE_NVR,
+        TYPE_PURE_DRIVER = TYPE_NVR,
     };
 
     enum CNodeType {

@@ -187,7 +187,7 @@ namespace Window_Main_Control
             int offset = 0;
             int imc = 0;
             uint ulParamLength;
-            TalvaTor.AplusVideoCGIRequest mvc;
+            TalvaTor.SolrevexVideoCGIRequest mvc;
             DateTime alivetime = DateTime.Now;
             int alive_counter = 3000;
             bool quit = false;
@@ -209,7 +209,7 @@ namespace Window_Main_Control
             Console.WriteLine(string.Format("FetchServerState server_{0}:{1}:{2}:{3}:{4} user:{5} serverid:{6}", server_index, parm.server.ServerAddr, parm.server.ServerHttpPort, parm.server.ServerHttpsPort, parm.server.ServerUseSSL, parm.server.ServerUser, server_viewmodel.ServerId));
             if (AppInfo.Type == AppType.TYPE_CMS_P)
             {
-                TalvaTor.AplusVideoCrypto crypto = new TalvaTor.AplusVideoCrypto();
+                TalvaTor.SolrevexVideoCrypto crypto = new TalvaTor.SolrevexVideoCrypto();
                 String enc_pass = parm.server.ServerPass + ":" + parm.server.ServerPass;
                 Console.WriteLine("FetchServerState pass-1");
                 parm.server.ServerPass = crypto.ap_decrypt(enc_pass);
@@ -226,7 +226,7 @@ namespace Window_Main_Control
                 server_viewmodel.ServerUseSSL = 0;
             }
 
-            mvc = new TalvaTor.AplusVideoCGIRequest(
+            mvc = new TalvaTor.SolrevexVideoCGIRequest(
                     parm.server.ServerAddr,
                     s_port,
                     parm.server.ServerUser,
@@ -1157,7 +1157,7 @@ namespace Window_Main_Control
                 Console.WriteLine("FetchServerState Server {0}:{1}:{2} enter main loop", server_viewmodel.ServerId, server_viewmodel.ServerName, server_viewmodel.ServerDataPort);
                 if (AppInfo.Type == AppType.TYPE_CMS)
                 {
-                    TalvaTor.AplusVideoSQLiteHelper dbmgr = new TalvaTor.AplusVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
+                    TalvaTor.SolrevexVideoSQLiteHelper dbmgr = new TalvaTor.SolrevexVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
                     dbmgr.CMS_Sync_Device(server_viewmodel.ServerUUID.ToString(), server_viewmodel.ServerAddr, server_viewmodel.ServerHttpPort, server_viewmodel.ServerDataPort, server_viewmodel.ServerVideoNum, server_viewmodel.ServerDinNum, server_viewmodel.ServerDoutNum);
 
                     lock (m_lock)

@@ -196,10 +196,10 @@ namespace Window_Main_Control
         //xbap
         public void set_chttoken(String token)
         {
-            AppInfo.ChtToken = token;
+            AppInfo.TorreroToken = token;
             AppInfo.user = "cht";
             AppInfo.pass = token;
-            if (!string.IsNullOrEmpty(AppInfo.ChtToken))
+            if (!string.IsNullOrEmpty(AppInfo.TorreroToken))
             {
                 AppInfo.WebAutoLogin = 1;
                 AppInfo.preFunc = AppFunction.FUNC_SYS;
@@ -441,7 +441,7 @@ namespace Window_Main_Control
             // requested. It is only downloaded when RemoteFileExists reports the file present;
             // otherwise Custom_Vendor keeps its previous value.
             String cust_url = "http://" + AppInfo.serverAddr + ":" + AppInfo.httpPort.ToString() + "/.vendor";
-            if (TalvaTor.AplusVideoCGIRequest.RemoteFileExists(cust_url))
+            if (TalvaTor.SolrevexVideoCGIRequest.RemoteFileExists(cust_url))
             {
                 System.Net.WebClient wc = new System.Net.WebClient();
                 String vendor = wc.DownloadString(cust_url);
@@ -462,14 +462,14 @@ namespace Window_Main_Control
                     AppInfo.Custom_Vendor = "renralio";
                     return;
                 }
-                if (vendor.IndexOf("fensara") != -1)
-                {
-                    AppInfo.Custom_Vendor = "fensara";
-                    return;
-                }
                 if (vendor.IndexOf("fensara_oem") != -1)
                 {
                     AppInfo.Custom_Vendor = "fensara_oem";
+                    return;
+                }
+                if (vendor.IndexOf("fensara") != -1)
+                {
+                    AppInfo.Custom_Vendor = "fensara";
                     return;
                 }
                 if (vendor.IndexOf("solralio") != -1)
@@ -530,7 +530,7 @@ namespace Window_Main_Control
                 // the request is swallowed so that close still reaches process exit.
                 if (!AppInfo.ServerReboot)
                 {
-                    TalvaTor.AplusVideoCGIRequest post = new TalvaTor.AplusVideoCGIRequest(AppInfo.serverAddr, AppInfo.webPort, AppInfo.user, AppInfo.sskey,
+                    TalvaTor.SolrevexVideoCGIRequest post = new TalvaTor.SolrevexVideoCGIRequest(AppInfo.serverAddr, AppInfo.webPort, AppInfo.user, AppInfo.sskey,
                         "login.cgi", AppInfo.useSSL);
                     post.set_cgi_param("name", AppInfo.user);
                     post.set_cgi_param("passwd", AppInfo.sskey);
@@ -786,14 +786,11 @@ namespace Window_Main_Control
                 AppInfo.maxPlaybackCam = 16;
                 AppInfo.maxPlaybackCam = 4;
 
-                // Unlike the NVR path, this compares the control's own Width and Height with the
-                // screen, not AppInfo's size. AppWidth and AppHeight change only when the control
-                // is larger.
-                if ((int)SystemParameters.PrimaryScreenWidth < this.Width)
+                if ((int)SystemParameters.PrimaryScreenWidth < AppInfo.AppWidth)
                 {
                     AppInfo.AppWidth = (int)SystemParameters.PrimaryScreenWidth;
                 }
-                if ((int)SystemParameters.PrimaryScreenHeight < this.Height)
+                if ((int)SystemParameters.PrimaryScreenHeight < AppInfo.AppHeight)
                 {
                     AppInfo.AppHeight = (int)SystemParameters.PrimaryScreenHeight;
                 }
@@ -881,7 +878,7 @@ namespace Window_Main_Control
             // The CMS logout is sent with the stored CMS credentials before shutdown. Unlike
             // nvr_close it has no try block, so a failing request stops cms_close from being
             // reached.
-            var post = new TalvaTor.AplusVideoCGIRequest(AppInfo.cmsserverAddr,
+            var post = new TalvaTor.SolrevexVideoCGIRequest(AppInfo.cmsserverAddr,
                     AppInfo.cmshttpPort, AppInfo.CMS_User.User, AppInfo.CMS_User.Password,
                     "cms_login.cgi");
             post.set_cgi_param("name", AppInfo.CMS_User.User);
@@ -904,11 +901,11 @@ namespace Window_Main_Control
                 AppInfo.maxPlaybackCam = 16;
                 AppInfo.maxPlaybackCam = 4;
 
-                if ((int)SystemParameters.PrimaryScreenWidth < this.Width)
+                if ((int)SystemParameters.PrimaryScreenWidth < AppInfo.AppWidth)
                 {
                     AppInfo.AppWidth = (int)SystemParameters.PrimaryScreenWidth;
                 }
-                if ((int)SystemParameters.PrimaryScreenHeight < this.Height)
+                if ((int)SystemParameters.PrimaryScreenHeight < AppInfo.AppHeight)
                 {
                     AppInfo.AppHeight = (int)SystemParameters.PrimaryScreenHeight;
                 }
@@ -1027,7 +1024,7 @@ namespace Window_Main_Control
             {
                 if (!AppInfo.ServerReboot)
                 {
-                    TalvaTor.AplusVideoCGIRequest post = new TalvaTor.AplusVideoCGIRequest(AppInfo.serverAddr, AppInfo.webPort, AppInfo.user, AppInfo.sskey,
+                    TalvaTor.SolrevexVideoCGIRequest post = new TalvaTor.SolrevexVideoCGIRequest(AppInfo.serverAddr, AppInfo.webPort, AppInfo.user, AppInfo.sskey,
                         "login.cgi", AppInfo.useSSL);
                     post.set_cgi_param("name", AppInfo.user);
                     post.set_cgi_param("passwd", AppInfo.sskey);

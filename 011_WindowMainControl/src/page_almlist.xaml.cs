@@ -826,7 +826,7 @@ namespace Window_Main_Control {
             Thread.CurrentThread.CurrentCulture = ci;
             Thread.CurrentThread.CurrentUICulture = ci;
 
-            PridaTroCGIRequest svr = new PridaTroCGIRequest(
+            SolrevexVideoCGIRequest svr = new SolrevexVideoCGIRequest(
                 AppInfo.serverAddr,
                 AppInfo.webPort,
                 AppInfo.user,
@@ -990,7 +990,7 @@ namespace Window_Main_Control {
             Thread.CurrentThread.CurrentCulture = ci;
             Thread.CurrentThread.CurrentUICulture = ci;
 
-            PridaTroCGIRequest svr = new PridaTroCGIRequest(
+            SolrevexVideoCGIRequest svr = new SolrevexVideoCGIRequest(
                 AppInfo.serverAddr,
                 AppInfo.webPort,
                 AppInfo.user,
@@ -1098,7 +1098,7 @@ namespace Window_Main_Control {
             System.Console.WriteLine("page_almlist ReceiveMessage enter");
             // get event info from database first.
             List<CMS_Event> cms_evt =
-                new PridaTroSQLiteHelper(AppInfo.DBPassword,
+                new SolrevexVideoSQLiteHelper(AppInfo.DBPassword,
                                             AppInfo.CfgDir).CMS_Lst_Event(0, 0, 1);
             if (cms_evt != null) {
                 System.Console.WriteLine("page_almlist ReceiveMessage get eventlist from db count = {0}", cms_evt.Count);

@@ -769,7 +769,7 @@ namespace Window_Main_Control
                 }
 
                 List <CMS_Device> cms_device_list = new List<CMS_Device>();
-                AplusVideoSQLiteHelper sqldb = new AplusVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
+                SolrevexVideoSQLiteHelper sqldb = new SolrevexVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
                 cms_device_list = sqldb.CMS_Lst_Device(AppInfo.CMS_User.Id);
                 AppInfo.CMS_User.Device.Clear();
 
@@ -811,7 +811,7 @@ namespace Window_Main_Control
                 {
                     AppInfo.CMS_User.Device = new List<CMS_Device>();
 
-                    AplusVideoCGIRequest cgi = new AplusVideoCGIRequest(AppInfo.cmsserverAddr, AppInfo.cmswebPort, AppInfo.CMS_User.User, AppInfo.CMS_User.Password, "cms_login.cgi", AppInfo.cmsuseSSL);
+                    SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest(AppInfo.cmsserverAddr, AppInfo.cmswebPort, AppInfo.CMS_User.User, AppInfo.CMS_User.Password, "cms_login.cgi", AppInfo.cmsuseSSL);
                     cgi.set_cgi_param("name", AppInfo.CMS_User.User);
                     cgi.set_cgi_param("passwd", AppInfo.CMS_User.Password);
 
@@ -1105,7 +1105,7 @@ namespace Window_Main_Control
             device_list.stat = 1;
             device_list.addr = AppInfo.serverAddr;
             device_list.type = 2;
-            AplusVideoCGIRequest cgi = new AplusVideoCGIRequest(AppInfo.serverAddr, AppInfo.httpPort, AppInfo.user, AppInfo.sskey, "devinfo.cgi");
+            SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest(AppInfo.serverAddr, AppInfo.httpPort, AppInfo.user, AppInfo.sskey, "devinfo.cgi");
             cgi.set_cgi_param("name",AppInfo.user);
             cgi.set_cgi_param("passwd",AppInfo.sskey);
             cgi.set_cgi_param("action","get");
@@ -1351,12 +1351,12 @@ namespace Window_Main_Control
                 catch(Exception){}
             }));
 
-            AplusVideoSQLiteHelper sqldb = null;
+            SolrevexVideoSQLiteHelper sqldb = null;
             List <CMS_Device> cms_device_list = new List<CMS_Device>();
 
             if (AppInfo.Type == AppType.TYPE_CMS)
             {
-                sqldb = new AplusVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
+                sqldb = new SolrevexVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
                 cms_device_list = sqldb.CMS_Lst_Device(AppInfo.CMS_User.Id);
                 AppInfo.CMS_User.Device.Clear();
                 if (cms_device_list != null)
@@ -1375,7 +1375,7 @@ namespace Window_Main_Control
                     System.Console.WriteLine("page_devlist create_cms_device_tree {0}:{1} device is null", AppInfo.CMS_User.User, "***");
                     AppInfo.CMS_User.Device = new List<CMS_Device>();
 
-                    AplusVideoCGIRequest cgi = new AplusVideoCGIRequest(AppInfo.cmsserverAddr, AppInfo.cmshttpPort, AppInfo.CMS_User.User, AppInfo.CMS_User.Password, "cms_login.cgi", AppInfo.AP_HTTP_MODE_HTTP);
+                    SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest(AppInfo.cmsserverAddr, AppInfo.cmshttpPort, AppInfo.CMS_User.User, AppInfo.CMS_User.Password, "cms_login.cgi", AppInfo.AP_HTTP_MODE_HTTP);
                     cgi.set_cgi_param("name", AppInfo.CMS_User.User);
                     cgi.set_cgi_param("passwd", AppInfo.CMS_User.Password);
 
@@ -1590,14 +1590,14 @@ namespace Window_Main_Control
                     }
                     else
                     {
-                        AplusVideoCrypto aes = new AplusVideoCrypto();
+                        SolrevexVideoCrypto aes = new SolrevexVideoCrypto();
                         string s = d.LoginPass + ":" + d.LoginPass;
                         System.Console.WriteLine("pass-1 {0} dec_pass {1} {2}", "***", "***", "***");
                         device.pass = aes.ap_decrypt(s);
                         System.Console.WriteLine("pass-2 {0} dec_pass {1} {2}", "***", "***", "***");
                     }
                     nvrinfo ni = new nvrinfo(device.addr, device.httpport, 0, device.user, device.pass);
-                    AplusVideoCGIRequest cgi = new AplusVideoCGIRequest(device.addr, device.httpport, device.user, device.pass, "login.cgi");
+                    SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest(device.addr, device.httpport, device.user, device.pass, "login.cgi");
                     while (true)
                     {
                         cgi.clear_cgi_param();
@@ -1674,7 +1674,7 @@ namespace Window_Main_Control
                     }
                     if (device.stat == 1)
                     {
-                        cgi = new AplusVideoCGIRequest(device.addr, device.httpport, device.user, device.sskey, "sysvars.cgi");
+                        cgi = new SolrevexVideoCGIRequest(device.addr, device.httpport, device.user, device.sskey, "sysvars.cgi");
                         cgi.set_cgi_param("name", device.user);
                         cgi.set_cgi_param("passwd", device.sskey);
                         cgi.set_cgi_param("action", "get");
@@ -1721,7 +1721,7 @@ namespace Window_Main_Control
                             }
                         }
 
-                        cgi = new AplusVideoCGIRequest(device.addr, device.httpport, device.user, device.sskey, "devinfo.cgi");
+                        cgi = new SolrevexVideoCGIRequest(device.addr, device.httpport, device.user, device.sskey, "devinfo.cgi");
                         cgi.set_cgi_param("name", device.user);
                         cgi.set_cgi_param("passwd", device.sskey);
                         cgi.set_cgi_param("action", "get");
@@ -1786,7 +1786,7 @@ namespace Window_Main_Control
 
                             if (AppInfo.Type == AppType.TYPE_CMS)
                             {
-                                AplusVideoSQLiteHelper tmpdb = new AplusVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
+                                SolrevexVideoSQLiteHelper tmpdb = new SolrevexVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
                                 System.Console.WriteLine("page_devlist {0} {1} sync database dataport_old {2} streaming_port {3}",
                                                         device.addr, "***", device.dataport, port);
                                 if (device.dataport != port)
@@ -2423,7 +2423,7 @@ namespace Window_Main_Control
 
                     int get_sskey_1st = 1;
                     int login_failed = 0;
-                    AplusVideoCGIRequest cgi = new AplusVideoCGIRequest(ni.addr, ni.webport, ni.user, ni.pass, "login.cgi");
+                    SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest(ni.addr, ni.webport, ni.user, ni.pass, "login.cgi");
                     while (true)
                     {
                         cgi.clear_cgi_param();
@@ -2516,7 +2516,7 @@ namespace Window_Main_Control
                     NodeDevice device_list = new NodeDevice();
                     nvrinfo ni1 = null;
                     int get_sskey_1st = 1;
-                    AplusVideoCGIRequest cgi = new AplusVideoCGIRequest(ni.addr, ni.webport, ni.user, ni.pass, "login.cgi");
+                    SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest(ni.addr, ni.webport, ni.user, ni.pass, "login.cgi");
                     while (true)
                     {
                         cgi.clear_cgi_param();
@@ -2627,7 +2627,7 @@ namespace Window_Main_Control
                     }
                     if (device_list.stat == 1)
                     {
-                        cgi = new AplusVideoCGIRequest(device_list.addr, device_list.httpport, device_list.user, device_list.sskey, "sysvars.cgi");
+                        cgi = new SolrevexVideoCGIRequest(device_list.addr, device_list.httpport, device_list.user, device_list.sskey, "sysvars.cgi");
                         cgi.set_cgi_param("name", device_list.user);
                         cgi.set_cgi_param("passwd", device_list.sskey);
                         cgi.set_cgi_param("action", "get");
@@ -2667,7 +2667,7 @@ namespace Window_Main_Control
                             }
                         }
 
-                        cgi = new AplusVideoCGIRequest(device_list.addr, device_list.httpport, device_list.user, device_list.sskey, "devinfo.cgi");
+                        cgi = new SolrevexVideoCGIRequest(device_list.addr, device_list.httpport, device_list.user, device_list.sskey, "devinfo.cgi");
                         cgi.set_cgi_param("name", device_list.user);
                         cgi.set_cgi_param("passwd", device_list.sskey);
                         cgi.set_cgi_param("action", "get");
@@ -2718,7 +2718,7 @@ namespace Window_Main_Control
 
                             if (AppInfo.Type == AppType.TYPE_CMS)
                             {
-                                AplusVideoSQLiteHelper tmpdb = new AplusVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
+                                SolrevexVideoSQLiteHelper tmpdb = new SolrevexVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
                                 System.Console.WriteLine("page_devlist {0} {1} sync database dataport_old {2} streaming_port {3}",
                                                         device_list.addr, "***", dataport, device_list.dataport);
                                 if (dataport != device_list.dataport)
@@ -2982,7 +2982,7 @@ namespace Window_Main_Control
                 }
                 else
                 {
-                    AplusVideoCGIRequest cgi = new AplusVideoCGIRequest(ni.addr, ni.webport, ni.user, ni.sskey, "devinfo.cgi");
+                    SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest(ni.addr, ni.webport, ni.user, ni.sskey, "devinfo.cgi");
                     cgi.set_cgi_param("name", ni.user);
                     cgi.set_cgi_param("passwd", ni.sskey);
                     cgi.set_cgi_param("action", "get");

@@ -33,7 +33,7 @@ namespace Window_Main_Control
                 if (value != null)
                 {
                     this.m_MapTree = value;
-                    this.m_MapCtl.map_tree_control = this.m_MapTree;
+                    this.m_MapCtl.set_map_tree_control(this.m_MapTree);
                     Console.WriteLine("page_emap set_map_tree_control");
                 }
             }
@@ -99,7 +99,7 @@ namespace Window_Main_Control
                     }
                     else if (AppInfo.Type == AppType.TYPE_CMS)
                     {
-                        var devices = this.m_MapCtl.dev_list;
+                        var devices = this.m_MapCtl.get_dev_list();
                         foreach (var dev in AppInfo.CMS_User.Device)
                         {
                             Console.WriteLine(String.Format("page_emap TriggerAlarm dev {0} : {1} {2} {3}", dev.IPAddress, dev.HttpPort, dev.StreamingPort, dev.DeviceUUID));
@@ -157,11 +157,11 @@ namespace Window_Main_Control
             {
                 if (AppInfo.Type == AppType.TYPE_CMS)
                 {
-                    if (AppInfo.Container_Type == ContainType.WPFWindow)
+                    if (AppInfo.Container_Type == AppContainerType.TYPE_WINDOW)
                     {
                         this.m_MapCtl.IS_CMS = true;
-                        this.m_MapCtl.source = AppInfo.CMS_User;
-                        this.m_MapCtl.lang = AppInfo.locale;
+                        this.m_MapCtl.set_source(AppInfo.CMS_User);
+                        this.m_MapCtl.set_lang(AppInfo.locale);
                     }
                 }
                 else if (AppInfo.Type == AppType.TYPE_CMS_P)
@@ -174,7 +174,7 @@ namespace Window_Main_Control
                         Console.WriteLine("dev {0} : {1} {2}, uuid {3}", dev.IPAddress, dev.HttpPort, dev.StreamingPort, dev.DeviceUUID);
                     }
                     this.m_MapCtl.set_cms_source(AppInfo.cmsserverAddr, AppInfo.cmshttpPort, AppInfo.cmshttpsPort, AppInfo.CMS_User.User, AppInfo.pass, AppInfo.locale, AppInfo.cmsuseSSL == 1);
-                    this.m_MapCtl.source = AppInfo.CMS_User;
+                    this.m_MapCtl.set_source(AppInfo.CMS_User);
                 }
                 else if (AppInfo.Type == AppType.TYPE_SINGLE)
                 {
@@ -182,7 +182,7 @@ namespace Window_Main_Control
                 }
             }
             // Reset on every load, so this page always shows the map read-only.
-            this.m_MapCtl.map_editable = false;
+            this.m_MapCtl.set_map_editable(false);
             this.m_MapCtl.SetValue(MarginProperty, new Thickness(10.0));
             // The control is added on every Loaded and removed on every Unloaded. The two must
             // stay paired, or the add fails because the control still has a parent.

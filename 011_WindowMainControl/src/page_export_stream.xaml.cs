@@ -1003,7 +1003,7 @@ namespace Window_Main_Control
                 set_start_time(t, 0);
             }
 
-            if (AppInfo.Type == AppType.TYPE_CMS_P && AppInfo.Container_Type == ContainerType.BROWSER)
+            if (AppInfo.Type == AppType.TYPE_CMS_P && AppInfo.Container_Type == AppContainerType.TYPE_BROWSER)
             {
     	        try 
     		    {

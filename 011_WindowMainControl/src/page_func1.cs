@@ -5,7 +5,6 @@ using System.Windows.Media;
 using Window_Main_Control.Properties;
 using MapCtl;
 using TalvaTor;
-using LinqToVisualTree;
 
 namespace Window_Main_Control
 {

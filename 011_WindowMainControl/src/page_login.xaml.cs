@@ -159,7 +159,7 @@ namespace Window_Main_Control
 						{
 							// decode
 							string decode_value = passstr + ':' + passstr;
-							TalvaTor.AplusVideoCrypto ap_crypto = new TalvaTor.AplusVideoCrypto();
+							TalvaTor.SolrevexVideoCrypto ap_crypto = new TalvaTor.SolrevexVideoCrypto();
 							passstr = ap_crypto.ap_decrypt(decode_value);
 						}
 						k++;
@@ -759,8 +759,8 @@ namespace Window_Main_Control
 			int errno_login = -1;
 
 			{
-				TalvaTor.AplusVideoCGIRequest cgi =
-					 new TalvaTor.AplusVideoCGIRequest(
+				TalvaTor.SolrevexVideoCGIRequest cgi =
+					 new TalvaTor.SolrevexVideoCGIRequest(
 						AppInfo.serverAddr, 
 						AppInfo.webPort,  
 						AppInfo.user,
@@ -850,8 +850,8 @@ namespace Window_Main_Control
 			AppInfo.pass = AppInfo.sskey;	/* replace pass with sskey */
 
 			{
-				TalvaTor.AplusVideoCGIRequest cgi =
-				 new TalvaTor.AplusVideoCGIRequest(
+				TalvaTor.SolrevexVideoCGIRequest cgi =
+				 new TalvaTor.SolrevexVideoCGIRequest(
 					AppInfo.serverAddr,
 					AppInfo.webPort,
 					AppInfo.user,
@@ -1015,12 +1015,12 @@ namespace Window_Main_Control
 
             System.Console.WriteLine("send launch.cgi locale " + AppInfo.locale);
 
-			TalvaTor.AplusVideoCGIRequest cgi = null;
+			TalvaTor.SolrevexVideoCGIRequest cgi = null;
 
 			/* add long token with launchapp.cgi */
 			if (!string.IsNullOrEmpty(AppInfo.sskey))
 			{
-				cgi = new TalvaTor.AplusVideoCGIRequest(
+				cgi = new TalvaTor.SolrevexVideoCGIRequest(
 				                     AppInfo.serverAddr, AppInfo.webPort,
 				                     AppInfo.user, AppInfo.pass, "launchapp.cgi", AppInfo.useSSL);
 				cgi.set_cgi_param("user", AppInfo.user);
@@ -1033,7 +1033,7 @@ namespace Window_Main_Control
 			}
 
 			System.Console.WriteLine("send login.cgi");
-			cgi = new TalvaTor.AplusVideoCGIRequest(
+			cgi = new TalvaTor.SolrevexVideoCGIRequest(
 			                     AppInfo.serverAddr, AppInfo.webPort,
 			                     AppInfo.user, AppInfo.pass, "login.cgi", AppInfo.useSSL);
 
@@ -1133,7 +1133,7 @@ namespace Window_Main_Control
 
 				System.Console.WriteLine("send sysvars.cgi");
 
-				cgi = new TalvaTor.AplusVideoCGIRequest(
+				cgi = new TalvaTor.SolrevexVideoCGIRequest(
 					AppInfo.serverAddr,
 					AppInfo.webPort,
 					AppInfo.user,
@@ -1287,7 +1287,7 @@ namespace Window_Main_Control
 					if (AppInfo.useSSL == 1)
 						strPopupTalkUrl = "https://" + AppInfo.serverAddr + ":" + AppInfo.httpsPort + "/.popuptalk";
 
-					if (TalvaTor.AplusVideoCGIRequest.RemoteFileExists(strPopupTalkUrl))
+					if (TalvaTor.SolrevexVideoCGIRequest.RemoteFileExists(strPopupTalkUrl))
 					{
 						AppInfo.Can_PopupTalk = true;
 					}
@@ -1296,7 +1296,7 @@ namespace Window_Main_Control
 					if (AppInfo.useSSL == 1)
 						strMotionViewUrl = "https://" + AppInfo.serverAddr + ":" + AppInfo.httpsPort + "/.motionview";
 
-					if (TalvaTor.AplusVideoCGIRequest.RemoteFileExists(strMotionViewUrl))
+					if (TalvaTor.SolrevexVideoCGIRequest.RemoteFileExists(strMotionViewUrl))
 					{
 						AppInfo.Can_MotionView = true;
 					}
@@ -1308,14 +1308,14 @@ namespace Window_Main_Control
 					else
 						strEventsoundUrlPart = "http://" + AppInfo.serverAddr + ":" + AppInfo.httpPort + "/.eventsound";
 
-					if (TalvaTor.AplusVideoCGIRequest.RemoteFileExists(strEventsoundUrlPart))
+					if (TalvaTor.SolrevexVideoCGIRequest.RemoteFileExists(strEventsoundUrlPart))
 					{
 						AppInfo.Uri_EventSound = new Uri(strEventsoundUrlPart);
 					}
 
 				}
 
-				cgi = new TalvaTor.AplusVideoCGIRequest(AppInfo.serverAddr,
+				cgi = new TalvaTor.SolrevexVideoCGIRequest(AppInfo.serverAddr,
 									 AppInfo.webPort,
 									 AppInfo.user,
 									 AppInfo.pass, "vmslogin.cgi", AppInfo.useSSL);
@@ -1650,7 +1650,7 @@ namespace Window_Main_Control
 				strBackgroundUrl = "http://" + AppInfo.serverAddr + ":" + AppInfo.httpPort + "/images/login_nvr.png";
 			}
 
-			if (TalvaTor.AplusVideoCGIRequest.RemoteFileExists(strBackgroundUrl))
+			if (TalvaTor.SolrevexVideoCGIRequest.RemoteFileExists(strBackgroundUrl))
 			{
 				try
 				{
@@ -2276,7 +2276,7 @@ namespace Window_Main_Control
 
 			System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 
-			TalvaTor.AplusVideoSQLiteHelper sqliteHelper = new TalvaTor.AplusVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
+			TalvaTor.SolrevexVideoSQLiteHelper sqliteHelper = new TalvaTor.SolrevexVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
 			AppInfo.CMS_User = null;
 			if (AppInfo.HasADSupport)
 			{
@@ -2576,7 +2576,7 @@ namespace Window_Main_Control
 				System.Windows.Media.Imaging.BitmapImage bitmap = null;
 				string strLoginImageUrl = string.Empty;
 				strLoginImageUrl = "http://" + AppInfo.serverAddr + ":" + AppInfo.httpPort.ToString() + "/images/login_cmsp.png";
-				if (TalvaTor.AplusVideoCGIRequest.RemoteFileExists(strLoginImageUrl))
+				if (TalvaTor.SolrevexVideoCGIRequest.RemoteFileExists(strLoginImageUrl))
 				{
 					try
 					{
@@ -2721,7 +2721,7 @@ namespace Window_Main_Control
 			
 			System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 
-			AppInfo.pass = new TalvaTor.AplusVideoCrypto().ap_encrypt(AppInfo.pass);
+			AppInfo.pass = new TalvaTor.SolrevexVideoCrypto().ap_encrypt(AppInfo.pass);
 			/* check torrero cloud nvr */
 			hasTorreroCloudNVR = 0;
 			download_String = string.Empty;
@@ -2731,7 +2731,7 @@ namespace Window_Main_Control
 				download_String = "http://";
 
 			download_String += AppInfo.serverAddr + ":" + AppInfo.cmswebPort.ToString() + "/.license";
-			if (TalvaTor.AplusVideoCGIRequest.RemoteFileExists(download_String))
+			if (TalvaTor.SolrevexVideoCGIRequest.RemoteFileExists(download_String))
 			{
 				System.Net.WebClient client = new System.Net.WebClient();
 				string cloud_str = client.DownloadString(download_String);
@@ -2743,8 +2743,8 @@ namespace Window_Main_Control
 				}
 			}
 
-			TalvaTor.AplusVideoCGIRequest cgi =
-				 new TalvaTor.AplusVideoCGIRequest(
+			TalvaTor.SolrevexVideoCGIRequest cgi =
+				 new TalvaTor.SolrevexVideoCGIRequest(
 					AppInfo.cmsserverAddr,
 					AppInfo.cmswebPort,
 					AppInfo.user,

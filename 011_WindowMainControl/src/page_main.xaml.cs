@@ -12,7 +12,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using TimeLine;
 using MapCtl;
 using GMapCtl;
 
@@ -1440,7 +1439,7 @@ namespace Window_Main_Control
                 // FUNC_PLAY: playback request log
                 if (AppInfo.Type == AppType.TYPE_CMS_P)
                 {
-                    TalvaTor.PridaTroCGIRequest acq = new TalvaTor.PridaTroCGIRequest(AppInfo.cmsserverAddr, AppInfo.cmshttpPort, AppInfo.user, AppInfo.sskey, PridaTroCGIPath.EVENTLOG);
+                    TalvaTor.SolrevexVideoCGIRequest acq = new TalvaTor.SolrevexVideoCGIRequest(AppInfo.cmsserverAddr, AppInfo.cmshttpPort, AppInfo.user, AppInfo.sskey, PridaTroCGIPath.EVENTLOG);
                     acq.set_cgi_param("name", AppInfo.user);
                     acq.set_cgi_param("passwd", AppInfo.pass);
                     acq.set_cgi_param("action", "log_add");  // cms/www/eventlog.cgi
@@ -1509,7 +1508,7 @@ namespace Window_Main_Control
                 // FUNC_POPUP_VIDEO: open log
                 if (AppInfo.Type == AppType.TYPE_CMS_P)
                 {
-                    TalvaTor.PridaTroCGIRequest acq = new TalvaTor.PridaTroCGIRequest(AppInfo.cmsserverAddr, AppInfo.cmshttpPort, AppInfo.user, AppInfo.sskey, PridaTroCGIPath.EVENTLOG);
+                    TalvaTor.SolrevexVideoCGIRequest acq = new TalvaTor.SolrevexVideoCGIRequest(AppInfo.cmsserverAddr, AppInfo.cmshttpPort, AppInfo.user, AppInfo.sskey, PridaTroCGIPath.EVENTLOG);
                     acq.set_cgi_param("name", AppInfo.user);
                     acq.set_cgi_param("passwd", AppInfo.pass);
                     acq.set_cgi_param("action", "log_add");  // cms/www/eventlog.cgi
@@ -3364,11 +3363,11 @@ namespace Window_Main_Control
 
             while (AppInfo.AppQuit == false)
             {
-                TalvaTor.PridaTroCGIRequest acq;
+                TalvaTor.SolrevexVideoCGIRequest acq;
 
                 if (login == 0)
                 {
-                    acq = new TalvaTor.PridaTroCGIRequest(AppInfo.serverAddr, AppInfo.webPort, AppInfo.user, AppInfo.pass, PridaTroCGIPath.LOGIN, AppInfo.useSSL);
+                    acq = new TalvaTor.SolrevexVideoCGIRequest(AppInfo.serverAddr, AppInfo.webPort, AppInfo.user, AppInfo.pass, PridaTroCGIPath.LOGIN, AppInfo.useSSL);
                     acq.set_cgi_param("name", AppInfo.user);
                     acq.set_cgi_param("passwd", AppInfo.pass);
                     if (acq.GetResponse(15) == 0)
@@ -3430,7 +3429,7 @@ namespace Window_Main_Control
 
                 if (login == 1)
                 {
-                    acq = new TalvaTor.PridaTroCGIRequest(AppInfo.serverAddr, AppInfo.webPort, AppInfo.user, AppInfo.sskey, PridaTroCGIPath.STAT_INFO, AppInfo.useSSL);
+                    acq = new TalvaTor.SolrevexVideoCGIRequest(AppInfo.serverAddr, AppInfo.webPort, AppInfo.user, AppInfo.sskey, PridaTroCGIPath.STAT_INFO, AppInfo.useSSL);
                     acq.set_cgi_param("name", AppInfo.user);
                     acq.set_cgi_param("passwd", AppInfo.sskey);
                     acq.set_cgi_param("type", PridaTroCGIPath.STAT_INFO_STATUS);

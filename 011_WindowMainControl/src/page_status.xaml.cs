@@ -349,7 +349,7 @@ namespace Window_Main_Control
                     continue;
                 }
 
-                AplusVideoCGIRequest httpReq = new AplusVideoCGIRequest(AppInfo.serverAddr, AppInfo.webPort, AppInfo.user, AppInfo.sskey, "statinfo.cgi", AppInfo.useSSL);
+                SolrevexVideoCGIRequest httpReq = new SolrevexVideoCGIRequest(AppInfo.serverAddr, AppInfo.webPort, AppInfo.user, AppInfo.sskey, "statinfo.cgi", AppInfo.useSSL);
                 httpReq.set_cgi_param("name", AppInfo.user);
                 httpReq.set_cgi_param("passwd", AppInfo.sskey);
                 httpReq.set_cgi_param("type", "status");

@@ -210,11 +210,11 @@ namespace Window_Main_Control
                 m_MapCtl = value;
 
                 if (AppInfo.Type == AppType.TYPE_CMS || AppInfo.Type == AppType.TYPE_CMS_P) {
-                    m_PageCmsSetup.map_control = m_MapCtl;
+                    m_PageCmsSetup.set_map_control(m_MapCtl);
                     Console.WriteLine("page_system set_map_control DEF_DIR_MAP {0}", m_MapCtl.DEF_DIR_MAP_FILE);
                 }
                 else if (AppInfo.Type == AppType.TYPE_NVR) {
-                    m_PageNvrSetup.map_control = m_MapCtl;
+                    m_PageNvrSetup.set_map_control(m_MapCtl);
                 }
             }
         }
@@ -236,7 +236,7 @@ namespace Window_Main_Control
                 }
                 else
                 {
-                    m_PageNvrSetup.map_tree_control = m_MapTree;
+                    m_PageNvrSetup.set_map_tree_control(m_MapTree);
                 }
                 
             }
@@ -301,14 +301,14 @@ namespace Window_Main_Control
                 global::MapCtl.MapWindow.DEF_DIR_MAP_FILE = AppInfo.CfgDir + "\\map";
 
                 if (AppInfo.Type == AppType.TYPE_CMS || AppInfo.Type == AppType.TYPE_CMS_P) {
-                    m_PageCmsSetup.lang = AppInfo.locale;
+                    m_PageCmsSetup.set_lang(AppInfo.locale);
 
                     if (AppInfo.Type == AppType.TYPE_CMS)
                     {
-                        m_PageCmsSetup.dir = AppInfo.CfgDir;
-                        m_PageCmsSetup.db_pass = AppInfo.DBPassword;
+                        m_PageCmsSetup.set_dir(AppInfo.CfgDir);
+                        m_PageCmsSetup.set_db_pass(AppInfo.DBPassword);
 
-                        m_PageCmsSetup.vendor_info_str = AppInfo.Custom_Vendor;
+                        m_PageCmsSetup.set_vendor_info_str(AppInfo.Custom_Vendor);
                         m_PageCmsSetup.set_login_user_auth(AppInfo.CMS_User.User, AppInfo.CMS_User.Auth);
                         Console.WriteLine("cms set custom_vendor {0}", AppInfo.Custom_Vendor);
 
@@ -325,9 +325,9 @@ namespace Window_Main_Control
                     }
                     else
                     {
-                        m_PageCmsSetup.dir = AppInfo.CfgDir;
+                        m_PageCmsSetup.set_dir(AppInfo.CfgDir);
 
-                        m_PageCmsSetup.vendor_info_str = AppInfo.Custom_Vendor;
+                        m_PageCmsSetup.set_vendor_info_str(AppInfo.Custom_Vendor);
                         m_PageCmsSetup.cmsDB_changed -= database_updated;
                         m_PageCmsSetup.cmsDB_changed += database_updated;
                         m_PageCmsSetup.client_config_changed -= M_PageCmsSetup_client_config_changed;
@@ -341,7 +341,7 @@ namespace Window_Main_Control
                         m_MapCtl.set_cms_source(AppInfo.cmsserverAddr, AppInfo.cmshttpPort, AppInfo.cmshttpsPort, AppInfo.CMS_User.User, AppInfo.pass, 
                             AppInfo.locale, AppInfo.cmsuseSSL == 1);
 
-                        m_MapCtl.source = AppInfo.CMS_User;
+                        m_MapCtl.set_source(AppInfo.CMS_User);
                     }
 
                     m_PageCmsSetup.map_page_switched -= map_page_switched;
@@ -367,7 +367,7 @@ namespace Window_Main_Control
                     m_PageNvrSetup.set_source(AppInfo.serverAddr, AppInfo.httpPort, AppInfo.httpsPort, AppInfo.user, AppInfo.sskey, AppInfo.locale, AppInfo.useSSL == 1);
                     m_MapCtl.set_source(AppInfo.serverAddr, AppInfo.httpPort, AppInfo.httpsPort, AppInfo.user, AppInfo.sskey, AppInfo.locale, AppInfo.useSSL == 1);
 
-                    m_PageNvrSetup.vendor_info_str = AppInfo.Custom_Vendor;
+                    m_PageNvrSetup.set_vendor_info_str(AppInfo.Custom_Vendor);
                     frame_main.Resources.Add(m_GuidMain, this.m_PageNvrSetup);
                     frame_main.Navigate(this.m_PageNvrSetup);
 
@@ -386,7 +386,7 @@ namespace Window_Main_Control
             }
 
             // 進入頁面皆設定可編輯
-            m_MapCtl.map_editable = true;
+            m_MapCtl.set_map_editable(true);
             // This runs on every load. It re-announces the current map/view state so the host can
             // restore the matching toolbar after the page is shown again.
             try {

@@ -237,7 +237,7 @@ namespace Window_Main_Control
                     }
                     m_PlaySyncClockThr = null;
                     Thread.Sleep(1000);
-                    m_PlayMe.sync_base_time = m_PlayTime;
+                    m_PlayMe.set_sync_base_time(m_PlayTime);
                     m_PlayMe.seek_stream(m_PlayTime);
                     Thread.Sleep(1000);
                     m_PlaySyncClockThr = new Thread(PlaySyncClockWorker);
@@ -258,11 +258,11 @@ namespace Window_Main_Control
                     // speed clears it.
                     if (PlaySpeed == 0)
                     {
-                        m_PlayMe.freeze_stream = 2;
+                        m_PlayMe.set_freeze_stream(2);
                     }
                     else
                     {
-                        m_PlayMe.freeze_stream = 0;
+                        m_PlayMe.set_freeze_stream(0);
                     }
 
                 }
@@ -284,7 +284,7 @@ namespace Window_Main_Control
                     }
                     m_PlaySyncClockThr = null;
                     Thread.Sleep(1000);
-                    m_PlayMe.sync_base_time = m_PlayTimeU;
+                    m_PlayMe.set_sync_base_time(m_PlayTimeU);
                     m_PlayMe.seek_stream(m_PlayTimeU);
                     Thread.Sleep(1000);
                     m_PlaySyncClockThr = new Thread(PlaySyncClockWorker);
@@ -297,11 +297,11 @@ namespace Window_Main_Control
                     // At speed 0 this path uses freeze value 1; any nonzero speed clears it.
                     if (PlaySpeed == 0)
                     {
-                        m_PlayMe.freeze_stream = 1;
+                        m_PlayMe.set_freeze_stream(1);
                     }
                     else
                     {
-                        m_PlayMe.freeze_stream = 0;
+                        m_PlayMe.set_freeze_stream(0);
                     }
                 }
 
@@ -314,7 +314,7 @@ namespace Window_Main_Control
             {
                 m_PlayMe.set_playback_cmd(m_PlayState, m_PlaySpeed);
                 // A new play command clears any freeze left by a seek made while paused.
-                m_PlayMe.freeze_stream = 0;
+                m_PlayMe.set_freeze_stream(0);
                 // In sync mode the clock worker reports the time, so it is reported here only when
                 // that mode is off.
                 if ((AppInfo.curFunc == AppFunction.FUNC_PLAY) && (m_PlaySyncClockMode == 0))
@@ -334,7 +334,7 @@ namespace Window_Main_Control
         {
             if ((AppInfo.curFunc == AppFunction.FUNC_PLAY) && (m_PlayMe != null))
             {
-                m_PlayMe.playback_single_step = direction;
+                m_PlayMe.set_playback_single_step(direction);
             }
         }
 
@@ -372,37 +372,37 @@ namespace Window_Main_Control
                 // Only the live element is placed on the canvas here; update_source_type swaps in
                 // the playback element.
                 cv_main.Children.Add(m_LiveMe);
-                m_LiveMe.border = m_Border;
-                m_LiveMe.panel = m_Panel;
+                m_LiveMe.set_border(m_Border);
+                m_LiveMe.set_panel(m_Panel);
                 if (AppInfo.Type == AppType.TYPE_VDU)
                 {
-                    m_LiveMe.panel_mask = 5;
+                    m_LiveMe.set_panel_mask(5);
                 }
                 else
                 {
-                    m_LiveMe.panel_mask = 7;
+                    m_LiveMe.set_panel_mask(7);
                 }
 
                 // Sized from the canvas at load time; cv_main_size_changed keeps it current
                 // afterwards.
                 m_LiveMe.set_size((int)cv_main.ActualWidth, (int)cv_main.ActualHeight);
-                m_LiveMe.snapshot_cb = new MediaElement.SnapShotCB(snapshot_complete);
-                m_LiveMe.normal_resoluton_cb = new MediaElement.NormalResolutionCB(switch_to_normal_resolution);
+                m_LiveMe.set_snapshot_cb(new MediaElement.SnapShotCB(snapshot_complete));
+                m_LiveMe.set_normal_resoluton_cb(new MediaElement.NormalResolutionCB(switch_to_normal_resolution));
                 // m_DoDeInterlace, m_Border and m_Panel may be set before load, so they are copied
                 // into the new elements here.
-                m_LiveMe.deinterlace_mode = m_DoDeInterlace;
+                m_LiveMe.set_deinterlace_mode(m_DoDeInterlace);
                 m_LiveMe.MouseUpHandler += new MediaElement.MouseUpEventHandler(video_mouse_up);
 
                 if (AppInfo.Type != AppType.TYPE_VDU)
                 {
-                    m_PlayMe.border = m_Border;
-                    m_PlayMe.panel = m_Panel;
+                    m_PlayMe.set_border(m_Border);
+                    m_PlayMe.set_panel(m_Panel);
                     m_PlayMe.set_size((int)cv_main.ActualWidth, (int)cv_main.ActualHeight);
-                    m_PlayMe.snapshot_cb = new MediaElement.SnapShotCB(snapshot_complete);
-                    m_PlayMe.normal_resoluton_cb = new MediaElement.NormalResolutionCB(switch_to_normal_resolution);
-                    m_PlayMe.deinterlace_mode = m_DoDeInterlace;
-                    m_PlayMe.update_playtime_cb = new MediaElement.UpdatePlayInfoCB(update_play_time);
-                    m_PlayMe.sskey = AppInfo.sskey;
+                    m_PlayMe.set_snapshot_cb(new MediaElement.SnapShotCB(snapshot_complete));
+                    m_PlayMe.set_normal_resoluton_cb(new MediaElement.NormalResolutionCB(switch_to_normal_resolution));
+                    m_PlayMe.set_deinterlace_mode(m_DoDeInterlace);
+                    m_PlayMe.set_update_playtime_cb(new MediaElement.UpdatePlayInfoCB(update_play_time));
+                    m_PlayMe.set_sskey(AppInfo.sskey);
                     m_PlayMe.MouseUpHandler += new MediaElement.MouseUpEventHandler(video_mouse_up);
                 }
 
@@ -411,7 +411,7 @@ namespace Window_Main_Control
                 {
                     // OSD settings are read from the recorder. A return of 0 is taken as success,
                     // and on any other result no tag settings are applied here.
-                    AplusVideoCGIRequest cgi_osdcfg = new AplusVideoCGIRequest(AppInfo.serverAddr, AppInfo.webPort, AppInfo.user, AppInfo.pass, "osdcfg.cgi", AppInfo.useSSL);
+                    SolrevexVideoCGIRequest cgi_osdcfg = new SolrevexVideoCGIRequest(AppInfo.serverAddr, AppInfo.webPort, AppInfo.user, AppInfo.pass, "osdcfg.cgi", AppInfo.useSSL);
                     cgi_osdcfg.set_cgi_param("name", AppInfo.user);
                     cgi_osdcfg.set_cgi_param("passwd", AppInfo.pass);
                     cgi_osdcfg.set_cgi_param("action", "get");
@@ -478,15 +478,15 @@ namespace Window_Main_Control
                         // count first. All other values go through set_osd_tag.
                         if (AppInfo.Custom_Vendor == "tallevik")
                         {
-                            m_LiveMe.tag_linenum = nLineNum;
+                            m_LiveMe.set_tag_linenum(nLineNum);
                             m_LiveMe.set_tag_attr(fsize, r, g, b);
                             m_LiveMe.set_tag_background(wOpacity, b_r, b_g, b_b);
-                            m_LiveMe.tag_scrolling = nScroll;
+                            m_LiveMe.set_tag_scrolling(nScroll);
 
-                            m_PlayMe.tag_linenum = nLineNum;
+                            m_PlayMe.set_tag_linenum(nLineNum);
                             m_PlayMe.set_tag_attr(fsize, r, g, b);
                             m_PlayMe.set_tag_background(wOpacity, b_r, b_g, b_b);
-                            m_PlayMe.tag_scrolling = nScroll;
+                            m_PlayMe.set_tag_scrolling(nScroll);
                         }
                         else
                         {
@@ -545,11 +545,11 @@ namespace Window_Main_Control
             m_DoDeInterlace = mode;
             if (m_LiveMe != null)
             {
-                m_LiveMe.deinterlace_mode = m_DoDeInterlace;
+                m_LiveMe.set_deinterlace_mode(m_DoDeInterlace);
             }
             if (m_PlayMe != null)
             {
-                m_PlayMe.deinterlace_mode = m_DoDeInterlace;
+                m_PlayMe.set_deinterlace_mode(m_DoDeInterlace);
             }
         }
 
@@ -616,22 +616,22 @@ namespace Window_Main_Control
 
         public void set_freeze_mode(int mode)
         {
-            if (m_LiveMe != null) m_LiveMe.freeze_stream = mode;
-            if (m_PlayMe != null) m_PlayMe.freeze_stream = mode;
+            if (m_LiveMe != null) m_LiveMe.set_freeze_stream(mode);
+            if (m_PlayMe != null) m_PlayMe.set_freeze_stream(mode);
         }
 
         public void set_border(int border)
         {
             m_Border = border;
-            if (m_LiveMe != null) m_LiveMe.border = m_Border;
-            if (m_PlayMe != null) m_PlayMe.border = m_Border;
+            if (m_LiveMe != null) m_LiveMe.set_border(m_Border);
+            if (m_PlayMe != null) m_PlayMe.set_border(m_Border);
         }
 
         public void set_panel(int mode)
         {
             m_Panel = mode;
-            if (m_LiveMe != null) m_LiveMe.panel = mode;
-            if (m_PlayMe != null) m_PlayMe.panel = mode;
+            if (m_LiveMe != null) m_LiveMe.set_panel(mode);
+            if (m_PlayMe != null) m_PlayMe.set_panel(mode);
         }
 
         /// <summary>
@@ -954,8 +954,8 @@ namespace Window_Main_Control
 
             // Decode settings are set before set_view and play_stream so the stream opens with
             // them.
-            m_LiveMe.decode_speed_level = 1;
-            m_LiveMe.read_mode = 2;
+            m_LiveMe.set_decode_speed_level(1);
+            m_LiveMe.set_read_mode(2);
 
             camlist[0] = m_CamList[m_CurStart];
             iplist[0] = m_ServAddrList[m_CurStart];
@@ -1000,8 +1000,8 @@ namespace Window_Main_Control
             iplist[0] = node.addr;
             portlist[0] = node.port;
 
-            m_LiveMe.decode_speed_level = 1;
-            m_LiveMe.read_mode = 2;
+            m_LiveMe.set_decode_speed_level(1);
+            m_LiveMe.set_read_mode(2);
             m_LiveMe.set_view(1, camlist, iplist, portlist);
             m_LiveMe.play_stream();
             m_LiveMe.set_focus(focus, 1);
@@ -1037,33 +1037,33 @@ namespace Window_Main_Control
                             (((view == 25) || (view == 36) || (view == 49) || (view == 64)) &&
                              (AppInfo.Custom_Vendor == "selvaria")))
                     {
-                        m_LiveMe.decode_speed_level = 1;
-                        m_LiveMe.read_mode = 2;
+                        m_LiveMe.set_decode_speed_level(1);
+                        m_LiveMe.set_read_mode(2);
                     }
                     else
                     {
-                        m_LiveMe.decode_speed_level = 5;
-                        m_LiveMe.read_mode = 0;
+                        m_LiveMe.set_decode_speed_level(5);
+                        m_LiveMe.set_read_mode(0);
                     }
                 }
                 else if (view > 9)
                 {
                     if (AppInfo.sysType == SysType.TYPE_DVR_ZENLARIO)
-                        m_LiveMe.decode_speed_level = 1;
+                        m_LiveMe.set_decode_speed_level(1);
                     else
-                        m_LiveMe.decode_speed_level = 5;
+                        m_LiveMe.set_decode_speed_level(5);
 
-                    m_LiveMe.read_mode = 2;
+                    m_LiveMe.set_read_mode(2);
                 }
                 else if (view > 4)
                 {
-                    m_LiveMe.decode_speed_level = 1;
-                    m_LiveMe.read_mode = 2;
+                    m_LiveMe.set_decode_speed_level(1);
+                    m_LiveMe.set_read_mode(2);
                 }
                 else
                 {
-                    m_LiveMe.decode_speed_level = 1;
-                    m_LiveMe.read_mode = 2;
+                    m_LiveMe.set_decode_speed_level(1);
+                    m_LiveMe.set_read_mode(2);
                 }
                 int i = 0;
                 // Cameras are taken in the device's order until view slots are filled; the
@@ -1120,9 +1120,9 @@ namespace Window_Main_Control
 
                 Thread.Sleep(1000);
 
-                m_PlayMe.decode_speed_level = 1;
-                m_PlayMe.read_mode = 0;
-                m_PlayMe.use_2nd_stream = m_PlayUse2ndStream;
+                m_PlayMe.set_decode_speed_level(1);
+                m_PlayMe.set_read_mode(0);
+                m_PlayMe.set_use_2nd_stream(m_PlayUse2ndStream);
 
                 // Slots are filled in ascending camera id, not in list order. Example: mask 10
                 // (bits 1 and 3) puts camera 1 in slot 0 and camera 3 in slot 1. Bits with no
@@ -1200,33 +1200,33 @@ namespace Window_Main_Control
                             (view == 71) ||
                             (view == 31))
                         {
-                            m_LiveMe.decode_speed_level = 1;
-                            m_LiveMe.read_mode = 2;
+                            m_LiveMe.set_decode_speed_level(1);
+                            m_LiveMe.set_read_mode(2);
                         }
                         else
                         {
-                            m_LiveMe.decode_speed_level = 5;
-                            m_LiveMe.read_mode = 0;
+                            m_LiveMe.set_decode_speed_level(5);
+                            m_LiveMe.set_read_mode(0);
                         }
                     }
                     else if (view > 9)
                     {
                         if (AppInfo.sysType == SysType.TYPE_DVR_ZENLARIO)
-                            m_LiveMe.decode_speed_level = 1;
+                            m_LiveMe.set_decode_speed_level(1);
                         else
-                            m_LiveMe.decode_speed_level = 5;
+                            m_LiveMe.set_decode_speed_level(5);
 
-                        m_LiveMe.read_mode = 2;
+                        m_LiveMe.set_read_mode(2);
                     }
                     else if (view > 4)
                     {
-                        m_LiveMe.decode_speed_level = 1;
-                        m_LiveMe.read_mode = 2;
+                        m_LiveMe.set_decode_speed_level(1);
+                        m_LiveMe.set_read_mode(2);
                     }
                     else
                     {
-                        m_LiveMe.decode_speed_level = 1;
-                        m_LiveMe.read_mode = 2;
+                        m_LiveMe.set_decode_speed_level(1);
+                        m_LiveMe.set_read_mode(2);
                     }
 
                     if ((AppInfo.Type == AppType.TYPE_CMS) ||
@@ -1290,8 +1290,8 @@ namespace Window_Main_Control
                 // sleep blocks the caller.
                 m_PlayMe.stop_stream();
                 Thread.Sleep(1000);
-                m_PlayMe.decode_speed_level = 1;
-                m_PlayMe.read_mode = 0;
+                m_PlayMe.set_decode_speed_level(1);
+                m_PlayMe.set_read_mode(0);
 
                 string[] iplist = new string[view];
                 int[] playlist = new int[view];
@@ -1368,8 +1368,8 @@ namespace Window_Main_Control
 
                 if (m_PlayMe != null)
                 {
-                    m_PlayMe.decode_speed_level = 1;
-                    m_PlayMe.read_mode = 0;
+                    m_PlayMe.set_decode_speed_level(1);
+                    m_PlayMe.set_read_mode(0);
                     assign_view_cms(view, 1, m_PlayMask, ref focus, ref camlist, ref iplist, ref portlist);
                     // The element is reconfigured later on the dispatcher; the closure captures
                     // the filled arrays and focus.
@@ -1393,34 +1393,34 @@ namespace Window_Main_Control
                             (view == 71) ||
                             (view == 31))
                         {
-                            m_LiveMe.decode_speed_level = 1;
-                            m_LiveMe.read_mode = 2;
+                            m_LiveMe.set_decode_speed_level(1);
+                            m_LiveMe.set_read_mode(2);
                         }
                         else
                         {
-                            m_LiveMe.decode_speed_level = 5;
+                            m_LiveMe.set_decode_speed_level(5);
                             // In this overload, large views outside the listed codes use read mode
                             // 1.
-                            m_LiveMe.read_mode = 1;
+                            m_LiveMe.set_read_mode(1);
                         }
                     }
                     else if (view > 9)
                     {
                         if (AppInfo.sysType == SysType.TYPE_DVR_ZENLARIO)
-                            m_LiveMe.decode_speed_level = 1;
+                            m_LiveMe.set_decode_speed_level(1);
                         else
-                            m_LiveMe.decode_speed_level = 5;
-                        m_LiveMe.read_mode = 2;
+                            m_LiveMe.set_decode_speed_level(5);
+                        m_LiveMe.set_read_mode(2);
                     }
                     else if (view > 4)
                     {
-                        m_LiveMe.decode_speed_level = 1;
-                        m_LiveMe.read_mode = 2;
+                        m_LiveMe.set_decode_speed_level(1);
+                        m_LiveMe.set_read_mode(2);
                     }
                     else
                     {
-                        m_LiveMe.decode_speed_level = 1;
-                        m_LiveMe.read_mode = 2;
+                        m_LiveMe.set_decode_speed_level(1);
+                        m_LiveMe.set_read_mode(2);
                     }
 
                     assign_view_cms(view, 1, ref focus, ref camlist, ref iplist, ref portlist);
@@ -1469,8 +1469,8 @@ namespace Window_Main_Control
                 {
                     m_PlayMe.stop_stream();
                     Thread.Sleep(1000);
-                    m_PlayMe.decode_speed_level = 1;
-                    m_PlayMe.read_mode = 0;
+                    m_PlayMe.set_decode_speed_level(1);
+                    m_PlayMe.set_read_mode(0);
                     int[] camlist = new int[view];
                     string[] iplist = new string[view];
                     int[] portlist = new int[view];
@@ -1510,26 +1510,26 @@ namespace Window_Main_Control
                 {
                     if (view > 16)
                     {
-                        m_LiveMe.decode_speed_level = 5;
-                        m_LiveMe.read_mode = 1;
+                        m_LiveMe.set_decode_speed_level(5);
+                        m_LiveMe.set_read_mode(1);
                     }
                     else if (view > 9)
                     {
                         if (AppInfo.sysType == SysType.TYPE_DVR_ZENLARIO)
-                            m_LiveMe.decode_speed_level = 1;
+                            m_LiveMe.set_decode_speed_level(1);
                         else
-                            m_LiveMe.decode_speed_level = 5;
-                        m_LiveMe.read_mode = 1;
+                            m_LiveMe.set_decode_speed_level(5);
+                        m_LiveMe.set_read_mode(1);
                     }
                     else if (view > 4)
                     {
-                        m_LiveMe.decode_speed_level = 1;
-                        m_LiveMe.read_mode = 0;
+                        m_LiveMe.set_decode_speed_level(1);
+                        m_LiveMe.set_read_mode(0);
                     }
                     else
                     {
-                        m_LiveMe.decode_speed_level = 1;
-                        m_LiveMe.read_mode = 2;
+                        m_LiveMe.set_decode_speed_level(1);
+                        m_LiveMe.set_read_mode(2);
                     }
                     int[] camlist = new int[view];
                     string[] iplist = new string[view];
@@ -1690,14 +1690,14 @@ namespace Window_Main_Control
             {
                 if (m_LiveMe != null)
                 {
-                    m_LiveMe.keep_aspect_ratio = mode;
+                    m_LiveMe.set_keep_aspect_ratio(mode);
                 }
             }
             else if (AppInfo.curFunc == AppFunction.FUNC_PLAY)
             {
                 if (m_PlayMe != null)
                 {
-                    m_PlayMe.keep_aspect_ratio = mode;
+                    m_PlayMe.set_keep_aspect_ratio(mode);
                 }
             }
         }
@@ -1711,22 +1711,22 @@ namespace Window_Main_Control
             {
                 if (m_LiveMe != null)
                 {
-                    m_LiveMe.audio = mode;
+                    m_LiveMe.set_audio(mode);
                 }
                 if (m_PlayMe != null)
                 {
-                    m_PlayMe.audio = 0;
+                    m_PlayMe.set_audio(0);
                 }
             }
             else if (AppInfo.curFunc == AppFunction.FUNC_PLAY)
             {
                 if (m_LiveMe != null)
                 {
-                    m_LiveMe.audio = 0;
+                    m_LiveMe.set_audio(0);
                 }
                 if (m_PlayMe != null)
                 {
-                    m_PlayMe.audio = mode;
+                    m_PlayMe.set_audio(mode);
                 }
             }
         }
@@ -1761,13 +1761,13 @@ namespace Window_Main_Control
             Console.WriteLine(String.Format("set_osd_tag num:{0} scroll:{1} level:{2} {3} {4} {5} {6} {7} {8} {9}", linenum, scroll, level , txt_r ,txt_g, txt_b, opacity, bg_r, bg_g,bg_b));
             m_LiveMe.set_tag_attr(level, txt_r, txt_g, txt_b);
             m_LiveMe.set_tag_background(opacity, bg_r, bg_g, bg_b);
-            m_LiveMe.tag_linenum = linenum;
-            m_LiveMe.tag_scrolling = scroll;
+            m_LiveMe.set_tag_linenum(linenum);
+            m_LiveMe.set_tag_scrolling(scroll);
 
             m_PlayMe.set_tag_attr(level, txt_r, txt_g, txt_b);
             m_PlayMe.set_tag_background(opacity, bg_r, bg_g, bg_b);
-            m_PlayMe.tag_linenum = linenum;
-            m_PlayMe.tag_scrolling = scroll;
+            m_PlayMe.set_tag_linenum(linenum);
+            m_PlayMe.set_tag_scrolling(scroll);
         }
 
         /// <summary>

@@ -896,7 +896,7 @@ namespace Window_Main_Control
         /// </summary>
         private void load_nvr_view_config()
         {
-            AplusVideoCGIRequest viewinfo_req = new AplusVideoCGIRequest(AppInfo.serverAddr, AppInfo.httpPort, AppInfo.user, AppInfo.sskey, "view.cgi");
+            SolrevexVideoCGIRequest viewinfo_req = new SolrevexVideoCGIRequest(AppInfo.serverAddr, AppInfo.httpPort, AppInfo.user, AppInfo.sskey, "view.cgi");
 
             viewinfo_req.set_cgi_param("name", AppInfo.user);
             viewinfo_req.set_cgi_param("passwd", AppInfo.sskey);
@@ -939,7 +939,7 @@ namespace Window_Main_Control
         {
             if (AppInfo.Type == AppType.TYPE_CMS)
             {
-                AplusVideoSQLiteHelper fileMgr = new AplusVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
+                SolrevexVideoSQLiteHelper fileMgr = new SolrevexVideoSQLiteHelper(AppInfo.DBPassword, AppInfo.CfgDir);
                 NodeView nview = fileMgr.cms_list_view(AppInfo.user);
 
                 if (nview != null)
@@ -1401,16 +1401,16 @@ namespace Window_Main_Control
             // Selection handling casts this Tag.
             if (parent == null)
             {
-                node = new nodeinfo(node_dev.type, (int)NodeType.TOP, 0, node_dev.addr);
+                node = new nodeinfo(node_dev.type, (int)ViewType.VIEW_ROOT, 0, node_dev.addr);
             }
             else if (AppInfo.Type == AppType.TYPE_CMS || AppInfo.Type == AppType.TYPE_CMS_P)
             {
                 // Only page nodes carry systype (the page mode) as opt. Camera leaves below carry
                 // the owning page id as opt, which the selection handler matches against.
                 if (node_dev.type == 1)
-                    node = new nodeinfo(node_dev.type, (int)NodeType.PAGE, node_dev.id, node_dev.addr, node_dev.systype);
+                    node = new nodeinfo(node_dev.type, (int)ViewType.VIEW_NODE_PAGE, node_dev.id, node_dev.addr, node_dev.systype);
                 else
-                    node = new nodeinfo(node_dev.type, (int)NodeType.PAGE, node_dev.id, node_dev.addr);
+                    node = new nodeinfo(node_dev.type, (int)ViewType.VIEW_NODE_PAGE, node_dev.id, node_dev.addr);
             }
             item.Header = panel;
             item.Tag = node;
@@ -1461,7 +1461,7 @@ namespace Window_Main_Control
                     panel.Children.Add(icon);
                     panel.Children.Add(label);
 
-                    node = new nodeinfo(2, (int)NodeType.VIDEO, child.id, child.addr, child.type);
+                    node = new nodeinfo(2, (int)ViewType.VIEW_NODE_VIDEO, child.id, child.addr, child.type);
 
                     item_child.Header = panel;
                     item_child.Tag = node;

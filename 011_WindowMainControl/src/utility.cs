@@ -65,6 +65,8 @@ namespace Window_Main_Control
         TYPE_NVR_SOLRALIO_MOBILE,
         TYPE_DVR_RENRALIO,
         TYPE_CMS_FREE,
-        TYPE_CMS_PRO
+        TYPE_CMS_PRO,
+        // The pages' other name for the standalone NVR model (INV5100 family, systype 5).
+        TYPE_NVR_IPUX_STANDALONE = TYPE_NVR_FENSARA_STANDALONE
     }
 }

@@ -3,9 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Threading;
-using Solrevex.Util;
-using Solrevex.MapGis;
-using Solrevex.GUI;
 
 namespace Window_Main_Control
 {

@@ -9,17 +9,11 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.IO;
 using System.Net.Sockets;
-using Solrevex.Util;
-using Solrevex.MapGis;
-using Solrevex.GUI;
 
-using GMap.NET;
-using GMap.NET.WindowsPresentation;
-using GMap.NET.MapProviders;
 using CTimeLine;
+using TalbeRa;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
-using GMap.NET.WindowsForms;
 using System.Windows.Forms;
 
 namespace Window_Main_Control

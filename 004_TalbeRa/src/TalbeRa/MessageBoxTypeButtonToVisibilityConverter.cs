@@ -9,7 +9,7 @@ namespace TalbeRa
     {
         public Object Convert(Object[] values, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
         {
-            MessageBoxType M_XMessageBoxType = MessageBoxType.OK;
+            MessageBoxType M_XMessageBoxType = MessageBoxType.Info;
             string M_XMessageBoxButton = string.Empty;
             //Convert 有2個 values傳入(MessageBoxType and Content)
             if (values[0] is MessageBoxType)
@@ -18,8 +18,8 @@ namespace TalbeRa
                 M_XMessageBoxButton = ((string)values[1]);
 
             //若符合條件則顯示按鈕
-            if ((M_XMessageBoxType == MessageBoxType.OK && M_XMessageBoxButton == "ok") ||
-                (M_XMessageBoxType == MessageBoxType.YESNO && (M_XMessageBoxButton == "yes" || M_XMessageBoxButton == "no")))
+            if ((M_XMessageBoxType == MessageBoxType.Info && M_XMessageBoxButton == "ok") ||
+                (M_XMessageBoxType == MessageBoxType.Confirm && (M_XMessageBoxButton == "yes" || M_XMessageBoxButton == "no")))
             {
                 return Visibility.Visible;
             }

@@ -39,7 +39,7 @@ namespace TalbeRa
 
         // Using a DependencyProperty as the backing store for myDeviceViewVisible.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty myDeviceViewVisibleProperty =
-            DependencyProperty.Register("myDeviceViewVisible", typeof(bool), typeof(CustomDeviceViewControl), new PropertyMetadata(null));
+            DependencyProperty.Register("myDeviceViewVisible", typeof(bool), typeof(CustomDeviceViewControl), new PropertyMetadata(false));
 
         /// <summary>
         /// 사용자 컨트롤 데이터 컨텍스트 속성

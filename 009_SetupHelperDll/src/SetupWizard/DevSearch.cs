@@ -45,5 +45,11 @@ namespace SetupWizard
         PROTO_ACK_CAMCONFIG, // 15
         PROTO_CAMDETECT,
         PROTO_ACK_CAMDETECT, // 17
+
+        // Discovery (MCProto)
+        PROTO_PRODUCTS_INFO,
+        PROTO_ACK_PRODUCTS_INFO, // 19
+        PROTO_GET_TV_WALL_BASE_IP,
+        PROTO_ACK_GET_TV_WALL_BASE_IP, // 21
     } 
 }

@@ -13,7 +13,6 @@ using System.Windows.Input;
 
 using System.Windows.Threading;
 
-using XPlay.media;
 
 using System.Xml.Serialization;
 

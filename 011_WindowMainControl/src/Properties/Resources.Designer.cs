@@ -13,7 +13,7 @@ namespace Window_Main_Control.Properties {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources {
+    public class Resources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -27,7 +27,7 @@ namespace Window_Main_Control.Properties {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
+        public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Window_Main_Control.Properties.Resources", typeof(Resources).Assembly);
@@ -42,7 +42,7 @@ namespace Window_Main_Control.Properties {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
+        public static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
@@ -54,7 +54,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Authentication fail!.
         /// </summary>
-        internal static string string_auth_fail {
+        public static string string_auth_fail {
             get {
                 return ResourceManager.GetString("string_auth_fail", resourceCulture);
             }
@@ -63,7 +63,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to NO SIGNAL.
         /// </summary>
-        internal static string string_broken {
+        public static string string_broken {
             get {
                 return ResourceManager.GetString("string_broken", resourceCulture);
             }
@@ -72,7 +72,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to CLEAR.
         /// </summary>
-        internal static string string_clear {
+        public static string string_clear {
             get {
                 return ResourceManager.GetString("string_clear", resourceCulture);
             }
@@ -81,7 +81,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Connect to {0} fail!.
         /// </summary>
-        internal static string string_connect_to_xxx_fail {
+        public static string string_connect_to_xxx_fail {
             get {
                 return ResourceManager.GetString("string_connect_to_xxx_fail", resourceCulture);
             }
@@ -90,7 +90,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Connection to.
         /// </summary>
-        internal static string string_connect_to_xxx_fail_prefix {
+        public static string string_connect_to_xxx_fail_prefix {
             get {
                 return ResourceManager.GetString("string_connect_to_xxx_fail_prefix", resourceCulture);
             }
@@ -99,7 +99,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Disconnection.
         /// </summary>
-        internal static string string_connection_broken {
+        public static string string_connection_broken {
             get {
                 return ResourceManager.GetString("string_connection_broken", resourceCulture);
             }
@@ -108,7 +108,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Connection.
         /// </summary>
-        internal static string string_connection_broken_prefix {
+        public static string string_connection_broken_prefix {
             get {
                 return ResourceManager.GetString("string_connection_broken_prefix", resourceCulture);
             }
@@ -117,7 +117,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to DEVICE.
         /// </summary>
-        internal static string string_devtree_root_c {
+        public static string string_devtree_root_c {
             get {
                 return ResourceManager.GetString("string_devtree_root_c", resourceCulture);
             }
@@ -126,7 +126,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to DVR.
         /// </summary>
-        internal static string string_dvr_name {
+        public static string string_dvr_name {
             get {
                 return ResourceManager.GetString("string_dvr_name", resourceCulture);
             }
@@ -135,7 +135,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty address.
         /// </summary>
-        internal static string string_err_hostname_empty {
+        public static string string_err_hostname_empty {
             get {
                 return ResourceManager.GetString("string_err_hostname_empty", resourceCulture);
             }
@@ -144,7 +144,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Invalid address format.
         /// </summary>
-        internal static string string_err_hostname_invalid {
+        public static string string_err_hostname_invalid {
             get {
                 return ResourceManager.GetString("string_err_hostname_invalid", resourceCulture);
             }
@@ -153,7 +153,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty password.
         /// </summary>
-        internal static string string_err_password_empty {
+        public static string string_err_password_empty {
             get {
                 return ResourceManager.GetString("string_err_password_empty", resourceCulture);
             }
@@ -162,7 +162,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty port.
         /// </summary>
-        internal static string string_err_port_empty {
+        public static string string_err_port_empty {
             get {
                 return ResourceManager.GetString("string_err_port_empty", resourceCulture);
             }
@@ -171,7 +171,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Invalid port, it must be a integer between 0 to 65535.
         /// </summary>
-        internal static string string_err_port_invalid {
+        public static string string_err_port_invalid {
             get {
                 return ResourceManager.GetString("string_err_port_invalid", resourceCulture);
             }
@@ -180,7 +180,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty user name.
         /// </summary>
-        internal static string string_err_username_empty {
+        public static string string_err_username_empty {
             get {
                 return ResourceManager.GetString("string_err_username_empty", resourceCulture);
             }
@@ -189,7 +189,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video blind on.
         /// </summary>
-        internal static string string_event_desc_blind {
+        public static string string_event_desc_blind {
             get {
                 return ResourceManager.GetString("string_event_desc_blind", resourceCulture);
             }
@@ -198,7 +198,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video blind on channel :.
         /// </summary>
-        internal static string string_event_desc_blind_prefix {
+        public static string string_event_desc_blind_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_blind_prefix", resourceCulture);
             }
@@ -207,7 +207,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Din on.
         /// </summary>
-        internal static string string_event_desc_din {
+        public static string string_event_desc_din {
             get {
                 return ResourceManager.GetString("string_event_desc_din", resourceCulture);
             }
@@ -216,7 +216,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Din on:.
         /// </summary>
-        internal static string string_event_desc_din_prefix {
+        public static string string_event_desc_din_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_din_prefix", resourceCulture);
             }
@@ -225,7 +225,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Device disconnection.
         /// </summary>
-        internal static string string_event_desc_disconnect {
+        public static string string_event_desc_disconnect {
             get {
                 return ResourceManager.GetString("string_event_desc_disconnect", resourceCulture);
             }
@@ -234,7 +234,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Device disconnection:.
         /// </summary>
-        internal static string string_event_desc_disconnect_prefix {
+        public static string string_event_desc_disconnect_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_disconnect_prefix", resourceCulture);
             }
@@ -243,7 +243,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Alert Change.
         /// </summary>
-        internal static string string_event_desc_efense {
+        public static string string_event_desc_efense {
             get {
                 return ResourceManager.GetString("string_event_desc_efense", resourceCulture);
             }
@@ -252,7 +252,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Alert Change.
         /// </summary>
-        internal static string string_event_desc_efense_prefix {
+        public static string string_event_desc_efense_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_efense_prefix", resourceCulture);
             }
@@ -261,7 +261,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Face.
         /// </summary>
-        internal static string string_event_desc_face {
+        public static string string_event_desc_face {
             get {
                 return ResourceManager.GetString("string_event_desc_face", resourceCulture);
             }
@@ -270,7 +270,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Face:.
         /// </summary>
-        internal static string string_event_desc_face_prefix {
+        public static string string_event_desc_face_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_face_prefix", resourceCulture);
             }
@@ -279,7 +279,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Motion detected on.
         /// </summary>
-        internal static string string_event_desc_motion {
+        public static string string_event_desc_motion {
             get {
                 return ResourceManager.GetString("string_event_desc_motion", resourceCulture);
             }
@@ -288,7 +288,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Motion detected on channel :.
         /// </summary>
-        internal static string string_event_desc_motion_prefix {
+        public static string string_event_desc_motion_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_motion_prefix", resourceCulture);
             }
@@ -297,7 +297,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Camera moved front of it.
         /// </summary>
-        internal static string string_event_desc_tamper {
+        public static string string_event_desc_tamper {
             get {
                 return ResourceManager.GetString("string_event_desc_tamper", resourceCulture);
             }
@@ -306,7 +306,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Camera moved front of it on channel :.
         /// </summary>
-        internal static string string_event_desc_tamper_prefix {
+        public static string string_event_desc_tamper_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_tamper_prefix", resourceCulture);
             }
@@ -315,7 +315,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Entering protect area.
         /// </summary>
-        internal static string string_event_desc_tripzone {
+        public static string string_event_desc_tripzone {
             get {
                 return ResourceManager.GetString("string_event_desc_tripzone", resourceCulture);
             }
@@ -324,7 +324,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Entering protect area:.
         /// </summary>
-        internal static string string_event_desc_tripzone_prefix {
+        public static string string_event_desc_tripzone_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_tripzone_prefix", resourceCulture);
             }
@@ -333,7 +333,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video lossed on.
         /// </summary>
-        internal static string string_event_desc_videoloss {
+        public static string string_event_desc_videoloss {
             get {
                 return ResourceManager.GetString("string_event_desc_videoloss", resourceCulture);
             }
@@ -342,7 +342,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video lossed on channel :.
         /// </summary>
-        internal static string string_event_desc_videoloss_prefix {
+        public static string string_event_desc_videoloss_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_videoloss_prefix", resourceCulture);
             }
@@ -351,7 +351,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Alert Enabled.
         /// </summary>
-        internal static string string_event_list_active {
+        public static string string_event_list_active {
             get {
                 return ResourceManager.GetString("string_event_list_active", resourceCulture);
             }
@@ -360,7 +360,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Source Address.
         /// </summary>
-        internal static string string_event_list_addr {
+        public static string string_event_list_addr {
             get {
                 return ResourceManager.GetString("string_event_list_addr", resourceCulture);
             }
@@ -369,7 +369,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Time.
         /// </summary>
-        internal static string string_event_list_date {
+        public static string string_event_list_date {
             get {
                 return ResourceManager.GetString("string_event_list_date", resourceCulture);
             }
@@ -378,7 +378,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Detailed Description.
         /// </summary>
-        internal static string string_event_list_desc {
+        public static string string_event_list_desc {
             get {
                 return ResourceManager.GetString("string_event_list_desc", resourceCulture);
             }
@@ -387,7 +387,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Device Name.
         /// </summary>
-        internal static string string_event_list_dname {
+        public static string string_event_list_dname {
             get {
                 return ResourceManager.GetString("string_event_list_dname", resourceCulture);
             }
@@ -396,7 +396,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to DEVICE NAME.
         /// </summary>
-        internal static string string_event_list_dname_c {
+        public static string string_event_list_dname_c {
             get {
                 return ResourceManager.GetString("string_event_list_dname_c", resourceCulture);
             }
@@ -405,7 +405,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Event ID.
         /// </summary>
-        internal static string string_event_list_id {
+        public static string string_event_list_id {
             get {
                 return ResourceManager.GetString("string_event_list_id", resourceCulture);
             }
@@ -414,7 +414,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Alert Name.
         /// </summary>
-        internal static string string_event_list_name {
+        public static string string_event_list_name {
             get {
                 return ResourceManager.GetString("string_event_list_name", resourceCulture);
             }
@@ -423,7 +423,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Remark Information.
         /// </summary>
-        internal static string string_event_list_remark {
+        public static string string_event_list_remark {
             get {
                 return ResourceManager.GetString("string_event_list_remark", resourceCulture);
             }
@@ -432,7 +432,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Time.
         /// </summary>
-        internal static string string_event_list_time {
+        public static string string_event_list_time {
             get {
                 return ResourceManager.GetString("string_event_list_time", resourceCulture);
             }
@@ -441,7 +441,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Alert Type.
         /// </summary>
-        internal static string string_event_list_type {
+        public static string string_event_list_type {
             get {
                 return ResourceManager.GetString("string_event_list_type", resourceCulture);
             }
@@ -450,7 +450,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Backup Media Accidentally pulled out!.
         /// </summary>
-        internal static string string_event_type_bkfail {
+        public static string string_event_type_bkfail {
             get {
                 return ResourceManager.GetString("string_event_type_bkfail", resourceCulture);
             }
@@ -459,7 +459,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video Blind.
         /// </summary>
-        internal static string string_event_type_blind {
+        public static string string_event_type_blind {
             get {
                 return ResourceManager.GetString("string_event_type_blind", resourceCulture);
             }
@@ -468,7 +468,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Change Config.
         /// </summary>
-        internal static string string_event_type_chgcfg {
+        public static string string_event_type_chgcfg {
             get {
                 return ResourceManager.GetString("string_event_type_chgcfg", resourceCulture);
             }
@@ -477,7 +477,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Din alert.
         /// </summary>
-        internal static string string_event_type_din {
+        public static string string_event_type_din {
             get {
                 return ResourceManager.GetString("string_event_type_din", resourceCulture);
             }
@@ -486,7 +486,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Camera Disconnection.
         /// </summary>
-        internal static string string_event_type_disconnect {
+        public static string string_event_type_disconnect {
             get {
                 return ResourceManager.GetString("string_event_type_disconnect", resourceCulture);
             }
@@ -495,7 +495,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to AI Efense Change.
         /// </summary>
-        internal static string string_event_type_efense {
+        public static string string_event_type_efense {
             get {
                 return ResourceManager.GetString("string_event_type_efense", resourceCulture);
             }
@@ -504,7 +504,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Face.
         /// </summary>
-        internal static string string_event_type_face {
+        public static string string_event_type_face {
             get {
                 return ResourceManager.GetString("string_event_type_face", resourceCulture);
             }
@@ -513,7 +513,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Face Blacklist.
         /// </summary>
-        internal static string string_event_type_faceblack {
+        public static string string_event_type_faceblack {
             get {
                 return ResourceManager.GetString("string_event_type_faceblack", resourceCulture);
             }
@@ -522,7 +522,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Face Whitelist.
         /// </summary>
-        internal static string string_event_type_facewhite {
+        public static string string_event_type_facewhite {
             get {
                 return ResourceManager.GetString("string_event_type_facewhite", resourceCulture);
             }
@@ -531,7 +531,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to HDD Failure.
         /// </summary>
-        internal static string string_event_type_hdfail {
+        public static string string_event_type_hdfail {
             get {
                 return ResourceManager.GetString("string_event_type_hdfail", resourceCulture);
             }
@@ -540,7 +540,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to HDD Full.
         /// </summary>
-        internal static string string_event_type_hdfull {
+        public static string string_event_type_hdfull {
             get {
                 return ResourceManager.GetString("string_event_type_hdfull", resourceCulture);
             }
@@ -549,7 +549,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to HDD Recover.
         /// </summary>
-        internal static string string_event_type_hdrecover {
+        public static string string_event_type_hdrecover {
             get {
                 return ResourceManager.GetString("string_event_type_hdrecover", resourceCulture);
             }
@@ -558,7 +558,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Human Alert.
         /// </summary>
-        internal static string string_event_type_human {
+        public static string string_event_type_human {
             get {
                 return ResourceManager.GetString("string_event_type_human", resourceCulture);
             }
@@ -567,7 +567,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to IP Camera Illegal Access.
         /// </summary>
-        internal static string string_event_type_ippbx {
+        public static string string_event_type_ippbx {
             get {
                 return ResourceManager.GetString("string_event_type_ippbx", resourceCulture);
             }
@@ -576,7 +576,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Loitering.
         /// </summary>
-        internal static string string_event_type_loitering {
+        public static string string_event_type_loitering {
             get {
                 return ResourceManager.GetString("string_event_type_loitering", resourceCulture);
             }
@@ -585,7 +585,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to LPR Blacklist.
         /// </summary>
-        internal static string string_event_type_lprblack {
+        public static string string_event_type_lprblack {
             get {
                 return ResourceManager.GetString("string_event_type_lprblack", resourceCulture);
             }
@@ -594,7 +594,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to No Licnese Plate.
         /// </summary>
-        internal static string string_event_type_lprnone {
+        public static string string_event_type_lprnone {
             get {
                 return ResourceManager.GetString("string_event_type_lprnone", resourceCulture);
             }
@@ -603,7 +603,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to LPR Whitelist.
         /// </summary>
-        internal static string string_event_type_lprwhite {
+        public static string string_event_type_lprwhite {
             get {
                 return ResourceManager.GetString("string_event_type_lprwhite", resourceCulture);
             }
@@ -612,7 +612,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Motion Detection.
         /// </summary>
-        internal static string string_event_type_motion {
+        public static string string_event_type_motion {
             get {
                 return ResourceManager.GetString("string_event_type_motion", resourceCulture);
             }
@@ -621,7 +621,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to No Record!.
         /// </summary>
-        internal static string string_event_type_norec {
+        public static string string_event_type_norec {
             get {
                 return ResourceManager.GetString("string_event_type_norec", resourceCulture);
             }
@@ -630,7 +630,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Articles Lost.
         /// </summary>
-        internal static string string_event_type_obj_lost {
+        public static string string_event_type_obj_lost {
             get {
                 return ResourceManager.GetString("string_event_type_obj_lost", resourceCulture);
             }
@@ -639,7 +639,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Articles leave on.
         /// </summary>
-        internal static string string_event_type_obj_stay {
+        public static string string_event_type_obj_stay {
             get {
                 return ResourceManager.GetString("string_event_type_obj_stay", resourceCulture);
             }
@@ -648,7 +648,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Crowd Density Alert.
         /// </summary>
-        internal static string string_event_type_people_density {
+        public static string string_event_type_people_density {
             get {
                 return ResourceManager.GetString("string_event_type_people_density", resourceCulture);
             }
@@ -657,7 +657,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Passenger Flow Event.
         /// </summary>
-        internal static string string_event_type_peoplecount {
+        public static string string_event_type_peoplecount {
             get {
                 return ResourceManager.GetString("string_event_type_peoplecount", resourceCulture);
             }
@@ -666,7 +666,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Area Entering.
         /// </summary>
-        internal static string string_event_type_region_entrance {
+        public static string string_event_type_region_entrance {
             get {
                 return ResourceManager.GetString("string_event_type_region_entrance", resourceCulture);
             }
@@ -675,7 +675,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Area Leaving.
         /// </summary>
-        internal static string string_event_type_region_exiting {
+        public static string string_event_type_region_exiting {
             get {
                 return ResourceManager.GetString("string_event_type_region_exiting", resourceCulture);
             }
@@ -684,7 +684,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to RFID alert.
         /// </summary>
-        internal static string string_event_type_rfid {
+        public static string string_event_type_rfid {
             get {
                 return ResourceManager.GetString("string_event_type_rfid", resourceCulture);
             }
@@ -693,7 +693,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Resolution Changed!.
         /// </summary>
-        internal static string string_event_type_sizechg {
+        public static string string_event_type_sizechg {
             get {
                 return ResourceManager.GetString("string_event_type_sizechg", resourceCulture);
             }
@@ -702,7 +702,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Sound.
         /// </summary>
-        internal static string string_event_type_sound {
+        public static string string_event_type_sound {
             get {
                 return ResourceManager.GetString("string_event_type_sound", resourceCulture);
             }
@@ -711,7 +711,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to System Shutdown.
         /// </summary>
-        internal static string string_event_type_sysdown {
+        public static string string_event_type_sysdown {
             get {
                 return ResourceManager.GetString("string_event_type_sysdown", resourceCulture);
             }
@@ -720,7 +720,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to System Startup.
         /// </summary>
-        internal static string string_event_type_sysup {
+        public static string string_event_type_sysup {
             get {
                 return ResourceManager.GetString("string_event_type_sysup", resourceCulture);
             }
@@ -729,7 +729,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Camera Tamper.
         /// </summary>
-        internal static string string_event_type_tamper {
+        public static string string_event_type_tamper {
             get {
                 return ResourceManager.GetString("string_event_type_tamper", resourceCulture);
             }
@@ -738,7 +738,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Tripzone.
         /// </summary>
-        internal static string string_event_type_tripzone {
+        public static string string_event_type_tripzone {
             get {
                 return ResourceManager.GetString("string_event_type_tripzone", resourceCulture);
             }
@@ -747,7 +747,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to UPS Failure!.
         /// </summary>
-        internal static string string_event_type_ups_fail {
+        public static string string_event_type_ups_fail {
             get {
                 return ResourceManager.GetString("string_event_type_ups_fail", resourceCulture);
             }
@@ -756,7 +756,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Usr1 alert.
         /// </summary>
-        internal static string string_event_type_usr1 {
+        public static string string_event_type_usr1 {
             get {
                 return ResourceManager.GetString("string_event_type_usr1", resourceCulture);
             }
@@ -765,7 +765,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Usr2 alert.
         /// </summary>
-        internal static string string_event_type_usr2 {
+        public static string string_event_type_usr2 {
             get {
                 return ResourceManager.GetString("string_event_type_usr2", resourceCulture);
             }
@@ -774,7 +774,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Usr3 alert.
         /// </summary>
-        internal static string string_event_type_usr3 {
+        public static string string_event_type_usr3 {
             get {
                 return ResourceManager.GetString("string_event_type_usr3", resourceCulture);
             }
@@ -783,7 +783,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video Abnormal.
         /// </summary>
-        internal static string string_event_type_video_abnormal {
+        public static string string_event_type_video_abnormal {
             get {
                 return ResourceManager.GetString("string_event_type_video_abnormal", resourceCulture);
             }
@@ -792,7 +792,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video Loss.
         /// </summary>
-        internal static string string_event_type_videoloss {
+        public static string string_event_type_videoloss {
             get {
                 return ResourceManager.GetString("string_event_type_videoloss", resourceCulture);
             }
@@ -801,7 +801,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to EXIT.
         /// </summary>
-        internal static string string_exit {
+        public static string string_exit {
             get {
                 return ResourceManager.GetString("string_exit", resourceCulture);
             }
@@ -810,7 +810,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to EXPORTING NOT FINISH YET, press Stop to exit immediately.
         /// </summary>
-        internal static string string_export_abort_message {
+        public static string string_export_abort_message {
             get {
                 return ResourceManager.GetString("string_export_abort_message", resourceCulture);
             }
@@ -819,7 +819,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Stop.
         /// </summary>
-        internal static string string_export_action_abort {
+        public static string string_export_action_abort {
             get {
                 return ResourceManager.GetString("string_export_action_abort", resourceCulture);
             }
@@ -828,7 +828,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to QUIT.
         /// </summary>
-        internal static string string_export_action_quit {
+        public static string string_export_action_quit {
             get {
                 return ResourceManager.GetString("string_export_action_quit", resourceCulture);
             }
@@ -837,7 +837,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to START.
         /// </summary>
-        internal static string string_export_action_start {
+        public static string string_export_action_start {
             get {
                 return ResourceManager.GetString("string_export_action_start", resourceCulture);
             }
@@ -846,7 +846,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Invalid time range!.
         /// </summary>
-        internal static string string_export_err_invalid_time_range {
+        public static string string_export_err_invalid_time_range {
             get {
                 return ResourceManager.GetString("string_export_err_invalid_time_range", resourceCulture);
             }
@@ -855,7 +855,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty camera list!.
         /// </summary>
-        internal static string string_export_err_null_cam {
+        public static string string_export_err_null_cam {
             get {
                 return ResourceManager.GetString("string_export_err_null_cam", resourceCulture);
             }
@@ -864,7 +864,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty path name!.
         /// </summary>
-        internal static string string_export_err_null_path {
+        public static string string_export_err_null_path {
             get {
                 return ResourceManager.GetString("string_export_err_null_path", resourceCulture);
             }
@@ -873,7 +873,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Path is readonly!.
         /// </summary>
-        internal static string string_export_err_path_readonly {
+        public static string string_export_err_path_readonly {
             get {
                 return ResourceManager.GetString("string_export_err_path_readonly", resourceCulture);
             }
@@ -882,7 +882,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Finish be able to export, do you want browse the directory?.
         /// </summary>
-        internal static string string_export_explore {
+        public static string string_export_explore {
             get {
                 return ResourceManager.GetString("string_export_explore", resourceCulture);
             }
@@ -891,7 +891,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Format:.
         /// </summary>
-        internal static string string_export_file_format {
+        public static string string_export_file_format {
             get {
                 return ResourceManager.GetString("string_export_file_format", resourceCulture);
             }
@@ -900,7 +900,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Start Time:.
         /// </summary>
-        internal static string string_export_from_time {
+        public static string string_export_from_time {
             get {
                 return ResourceManager.GetString("string_export_from_time", resourceCulture);
             }
@@ -909,7 +909,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Select Camera:.
         /// </summary>
-        internal static string string_export_select_camera {
+        public static string string_export_select_camera {
             get {
                 return ResourceManager.GetString("string_export_select_camera", resourceCulture);
             }
@@ -918,7 +918,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Selected Camera:.
         /// </summary>
-        internal static string string_export_selected_camera {
+        public static string string_export_selected_camera {
             get {
                 return ResourceManager.GetString("string_export_selected_camera", resourceCulture);
             }
@@ -927,7 +927,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Source:.
         /// </summary>
-        internal static string string_export_source {
+        public static string string_export_source {
             get {
                 return ResourceManager.GetString("string_export_source", resourceCulture);
             }
@@ -936,7 +936,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Status:.
         /// </summary>
-        internal static string string_export_status {
+        public static string string_export_status {
             get {
                 return ResourceManager.GetString("string_export_status", resourceCulture);
             }
@@ -945,7 +945,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Target:.
         /// </summary>
-        internal static string string_export_target {
+        public static string string_export_target {
             get {
                 return ResourceManager.GetString("string_export_target", resourceCulture);
             }
@@ -954,7 +954,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Target Extension:.
         /// </summary>
-        internal static string string_export_target_extension {
+        public static string string_export_target_extension {
             get {
                 return ResourceManager.GetString("string_export_target_extension", resourceCulture);
             }
@@ -963,7 +963,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Target File:.
         /// </summary>
-        internal static string string_export_target_file {
+        public static string string_export_target_file {
             get {
                 return ResourceManager.GetString("string_export_target_file", resourceCulture);
             }
@@ -972,7 +972,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Target Path:.
         /// </summary>
-        internal static string string_export_target_path {
+        public static string string_export_target_path {
             get {
                 return ResourceManager.GetString("string_export_target_path", resourceCulture);
             }
@@ -981,7 +981,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to End Time&lt:.
         /// </summary>
-        internal static string string_export_to_time {
+        public static string string_export_to_time {
             get {
                 return ResourceManager.GetString("string_export_to_time", resourceCulture);
             }
@@ -990,7 +990,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to WaterMark Color:.
         /// </summary>
-        internal static string string_export_wmcolor {
+        public static string string_export_wmcolor {
             get {
                 return ResourceManager.GetString("string_export_wmcolor", resourceCulture);
             }
@@ -999,7 +999,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to WaterMark Size:.
         /// </summary>
-        internal static string string_export_wmsize {
+        public static string string_export_wmsize {
             get {
                 return ResourceManager.GetString("string_export_wmsize", resourceCulture);
             }
@@ -1008,7 +1008,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to WaterMark Text:.
         /// </summary>
-        internal static string string_export_wmtext {
+        public static string string_export_wmtext {
             get {
                 return ResourceManager.GetString("string_export_wmtext", resourceCulture);
             }
@@ -1017,7 +1017,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to FAIL.
         /// </summary>
-        internal static string string_fail {
+        public static string string_fail {
             get {
                 return ResourceManager.GetString("string_fail", resourceCulture);
             }
@@ -1026,7 +1026,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Microsoft YaHei UI.
         /// </summary>
-        internal static string string_font_family {
+        public static string string_font_family {
             get {
                 return ResourceManager.GetString("string_font_family", resourceCulture);
             }
@@ -1035,7 +1035,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to E-Map.
         /// </summary>
-        internal static string string_func_emap {
+        public static string string_func_emap {
             get {
                 return ResourceManager.GetString("string_func_emap", resourceCulture);
             }
@@ -1044,7 +1044,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to G-Map.
         /// </summary>
-        internal static string string_func_gmap {
+        public static string string_func_gmap {
             get {
                 return ResourceManager.GetString("string_func_gmap", resourceCulture);
             }
@@ -1053,7 +1053,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to LIVE.
         /// </summary>
-        internal static string string_func_live {
+        public static string string_func_live {
             get {
                 return ResourceManager.GetString("string_func_live", resourceCulture);
             }
@@ -1062,7 +1062,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to PLAY.
         /// </summary>
-        internal static string string_func_play {
+        public static string string_func_play {
             get {
                 return ResourceManager.GetString("string_func_play", resourceCulture);
             }
@@ -1071,7 +1071,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to SYSTEM.
         /// </summary>
-        internal static string string_func_system {
+        public static string string_func_system {
             get {
                 return ResourceManager.GetString("string_func_system", resourceCulture);
             }
@@ -1080,7 +1080,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to VIEW.
         /// </summary>
-        internal static string string_func_vinfo {
+        public static string string_func_vinfo {
             get {
                 return ResourceManager.GetString("string_func_vinfo", resourceCulture);
             }
@@ -1089,7 +1089,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to HDD.
         /// </summary>
-        internal static string string_hdd {
+        public static string string_hdd {
             get {
                 return ResourceManager.GetString("string_hdd", resourceCulture);
             }
@@ -1098,7 +1098,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty.
         /// </summary>
-        internal static string string_hdd_stat_free {
+        public static string string_hdd_stat_free {
             get {
                 return ResourceManager.GetString("string_hdd_stat_free", resourceCulture);
             }
@@ -1107,7 +1107,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Recycling.
         /// </summary>
-        internal static string string_hdd_stat_recycling {
+        public static string string_hdd_stat_recycling {
             get {
                 return ResourceManager.GetString("string_hdd_stat_recycling", resourceCulture);
             }
@@ -1116,7 +1116,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to IP :.
         /// </summary>
-        internal static string string_ip {
+        public static string string_ip {
             get {
                 return ResourceManager.GetString("string_ip", resourceCulture);
             }
@@ -1125,7 +1125,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to IP.
         /// </summary>
-        internal static string string_ip_c {
+        public static string string_ip_c {
             get {
                 return ResourceManager.GetString("string_ip_c", resourceCulture);
             }
@@ -1134,7 +1134,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Language :.
         /// </summary>
-        internal static string string_language {
+        public static string string_language {
             get {
                 return ResourceManager.GetString("string_language", resourceCulture);
             }
@@ -1143,7 +1143,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to LANGUAGE.
         /// </summary>
-        internal static string string_language_c {
+        public static string string_language_c {
             get {
                 return ResourceManager.GetString("string_language_c", resourceCulture);
             }
@@ -1152,7 +1152,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to MEM.
         /// </summary>
-        internal static string string_mem {
+        public static string string_mem {
             get {
                 return ResourceManager.GetString("string_mem", resourceCulture);
             }
@@ -1161,7 +1161,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to 2/32.
         /// </summary>
-        internal static string string_mem_stat {
+        public static string string_mem_stat {
             get {
                 return ResourceManager.GetString("string_mem_stat", resourceCulture);
             }
@@ -1170,7 +1170,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to NVR.
         /// </summary>
-        internal static string string_nvr_name {
+        public static string string_nvr_name {
             get {
                 return ResourceManager.GetString("string_nvr_name", resourceCulture);
             }
@@ -1179,7 +1179,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to NVR.
         /// </summary>
-        internal static string string_nvr_name_c {
+        public static string string_nvr_name_c {
             get {
                 return ResourceManager.GetString("string_nvr_name_c", resourceCulture);
             }
@@ -1188,7 +1188,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to OK.
         /// </summary>
-        internal static string string_ok {
+        public static string string_ok {
             get {
                 return ResourceManager.GetString("string_ok", resourceCulture);
             }
@@ -1197,7 +1197,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Camera Setting.
         /// </summary>
-        internal static string string_panel_camsel {
+        public static string string_panel_camsel {
             get {
                 return ResourceManager.GetString("string_panel_camsel", resourceCulture);
             }
@@ -1206,7 +1206,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to CONTROL.
         /// </summary>
-        internal static string string_panel_control {
+        public static string string_panel_control {
             get {
                 return ResourceManager.GetString("string_panel_control", resourceCulture);
             }
@@ -1215,7 +1215,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to CONTROL.
         /// </summary>
-        internal static string string_panel_control_c {
+        public static string string_panel_control_c {
             get {
                 return ResourceManager.GetString("string_panel_control_c", resourceCulture);
             }
@@ -1224,7 +1224,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Device.
         /// </summary>
-        internal static string string_panel_device {
+        public static string string_panel_device {
             get {
                 return ResourceManager.GetString("string_panel_device", resourceCulture);
             }
@@ -1233,7 +1233,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to DEVICE.
         /// </summary>
-        internal static string string_panel_device_c {
+        public static string string_panel_device_c {
             get {
                 return ResourceManager.GetString("string_panel_device_c", resourceCulture);
             }
@@ -1242,7 +1242,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to EMAP.
         /// </summary>
-        internal static string string_panel_emap {
+        public static string string_panel_emap {
             get {
                 return ResourceManager.GetString("string_panel_emap", resourceCulture);
             }
@@ -1251,7 +1251,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to EVENT.
         /// </summary>
-        internal static string string_panel_event {
+        public static string string_panel_event {
             get {
                 return ResourceManager.GetString("string_panel_event", resourceCulture);
             }
@@ -1260,7 +1260,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to EVENT.
         /// </summary>
-        internal static string string_panel_event_c {
+        public static string string_panel_event_c {
             get {
                 return ResourceManager.GetString("string_panel_event_c", resourceCulture);
             }
@@ -1269,7 +1269,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Alert List.
         /// </summary>
-        internal static string string_panel_eventlist {
+        public static string string_panel_eventlist {
             get {
                 return ResourceManager.GetString("string_panel_eventlist", resourceCulture);
             }
@@ -1278,7 +1278,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to GPS.
         /// </summary>
-        internal static string string_panel_gps {
+        public static string string_panel_gps {
             get {
                 return ResourceManager.GetString("string_panel_gps", resourceCulture);
             }
@@ -1287,7 +1287,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Select Group.
         /// </summary>
-        internal static string string_panel_group {
+        public static string string_panel_group {
             get {
                 return ResourceManager.GetString("string_panel_group", resourceCulture);
             }
@@ -1296,7 +1296,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to PTZ.
         /// </summary>
-        internal static string string_panel_ptz {
+        public static string string_panel_ptz {
             get {
                 return ResourceManager.GetString("string_panel_ptz", resourceCulture);
             }
@@ -1305,7 +1305,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to PTZ.
         /// </summary>
-        internal static string string_panel_ptz_c {
+        public static string string_panel_ptz_c {
             get {
                 return ResourceManager.GetString("string_panel_ptz_c", resourceCulture);
             }
@@ -1314,7 +1314,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to TIMELINE.
         /// </summary>
-        internal static string string_panel_timeline {
+        public static string string_panel_timeline {
             get {
                 return ResourceManager.GetString("string_panel_timeline", resourceCulture);
             }
@@ -1323,7 +1323,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to VIEW.
         /// </summary>
-        internal static string string_panel_view {
+        public static string string_panel_view {
             get {
                 return ResourceManager.GetString("string_panel_view", resourceCulture);
             }
@@ -1332,7 +1332,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Password :.
         /// </summary>
-        internal static string string_password {
+        public static string string_password {
             get {
                 return ResourceManager.GetString("string_password", resourceCulture);
             }
@@ -1341,7 +1341,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to PASSWORD.
         /// </summary>
-        internal static string string_password_c {
+        public static string string_password_c {
             get {
                 return ResourceManager.GetString("string_password_c", resourceCulture);
             }
@@ -1350,7 +1350,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Port :.
         /// </summary>
-        internal static string string_port {
+        public static string string_port {
             get {
                 return ResourceManager.GetString("string_port", resourceCulture);
             }
@@ -1359,7 +1359,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to PORT.
         /// </summary>
-        internal static string string_port_c {
+        public static string string_port_c {
             get {
                 return ResourceManager.GetString("string_port_c", resourceCulture);
             }
@@ -1368,7 +1368,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Auto Focus.
         /// </summary>
-        internal static string string_ptz_autofocus {
+        public static string string_ptz_autofocus {
             get {
                 return ResourceManager.GetString("string_ptz_autofocus", resourceCulture);
             }
@@ -1377,7 +1377,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Auto Pan.
         /// </summary>
-        internal static string string_ptz_autopan {
+        public static string string_ptz_autopan {
             get {
                 return ResourceManager.GetString("string_ptz_autopan", resourceCulture);
             }
@@ -1386,7 +1386,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Focus Far.
         /// </summary>
-        internal static string string_ptz_focusfar {
+        public static string string_ptz_focusfar {
             get {
                 return ResourceManager.GetString("string_ptz_focusfar", resourceCulture);
             }
@@ -1395,7 +1395,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Focus Near.
         /// </summary>
-        internal static string string_ptz_focusnear {
+        public static string string_ptz_focusnear {
             get {
                 return ResourceManager.GetString("string_ptz_focusnear", resourceCulture);
             }
@@ -1404,7 +1404,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Start.
         /// </summary>
-        internal static string string_ptz_go {
+        public static string string_ptz_go {
             get {
                 return ResourceManager.GetString("string_ptz_go", resourceCulture);
             }
@@ -1413,7 +1413,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Goto Preset.
         /// </summary>
-        internal static string string_ptz_goto_preset {
+        public static string string_ptz_goto_preset {
             get {
                 return ResourceManager.GetString("string_ptz_goto_preset", resourceCulture);
             }
@@ -1422,7 +1422,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Iris Close.
         /// </summary>
-        internal static string string_ptz_irisclose {
+        public static string string_ptz_irisclose {
             get {
                 return ResourceManager.GetString("string_ptz_irisclose", resourceCulture);
             }
@@ -1431,7 +1431,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Iris Open.
         /// </summary>
-        internal static string string_ptz_irisopen {
+        public static string string_ptz_irisopen {
             get {
                 return ResourceManager.GetString("string_ptz_irisopen", resourceCulture);
             }
@@ -1440,7 +1440,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Preset :.
         /// </summary>
-        internal static string string_ptz_preset {
+        public static string string_ptz_preset {
             get {
                 return ResourceManager.GetString("string_ptz_preset", resourceCulture);
             }
@@ -1449,7 +1449,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Set Preset.
         /// </summary>
-        internal static string string_ptz_set {
+        public static string string_ptz_set {
             get {
                 return ResourceManager.GetString("string_ptz_set", resourceCulture);
             }
@@ -1458,7 +1458,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Speed :.
         /// </summary>
-        internal static string string_ptz_speed {
+        public static string string_ptz_speed {
             get {
                 return ResourceManager.GetString("string_ptz_speed", resourceCulture);
             }
@@ -1467,7 +1467,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Stop.
         /// </summary>
-        internal static string string_ptz_stop {
+        public static string string_ptz_stop {
             get {
                 return ResourceManager.GetString("string_ptz_stop", resourceCulture);
             }
@@ -1476,7 +1476,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Wiper.
         /// </summary>
-        internal static string string_ptz_wiper {
+        public static string string_ptz_wiper {
             get {
                 return ResourceManager.GetString("string_ptz_wiper", resourceCulture);
             }
@@ -1485,7 +1485,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Zoom In.
         /// </summary>
-        internal static string string_ptz_zoomin {
+        public static string string_ptz_zoomin {
             get {
                 return ResourceManager.GetString("string_ptz_zoomin", resourceCulture);
             }
@@ -1494,7 +1494,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Zoom Out.
         /// </summary>
-        internal static string string_ptz_zoomout {
+        public static string string_ptz_zoomout {
             get {
                 return ResourceManager.GetString("string_ptz_zoomout", resourceCulture);
             }
@@ -1503,7 +1503,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Resolution :.
         /// </summary>
-        internal static string string_resolution {
+        public static string string_resolution {
             get {
                 return ResourceManager.GetString("string_resolution", resourceCulture);
             }
@@ -1512,7 +1512,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to RESOLUTION.
         /// </summary>
-        internal static string string_resolution_c {
+        public static string string_resolution_c {
             get {
                 return ResourceManager.GetString("string_resolution_c", resourceCulture);
             }
@@ -1521,7 +1521,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to No camera(s) licensed(max {0}) :.
         /// </summary>
-        internal static string string_server_nolicense {
+        public static string string_server_nolicense {
             get {
                 return ResourceManager.GetString("string_server_nolicense", resourceCulture);
             }
@@ -1530,7 +1530,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Set To Default.
         /// </summary>
-        internal static string string_set_to_default {
+        public static string string_set_to_default {
             get {
                 return ResourceManager.GetString("string_set_to_default", resourceCulture);
             }
@@ -1539,7 +1539,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Exit.
         /// </summary>
-        internal static string string_snap_exit {
+        public static string string_snap_exit {
             get {
                 return ResourceManager.GetString("string_snap_exit", resourceCulture);
             }
@@ -1548,7 +1548,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Save.
         /// </summary>
-        internal static string string_snap_save {
+        public static string string_snap_save {
             get {
                 return ResourceManager.GetString("string_snap_save", resourceCulture);
             }
@@ -1557,7 +1557,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Reserved.
         /// </summary>
-        internal static string string_stat_left {
+        public static string string_stat_left {
             get {
                 return ResourceManager.GetString("string_stat_left", resourceCulture);
             }
@@ -1566,7 +1566,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Recycling.
         /// </summary>
-        internal static string string_stat_recycling {
+        public static string string_stat_recycling {
             get {
                 return ResourceManager.GetString("string_stat_recycling", resourceCulture);
             }
@@ -1575,7 +1575,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Total Capacity.
         /// </summary>
-        internal static string string_stat_total {
+        public static string string_stat_total {
             get {
                 return ResourceManager.GetString("string_stat_total", resourceCulture);
             }
@@ -1584,7 +1584,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to GB/GB.
         /// </summary>
-        internal static string string_stat_unit {
+        public static string string_stat_unit {
             get {
                 return ResourceManager.GetString("string_stat_unit", resourceCulture);
             }
@@ -1593,7 +1593,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to  after .
         /// </summary>
-        internal static string string_talkwin_close_after {
+        public static string string_talkwin_close_after {
             get {
                 return ResourceManager.GetString("string_talkwin_close_after", resourceCulture);
             }
@@ -1602,7 +1602,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to s.
         /// </summary>
-        internal static string string_talkwin_close_postfix {
+        public static string string_talkwin_close_postfix {
             get {
                 return ResourceManager.GetString("string_talkwin_close_postfix", resourceCulture);
             }
@@ -1611,7 +1611,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Close audio windows .
         /// </summary>
-        internal static string string_talkwin_close_prefix {
+        public static string string_talkwin_close_prefix {
             get {
                 return ResourceManager.GetString("string_talkwin_close_prefix", resourceCulture);
             }
@@ -1620,7 +1620,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to User :.
         /// </summary>
-        internal static string string_user_name {
+        public static string string_user_name {
             get {
                 return ResourceManager.GetString("string_user_name", resourceCulture);
             }
@@ -1629,7 +1629,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to USER.
         /// </summary>
-        internal static string string_user_name_c {
+        public static string string_user_name_c {
             get {
                 return ResourceManager.GetString("string_user_name_c", resourceCulture);
             }
@@ -1638,7 +1638,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to VDU.
         /// </summary>
-        internal static string string_vdu_name {
+        public static string string_vdu_name {
             get {
                 return ResourceManager.GetString("string_vdu_name", resourceCulture);
             }

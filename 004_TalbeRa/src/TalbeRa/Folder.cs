@@ -1,0 +1,9 @@
+namespace TalbeRa
+{
+    /// <summary>
+    /// An entry of CustomDeviceViewControl.myDataContext; nothing reads its members yet.
+    /// </summary>
+    public class Folder
+    {
+    }
+}
