@@ -15,3 +15,41 @@ namespace NVR_Win.Tests
         }
     }
 }
+
+namespace NVR_Win.Tests
+{
+    public class CGIRequestTests
+    {
+        [Fact]
+        public void login_posts_the_form_loads_the_reply_and_probes_marker_files()
+        {
+            Stubs.NvrStandIn dev = Stubs.NvrStandIn.Start();
+            try
+            {
+                SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest("127.0.0.1", dev.HttpPort, "admin", "1234", "login.cgi");
+                cgi.set_cgi_param("name", "admin");
+                cgi.set_cgi_param("passwd", "1234");
+                Assert.Equal(0, cgi.GetResponse(10));
+                Assert.Equal("name=admin&passwd=1234", dev.last_body("login.cgi"));
+                Assert.Equal("0", cgi.xml_doc.SelectSingleNode("/LoginInfo/errno").InnerText);
+                Assert.NotEmpty(cgi.xml_doc.SelectSingleNode("/LoginInfo/sskey").InnerText);
+
+                string root = "http://127.0.0.1:" + dev.HttpPort;
+                Assert.True(SolrevexVideoCGIRequest.RemoteFileExists(root + "/.popuptalk"));
+                Assert.False(SolrevexVideoCGIRequest.RemoteFileExists(root + "/.license"));
+            }
+            finally
+            {
+                dev.Stop();
+            }
+        }
+
+        [Fact]
+        public void a_refused_connection_is_a_failure()
+        {
+            SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest("127.0.0.1", 1, "admin", "1234", "login.cgi");
+            cgi.set_cgi_param("name", "admin");
+            Assert.Equal(-1, cgi.GetResponse(2));
+        }
+    }
+}
