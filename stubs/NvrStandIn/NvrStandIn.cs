@@ -4,7 +4,7 @@
 // in the protocol of VideoMediaElementCore.SolrevexVideoSourceReader. It holds no licence and refuses every
 // licence request.
 //   mono NvrStandIn.exe [httpport] [streamport]      (0 or nothing: a free port)
-//   var dev = NvrStandIn.Start(); ... dev.HttpPort, dev.StreamPort, dev.last_body("camera.cgi") ... dev.Stop();
+//   var dev = Stubs.NvrStandIn.Start(); ... dev.HttpPort, dev.StreamPort, dev.last_body("camera.cgi") ... dev.Stop();
 using System;
 using System.Collections.Generic;
 using System.IO;
