@@ -16,8 +16,8 @@ namespace TalbeRa
 
     /// <summary>
     /// The 88-byte search header, little endian: 0 header char[16], 16 version, 20 msgid char[40],
-    /// 60 pack_size, 64 proto_id, 68 source MAC, 74 destination MAC, 80 content_len, 84 checksum
-    /// , 85 padding (3 bytes).
+    /// 60 pack_size, 64 proto_id, 68 source MAC, 74 destination MAC, 80 content_len, 84 checksum,
+    /// 85 padding (3 bytes).
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public class PacketHeader
