@@ -1,6 +1,10 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using Stubs;
 using VideoMediaElementCore;
 using Xunit;
 
@@ -8,6 +12,108 @@ namespace NVR_Win.Tests
 {
     public class VideoTests
     {
+        // The next frame the reader hands out (its size), polling as the tile's worker does; 0 if none came in 5 s
+        static int next_frame(SolrevexVideoSourceReader r, ReadMode mode, byte[] buf)
+        {
+            for (int i = 0; i < 500; i++)
+            {
+                int n = r.get_video_frame(mode, buf);
+                if (n > 0) return n;
+                Thread.Sleep(10);
+            }
+            return 0;
+        }
+
+        [Fact]
+        public void live_stream_hands_out_the_pushed_frames_with_frame_and_stream_info()
+        {
+            NvrStandIn dev = NvrStandIn.Start();
+            SolrevexVideoSourceReader r = new SolrevexVideoSourceReader(1, SourceType.REMOTE_LIVE);
+            try
+            {
+                r.set_server("127.0.0.1", dev.StreamPort, string.Empty, string.Empty, string.Empty);
+                r.set_stream(2, 1, 0, 0);
+                byte[] buf = new byte[1024 * 1024];
+                Assert.Equal(1000, next_frame(r, ReadMode.STREAM, buf));
+                Assert.Equal((byte)(buf[0] + 1), buf[1]);
+                VideoFrameInfo vi;
+                r.get_video_frame_info(out vi);
+                Assert.Equal(352, vi.width);
+                Assert.Equal(240, vi.height);
+                Assert.True(vi.frame_t > 1500000000000L);
+
+                float bps, fps;
+                int cam, rec, mot, din;
+                string name;
+                r.get_stream_info(out bps, out fps, out cam, out rec, out mot, out din, out name);
+                Assert.Equal(25f, fps);
+                Assert.Equal((int)CamStat.CONNECTED, cam);
+                Assert.Equal("CAM3", name);
+                Assert.False(r.is_no_signal());
+            }
+            finally
+            {
+                r.close();
+                dev.Stop();
+            }
+        }
+
+        [Fact]
+        public void playback_opens_at_the_time_and_steps_frames_with_rising_times()
+        {
+            NvrStandIn dev = NvrStandIn.Start();
+            SolrevexVideoSourceReader r = new SolrevexVideoSourceReader(1, SourceType.REMOTE_FILE);
+            try
+            {
+                long seek = 1700000000L;
+                r.set_server("127.0.0.1", dev.StreamPort, string.Empty, string.Empty, "SK1234");
+                r.set_stream_l(0, seek);
+                byte[] buf = new byte[1024 * 1024];
+                long last = seek * 1000;
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.Equal(1000, next_frame(r, ReadMode.FRAME, buf));
+                    VideoFrameInfo vi;
+                    r.get_video_frame_info(out vi);
+                    Assert.InRange(vi.frame_t, last + 1, seek * 1000 + 1000);
+                    last = vi.frame_t;
+                }
+                Assert.Equal(1, r.SeekAcked);
+            }
+            finally
+            {
+                r.close();
+                dev.Stop();
+            }
+        }
+
+        [Fact]
+        public void refused_connection_is_reported_as_not_connected()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            SolrevexVideoSourceReader r = new SolrevexVideoSourceReader(1, SourceType.REMOTE_LIVE);
+            r.set_server("127.0.0.1", port, string.Empty, string.Empty, string.Empty);
+            r.set_stream(0, 1, 0, 0);
+            float bps, fps;
+            int cam = 0, rec, mot, din;
+            string name;
+            // the worker marks the camera state unknown (-1) right before it connects
+            for (int i = 0; i < 100 && cam != -1; i++)
+            {
+                Thread.Sleep(20);
+                r.get_stream_info(out bps, out fps, out cam, out rec, out mot, out din, out name);
+            }
+            Thread.Sleep(200);
+            Assert.Equal(-1, cam);
+            Assert.NotEqual(ConnStat.OPENED, r.get_conn_stat());
+            Assert.True(r.is_no_signal());
+            Assert.True(r.get_video_frame(ReadMode.STREAM, new byte[1024]) <= 0);
+            r.close();
+        }
+
         // A recorded file's 176-byte header: tag, version, camera, time zone, label, start time,
         // duration, codec and picture size
         static string write_apf(byte version)
