@@ -58,7 +58,7 @@ namespace CmsSetupUI
         private MODE_ACTION action;
 
         private bool PAGE_LOADED = false;
-        private PridaTroSQLiteHelper sql;
+        private SolrevexVideoSQLiteHelper sql;
         private List<CMS_User> user_list;
         private List<CMS_Device> dev_list;
         private string pbox_pass_old;
@@ -1604,7 +1604,7 @@ namespace CmsSetupUI
                 set_lang_dictionary(global_vars.lang);
                 if (!global_vars.CMS_SERVER)
                 {
-                    sql = new PridaTroSQLiteHelper(global_vars.SQL_DB_PW, global_vars.sql_db_dir);
+                    sql = new SolrevexVideoSQLiteHelper(global_vars.SQL_DB_PW, global_vars.sql_db_dir);
                     cms_user_list = user_list = sql.CMS_Lst_User();
                     // if login by sql and control auth is enabled, disable ui user function
                     if (global_vars.cms_login_user != null && CmsSetupCtl.cms_control_auth != 0)

@@ -172,9 +172,9 @@ namespace CmsSetupUI
 			}
 			grid_map_area.Children.Add(mapctl);
 
-			mapctl.lang = global_vars.lang;
-			mapctl.source = dev_list;
-			mapctl.map_editable = true;
+			mapctl.set_lang(global_vars.lang);
+			mapctl.set_source(dev_list);
+			mapctl.set_map_editable(true);
 			if (global_vars.CMS_SERVER)
 			{
 				mapctl.IS_CMS_SERVER = global_vars.CMS_SERVER;
@@ -185,7 +185,7 @@ namespace CmsSetupUI
 				btn_map_apply.IsEnabled = global_vars.cms_login_user == "admin";
 				if (!btn_map_apply.IsEnabled)
 				{
-					mapctl.map_editable = false;
+					mapctl.set_map_editable(false);
 					mapctl.control_auth = control_auth;
 				}
 			}
@@ -204,7 +204,7 @@ namespace CmsSetupUI
 				}
 				if (!btn_map_apply.IsEnabled)
 				{
-					mapctl.map_editable = false;
+					mapctl.set_map_editable(false);
 					mapctl.control_auth = (int)cms_control_auth;
 				}
 			}
@@ -216,7 +216,7 @@ namespace CmsSetupUI
 				// is 0 if the parent has not been laid out yet.
 				maptree.SetSize((int)map_tree_parent.ActualWidth, (int)map_tree_parent.ActualHeight);
 			}
-			mapctl.map_tree_control = maptree;
+			mapctl.set_map_tree_control(maptree);
 			if (!grid_map_area.IsEnabled) { if (maptree != null) maptree.IsEnabled = false; }
 
 			if (map_objInfo == null && map_obj_info_parent != null)
@@ -224,7 +224,7 @@ namespace CmsSetupUI
 				map_objInfo = new CMapObjInfo();
 				map_obj_info_parent.Children.Add(map_objInfo);
 			}
-			mapctl.obj_info_control = map_objInfo;
+			mapctl.set_obj_info_control(map_objInfo);
 
 			// After the first build, later visits to the Map tab only reload the map data through
 			// restore_mapdb.
@@ -256,7 +256,7 @@ namespace CmsSetupUI
 			{
 				if (map_init)
 				{
-					if (global_vars.CMS_SERVER) mapctl.source = dev_list;
+					if (global_vars.CMS_SERVER) mapctl.set_source(dev_list);
 					mapctl.restore_mapdb();
 					if (!check_if_existed_mapctl()) grid_map_area.Children.Add(mapctl);
 				}
@@ -484,7 +484,7 @@ namespace CmsSetupUI
 
 			if (client_config_changed != null) CmsClientSettings.client_config_changed += new CmsClientSettings.client_config_changed_Delegate(client_config_changed.Invoke);
 
-			sql = new PridaTroSQLiteHelper(global_vars.SQL_DB_PW, global_vars.sql_db_dir);
+			sql = new SolrevexVideoSQLiteHelper(global_vars.SQL_DB_PW, global_vars.sql_db_dir);
 
 			ui_dev_list_reload();
 
@@ -645,7 +645,7 @@ namespace CmsSetupUI
 			else
 			{
 				// only send alarm server information
-				string dev_login_pass = new PridaTroCrypto().ap_decrypt(login_pass + ":" + login_pass);
+				string dev_login_pass = new SolrevexVideoCrypto().ap_decrypt(login_pass + ":" + login_pass);
 				CGIRequest req = new CGIRequest(ip, port, login_name, dev_login_pass, "system.cgi");
 				// A positive https_port, which is set only when the HTTPS box was checked,
 				// switches the request to HTTPS.
@@ -776,7 +776,7 @@ namespace CmsSetupUI
 			gbox_dev_info.IsEnabled = true;
 		}
 
-		private PridaTroSQLiteHelper sql = null;
+		private SolrevexVideoSQLiteHelper sql = null;
 		/// <summary>
 		/// dev_list is static, so every instance shares it, and it is also handed to the map
 		/// control as its source.
@@ -1007,7 +1007,7 @@ namespace CmsSetupUI
 			CGIRequest req;
 			if (global_vars.CMS_SERVER)
 			{
-				PridaTroCrypto crypto = new PridaTroCrypto();
+				SolrevexVideoCrypto crypto = new SolrevexVideoCrypto();
 				string dev_login_pass;
 				// In CMS mode, a password of 32 or more characters is treated as the stored
 				// encrypted form and decrypted first. Shorter text is sent as typed.
@@ -1186,7 +1186,7 @@ namespace CmsSetupUI
 			{
 				if (global_vars.CMS_SERVER)
 				{
-					string dev_login_pass = new PridaTroCrypto().ap_decrypt(cc.LoginPass + ":" + cc.LoginPass);
+					string dev_login_pass = new SolrevexVideoCrypto().ap_decrypt(cc.LoginPass + ":" + cc.LoginPass);
 					if (chk_using_https.IsChecked == true)
 					{
 						int https_port = 443;

@@ -8,14 +8,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 
 using System.Windows.Controls.Primitives;
-using ZalreDex;
-using LanriVik;
 using TalvaTor;
 
-using AplusControls;
 using System.Windows.Media.Effects;
 
-using TalbeRa;
 
 
 namespace CmsSetupUI

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using TalvaTor;
+using SetupUI;
 
 namespace CmsSetupUI
 {

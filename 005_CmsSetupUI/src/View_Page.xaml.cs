@@ -34,7 +34,7 @@ namespace CmsSetupUI
             "1+2", "1+3", "1+5", "1+7", "1+12"
         };
 
-        AplusVideoSQLiteHelper sql;
+        SolrevexVideoSQLiteHelper sql;
         List<CMS_User> user_list = null;
         List<CMS_Device> dev_list = null;
         List<ViewCfg> view_list = null;
@@ -1322,7 +1322,7 @@ namespace CmsSetupUI
             set_lang_dictionary(global_vars.lang);
 
             if (!global_vars.CMS_SERVER)
-                sql = new AplusVideoSQLiteHelper(global_vars.SQL_DB_PW, global_vars.sql_db_dir);
+                sql = new SolrevexVideoSQLiteHelper(global_vars.SQL_DB_PW, global_vars.sql_db_dir);
 
             // The resource is not found in the Account_Page
             string temp = TryFindResource("Delete Camera") as string;
@@ -1408,7 +1408,7 @@ namespace CmsSetupUI
 
             foreach (CMS_Device device in dev_list)
             {
-                AplusVideoCrypto crypto = new AplusVideoCrypto();
+                SolrevexVideoCrypto crypto = new SolrevexVideoCrypto();
                 string passwd = global_vars.CMS_SERVER ? crypto.ap_decrypt(device.LoginPass + ":" + device.LoginPass)
                     : device.LoginPass;
 
@@ -1764,7 +1764,7 @@ namespace CmsSetupUI
 
             if (global_vars.CMS_SERVER)
             {
-                AplusVideoCrypto crypto = new AplusVideoCrypto();
+                SolrevexVideoCrypto crypto = new SolrevexVideoCrypto();
                 // With a CMS server, device passwords are stored encrypted and must be decrypted
                 // before they are sent to the device.
                 string passwd = crypto.ap_decrypt(device.LoginPass + ":" + device.LoginPass);

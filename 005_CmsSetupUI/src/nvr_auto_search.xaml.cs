@@ -10,6 +10,7 @@ using System.IO;
 
 using Microsoft.Win32;
 using SetupWizard;
+using SetupUI;
 
 namespace CmsSetupUI
 {

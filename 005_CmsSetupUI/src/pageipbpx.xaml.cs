@@ -8,6 +8,7 @@ using System.Windows.Input;
 
 
 using SetupHelperDll;
+using SetupUI;
 
 namespace CmsSetupUI
 {

@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using SetupHelperDll;
 using TalvaTor;
-using TalbeRa;
 
 using System.Collections.Specialized;
 

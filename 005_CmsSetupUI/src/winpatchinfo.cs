@@ -13,6 +13,7 @@ using System.Collections.Specialized;
 using SetupHelperDll;
 using System.ComponentModel;
 using Microsoft.Win32;
+using SetupUI;
 
 namespace CmsSetupUI
 {
@@ -21,7 +22,7 @@ namespace CmsSetupUI
     /// </summary>
     public partial class WinPatchInfo : Window
     {
-        public List<PatchInfo> patch_list;
+        public List<SetupHelperDll.PatchInfo> patch_list;
         private List<PatchInfoData> patch_item_list = new List<PatchInfoData>();
         private string patch_fname = "";
         private GridViewColumnHeader _lastHeaderClicked = null;
@@ -72,7 +73,7 @@ namespace CmsSetupUI
             set_ui_new_style();
             if (patch_list == null) return;
             int idx = 0;
-            foreach (PatchInfo p in patch_list)
+            foreach (SetupHelperDll.PatchInfo p in patch_list)
             {
                 PatchInfoData d = new PatchInfoData()
                 {
@@ -101,7 +102,7 @@ namespace CmsSetupUI
             List<PatchInfoData> _patch_item_list = new List<PatchInfoData>();
             if (cgir.get_patch_info(patch_list) == 0)
             {
-                foreach (PatchInfo p in patch_list)
+                foreach (SetupHelperDll.PatchInfo p in patch_list)
                 {
                     PatchInfoData d = new PatchInfoData()
                     {

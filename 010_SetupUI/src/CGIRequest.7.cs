@@ -821,9 +821,9 @@ namespace SetupUI
             {
                 foreach (XmlNode exn in xn.ChildNodes)
                 {
-                    if (xn.NodeType != XmlNodeType.Element || exn.Name != "error")
+                    if (exn.NodeType != XmlNodeType.Element || exn.Name != "error")
                         continue;                   
-                    return Convert.ToInt32(xn.InnerText);
+                    return Convert.ToInt32(exn.InnerText);
                 }
             }
 
@@ -837,9 +837,9 @@ namespace SetupUI
             {
                 foreach (XmlNode exn in xn.ChildNodes)
                 {
-                    if (xn.NodeType != XmlNodeType.Element || exn.Name != "error")
+                    if (exn.NodeType != XmlNodeType.Element || exn.Name != "error")
                         continue;
-                    return Convert.ToInt32(xn.InnerText);
+                    return Convert.ToInt32(exn.InnerText);
                 }
             }
 

@@ -773,6 +773,8 @@ namespace SetupUI
                 TabCursor.RaiseRestoreCursor();
 				return;
 			}
+            // this load takes the new source
+            setupui_globals.source_changed = false;
 
             // ui_initial fills the combo boxes only once. Later loads only reset the layout that
             // depends on the model.

@@ -902,7 +902,7 @@ namespace SetupUI
 
             Image image = new Image();
             BitmapImage bi = new BitmapImage();
-            string fname = "pack://application:,,/images/" + ((is_camera == true) ? CAMERA_ICON_FILE : DEVICE_ICON_FILE);
+            string fname = "pack://application:,,,/images/" + ((is_camera == true) ? CAMERA_ICON_FILE : DEVICE_ICON_FILE);
             bi.BeginInit();
             bi.UriSource = new Uri(fname);
             bi.EndInit();
@@ -921,12 +921,12 @@ namespace SetupUI
 
         private void node_GiveFeedback(object sender, GiveFeedbackEventArgs e)
         {
-            // Shows the camera cursor while feedback runs, and reuses it after the first load.
-            if ((e.Effects | System.Windows.DragDropEffects.Copy) != 0)
+            // Shows the camera cursor while a copy is allowed, and reuses it after the first load.
+            if ((e.Effects & System.Windows.DragDropEffects.Copy) != 0)
             {
                 if (camCursor == null)
                 {
-                    Uri cursor_uri = new Uri("pack://application:,,/images/camera.cur");
+                    Uri cursor_uri = new Uri("pack://application:,,,/images/camera.cur");
                     camCursor = new Cursor(System.Windows.Application.GetResourceStream(cursor_uri).Stream);
                 }
                 e.UseDefaultCursors = false;
@@ -1054,7 +1054,7 @@ namespace SetupUI
                 cam_media.set_size(320, 240);
 
                 Image close_img = new Image();
-                BitmapImage close_bmpi = new BitmapImage(new Uri("pack://application:,,/map_images/Close.png", UriKind.RelativeOrAbsolute));
+                BitmapImage close_bmpi = new BitmapImage(new Uri("pack://application:,,,/map_images/Close.png", UriKind.RelativeOrAbsolute));
                 close_img.Source = close_bmpi;
                 svideo_canvas.Children.Add(close_img);
                 Canvas.SetRight(close_img, 5);

@@ -14,6 +14,7 @@ namespace Window_Main_Control
     using System.Windows.Input;
     using System.Windows.Media.Imaging;
     using TalvaTor;
+    using VideoMediaElementCore;
 
     public partial class page_ptz : Page
     {

@@ -11,13 +11,6 @@ using CTimeLine;
 
 namespace Window_Main_Control
 {
-    enum ListOperation
-    {
-        PUSH,
-        POP,
-        CLEAR
-    };
-
     enum VideoFmt
     {
         /// <summary>

@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using Stubs;
+using Xunit;
+using SetupUI;
+
+namespace NVR_Win.Tests
+{
+    // The setup pages' requests (SetupUI.CGIRequest) against the device stand-in, in the order the pages send them.
+    public class SetupUITests : IDisposable
+    {
+        readonly NvrStandIn dev = NvrStandIn.Start();
+
+        public void Dispose()
+        {
+            dev.Stop();
+        }
+
+        CGIRequest request(string cgi)
+        {
+            return new CGIRequest("127.0.0.1", dev.HttpPort, "admin", "1234", cgi);
+        }
+
+        // The page form of a read: name, passwd and action, then the reply is parsed.
+        CGIRequest get(string cgi, string action)
+        {
+            CGIRequest req = request(cgi);
+            req.set_cgi_param("name", "admin");
+            req.set_cgi_param("passwd", "1234");
+            req.set_cgi_param("action", action);
+            Assert.Equal(0, req.GetResponse(5));
+            return req;
+        }
+
+        [Fact]
+        public void camera_list_is_read_with_device_and_streams()
+        {
+            var cams = new List<CamCfg>();
+            Assert.Equal(0, request("camera.cgi").GetConfigData(cams));
+            Assert.Equal(4, cams.Count);
+            Assert.Equal(new object[] { "CAM2", 1, "127.0.0.1", 80, 1, 2 },
+                new object[] { cams[1].name, cams[1].enable, cams[1].device.addr, cams[1].device.port, cams[1].device.chan_idx, cams[1].opt.Count });
+        }
+
+        [Fact]
+        public void camera_set_sends_the_edited_camera()
+        {
+            var cams = new List<CamCfg>();
+            request("camera.cgi").GetConfigData(cams);
+            cams[2].name = "Gate 3";
+            cams[2].device.addr = "127.0.0.7";
+            Assert.Equal(0, request("camera.cgi").SaveConfigData(2, cams[2]));
+            string body = dev.last_body("camera.cgi");
+            Assert.Contains("action=set&cam_idx=2&", body);
+            Assert.Contains("&cam_name2=Gate%203&", body);
+            Assert.Contains("&dev_addr2=127.0.0.7&", body);
+        }
+
+        [Fact]
+        public void record_schedule_is_read_per_camera()
+        {
+            var recs = new List<RecConfig>();
+            Assert.Equal(0, get("record.cgi", "get").ParseXmlToConfigData(recs));
+            Assert.Equal(4, recs.Count);
+            RecSchedule sch = Assert.Single(recs[3].schs);
+            Assert.Equal(new object[] { 1, 30, 1, 0, 0UL, 1440UL, 1 },
+                new object[] { recs[3].nschs, recs[3].keep_days, recs[3].record_mode, sch.tp.wday, sch.tp.stime, sch.tp.etime, sch.record_mode });
+        }
+
+        [Fact]
+        public void account_list_reads_rights_and_cameras()
+        {
+            var accs = new List<AccConfig>();
+            Assert.Equal(0, get("account.cgi", "list").ParseXmlToConfigData(accs));
+            AccConfig admin = Assert.Single(accs);
+            Assert.Equal(new object[] { "admin", 3, -1 }, new object[] { admin.name, admin.type, admin.auth });
+            Assert.True(admin.check_cam_auth(40));
+        }
+
+        [Fact]
+        public void network_is_read()
+        {
+            var nets = new List<NetConfig>();
+            Assert.Equal(0, get("network.cgi", "get").ParseXmlToConfigData(nets));
+            NetConfig net = Assert.Single(nets);
+            Assert.Equal(new object[] { "nvr", dev.HttpPort, dev.StreamPort, "127.0.0.1", "255.0.0.0" },
+                new object[] { net.hostname, net.http_port, net.streaming_port, net.nic[0].addr, net.nic[0].netmask });
+        }
+
+        [Fact]
+        public void storage_info_lists_the_disks()
+        {
+            var stors = new List<StorConfig>();
+            Assert.Equal(0, get("storage.cgi", "get").ParseXmlToConfigData(stors));
+            StorConfig stor = Assert.Single(stors);
+            SetupHelperDll.DISKConfig disk = Assert.Single(stor.disk);
+            // Sizes come in 100 MB units and are shown in GB.
+            Assert.Equal(new object[] { 1, "Normal", "500 GB" }, new object[] { stor.disk_num, disk.status, disk.free_100MB });
+        }
+
+        [Fact]
+        public void view_list_reads_pages_and_cameras()
+        {
+            var views = new List<View>();
+            Assert.Equal(0, request("view.cgi").GetConfigData(views));
+            View v = Assert.Single(views);
+            Assert.Equal(new object[] { "View1", "admin", 10, 1 }, new object[] { v.name, v.user, v.dewell, v.is_public });
+            ViewPageCfg page = Assert.Single(v.pages);
+            Assert.Equal(4, page.split);
+            Assert.Equal(new[] { 0, 1, 2, 3 }, page.camids);
+        }
+
+        [Fact]
+        public void licence_list_and_activation_give_no_success_without_a_licence()
+        {
+            var lics = new List<LicConfig>();
+            string hostinfo = null;
+            Assert.NotEqual(0, get("license.cgi", "get").ParseXmlToConfigData(lics, ref hostinfo));
+            Assert.Empty(lics);
+            // The device's error reply surfaces as the activation's failure.
+            Assert.Equal(-1, get("license.cgi", "online_active").online_result());
+        }
+
+        [Fact]
+        public void error_reply_of_the_admin_password_check_is_a_failure()
+        {
+            CGIRequest req = get("account.cgi", "check_passwd");
+            Assert.Equal(-1, req.GetXmlErrorCode());
+            Assert.Equal(-1, request("nothing.cgi").GetConfigData(new List<View>()));
+        }
+    }
+}
