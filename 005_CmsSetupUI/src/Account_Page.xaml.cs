@@ -1540,9 +1540,8 @@ namespace CmsSetupUI
                             break;
                         }
                     }
-                    // This is break, not continue, so the first device not found in dev_list stops
-                    // the update for the rest of this user's devices.
-                    if (dev_index == -1) break;
+                    // A device not found in dev_list is skipped; the user's other devices are still updated.
+                    if (dev_index == -1) continue;
 
                     CMS_Device d = dev_list[dev_index];
                     ud.Alias = d.Alias;

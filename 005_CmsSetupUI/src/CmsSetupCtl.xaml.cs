@@ -52,6 +52,22 @@ namespace CmsSetupUI
 		public CmsSetupCtl()
 		{
 			this.InitializeComponent();
+
+			// Each tab's Frame shows its page; a page loads its data when its tab is shown.
+			frame_account.Content = new Account_Page();
+			frame_event.Content = new Event_Page();
+			frame_eventlog.Content = new EventLog_Page(false);
+			frame_oplog.Content = new EventLog_Page(true);
+			frame_view.Content = new View_Page();
+			frame_network.Content = new Network_Page();
+			frame_system.Content = new System_Page();
+			frame_license.Content = new Page1();
+			frame_dio.Content = new Dio_Page();
+			frame_tvwall.Content = new TVWall_Page();
+			frame_failover.Content = new FailoverPage();
+			frame_system_lite.Content = new PageSystemLite();
+			frame_client_settings.Content = new CmsClientSettings();
+			frame_ipbpx.Content = new PageIpBpx();
 		}
 
 		/// <summary>

@@ -17,7 +17,7 @@ namespace Window_Main_Control
         private int m_Quit = 0;
         private int m_Talking = 0;
         private int m_TimeLeft = 0;
-        private PopVideo m_Pop = new PopVideo();
+        private PopVideo m_Pop = null;
         private VideoMediaElementCore.MediaElementCore[] m_Video = new VideoMediaElementCore.MediaElementCore[2];
         private APLibExport m_Talk = new APLibExport();
         private object m_Lock = new object();
@@ -30,12 +30,6 @@ namespace Window_Main_Control
         public void close()
         {
             m_Quit = 1;
-            stop_popup();
-            for (int i = 0; i < m_Video.Length; i++)
-            {
-                if (m_Video[i] != null)
-                    m_Video[i].quit();
-            }
             this.Close();
         }
 
@@ -204,16 +198,20 @@ namespace Window_Main_Control
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if (AppInfo.AppQuit && m_Quit == 0)
-            {
-                close();
-            }
-            else if (m_Quit == 0)
+            if (m_Quit == 0 && !AppInfo.AppQuit)
             {
                 // A user close only hides the window, so the next alarm can show it again.
                 e.Cancel = true;
                 stop_popup();
                 this.Hide();
+                return;
+            }
+            m_Quit = 1;
+            stop_popup();
+            for (int i = 0; i < m_Video.Length; i++)
+            {
+                if (m_Video[i] != null)
+                    m_Video[i].quit();
             }
         }
 
