@@ -173,7 +173,7 @@ namespace CmsSetupUI
 
             var imgSource = new BitmapImage();
             imgSource.BeginInit();
-            imgSource.UriSource = new Uri("pack://application:,,/images/tree_di.png");
+            imgSource.UriSource = new Uri("pack://application:,,,/images/tree_di.png");
             imgSource.EndInit();
 
             for (int ii = 0; ii < item_n; ii++)
@@ -253,9 +253,9 @@ namespace CmsSetupUI
                     myBitmapImage.BeginInit();
                     // stat is indexed with the global position, while the row uses the local ii.
                     if (stat[from_idx + ii] == 0)
-                        myBitmapImage.UriSource = new Uri(@"pack://application:,,/images/normal.png");
+                        myBitmapImage.UriSource = new Uri(@"pack://application:,,,/images/normal.png");
                     else
-                        myBitmapImage.UriSource = new Uri(@"pack://application:,,/images/alarm.png");
+                        myBitmapImage.UriSource = new Uri(@"pack://application:,,,/images/alarm.png");
                     myBitmapImage.EndInit();
                     din_image.Stretch = Stretch.Fill;
                     din_image.Source = myBitmapImage;
@@ -327,7 +327,7 @@ namespace CmsSetupUI
 
             var imgSource = new BitmapImage();
             imgSource.BeginInit();
-            imgSource.UriSource = new Uri("pack://application:,,/images/tree_dout.png");
+            imgSource.UriSource = new Uri("pack://application:,,,/images/tree_dout.png");
             imgSource.EndInit();
 
             for (int ii = 0; ii < item_n; ii++)
@@ -409,9 +409,9 @@ namespace CmsSetupUI
 
                     myBitmapImage.BeginInit();
                     if (stat[from_idx + ii] == 0)
-                        myBitmapImage.UriSource = new Uri(@"pack://application:,,/images/normal.png");
+                        myBitmapImage.UriSource = new Uri(@"pack://application:,,,/images/normal.png");
                     else
-                        myBitmapImage.UriSource = new Uri(@"pack://application:,,/images/alarm.png");
+                        myBitmapImage.UriSource = new Uri(@"pack://application:,,,/images/alarm.png");
                     myBitmapImage.EndInit();
                     din_image.Stretch = Stretch.Fill;
                     din_image.Source = myBitmapImage;

@@ -112,7 +112,7 @@ namespace CmsSetupUI
             // dout uri
             BitmapImage uri_dout = new BitmapImage();
             uri_dout.BeginInit ();
-            uri_dout.UriSource = new Uri("pack://application:,,/images/tree_dout.png");
+            uri_dout.UriSource = new Uri("pack://application:,,,/images/tree_dout.png");
             uri_dout.EndInit ();
 
 	    // The lists are cleared so a rebuild does not keep controls from the previous grid.

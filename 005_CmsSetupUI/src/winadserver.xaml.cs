@@ -301,7 +301,7 @@ namespace CmsSetupUI
 
             Image front_img = new Image();
             BitmapImage img1 = new BitmapImage();
-            string img_path = "pack://application:,,/images/tree_NVR.png";
+            string img_path = "pack://application:,,,/images/tree_NVR.png";
             img1.BeginInit();
             img1.UriSource = new Uri(img_path);
             img1.EndInit();
@@ -361,16 +361,16 @@ namespace CmsSetupUI
 
             Image front_img = new Image();
             BitmapImage img1 = new BitmapImage();
-            string img_path = "pack://application:,,/images/tree_NVR.png";
+            string img_path = "pack://application:,,,/images/tree_NVR.png";
             switch (type)
             {
                 case Account_Page.TYPE_DEV_ELEMENT.TYPE_DEVICE:
-                    img_path = "pack://application:,,/images/tree_NVR.png";
+                    img_path = "pack://application:,,,/images/tree_NVR.png";
                     root_chk.Content = dev.Alias;
                     break;
                 case Account_Page.TYPE_DEV_ELEMENT.TYPE_CAMERA:
                     {
-                        img_path = "pack://application:,,/images/tree_cam7.png";
+                        img_path = "pack://application:,,,/images/tree_cam7.png";
                         new_item.Tag = "Camera";
                         root_chk.Content = "";
 
@@ -380,7 +380,7 @@ namespace CmsSetupUI
                     }
                 case Account_Page.TYPE_DEV_ELEMENT.TYPE_DIN:
                     {
-                        img_path = "pack://application:,,/images/tree_di.png";
+                        img_path = "pack://application:,,,/images/tree_di.png";
                         new_item.Tag = "Din";
                         root_chk.Content = "";
 
@@ -390,7 +390,7 @@ namespace CmsSetupUI
                     }
                 case Account_Page.TYPE_DEV_ELEMENT.TYPE_DOUT:
                     {
-                        img_path = "pack://application:,,/images/tree_dout.png";
+                        img_path = "pack://application:,,,/images/tree_dout.png";
                         new_item.Tag = "Dout";
                         root_chk.Content = "";
 
@@ -849,7 +849,7 @@ namespace CmsSetupUI
             }
             else
             {
-                string img_path = "pack://application:,,/images/tree_user.png";
+                string img_path = "pack://application:,,,/images/tree_user.png";
                 StackPanel st_p = new StackPanel();
                 st_p.Orientation = Orientation.Horizontal;
                 st_p.Height = 20;
