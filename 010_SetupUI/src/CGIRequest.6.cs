@@ -1238,7 +1238,7 @@ namespace SetupUI
             // events and arg are indexed in parallel, so arg needs at least as many entries as
             // events or this throws. The elogcdtn null test comes after elogcdtn has already been
             // dereferenced above.
-            for (int i = 0; elogcdtn != null && i < elogcdtn.events.Count(); i++)
+            for (int i = 0; elogcdtn != null && i < elogcdtn.n_events; i++)
             {
                 set_cgi_param(String.Format("event{0}", i), elogcdtn.events[i]);
                 set_cgi_param(String.Format("arg{0}", i), elogcdtn.arg[i]);
