@@ -650,6 +650,16 @@ namespace Window_Main_Control
         const string m_StrUrl4 = "http://www.sony.com.tw";
         private void btn_url_Click(object sender, RoutedEventArgs e)
         {
+            string url = (sender == btn_url2) ? m_StrUrl2 : (sender == btn_url3) ? m_StrUrl3 : (sender == btn_url4) ? m_StrUrl4 : m_StrUrl1;
+            if (m_WebBrowser == null)
+            {
+                // Opened on top; the window clears Topmost itself once it is visible.
+                m_WebBrowser = new window_internal_browser();
+                m_WebBrowser.Topmost = true;
+                m_WebBrowser.Closed += new EventHandler(internal_browser_closed);
+            }
+            m_WebBrowser.Show();
+            m_WebBrowser.navigate(new Uri(url));
         }
         #endregion
 
