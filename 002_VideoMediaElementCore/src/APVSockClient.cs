@@ -144,7 +144,7 @@ namespace VideoMediaElementCore
                     ushort ReqLen = 12;
 
                     temp2[0] = ToFourCC('S', 'O', 'R', 'Q');
-                    temp2[1] = MakeReqHdr((byte)OpCode.SET_SRC, reqSeq++, ReqLen);
+                    temp2[1] = MakeReqHdr((byte)ReqType.REQ_SETUP, reqSeq++, ReqLen);
                     temp = ConvertU32toBytes(temp2, 12);
 
                     Buffer.BlockCopy(temp2, 0, temp, 0, 8);
@@ -171,7 +171,7 @@ namespace VideoMediaElementCore
                 {
                     uint[] temp2 = new uint[2];
                     temp2[0] = ToFourCC('S', 'O', 'R', 'Q');
-                    temp2[1] = MakeReqHdr((byte)OpCode.TERM, 0, 0);
+                    temp2[1] = MakeReqHdr((byte)ReqType.REQ_TERM, 0, 0);
                     byte[] temp = ConvertU32toBytes(temp2, 8);
                     tcpSock.Send(temp);
                 }
@@ -323,7 +323,7 @@ namespace VideoMediaElementCore
                     {
                         uint[] temp2 = new uint[2];
                         temp2[0] = ToFourCC('S', 'O', 'R', 'Q');
-                        temp2[1] = MakeReqHdr((byte)OpCode.PLAY, 0, 0);
+                        temp2[1] = MakeReqHdr((byte)ReqType.REQ_PLAY, 0, 0);
 
                         byte[] temp = ConvertU32toBytes(temp2, 8);
                         tcpSock.Send(temp);
@@ -336,9 +336,9 @@ namespace VideoMediaElementCore
                     temp2[0] = ToFourCC('S', 'O', 'R', 'Q');
 
                     if (recv_mode == 0)
-                        temp2[1] = MakeReqHdr((byte)OpCode.GET_I_FRAME, 0, 0);
+                        temp2[1] = MakeReqHdr((byte)ReqType.REQ_NEXT_IFRAME, 0, 0);
                     else
-                        temp2[1] = MakeReqHdr((byte)OpCode.GET_P_FRAME, 0, 0);
+                        temp2[1] = MakeReqHdr((byte)ReqType.REQ_NEXT_FRAME, 0, 0);
 
                     byte[] temp = ConvertU32toBytes(temp2, 8);
                     tcpSock.Send(temp);
@@ -461,9 +461,9 @@ namespace VideoMediaElementCore
                         {
                             ackType = DecodeAckType(temp4[1]);
                             ackLen = DecodeAckLen(temp4[1]);
-                            if (ackType == (byte)AckType.VIDEO)
+                            if (ackType == (byte)ReqType.REQ_VIDEO_DATA)
                                 last_rcv = (int)ackLen - 24;
-                            else if (ackType == (byte)AckType.AUDIO)
+                            else if (ackType == (byte)ReqType.REQ_AUDIO_DATA)
                                 last_rcv = (int)ackLen - 24;
                         }
                         else if (temp4[0] == ToFourCC('T', 'E', 'R', 'M'))
@@ -482,21 +482,21 @@ namespace VideoMediaElementCore
                             if (clientState == ClientState.STATE_TRYDISCONN)
                                 break;
 
-                            if (ackType == (byte)AckType.VIDEO)
+                            if (ackType == (byte)ReqType.REQ_VIDEO_DATA)
                             {
                                 // getting video buffer - loop while get one
                                 buf_empty = getAvailVBuf(false);
                                 if (buf_empty != -1)
                                     break;
                             }
-                            else if (ackType == (byte)AckType.AUDIO)
+                            else if (ackType == (byte)ReqType.REQ_AUDIO_DATA)
                             {
                                 // getting audio buffer - loop while get one
                                 afbuf_empty = getAvailABuf(false);
                                 if (afbuf_empty != -1)
                                     break;
                             }
-                            else if (ackType == (byte)AckType.STAT || ackType == (byte)AckType.CAMNAME)
+                            else if (ackType == (byte)ReqType.REQ_STREAM_INFO || ackType == (byte)ReqType.REQ_CAMERA_NAME)
                             {
                                 break;
                             }
@@ -509,7 +509,7 @@ namespace VideoMediaElementCore
                             capacity = vPool[buf_empty].buffer.Length;
                         else if (afbuf_empty != -1)
                             capacity = aPool[afbuf_empty].buffer.Length;
-                        else if (ackType == (byte)AckType.STAT || ackType == (byte)AckType.CAMNAME)
+                        else if (ackType == (byte)ReqType.REQ_STREAM_INFO || ackType == (byte)ReqType.REQ_CAMERA_NAME)
                             capacity = recvDBuf.Length;
 
                         if (capacity != -1 && ackLen > (uint)capacity)
@@ -564,7 +564,7 @@ namespace VideoMediaElementCore
                             {
                                 rcved = tcpSock.Receive(aPool[afbuf_empty].buffer, tot_rcved_bytes, (int)ackLen, 0);
                             }
-                            else if (ackType == (byte)AckType.STAT || ackType == (byte)AckType.CAMNAME)
+                            else if (ackType == (byte)ReqType.REQ_STREAM_INFO || ackType == (byte)ReqType.REQ_CAMERA_NAME)
                             {
                                 rcved = tcpSock.Receive(recvDBuf, tot_rcved_bytes, (int)ackLen, 0);
                             }
@@ -609,7 +609,7 @@ namespace VideoMediaElementCore
                             aPool[afbuf_empty].datasize = last_rcv;
                             aPool[afbuf_empty].inuse = false;
                         }
-                        else if (ackType == (byte)AckType.STAT)
+                        else if (ackType == (byte)ReqType.REQ_STREAM_INFO)
                         {
                             bps = System.BitConverter.ToSingle(recvDBuf, 0);
                             fps = System.BitConverter.ToSingle(recvDBuf, 4);
@@ -618,7 +618,7 @@ namespace VideoMediaElementCore
                             mot_stat = System.BitConverter.ToInt32(recvDBuf, 16);
                             din_stat = System.BitConverter.ToInt32(recvDBuf, 20);
                         }
-                        else if (ackType == (byte)AckType.CAMNAME)
+                        else if (ackType == (byte)ReqType.REQ_CAMERA_NAME)
                         {
                             byte[] temp5 = new byte[tot_rcved_bytes + 1];
 

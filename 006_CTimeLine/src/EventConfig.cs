@@ -168,47 +168,47 @@ namespace CTimeLine
             {
                 switch (this.acts[i].action)
                 {
-                    case (int)EventActionType.ACT_SOUND_ALERT:
+                    case EVENT_CONST_DEFS.ACTION_SOUND:
                         {
                             action_str += "Sound, ";
                             break;
                         }
-                    case (int)EventActionType.ACT_DOUT_TRIGGER:
+                    case EVENT_CONST_DEFS.ACTION_DOUT:
                         {
                             action_str += "Dout, ";
                             break;
                         }
-                    case (int)EventActionType.ACT_SEND_EMAIL:
+                    case EVENT_CONST_DEFS.ACTION_EMAIL:
                         {
                             action_str += "Email, ";
                             break;
                         }
-                    case (int)EventActionType.ACT_LOG:
+                    case EVENT_CONST_DEFS.ACTION_LOG:
                         {
                             action_str += "Log, ";
                             break;
                         }
-                    case (int)EventActionType.ACT_POPUP_MESG:
+                    case EVENT_CONST_DEFS.ACTION_POPUP:
                         {
                             action_str += "Popup, ";
                             break;
                         }
-                    case (int)EventActionType.ACT_PTZ_PRESET:
+                    case EVENT_CONST_DEFS.ACTION_PTZ:
                         {
                             action_str += "PTZ, ";
                             break;
                         }
-                    case (int)EventActionType.ACT_SEND_SMS:
+                    case EVENT_CONST_DEFS.ACTION_SMS:
                         {
                             action_str += "SMS, ";
                             break;
                         }
-                    case (int)EventActionType.ACT_CMS_SERV:
+                    case EVENT_CONST_DEFS.ACTION_CMS:
                         {
                             action_str += "CMS, ";
                             break;
                         }
-                    case (int)EventActionType.ACT_POPUP_VIDS:
+                    case EVENT_CONST_DEFS.ACTION_VIEW:
                         {
                             action_str += "Popup Video, ";
                             break;
@@ -460,17 +460,17 @@ namespace CTimeLine
                 System.Console.WriteLine("action[{0}]={1}", i, acts[i].action);
                 switch (acts[i].action)
                 {
-                    case (int)EventActionType.ACT_SOUND_ALERT:
+                    case EVENT_CONST_DEFS.ACTION_SOUND:
                     {
                         System.Console.WriteLine("Action sound : action={0} sndfile={1} ntimes={2}", acts[i].action, acts[i].ac_snd.sndfile, acts[i].ac_snd.ntimes);                        
                         break;
                     }
-                    case (int)EventActionType.ACT_SEND_EMAIL:
+                    case EVENT_CONST_DEFS.ACTION_EMAIL:
                     {
                         System.Console.WriteLine("Action email : action={0} to={1} cc={2} subject={3} duration={4} program={5}", acts[i].action, acts[i].ac_eml.to, acts[i].ac_eml.cc,acts[i].ac_eml.subject, acts[i].ac_eml.duration, acts[i].ac_eml.program);
                         break;
                     }
-                    case (int)EventActionType.ACT_DOUT_TRIGGER:
+                    case EVENT_CONST_DEFS.ACTION_DOUT:
                     {
                         System.Console.WriteLine("Action Dout : action={0}", acts[i].action);
                         System.Console.Write(" douts=");
@@ -495,32 +495,32 @@ namespace CTimeLine
                         System.Console.WriteLine("");                       
                         break;
                     }
-                    case (int)EventActionType.ACT_LOG:
+                    case EVENT_CONST_DEFS.ACTION_LOG:
                     {
                         System.Console.WriteLine("Action Log : action={0}", acts[i].action);
                         break;
                     }
-                    case (int)EventActionType.ACT_POPUP_MESG:
+                    case EVENT_CONST_DEFS.ACTION_POPUP:
                     {
                         System.Console.WriteLine("Action Popup : action={0}", acts[i].action);
                         break;
                     }
-                    case (int)EventActionType.ACT_PTZ_PRESET:
+                    case EVENT_CONST_DEFS.ACTION_PTZ:
                     {
                         System.Console.WriteLine("Action ptz : action={0} cam={1} preset={2} duration={3}", acts[i].action, acts[i].ac_ptz.cam, acts[i].ac_ptz.preset,acts[i].ac_ptz.duration);
                         break;
                     }
-                    case (int)EventActionType.ACT_SEND_SMS:
+                    case EVENT_CONST_DEFS.ACTION_SMS:
                     {
                         System.Console.WriteLine("Action SMS : action={0} telno={1} msg={2}", acts[i].action, acts[i].ac_sms.telno, acts[i].ac_sms.msg);
                         break;
                     }
-                    case (int)EventActionType.ACT_CMS_SERV:
+                    case EVENT_CONST_DEFS.ACTION_CMS:
                     {
                         System.Console.WriteLine("Action CMS : action={0} ipaddr={1} port={2}", acts[i].action, acts[i].ac_cms.ipaddr,acts[i].ac_cms.port);
                         break;
                     }
-                    case (int)EventActionType.ACT_POPUP_VIDS:
+                    case EVENT_CONST_DEFS.ACTION_VIEW:
                     {
                         System.Console.WriteLine("Action Popup video : action={0} cam={1} nsecs={2}", acts[i].action, acts[i].ac_view.cam_mask, acts[i].ac_view.nsecs);
                         break;

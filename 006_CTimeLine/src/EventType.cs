@@ -51,20 +51,4 @@ namespace CTimeLine
         public const int LOG_PARAM_CHANGE = 132;
         public const int RFID_LOCKED = 141;
     }
-
-    /// <summary>
-    /// Event action codes (EVENT_CONST_DEFS.ACTION_*).
-    /// </summary>
-    public enum EventActionType
-    {
-        ACT_SOUND_ALERT = 2,
-        ACT_SEND_EMAIL = 3,
-        ACT_DOUT_TRIGGER = 4,
-        ACT_LOG = 5,
-        ACT_PTZ_PRESET = 6,
-        ACT_SEND_SMS = 7,
-        ACT_CMS_SERV = 8,
-        ACT_POPUP_MESG = 9,
-        ACT_POPUP_VIDS = 10
-    }
 }

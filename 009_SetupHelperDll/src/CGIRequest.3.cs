@@ -823,7 +823,6 @@ namespace SetupHelperDll
 
             return 0;
         }
-    
 
         /// <summary>
         /// Each output is set only if its element is present in /SysInfo. Missing elements leave
@@ -836,9 +835,6 @@ namespace SetupHelperDll
             set_cgi_param( "passwd", passwd );
             set_cgi_param( "action", "get_redundant" );
             if ( 0 != GetResponse( 3 ) )
-                return -1;
-
-            if ( xml_doc == null )
                 return -1;
 
             if ( xml_doc == null )
@@ -861,7 +857,6 @@ namespace SetupHelperDll
         public int get_sys_auth_data( ref int rtspd_auth, ref int hls_auth, ref int ip_forward,
             ref int rtspd_port, ref int sshd_port, ref int nvrstate_port, ref int enable_ftp,
             ref int enable_vnc )
-        
         {
             clear_cgi_param();
             set_cgi_param( "name", name );

@@ -1235,9 +1235,8 @@ namespace SetupUI
             set_cgi_param("decending", "1");
             set_cgi_param("lang", lang);
 
-            // events and arg are indexed in parallel, so arg needs at least as many entries as
-            // events or this throws. The elogcdtn null test comes after elogcdtn has already been
-            // dereferenced above.
+            // The first n_events slots of events and arg go out in pairs. The elogcdtn null test
+            // comes after elogcdtn has already been dereferenced above.
             for (int i = 0; elogcdtn != null && i < elogcdtn.n_events; i++)
             {
                 set_cgi_param(String.Format("event{0}", i), elogcdtn.events[i]);

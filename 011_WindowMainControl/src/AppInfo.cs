@@ -683,9 +683,6 @@ namespace Window_Main_Control
 		public const int AP_HTTP_MODE_HTTP = 0;
 		public const int AP_HTTP_MODE_HTTPS = 1;
 		public const int AP_HTTP_MAX_BUF_SIZE = 4096;		// receive buffer of the event stream
-		public const int AP_ACK_KEEP_ALIVE = 0x28;			// AckType.ACK_ISALIVE
-		public const int AP_ACK_NVR_EVENT = 0x40;			// AckType.ACK_EVENT_DATA
-		public const int AP_ACK_NVR_GPS = 0x41;				// AckType.ACK_GPS_DATA
 		public const int AP_CMS_DEFAULT_STREAMING_PORT = 8888;
 
 // private function

@@ -2267,15 +2267,15 @@ namespace Window_Main_Control
                     {
                         acktype = AppInfo.DecodeAckType(header1[1]);
                         ack_data_len = AppInfo.DecodeAckLen(header1[1]);
-                        if (acktype == AppInfo.AP_ACK_NVR_EVENT)
+                        if (acktype == (int)AckType.ACK_EVENT_DATA)
                         {
                             System.Console.WriteLine(string.Format("page_devlist NvrInfoWorkerThread get event data id {0}", Thread.CurrentThread.ManagedThreadId));
                         }
-                        else if (acktype == AppInfo.AP_ACK_NVR_GPS)
+                        else if (acktype == (int)AckType.ACK_GPS_DATA)
                         {
                             System.Console.WriteLine(string.Format("page_devlist NvrInfoWorkerThread get gps data id {0} {1}", Thread.CurrentThread.ManagedThreadId, AppInfo.serverAddr));
                         }
-                        else if (acktype == AppInfo.AP_ACK_KEEP_ALIVE)
+                        else if (acktype == (int)AckType.ACK_ISALIVE)
                         {
                             KeepAliveTime = DateTime.Now;
                             System.Console.WriteLine(string.Format("page_devlist NvrInfoWorkerThread get alive ack {0} {1}", Thread.CurrentThread.ManagedThreadId, AppInfo.serverAddr));
@@ -2317,7 +2317,7 @@ namespace Window_Main_Control
                         bytes_remaining -= retval;
                         buffer_offset += retval;
                     }
-                    if (acktype == AppInfo.AP_ACK_NVR_EVENT)
+                    if (acktype == (int)AckType.ACK_EVENT_DATA)
                     {
                         int type = BitConverter.ToInt32(bytebuf, 0);
                         int arg = BitConverter.ToInt32(bytebuf, 4);
@@ -2331,7 +2331,7 @@ namespace Window_Main_Control
                         System.Console.WriteLine(string.Format("page_devlist NvrInfoWorkerThread receive event\ntype={0}\narg={1}\ntime={2}\nltime={3}\nduration={4}\nreason={5} id {6}\n",
                                                                type, arg, time, ltime, duration, reason, Thread.CurrentThread.ManagedThreadId));
                     }
-                    else if (acktype == AppInfo.AP_ACK_NVR_GPS)
+                    else if (acktype == (int)AckType.ACK_GPS_DATA)
                     {
                         string nors = System.Text.Encoding.ASCII.GetString(bytebuf, 0, 1);
                         string eorw = System.Text.Encoding.ASCII.GetString(bytebuf, 1, 1);

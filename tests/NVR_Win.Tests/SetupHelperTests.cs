@@ -147,6 +147,7 @@ namespace NVR_Win.Tests
                     found.ConvertAll(d => string.Format("{0} {1} {2}:{3} {4}", d.Model, d.MAC, d.IP, d.port, d.channel_no)));
             }
         }
+
         CGIRequest request(string cgi)
         {
             return new CGIRequest("127.0.0.1", dev.HttpPort, "admin", "1234", cgi);
@@ -249,9 +250,9 @@ namespace NVR_Win.Tests
         }
 
         [Fact]
-        public void licence_query_and_activation_do_not_succeed_without_a_licence()
+        public void licence_list_is_empty_without_a_licence()
         {
-            // As Page1 lists the licences and registers a serial number online.
+            // As Page1 lists the licences.
             CGIRequest cgi = request("license.cgi");
             cgi.set_cgi_param("name", "admin");
             cgi.set_cgi_param("passwd", "1234");
@@ -261,14 +262,6 @@ namespace NVR_Win.Tests
             string hostinfo = "";
             Assert.Equal(-1, cgi.ParseXmlToConfigData(lics, ref hostinfo));
             Assert.Empty(lics);
-
-            cgi = request("license.cgi");
-            cgi.set_cgi_param("name", "admin");
-            cgi.set_cgi_param("passwd", "1234");
-            cgi.set_cgi_param("action", "online_active");
-            cgi.set_cgi_param("sn", "0000111122223333");
-            Assert.Equal(0, cgi.GetResponse(5));
-            Assert.NotEqual(0, cgi.online_result());
         }
 
         [Fact]

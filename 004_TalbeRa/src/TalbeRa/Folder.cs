@@ -1,7 +1,7 @@
 namespace TalbeRa
 {
     /// <summary>
-    /// An entry of CustomDeviceViewControl.myDataContext; nothing reads its members yet.
+    /// An entry of CustomDeviceViewControl.myDataContext; no code reads a member of it.
     /// </summary>
     public class Folder
     {
