@@ -27,7 +27,7 @@ namespace Window_Main_Control.Properties {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Resources.ResourceManager ResourceManager {
+        internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Window_Main_Control.Properties.Resources", typeof(Resources).Assembly);
@@ -42,7 +42,7 @@ namespace Window_Main_Control.Properties {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Globalization.CultureInfo Culture {
+        internal static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
@@ -54,7 +54,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Authentication fail!.
         /// </summary>
-        public static string string_auth_fail {
+        internal static string string_auth_fail {
             get {
                 return ResourceManager.GetString("string_auth_fail", resourceCulture);
             }
@@ -63,7 +63,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to NO SIGNAL.
         /// </summary>
-        public static string string_broken {
+        internal static string string_broken {
             get {
                 return ResourceManager.GetString("string_broken", resourceCulture);
             }
@@ -72,7 +72,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to CLEAR.
         /// </summary>
-        public static string string_clear {
+        internal static string string_clear {
             get {
                 return ResourceManager.GetString("string_clear", resourceCulture);
             }
@@ -81,7 +81,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Connect to {0} fail!.
         /// </summary>
-        public static string string_connect_to_xxx_fail {
+        internal static string string_connect_to_xxx_fail {
             get {
                 return ResourceManager.GetString("string_connect_to_xxx_fail", resourceCulture);
             }
@@ -90,7 +90,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Connection to.
         /// </summary>
-        public static string string_connect_to_xxx_fail_prefix {
+        internal static string string_connect_to_xxx_fail_prefix {
             get {
                 return ResourceManager.GetString("string_connect_to_xxx_fail_prefix", resourceCulture);
             }
@@ -99,7 +99,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Disconnection.
         /// </summary>
-        public static string string_connection_broken {
+        internal static string string_connection_broken {
             get {
                 return ResourceManager.GetString("string_connection_broken", resourceCulture);
             }
@@ -108,7 +108,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Connection.
         /// </summary>
-        public static string string_connection_broken_prefix {
+        internal static string string_connection_broken_prefix {
             get {
                 return ResourceManager.GetString("string_connection_broken_prefix", resourceCulture);
             }
@@ -117,7 +117,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to DEVICE.
         /// </summary>
-        public static string string_devtree_root_c {
+        internal static string string_devtree_root_c {
             get {
                 return ResourceManager.GetString("string_devtree_root_c", resourceCulture);
             }
@@ -126,7 +126,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to DVR.
         /// </summary>
-        public static string string_dvr_name {
+        internal static string string_dvr_name {
             get {
                 return ResourceManager.GetString("string_dvr_name", resourceCulture);
             }
@@ -135,7 +135,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty address.
         /// </summary>
-        public static string string_err_hostname_empty {
+        internal static string string_err_hostname_empty {
             get {
                 return ResourceManager.GetString("string_err_hostname_empty", resourceCulture);
             }
@@ -144,7 +144,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Invalid address format.
         /// </summary>
-        public static string string_err_hostname_invalid {
+        internal static string string_err_hostname_invalid {
             get {
                 return ResourceManager.GetString("string_err_hostname_invalid", resourceCulture);
             }
@@ -153,7 +153,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty password.
         /// </summary>
-        public static string string_err_password_empty {
+        internal static string string_err_password_empty {
             get {
                 return ResourceManager.GetString("string_err_password_empty", resourceCulture);
             }
@@ -162,7 +162,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty port.
         /// </summary>
-        public static string string_err_port_empty {
+        internal static string string_err_port_empty {
             get {
                 return ResourceManager.GetString("string_err_port_empty", resourceCulture);
             }
@@ -171,7 +171,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Invalid port, it must be a integer between 0 to 65535.
         /// </summary>
-        public static string string_err_port_invalid {
+        internal static string string_err_port_invalid {
             get {
                 return ResourceManager.GetString("string_err_port_invalid", resourceCulture);
             }
@@ -180,7 +180,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty user name.
         /// </summary>
-        public static string string_err_username_empty {
+        internal static string string_err_username_empty {
             get {
                 return ResourceManager.GetString("string_err_username_empty", resourceCulture);
             }
@@ -189,7 +189,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video blind on.
         /// </summary>
-        public static string string_event_desc_blind {
+        internal static string string_event_desc_blind {
             get {
                 return ResourceManager.GetString("string_event_desc_blind", resourceCulture);
             }
@@ -198,7 +198,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video blind on channel :.
         /// </summary>
-        public static string string_event_desc_blind_prefix {
+        internal static string string_event_desc_blind_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_blind_prefix", resourceCulture);
             }
@@ -207,7 +207,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Din on.
         /// </summary>
-        public static string string_event_desc_din {
+        internal static string string_event_desc_din {
             get {
                 return ResourceManager.GetString("string_event_desc_din", resourceCulture);
             }
@@ -216,7 +216,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Din on:.
         /// </summary>
-        public static string string_event_desc_din_prefix {
+        internal static string string_event_desc_din_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_din_prefix", resourceCulture);
             }
@@ -225,7 +225,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Device disconnection.
         /// </summary>
-        public static string string_event_desc_disconnect {
+        internal static string string_event_desc_disconnect {
             get {
                 return ResourceManager.GetString("string_event_desc_disconnect", resourceCulture);
             }
@@ -234,7 +234,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Device disconnection:.
         /// </summary>
-        public static string string_event_desc_disconnect_prefix {
+        internal static string string_event_desc_disconnect_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_disconnect_prefix", resourceCulture);
             }
@@ -243,7 +243,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Alert Change.
         /// </summary>
-        public static string string_event_desc_efense {
+        internal static string string_event_desc_efense {
             get {
                 return ResourceManager.GetString("string_event_desc_efense", resourceCulture);
             }
@@ -252,7 +252,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Alert Change.
         /// </summary>
-        public static string string_event_desc_efense_prefix {
+        internal static string string_event_desc_efense_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_efense_prefix", resourceCulture);
             }
@@ -261,7 +261,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Face.
         /// </summary>
-        public static string string_event_desc_face {
+        internal static string string_event_desc_face {
             get {
                 return ResourceManager.GetString("string_event_desc_face", resourceCulture);
             }
@@ -270,7 +270,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Face:.
         /// </summary>
-        public static string string_event_desc_face_prefix {
+        internal static string string_event_desc_face_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_face_prefix", resourceCulture);
             }
@@ -279,7 +279,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Motion detected on.
         /// </summary>
-        public static string string_event_desc_motion {
+        internal static string string_event_desc_motion {
             get {
                 return ResourceManager.GetString("string_event_desc_motion", resourceCulture);
             }
@@ -288,7 +288,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Motion detected on channel :.
         /// </summary>
-        public static string string_event_desc_motion_prefix {
+        internal static string string_event_desc_motion_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_motion_prefix", resourceCulture);
             }
@@ -297,7 +297,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Camera moved front of it.
         /// </summary>
-        public static string string_event_desc_tamper {
+        internal static string string_event_desc_tamper {
             get {
                 return ResourceManager.GetString("string_event_desc_tamper", resourceCulture);
             }
@@ -306,7 +306,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Camera moved front of it on channel :.
         /// </summary>
-        public static string string_event_desc_tamper_prefix {
+        internal static string string_event_desc_tamper_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_tamper_prefix", resourceCulture);
             }
@@ -315,7 +315,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Entering protect area.
         /// </summary>
-        public static string string_event_desc_tripzone {
+        internal static string string_event_desc_tripzone {
             get {
                 return ResourceManager.GetString("string_event_desc_tripzone", resourceCulture);
             }
@@ -324,7 +324,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Entering protect area:.
         /// </summary>
-        public static string string_event_desc_tripzone_prefix {
+        internal static string string_event_desc_tripzone_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_tripzone_prefix", resourceCulture);
             }
@@ -333,7 +333,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video lossed on.
         /// </summary>
-        public static string string_event_desc_videoloss {
+        internal static string string_event_desc_videoloss {
             get {
                 return ResourceManager.GetString("string_event_desc_videoloss", resourceCulture);
             }
@@ -342,7 +342,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video lossed on channel :.
         /// </summary>
-        public static string string_event_desc_videoloss_prefix {
+        internal static string string_event_desc_videoloss_prefix {
             get {
                 return ResourceManager.GetString("string_event_desc_videoloss_prefix", resourceCulture);
             }
@@ -396,7 +396,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to DEVICE NAME.
         /// </summary>
-        public static string string_event_list_dname_c {
+        internal static string string_event_list_dname_c {
             get {
                 return ResourceManager.GetString("string_event_list_dname_c", resourceCulture);
             }
@@ -405,7 +405,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Event ID.
         /// </summary>
-        public static string string_event_list_id {
+        internal static string string_event_list_id {
             get {
                 return ResourceManager.GetString("string_event_list_id", resourceCulture);
             }
@@ -414,7 +414,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Alert Name.
         /// </summary>
-        public static string string_event_list_name {
+        internal static string string_event_list_name {
             get {
                 return ResourceManager.GetString("string_event_list_name", resourceCulture);
             }
@@ -450,7 +450,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Backup Media Accidentally pulled out!.
         /// </summary>
-        public static string string_event_type_bkfail {
+        internal static string string_event_type_bkfail {
             get {
                 return ResourceManager.GetString("string_event_type_bkfail", resourceCulture);
             }
@@ -459,7 +459,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video Blind.
         /// </summary>
-        public static string string_event_type_blind {
+        internal static string string_event_type_blind {
             get {
                 return ResourceManager.GetString("string_event_type_blind", resourceCulture);
             }
@@ -468,7 +468,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Change Config.
         /// </summary>
-        public static string string_event_type_chgcfg {
+        internal static string string_event_type_chgcfg {
             get {
                 return ResourceManager.GetString("string_event_type_chgcfg", resourceCulture);
             }
@@ -477,7 +477,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Din alert.
         /// </summary>
-        public static string string_event_type_din {
+        internal static string string_event_type_din {
             get {
                 return ResourceManager.GetString("string_event_type_din", resourceCulture);
             }
@@ -486,7 +486,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Camera Disconnection.
         /// </summary>
-        public static string string_event_type_disconnect {
+        internal static string string_event_type_disconnect {
             get {
                 return ResourceManager.GetString("string_event_type_disconnect", resourceCulture);
             }
@@ -495,7 +495,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to AI Efense Change.
         /// </summary>
-        public static string string_event_type_efense {
+        internal static string string_event_type_efense {
             get {
                 return ResourceManager.GetString("string_event_type_efense", resourceCulture);
             }
@@ -504,7 +504,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Face.
         /// </summary>
-        public static string string_event_type_face {
+        internal static string string_event_type_face {
             get {
                 return ResourceManager.GetString("string_event_type_face", resourceCulture);
             }
@@ -513,7 +513,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Face Blacklist.
         /// </summary>
-        public static string string_event_type_faceblack {
+        internal static string string_event_type_faceblack {
             get {
                 return ResourceManager.GetString("string_event_type_faceblack", resourceCulture);
             }
@@ -522,7 +522,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Face Whitelist.
         /// </summary>
-        public static string string_event_type_facewhite {
+        internal static string string_event_type_facewhite {
             get {
                 return ResourceManager.GetString("string_event_type_facewhite", resourceCulture);
             }
@@ -531,7 +531,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to HDD Failure.
         /// </summary>
-        public static string string_event_type_hdfail {
+        internal static string string_event_type_hdfail {
             get {
                 return ResourceManager.GetString("string_event_type_hdfail", resourceCulture);
             }
@@ -540,7 +540,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to HDD Full.
         /// </summary>
-        public static string string_event_type_hdfull {
+        internal static string string_event_type_hdfull {
             get {
                 return ResourceManager.GetString("string_event_type_hdfull", resourceCulture);
             }
@@ -549,7 +549,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to HDD Recover.
         /// </summary>
-        public static string string_event_type_hdrecover {
+        internal static string string_event_type_hdrecover {
             get {
                 return ResourceManager.GetString("string_event_type_hdrecover", resourceCulture);
             }
@@ -558,7 +558,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Human Alert.
         /// </summary>
-        public static string string_event_type_human {
+        internal static string string_event_type_human {
             get {
                 return ResourceManager.GetString("string_event_type_human", resourceCulture);
             }
@@ -567,7 +567,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to IP Camera Illegal Access.
         /// </summary>
-        public static string string_event_type_ippbx {
+        internal static string string_event_type_ippbx {
             get {
                 return ResourceManager.GetString("string_event_type_ippbx", resourceCulture);
             }
@@ -576,7 +576,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Loitering.
         /// </summary>
-        public static string string_event_type_loitering {
+        internal static string string_event_type_loitering {
             get {
                 return ResourceManager.GetString("string_event_type_loitering", resourceCulture);
             }
@@ -585,7 +585,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to LPR Blacklist.
         /// </summary>
-        public static string string_event_type_lprblack {
+        internal static string string_event_type_lprblack {
             get {
                 return ResourceManager.GetString("string_event_type_lprblack", resourceCulture);
             }
@@ -594,7 +594,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to No Licnese Plate.
         /// </summary>
-        public static string string_event_type_lprnone {
+        internal static string string_event_type_lprnone {
             get {
                 return ResourceManager.GetString("string_event_type_lprnone", resourceCulture);
             }
@@ -603,7 +603,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to LPR Whitelist.
         /// </summary>
-        public static string string_event_type_lprwhite {
+        internal static string string_event_type_lprwhite {
             get {
                 return ResourceManager.GetString("string_event_type_lprwhite", resourceCulture);
             }
@@ -612,7 +612,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Motion Detection.
         /// </summary>
-        public static string string_event_type_motion {
+        internal static string string_event_type_motion {
             get {
                 return ResourceManager.GetString("string_event_type_motion", resourceCulture);
             }
@@ -621,7 +621,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to No Record!.
         /// </summary>
-        public static string string_event_type_norec {
+        internal static string string_event_type_norec {
             get {
                 return ResourceManager.GetString("string_event_type_norec", resourceCulture);
             }
@@ -630,7 +630,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Articles Lost.
         /// </summary>
-        public static string string_event_type_obj_lost {
+        internal static string string_event_type_obj_lost {
             get {
                 return ResourceManager.GetString("string_event_type_obj_lost", resourceCulture);
             }
@@ -639,7 +639,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Articles leave on.
         /// </summary>
-        public static string string_event_type_obj_stay {
+        internal static string string_event_type_obj_stay {
             get {
                 return ResourceManager.GetString("string_event_type_obj_stay", resourceCulture);
             }
@@ -648,7 +648,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Crowd Density Alert.
         /// </summary>
-        public static string string_event_type_people_density {
+        internal static string string_event_type_people_density {
             get {
                 return ResourceManager.GetString("string_event_type_people_density", resourceCulture);
             }
@@ -657,7 +657,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Passenger Flow Event.
         /// </summary>
-        public static string string_event_type_peoplecount {
+        internal static string string_event_type_peoplecount {
             get {
                 return ResourceManager.GetString("string_event_type_peoplecount", resourceCulture);
             }
@@ -666,7 +666,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Area Entering.
         /// </summary>
-        public static string string_event_type_region_entrance {
+        internal static string string_event_type_region_entrance {
             get {
                 return ResourceManager.GetString("string_event_type_region_entrance", resourceCulture);
             }
@@ -675,7 +675,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Area Leaving.
         /// </summary>
-        public static string string_event_type_region_exiting {
+        internal static string string_event_type_region_exiting {
             get {
                 return ResourceManager.GetString("string_event_type_region_exiting", resourceCulture);
             }
@@ -684,7 +684,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to RFID alert.
         /// </summary>
-        public static string string_event_type_rfid {
+        internal static string string_event_type_rfid {
             get {
                 return ResourceManager.GetString("string_event_type_rfid", resourceCulture);
             }
@@ -693,7 +693,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Resolution Changed!.
         /// </summary>
-        public static string string_event_type_sizechg {
+        internal static string string_event_type_sizechg {
             get {
                 return ResourceManager.GetString("string_event_type_sizechg", resourceCulture);
             }
@@ -702,7 +702,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Sound.
         /// </summary>
-        public static string string_event_type_sound {
+        internal static string string_event_type_sound {
             get {
                 return ResourceManager.GetString("string_event_type_sound", resourceCulture);
             }
@@ -711,7 +711,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to System Shutdown.
         /// </summary>
-        public static string string_event_type_sysdown {
+        internal static string string_event_type_sysdown {
             get {
                 return ResourceManager.GetString("string_event_type_sysdown", resourceCulture);
             }
@@ -720,7 +720,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to System Startup.
         /// </summary>
-        public static string string_event_type_sysup {
+        internal static string string_event_type_sysup {
             get {
                 return ResourceManager.GetString("string_event_type_sysup", resourceCulture);
             }
@@ -729,7 +729,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Camera Tamper.
         /// </summary>
-        public static string string_event_type_tamper {
+        internal static string string_event_type_tamper {
             get {
                 return ResourceManager.GetString("string_event_type_tamper", resourceCulture);
             }
@@ -738,7 +738,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Tripzone.
         /// </summary>
-        public static string string_event_type_tripzone {
+        internal static string string_event_type_tripzone {
             get {
                 return ResourceManager.GetString("string_event_type_tripzone", resourceCulture);
             }
@@ -747,7 +747,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to UPS Failure!.
         /// </summary>
-        public static string string_event_type_ups_fail {
+        internal static string string_event_type_ups_fail {
             get {
                 return ResourceManager.GetString("string_event_type_ups_fail", resourceCulture);
             }
@@ -756,7 +756,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Usr1 alert.
         /// </summary>
-        public static string string_event_type_usr1 {
+        internal static string string_event_type_usr1 {
             get {
                 return ResourceManager.GetString("string_event_type_usr1", resourceCulture);
             }
@@ -765,7 +765,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Usr2 alert.
         /// </summary>
-        public static string string_event_type_usr2 {
+        internal static string string_event_type_usr2 {
             get {
                 return ResourceManager.GetString("string_event_type_usr2", resourceCulture);
             }
@@ -774,7 +774,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Usr3 alert.
         /// </summary>
-        public static string string_event_type_usr3 {
+        internal static string string_event_type_usr3 {
             get {
                 return ResourceManager.GetString("string_event_type_usr3", resourceCulture);
             }
@@ -783,7 +783,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video Abnormal.
         /// </summary>
-        public static string string_event_type_video_abnormal {
+        internal static string string_event_type_video_abnormal {
             get {
                 return ResourceManager.GetString("string_event_type_video_abnormal", resourceCulture);
             }
@@ -792,7 +792,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Video Loss.
         /// </summary>
-        public static string string_event_type_videoloss {
+        internal static string string_event_type_videoloss {
             get {
                 return ResourceManager.GetString("string_event_type_videoloss", resourceCulture);
             }
@@ -801,7 +801,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to EXIT.
         /// </summary>
-        public static string string_exit {
+        internal static string string_exit {
             get {
                 return ResourceManager.GetString("string_exit", resourceCulture);
             }
@@ -810,7 +810,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to EXPORTING NOT FINISH YET, press Stop to exit immediately.
         /// </summary>
-        public static string string_export_abort_message {
+        internal static string string_export_abort_message {
             get {
                 return ResourceManager.GetString("string_export_abort_message", resourceCulture);
             }
@@ -819,7 +819,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Stop.
         /// </summary>
-        public static string string_export_action_abort {
+        internal static string string_export_action_abort {
             get {
                 return ResourceManager.GetString("string_export_action_abort", resourceCulture);
             }
@@ -828,7 +828,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to QUIT.
         /// </summary>
-        public static string string_export_action_quit {
+        internal static string string_export_action_quit {
             get {
                 return ResourceManager.GetString("string_export_action_quit", resourceCulture);
             }
@@ -837,7 +837,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to START.
         /// </summary>
-        public static string string_export_action_start {
+        internal static string string_export_action_start {
             get {
                 return ResourceManager.GetString("string_export_action_start", resourceCulture);
             }
@@ -846,7 +846,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Invalid time range!.
         /// </summary>
-        public static string string_export_err_invalid_time_range {
+        internal static string string_export_err_invalid_time_range {
             get {
                 return ResourceManager.GetString("string_export_err_invalid_time_range", resourceCulture);
             }
@@ -855,7 +855,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty camera list!.
         /// </summary>
-        public static string string_export_err_null_cam {
+        internal static string string_export_err_null_cam {
             get {
                 return ResourceManager.GetString("string_export_err_null_cam", resourceCulture);
             }
@@ -864,7 +864,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty path name!.
         /// </summary>
-        public static string string_export_err_null_path {
+        internal static string string_export_err_null_path {
             get {
                 return ResourceManager.GetString("string_export_err_null_path", resourceCulture);
             }
@@ -873,7 +873,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Path is readonly!.
         /// </summary>
-        public static string string_export_err_path_readonly {
+        internal static string string_export_err_path_readonly {
             get {
                 return ResourceManager.GetString("string_export_err_path_readonly", resourceCulture);
             }
@@ -882,7 +882,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Finish be able to export, do you want browse the directory?.
         /// </summary>
-        public static string string_export_explore {
+        internal static string string_export_explore {
             get {
                 return ResourceManager.GetString("string_export_explore", resourceCulture);
             }
@@ -891,7 +891,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Format:.
         /// </summary>
-        public static string string_export_file_format {
+        internal static string string_export_file_format {
             get {
                 return ResourceManager.GetString("string_export_file_format", resourceCulture);
             }
@@ -900,7 +900,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Start Time:.
         /// </summary>
-        public static string string_export_from_time {
+        internal static string string_export_from_time {
             get {
                 return ResourceManager.GetString("string_export_from_time", resourceCulture);
             }
@@ -909,7 +909,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Select Camera:.
         /// </summary>
-        public static string string_export_select_camera {
+        internal static string string_export_select_camera {
             get {
                 return ResourceManager.GetString("string_export_select_camera", resourceCulture);
             }
@@ -918,7 +918,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Selected Camera:.
         /// </summary>
-        public static string string_export_selected_camera {
+        internal static string string_export_selected_camera {
             get {
                 return ResourceManager.GetString("string_export_selected_camera", resourceCulture);
             }
@@ -927,7 +927,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Source:.
         /// </summary>
-        public static string string_export_source {
+        internal static string string_export_source {
             get {
                 return ResourceManager.GetString("string_export_source", resourceCulture);
             }
@@ -936,7 +936,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Status:.
         /// </summary>
-        public static string string_export_status {
+        internal static string string_export_status {
             get {
                 return ResourceManager.GetString("string_export_status", resourceCulture);
             }
@@ -945,7 +945,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Target:.
         /// </summary>
-        public static string string_export_target {
+        internal static string string_export_target {
             get {
                 return ResourceManager.GetString("string_export_target", resourceCulture);
             }
@@ -954,7 +954,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Target Extension:.
         /// </summary>
-        public static string string_export_target_extension {
+        internal static string string_export_target_extension {
             get {
                 return ResourceManager.GetString("string_export_target_extension", resourceCulture);
             }
@@ -963,7 +963,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Target File:.
         /// </summary>
-        public static string string_export_target_file {
+        internal static string string_export_target_file {
             get {
                 return ResourceManager.GetString("string_export_target_file", resourceCulture);
             }
@@ -972,7 +972,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Target Path:.
         /// </summary>
-        public static string string_export_target_path {
+        internal static string string_export_target_path {
             get {
                 return ResourceManager.GetString("string_export_target_path", resourceCulture);
             }
@@ -981,7 +981,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to End Time&lt:.
         /// </summary>
-        public static string string_export_to_time {
+        internal static string string_export_to_time {
             get {
                 return ResourceManager.GetString("string_export_to_time", resourceCulture);
             }
@@ -990,7 +990,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to WaterMark Color:.
         /// </summary>
-        public static string string_export_wmcolor {
+        internal static string string_export_wmcolor {
             get {
                 return ResourceManager.GetString("string_export_wmcolor", resourceCulture);
             }
@@ -999,7 +999,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to WaterMark Size:.
         /// </summary>
-        public static string string_export_wmsize {
+        internal static string string_export_wmsize {
             get {
                 return ResourceManager.GetString("string_export_wmsize", resourceCulture);
             }
@@ -1008,7 +1008,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to WaterMark Text:.
         /// </summary>
-        public static string string_export_wmtext {
+        internal static string string_export_wmtext {
             get {
                 return ResourceManager.GetString("string_export_wmtext", resourceCulture);
             }
@@ -1017,7 +1017,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to FAIL.
         /// </summary>
-        public static string string_fail {
+        internal static string string_fail {
             get {
                 return ResourceManager.GetString("string_fail", resourceCulture);
             }
@@ -1026,7 +1026,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Microsoft YaHei UI.
         /// </summary>
-        public static string string_font_family {
+        internal static string string_font_family {
             get {
                 return ResourceManager.GetString("string_font_family", resourceCulture);
             }
@@ -1035,7 +1035,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to E-Map.
         /// </summary>
-        public static string string_func_emap {
+        internal static string string_func_emap {
             get {
                 return ResourceManager.GetString("string_func_emap", resourceCulture);
             }
@@ -1044,7 +1044,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to G-Map.
         /// </summary>
-        public static string string_func_gmap {
+        internal static string string_func_gmap {
             get {
                 return ResourceManager.GetString("string_func_gmap", resourceCulture);
             }
@@ -1053,7 +1053,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to LIVE.
         /// </summary>
-        public static string string_func_live {
+        internal static string string_func_live {
             get {
                 return ResourceManager.GetString("string_func_live", resourceCulture);
             }
@@ -1062,7 +1062,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to PLAY.
         /// </summary>
-        public static string string_func_play {
+        internal static string string_func_play {
             get {
                 return ResourceManager.GetString("string_func_play", resourceCulture);
             }
@@ -1071,7 +1071,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to SYSTEM.
         /// </summary>
-        public static string string_func_system {
+        internal static string string_func_system {
             get {
                 return ResourceManager.GetString("string_func_system", resourceCulture);
             }
@@ -1080,7 +1080,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to VIEW.
         /// </summary>
-        public static string string_func_vinfo {
+        internal static string string_func_vinfo {
             get {
                 return ResourceManager.GetString("string_func_vinfo", resourceCulture);
             }
@@ -1089,7 +1089,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to HDD.
         /// </summary>
-        public static string string_hdd {
+        internal static string string_hdd {
             get {
                 return ResourceManager.GetString("string_hdd", resourceCulture);
             }
@@ -1098,7 +1098,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Empty.
         /// </summary>
-        public static string string_hdd_stat_free {
+        internal static string string_hdd_stat_free {
             get {
                 return ResourceManager.GetString("string_hdd_stat_free", resourceCulture);
             }
@@ -1107,7 +1107,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Recycling.
         /// </summary>
-        public static string string_hdd_stat_recycling {
+        internal static string string_hdd_stat_recycling {
             get {
                 return ResourceManager.GetString("string_hdd_stat_recycling", resourceCulture);
             }
@@ -1116,7 +1116,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to IP :.
         /// </summary>
-        public static string string_ip {
+        internal static string string_ip {
             get {
                 return ResourceManager.GetString("string_ip", resourceCulture);
             }
@@ -1125,7 +1125,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to IP.
         /// </summary>
-        public static string string_ip_c {
+        internal static string string_ip_c {
             get {
                 return ResourceManager.GetString("string_ip_c", resourceCulture);
             }
@@ -1134,7 +1134,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Language :.
         /// </summary>
-        public static string string_language {
+        internal static string string_language {
             get {
                 return ResourceManager.GetString("string_language", resourceCulture);
             }
@@ -1143,7 +1143,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to LANGUAGE.
         /// </summary>
-        public static string string_language_c {
+        internal static string string_language_c {
             get {
                 return ResourceManager.GetString("string_language_c", resourceCulture);
             }
@@ -1152,7 +1152,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to MEM.
         /// </summary>
-        public static string string_mem {
+        internal static string string_mem {
             get {
                 return ResourceManager.GetString("string_mem", resourceCulture);
             }
@@ -1161,7 +1161,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to 2/32.
         /// </summary>
-        public static string string_mem_stat {
+        internal static string string_mem_stat {
             get {
                 return ResourceManager.GetString("string_mem_stat", resourceCulture);
             }
@@ -1170,7 +1170,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to NVR.
         /// </summary>
-        public static string string_nvr_name {
+        internal static string string_nvr_name {
             get {
                 return ResourceManager.GetString("string_nvr_name", resourceCulture);
             }
@@ -1179,7 +1179,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to NVR.
         /// </summary>
-        public static string string_nvr_name_c {
+        internal static string string_nvr_name_c {
             get {
                 return ResourceManager.GetString("string_nvr_name_c", resourceCulture);
             }
@@ -1188,7 +1188,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to OK.
         /// </summary>
-        public static string string_ok {
+        internal static string string_ok {
             get {
                 return ResourceManager.GetString("string_ok", resourceCulture);
             }
@@ -1197,7 +1197,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Camera Setting.
         /// </summary>
-        public static string string_panel_camsel {
+        internal static string string_panel_camsel {
             get {
                 return ResourceManager.GetString("string_panel_camsel", resourceCulture);
             }
@@ -1206,7 +1206,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to CONTROL.
         /// </summary>
-        public static string string_panel_control {
+        internal static string string_panel_control {
             get {
                 return ResourceManager.GetString("string_panel_control", resourceCulture);
             }
@@ -1215,7 +1215,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to CONTROL.
         /// </summary>
-        public static string string_panel_control_c {
+        internal static string string_panel_control_c {
             get {
                 return ResourceManager.GetString("string_panel_control_c", resourceCulture);
             }
@@ -1224,7 +1224,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Device.
         /// </summary>
-        public static string string_panel_device {
+        internal static string string_panel_device {
             get {
                 return ResourceManager.GetString("string_panel_device", resourceCulture);
             }
@@ -1233,7 +1233,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to DEVICE.
         /// </summary>
-        public static string string_panel_device_c {
+        internal static string string_panel_device_c {
             get {
                 return ResourceManager.GetString("string_panel_device_c", resourceCulture);
             }
@@ -1242,7 +1242,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to EMAP.
         /// </summary>
-        public static string string_panel_emap {
+        internal static string string_panel_emap {
             get {
                 return ResourceManager.GetString("string_panel_emap", resourceCulture);
             }
@@ -1251,7 +1251,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to EVENT.
         /// </summary>
-        public static string string_panel_event {
+        internal static string string_panel_event {
             get {
                 return ResourceManager.GetString("string_panel_event", resourceCulture);
             }
@@ -1260,7 +1260,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to EVENT.
         /// </summary>
-        public static string string_panel_event_c {
+        internal static string string_panel_event_c {
             get {
                 return ResourceManager.GetString("string_panel_event_c", resourceCulture);
             }
@@ -1269,7 +1269,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Alert List.
         /// </summary>
-        public static string string_panel_eventlist {
+        internal static string string_panel_eventlist {
             get {
                 return ResourceManager.GetString("string_panel_eventlist", resourceCulture);
             }
@@ -1278,7 +1278,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to GPS.
         /// </summary>
-        public static string string_panel_gps {
+        internal static string string_panel_gps {
             get {
                 return ResourceManager.GetString("string_panel_gps", resourceCulture);
             }
@@ -1287,7 +1287,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Select Group.
         /// </summary>
-        public static string string_panel_group {
+        internal static string string_panel_group {
             get {
                 return ResourceManager.GetString("string_panel_group", resourceCulture);
             }
@@ -1296,7 +1296,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to PTZ.
         /// </summary>
-        public static string string_panel_ptz {
+        internal static string string_panel_ptz {
             get {
                 return ResourceManager.GetString("string_panel_ptz", resourceCulture);
             }
@@ -1305,7 +1305,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to PTZ.
         /// </summary>
-        public static string string_panel_ptz_c {
+        internal static string string_panel_ptz_c {
             get {
                 return ResourceManager.GetString("string_panel_ptz_c", resourceCulture);
             }
@@ -1314,7 +1314,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to TIMELINE.
         /// </summary>
-        public static string string_panel_timeline {
+        internal static string string_panel_timeline {
             get {
                 return ResourceManager.GetString("string_panel_timeline", resourceCulture);
             }
@@ -1323,7 +1323,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to VIEW.
         /// </summary>
-        public static string string_panel_view {
+        internal static string string_panel_view {
             get {
                 return ResourceManager.GetString("string_panel_view", resourceCulture);
             }
@@ -1332,7 +1332,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Password :.
         /// </summary>
-        public static string string_password {
+        internal static string string_password {
             get {
                 return ResourceManager.GetString("string_password", resourceCulture);
             }
@@ -1341,7 +1341,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to PASSWORD.
         /// </summary>
-        public static string string_password_c {
+        internal static string string_password_c {
             get {
                 return ResourceManager.GetString("string_password_c", resourceCulture);
             }
@@ -1350,7 +1350,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Port :.
         /// </summary>
-        public static string string_port {
+        internal static string string_port {
             get {
                 return ResourceManager.GetString("string_port", resourceCulture);
             }
@@ -1359,7 +1359,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to PORT.
         /// </summary>
-        public static string string_port_c {
+        internal static string string_port_c {
             get {
                 return ResourceManager.GetString("string_port_c", resourceCulture);
             }
@@ -1368,7 +1368,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Auto Focus.
         /// </summary>
-        public static string string_ptz_autofocus {
+        internal static string string_ptz_autofocus {
             get {
                 return ResourceManager.GetString("string_ptz_autofocus", resourceCulture);
             }
@@ -1377,7 +1377,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Auto Pan.
         /// </summary>
-        public static string string_ptz_autopan {
+        internal static string string_ptz_autopan {
             get {
                 return ResourceManager.GetString("string_ptz_autopan", resourceCulture);
             }
@@ -1386,7 +1386,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Focus Far.
         /// </summary>
-        public static string string_ptz_focusfar {
+        internal static string string_ptz_focusfar {
             get {
                 return ResourceManager.GetString("string_ptz_focusfar", resourceCulture);
             }
@@ -1395,7 +1395,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Focus Near.
         /// </summary>
-        public static string string_ptz_focusnear {
+        internal static string string_ptz_focusnear {
             get {
                 return ResourceManager.GetString("string_ptz_focusnear", resourceCulture);
             }
@@ -1404,7 +1404,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Start.
         /// </summary>
-        public static string string_ptz_go {
+        internal static string string_ptz_go {
             get {
                 return ResourceManager.GetString("string_ptz_go", resourceCulture);
             }
@@ -1413,7 +1413,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Goto Preset.
         /// </summary>
-        public static string string_ptz_goto_preset {
+        internal static string string_ptz_goto_preset {
             get {
                 return ResourceManager.GetString("string_ptz_goto_preset", resourceCulture);
             }
@@ -1422,7 +1422,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Iris Close.
         /// </summary>
-        public static string string_ptz_irisclose {
+        internal static string string_ptz_irisclose {
             get {
                 return ResourceManager.GetString("string_ptz_irisclose", resourceCulture);
             }
@@ -1431,7 +1431,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Iris Open.
         /// </summary>
-        public static string string_ptz_irisopen {
+        internal static string string_ptz_irisopen {
             get {
                 return ResourceManager.GetString("string_ptz_irisopen", resourceCulture);
             }
@@ -1440,7 +1440,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Preset :.
         /// </summary>
-        public static string string_ptz_preset {
+        internal static string string_ptz_preset {
             get {
                 return ResourceManager.GetString("string_ptz_preset", resourceCulture);
             }
@@ -1449,7 +1449,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Set Preset.
         /// </summary>
-        public static string string_ptz_set {
+        internal static string string_ptz_set {
             get {
                 return ResourceManager.GetString("string_ptz_set", resourceCulture);
             }
@@ -1458,7 +1458,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Speed :.
         /// </summary>
-        public static string string_ptz_speed {
+        internal static string string_ptz_speed {
             get {
                 return ResourceManager.GetString("string_ptz_speed", resourceCulture);
             }
@@ -1467,7 +1467,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Stop.
         /// </summary>
-        public static string string_ptz_stop {
+        internal static string string_ptz_stop {
             get {
                 return ResourceManager.GetString("string_ptz_stop", resourceCulture);
             }
@@ -1476,7 +1476,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Wiper.
         /// </summary>
-        public static string string_ptz_wiper {
+        internal static string string_ptz_wiper {
             get {
                 return ResourceManager.GetString("string_ptz_wiper", resourceCulture);
             }
@@ -1485,7 +1485,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Zoom In.
         /// </summary>
-        public static string string_ptz_zoomin {
+        internal static string string_ptz_zoomin {
             get {
                 return ResourceManager.GetString("string_ptz_zoomin", resourceCulture);
             }
@@ -1494,7 +1494,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Zoom Out.
         /// </summary>
-        public static string string_ptz_zoomout {
+        internal static string string_ptz_zoomout {
             get {
                 return ResourceManager.GetString("string_ptz_zoomout", resourceCulture);
             }
@@ -1503,7 +1503,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Resolution :.
         /// </summary>
-        public static string string_resolution {
+        internal static string string_resolution {
             get {
                 return ResourceManager.GetString("string_resolution", resourceCulture);
             }
@@ -1512,7 +1512,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to RESOLUTION.
         /// </summary>
-        public static string string_resolution_c {
+        internal static string string_resolution_c {
             get {
                 return ResourceManager.GetString("string_resolution_c", resourceCulture);
             }
@@ -1521,7 +1521,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to No camera(s) licensed(max {0}) :.
         /// </summary>
-        public static string string_server_nolicense {
+        internal static string string_server_nolicense {
             get {
                 return ResourceManager.GetString("string_server_nolicense", resourceCulture);
             }
@@ -1530,7 +1530,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Set To Default.
         /// </summary>
-        public static string string_set_to_default {
+        internal static string string_set_to_default {
             get {
                 return ResourceManager.GetString("string_set_to_default", resourceCulture);
             }
@@ -1539,7 +1539,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Exit.
         /// </summary>
-        public static string string_snap_exit {
+        internal static string string_snap_exit {
             get {
                 return ResourceManager.GetString("string_snap_exit", resourceCulture);
             }
@@ -1548,7 +1548,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Save.
         /// </summary>
-        public static string string_snap_save {
+        internal static string string_snap_save {
             get {
                 return ResourceManager.GetString("string_snap_save", resourceCulture);
             }
@@ -1557,7 +1557,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Reserved.
         /// </summary>
-        public static string string_stat_left {
+        internal static string string_stat_left {
             get {
                 return ResourceManager.GetString("string_stat_left", resourceCulture);
             }
@@ -1566,7 +1566,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Recycling.
         /// </summary>
-        public static string string_stat_recycling {
+        internal static string string_stat_recycling {
             get {
                 return ResourceManager.GetString("string_stat_recycling", resourceCulture);
             }
@@ -1575,7 +1575,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Total Capacity.
         /// </summary>
-        public static string string_stat_total {
+        internal static string string_stat_total {
             get {
                 return ResourceManager.GetString("string_stat_total", resourceCulture);
             }
@@ -1584,7 +1584,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to GB/GB.
         /// </summary>
-        public static string string_stat_unit {
+        internal static string string_stat_unit {
             get {
                 return ResourceManager.GetString("string_stat_unit", resourceCulture);
             }
@@ -1593,7 +1593,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to  after .
         /// </summary>
-        public static string string_talkwin_close_after {
+        internal static string string_talkwin_close_after {
             get {
                 return ResourceManager.GetString("string_talkwin_close_after", resourceCulture);
             }
@@ -1602,7 +1602,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to s.
         /// </summary>
-        public static string string_talkwin_close_postfix {
+        internal static string string_talkwin_close_postfix {
             get {
                 return ResourceManager.GetString("string_talkwin_close_postfix", resourceCulture);
             }
@@ -1611,7 +1611,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Close audio windows .
         /// </summary>
-        public static string string_talkwin_close_prefix {
+        internal static string string_talkwin_close_prefix {
             get {
                 return ResourceManager.GetString("string_talkwin_close_prefix", resourceCulture);
             }
@@ -1620,7 +1620,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to User :.
         /// </summary>
-        public static string string_user_name {
+        internal static string string_user_name {
             get {
                 return ResourceManager.GetString("string_user_name", resourceCulture);
             }
@@ -1629,7 +1629,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to USER.
         /// </summary>
-        public static string string_user_name_c {
+        internal static string string_user_name_c {
             get {
                 return ResourceManager.GetString("string_user_name_c", resourceCulture);
             }
@@ -1638,7 +1638,7 @@ namespace Window_Main_Control.Properties {
         /// <summary>
         ///   Looks up a localized string similar to VDU.
         /// </summary>
-        public static string string_vdu_name {
+        internal static string string_vdu_name {
             get {
                 return ResourceManager.GetString("string_vdu_name", resourceCulture);
             }
