@@ -21,8 +21,21 @@ namespace NVR_Win
             Directory.CreateDirectory(cfgdir);
             Directory.CreateDirectory(privdir);
 
+            // "type N" on the command line picks Window_Main's AppType (0 NVR, 1 CMS, 2 CMS-Pro, 3 VDU);
+            // no "type", or another value, keeps NVR.
+            int type = 0;
+            String[] args = Environment.GetCommandLineArgs();
+            for (int k = 1; k + 1 < args.Length; k++)
+            {
+                int value;
+                if (args[k] == "type" && int.TryParse(args[k + 1], out value) && value >= 0 && value <= 3)
+                {
+                    type = value;
+                }
+            }
+
             Application.Current.MainWindow = this;
-            main = new Window_Main();
+            main = new Window_Main(type, 0, -1, -1);
             main.set_top_window(this);
             main.set_dir(cfgdir);
             main.set_ini("\\NVR.ini");
