@@ -239,9 +239,17 @@ namespace Window_Main_Control
             }
         }
 
+        /// <summary>
+        /// The main page's key stands in the frame's resources from *_show until a close path takes
+        /// it out: without it the login page is up, and closing takes the login page's exit route.
+        /// </summary>
         public void application_exit()
         {
-            if (AppInfo.Type == AppType.TYPE_NVR)
+            if (!m_FrameMain.Resources.Contains(m_GuidMain))
+            {
+                m_PageLogin.button_exit_click(null, null);
+            }
+            else if (AppInfo.Type == AppType.TYPE_NVR)
             {
                 m_PageMain.close(null);
             }

@@ -543,7 +543,7 @@ namespace Window_Main_Control
 			tbox_user.Text = string.Empty;
 			pbox_passwd.Password = string.Empty;
 		}
-		private void button_exit_click(object sender, RoutedEventArgs e)
+		public void button_exit_click(object sender, RoutedEventArgs e)
 		{
 			CloseHandler(this);
 		}
