@@ -970,12 +970,10 @@ namespace Window_Main_Control
                     {
                         if (ptzCommandList.Count > 0)
                         {
-                            foreach (var e in ptzCommandList)
-                            {
-                                ocmd.camId = e.camId;
-                                ocmd.cmd = e.cmd;
-                                ocmd.option = e.option;
-                            }
+                            var e = ptzCommandList[0];
+                            ocmd.camId = e.camId;
+                            ocmd.cmd = e.cmd;
+                            ocmd.option = e.option;
                             ptzCommandList.RemoveAt(0);
                             result = 0;
                         }
