@@ -1649,7 +1649,7 @@ namespace Window_Main_Control {
                     (type == (int)EventServerEventType.EVENT_SERVER_TYPE_EFENSE)
                    ) {
                    DateTime event_date;
-                   if (DateTime.TryParse(pItem.Time, out event_date)) {
+                   if (DateTime.TryParse(pItem.Date + " " + pItem.Time, out event_date)) {
                         EventPlaybackHandler(pItem.DevUUID,
                             int.Parse(pItem.DeviceIdx), (event_date.Ticks - AppInfo.Datetime_Base.Ticks) / System.TimeSpan.TicksPerSecond);
                    }
