@@ -120,6 +120,12 @@ namespace Window_Main_Control
                 pop.thr.IsBackground = true;
                 pop.thr.Start(pop);
             }
+            // page_main creates the window minimised: restore and activate it after the caller's Show().
+            this.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                this.WindowState = WindowState.Normal;
+                this.Activate();
+            }));
         }
 
         private void stop_popup()
