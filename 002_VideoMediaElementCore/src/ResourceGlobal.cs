@@ -101,6 +101,24 @@ namespace VideoMediaElementCore
     }
 
     /// <summary>
+    /// Status panel mask (myVideoStatusPanelMask) to a label's visibility: the label shows while
+    /// its bit, the converter parameter, is set. Bits: 1 name, 2 record state, 4 motion state, 8 time.
+    /// </summary>
+    public class PanelMaskVisibilityConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            int bit = int.Parse(parameter as string);
+            return (value is int && ((int)value & bit) != 0) ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return Binding.DoNothing;
+        }
+    }
+
+    /// <summary>
     /// Border brush of a tile from (the tile, myIsFocus, MyMotionStat): motion gives the alarm
     /// colour, focus the focused colour, else the normal colour. A missing brush resource is null.
     /// </summary>
