@@ -23,7 +23,7 @@ namespace CmsSetupUI
         private int web_port = 80;
         private WebClient webClient = new WebClient();
 
-        private List<SysConfig> syscfg_list = new List<SysConfig>();
+        private List<SetupUI.SysConfig> syscfg_list = new List<SetupUI.SysConfig>();
 
         public delegate void system_rebooted_Delegate(bool is_shutdown);
         public static event system_rebooted_Delegate system_rebooted;
@@ -55,7 +55,7 @@ namespace CmsSetupUI
             this.Resources.MergedDictionaries.Add(res);
         }
 
-        private void load_reboot_cfg_to_ui(SysConfig cfg)
+        private void load_reboot_cfg_to_ui(SetupUI.SysConfig cfg)
         {
             if (cfg.reboot_mode == 1 || cfg.reboot_mode == 2)
             {
@@ -124,7 +124,10 @@ namespace CmsSetupUI
 
             if (cr.GetResponse(5) != 0) return;
 
-            cr.ParseXmlToConfigData(syscfg_list);
+            // The reply is read by 010's system parser, which has the RebootInfo section.
+            SetupUI.CGIRequest parser = new SetupUI.CGIRequest(nvr_ip, web_port, login_name, login_passwd, SYSTEM_CGI_URL);
+            parser.xml_doc = cr.xml_doc;
+            parser.ParseXmlToConfigData(syscfg_list);
             if (syscfg_list == null || syscfg_list.Count == 0) return;
             load_reboot_cfg_to_ui(this.syscfg_list[0]);
         }
@@ -173,7 +176,7 @@ namespace CmsSetupUI
         private void btn_apply_Click(object sender, RoutedEventArgs e)
         {
             if (syscfg_list == null || syscfg_list.Count == 0) return;
-            SysConfig s_cfg = this.syscfg_list[0];
+            SetupUI.SysConfig s_cfg = this.syscfg_list[0];
             if (chk_enable.IsChecked == false)
             {
                 s_cfg.reboot_mode = 0;
@@ -198,7 +201,7 @@ namespace CmsSetupUI
             save_rebootcfg(s_cfg);
         }
 
-        private int save_rebootcfg(SysConfig cfg)
+        private int save_rebootcfg(SetupUI.SysConfig cfg)
         {
 
             CGIRequest cr = new CGIRequest(nvr_ip, web_port, global_vars.https_port,

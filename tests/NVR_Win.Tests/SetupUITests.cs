@@ -121,6 +121,34 @@ namespace NVR_Win.Tests
             Assert.Equal(-1, get("license.cgi", "online_active").online_result());
         }
 
+        // The CMS reboot window asks system.cgi with SetupHelperDll's request and reads the reply with this parser.
+        [Fact]
+        public void reboot_schedule_is_read_from_the_system_reply()
+        {
+            string f = System.IO.Path.Combine(dev.dir, "system_reboot.xml");
+            System.IO.File.WriteAllText(f, "<SysInfo><RebootInfo><reboot_mode>2</reboot_mode><wday>3</wday>" +
+                                           "<reboot_at_hour>4</reboot_at_hour><reboot_at_min>30</reboot_at_min></RebootInfo></SysInfo>");
+            try
+            {
+                var cr = new SetupHelperDll.CGIRequest("127.0.0.1", dev.HttpPort, 0, "admin", "1234", "system.cgi", false);
+                cr.set_cgi_param("name", "admin");
+                cr.set_cgi_param("passwd", "1234");
+                cr.set_cgi_param("action", "get");
+                cr.set_cgi_param("type", "reboot");
+                Assert.Equal(0, cr.GetResponse(5));
+                CGIRequest parser = request("system.cgi");
+                parser.xml_doc = cr.xml_doc;
+                var cfgs = new List<SysConfig>();
+                parser.ParseXmlToConfigData(cfgs);
+                SysConfig cfg = Assert.Single(cfgs);
+                Assert.Equal(new[] { 2, 3, 4, 30 }, new[] { cfg.reboot_mode, cfg.wday, cfg.reboot_at_hour, cfg.reboot_at_min });
+            }
+            finally
+            {
+                System.IO.File.Delete(f);
+            }
+        }
+
         [Fact]
         public void error_reply_of_the_admin_password_check_is_a_failure()
         {
