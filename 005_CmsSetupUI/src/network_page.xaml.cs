@@ -441,7 +441,7 @@ namespace CmsSetupUI
         /// </summary>
         private void get_sys_auth_data()
         {
-            CGIRequest myCgiReq = new CGIRequest(nvr_ip, web_port, global_vars.https_port, login_name, login_passwd, "system.cgi", global_vars.use_https);
+            SetupUI.CGIRequest myCgiReq = new SetupUI.CGIRequest(nvr_ip, web_port, login_name, login_passwd, "system.cgi");
             int sysadmin = -1, operatorr = -1, viewonly = -1, viewonly_enable = -1;
             int sshd_port = -1, nvrstate_port = -1;
             int multicast_start = -1, multicast_end = -1;
@@ -495,7 +495,7 @@ namespace CmsSetupUI
         /// </summary>
         private void get_sys_redundant_info_data()
         {
-            CGIRequest myCgiReq = new CGIRequest(nvr_ip, web_port, global_vars.https_port, login_name, login_passwd, "system.cgi", global_vars.use_https);
+            SetupUI.CGIRequest myCgiReq = new SetupUI.CGIRequest(nvr_ip, web_port, login_name, login_passwd, "system.cgi");
             int cgi_ret;
             string nvrstate_ip = "";
             string nvrstate_netmask = "";
@@ -528,7 +528,7 @@ namespace CmsSetupUI
         /// </summary>
         private void apply_rtsp_hls_auth()
         {
-            CGIRequest myTcpReq = new CGIRequest(nvr_ip, web_port, global_vars.https_port, login_name, login_passwd, "system.cgi", global_vars.use_https);
+            SetupUI.CGIRequest myTcpReq = new SetupUI.CGIRequest(nvr_ip, web_port, login_name, login_passwd, "system.cgi");
             int sshd_port = -1, nvrstate_port = -1;
 
             if (int.TryParse(tbox_sshd_port.Text, out sshd_port))

@@ -8,7 +8,7 @@ using System.Windows.Input;
 
 
 using SetupHelperDll;
-using SetupUI;
+using static SetupUI.ExtensionMethods;
 
 namespace CmsSetupUI
 {

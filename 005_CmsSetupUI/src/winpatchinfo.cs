@@ -13,7 +13,7 @@ using System.Collections.Specialized;
 using SetupHelperDll;
 using System.ComponentModel;
 using Microsoft.Win32;
-using SetupUI;
+using static SetupUI.ExtensionMethods;
 
 namespace CmsSetupUI
 {

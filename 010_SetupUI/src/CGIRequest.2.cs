@@ -7,7 +7,7 @@ using System.Net.NetworkInformation;
 
 namespace SetupUI
 {
-    internal partial class CGIRequest
+    public partial class CGIRequest
     {
 		/// <summary>
 		/// Reads the version2 FishInfo reply into fish_info2. Elements it does not recognise are

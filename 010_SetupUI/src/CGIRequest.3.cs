@@ -5,7 +5,7 @@ namespace SetupUI
     using System.Text;
     using System.Xml;
 
-    internal partial class CGIRequest
+    public partial class CGIRequest
     {
         /// <summary>
         /// Saves the motion threshold, interval and mask for camera cam_idx. mask is sent as the

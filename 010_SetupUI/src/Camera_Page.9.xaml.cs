@@ -95,7 +95,7 @@ namespace SetupUI
 
 
 
-    class CamProbe
+    public class CamProbe
     {
         public string IP;
         public string mac;
@@ -163,7 +163,7 @@ namespace SetupUI
         public int saturation;
         public int sharp;
     }
-    class enc_config
+    public class enc_config
     {
         public int profile_id;
         public int codec;
@@ -176,7 +176,7 @@ namespace SetupUI
         public int reso_height;
         public string url;
     }
-    class img_config
+    public class img_config
     {
         public int attr;
         public int bright;
@@ -189,7 +189,7 @@ namespace SetupUI
     /// Holds the option lists one encoder profile offers, with the current settings kept in
     /// settings.
     /// </summary>
-    class ProfileCtx
+    public class ProfileCtx
     {
         public int capacity;
         public CODEC_SET_FLAGS codec;

@@ -129,7 +129,7 @@ namespace SetupUI
         STREAM_CODEC_HEVC,
     };
 
-    internal struct Resolution
+    public struct Resolution
     {
         public int width;
         public int height;

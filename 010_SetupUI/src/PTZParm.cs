@@ -3,7 +3,7 @@ namespace SetupUI
     /// <summary>
     /// Declared without an access modifier, so this class is internal to the assembly.
     /// </summary>
-    class PTZParm
+    public class PTZParm
     {
         public string device;
         public int id;

@@ -6,7 +6,7 @@ namespace SetupUI
     /// <summary>
     /// SysConfig 類別，
     /// </summary>
-    class SysConfig
+    public class SysConfig
     {
         public string nvr_model;
         public string version_release;

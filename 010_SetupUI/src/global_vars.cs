@@ -33,11 +33,11 @@ namespace SetupUI {
 			dout_names = diocfg_list[0].dout_name;
 		}
 	}
-	internal class DtvTab {
+	public class DtvTab {
 		public string name;				/* table name */
 		public List<FreqBand> tb;		/* table */
 	}
-	internal class DtvETab {
+	public class DtvETab {
 		public List<int> fps;
 		public List<int> bps;			/* bitrate */
 	}

@@ -12,7 +12,7 @@ using System.ComponentModel;
 
 namespace SetupUI
 {
-    class LicConfig
+    public class LicConfig
     {
         public string hostinfo;
         public string serial_no;

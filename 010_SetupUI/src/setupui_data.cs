@@ -9,7 +9,7 @@ namespace SetupUI
     /// <summary>
     /// Not public, so it is visible only inside this assembly.
     /// </summary>
-    struct FreqBand
+    public struct FreqBand
     {
         public Int32 freq;
         public Int32 band;
@@ -434,7 +434,7 @@ namespace SetupUI
     /// <summary>
     /// Bit flags: a value of 5 means H264 and MJPG.
     /// </summary>
-    enum CODEC_SET_FLAGS
+    public enum CODEC_SET_FLAGS
     {
         CAN_SET_H264 = 1 << 0,
         CAN_SET_MPEG4 = 1 << 1,
