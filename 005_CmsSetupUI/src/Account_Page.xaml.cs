@@ -332,7 +332,7 @@ namespace CmsSetupUI
 
         private void check_auth_checkboxes(bool value)
         {
-            foreach (var control in ui_utility.FindChildren<CheckBox>(grid_auth))
+            foreach (var control in SetupUI.ui_utility.FindChildren<CheckBox>(grid_auth))
             {
                 if (control != null)
                     control.IsChecked = value;

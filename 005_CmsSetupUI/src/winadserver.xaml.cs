@@ -1658,7 +1658,7 @@ namespace CmsSetupUI
 
         private void check_auth_checkboxes(bool value)
         {
-            foreach (CheckBox sub in ui_utility.FindChildren<CheckBox>(grid_auth))
+            foreach (CheckBox sub in SetupUI.ui_utility.FindChildren<CheckBox>(grid_auth))
             {
                 if (sub != null)
                 {
