@@ -1033,6 +1033,7 @@ namespace SetupHelperDll
             this.clear_cgi_param();
             this.set_cgi_param("name", this.name);
             this.set_cgi_param("passwd", this.passwd);
+            this.set_cgi_param("passwd", this.passwd);
             this.set_cgi_param("action", "sync");
             this.set_cgi_param("ad_ip", ip);
             this.set_cgi_param("ad_port", port);
