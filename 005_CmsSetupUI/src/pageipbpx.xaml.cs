@@ -46,7 +46,7 @@ namespace CmsSetupUI
 		/// </summary>
 		void update_ext_list_status()
 		{
-			SetupHelperDll.CGIRequest request = new SetupHelperDll.CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
+			CGIRequest request = new CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
 					global_vars.cms_login_user, global_vars.cms_login_pass, "ipbpx.cgi");
 			List<IpBpxExtNo> list = new List<IpBpxExtNo>();
 
@@ -112,7 +112,7 @@ namespace CmsSetupUI
 
 		void ui_load_ccs_config()
 		{
-			SetupHelperDll.CGIRequest request = new SetupHelperDll.CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
+			CGIRequest request = new CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
 					global_vars.cms_login_user, global_vars.cms_login_pass, "ipbpx.cgi");
 
 			Mouse.OverrideCursor = Cursors.Wait;
@@ -131,7 +131,7 @@ namespace CmsSetupUI
 		void load_dev_list_from_cms_server()
 		{
 			// cms_device_cgi
-			SetupHelperDll.CGIRequest request = new SetupHelperDll.CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
+			CGIRequest request = new CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
 							global_vars.https_port, global_vars.cms_login_user, global_vars.cms_login_pass,
 							"cms_device.cgi", global_vars.use_https);
 			// Cleared before parsing so a reload never appends to earlier devices.
@@ -145,7 +145,7 @@ namespace CmsSetupUI
 
 		void ui_load_ipbpx_config()
 		{
-			SetupHelperDll.CGIRequest request = new SetupHelperDll.CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
+			CGIRequest request = new CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
 					global_vars.cms_login_user, global_vars.cms_login_pass, "ipbpx.cgi");
 
 			Mouse.OverrideCursor = Cursors.Wait;
@@ -209,7 +209,7 @@ namespace CmsSetupUI
 				return;
 			}
 
-			SetupHelperDll.CGIRequest request = new SetupHelperDll.CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
+			CGIRequest request = new CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
 					global_vars.cms_login_user, global_vars.cms_login_pass, "ipbpx.cgi");
 
 			List<IpBpxExtNo> ext_list = new List<IpBpxExtNo>();
@@ -283,7 +283,7 @@ namespace CmsSetupUI
 		/// </summary>
 		private void btn_download_info_Click(object sender, RoutedEventArgs e)
 		{
-			SetupHelperDll.CGIRequest request = new SetupHelperDll.CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
+			CGIRequest request = new CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
 					global_vars.cms_login_user, global_vars.cms_login_pass, "ipbpx.cgi");
 
 			List<IpBpxExtNo> umc_list = new List<IpBpxExtNo>();
@@ -382,7 +382,7 @@ namespace CmsSetupUI
 
 			host.user = tbox_ipbpx_user.Text;
 
-			SetupHelperDll.CGIRequest request = new SetupHelperDll.CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
+			CGIRequest request = new CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
 					global_vars.cms_login_user, global_vars.cms_login_pass, "ipbpx.cgi");
 
 			if (0 != request.SaveIpbpxConfig(host))
@@ -402,7 +402,7 @@ namespace CmsSetupUI
 			if (tbox_ccs_port.Text != "" && int.TryParse(tbox_ccs_port.Text, out port))
 				ccs_cfg.sendto_port = port;
 
-			SetupHelperDll.CGIRequest request = new SetupHelperDll.CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
+			CGIRequest request = new CGIRequest(global_vars.cms_ip, global_vars.cms_webport,
 					global_vars.cms_login_user, global_vars.cms_login_pass, "ipbpx.cgi");
 
 			if (0 == request.SaveCcsConfig(ccs_cfg))

@@ -90,7 +90,7 @@ namespace CmsSetupUI
         private void ui_patch_info_reload()
         {
             int idx = 0;
-            SetupHelperDll.CGIRequest cgir = new SetupHelperDll.CGIRequest(global_vars.cms_ip, global_vars.cms_webport, global_vars.https_port,
+            CGIRequest cgir = new CGIRequest(global_vars.cms_ip, global_vars.cms_webport, global_vars.https_port,
                                              global_vars.cms_login_user, global_vars.cms_login_pass,
                                             "debug.cgi", global_vars.use_https);
             this.patch_list.Clear();
@@ -141,7 +141,7 @@ namespace CmsSetupUI
 
         private void tb_list_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            SetupHelperDll.CGIRequest cgir = new SetupHelperDll.CGIRequest(global_vars.cms_ip, global_vars.cms_webport, global_vars.https_port,
+            CGIRequest cgir = new CGIRequest(global_vars.cms_ip, global_vars.cms_webport, global_vars.https_port,
                                              global_vars.cms_login_user, global_vars.cms_login_pass,
                                             "debug.cgi", global_vars.use_https);
             this.lab_patch_fname.Content = "";
