@@ -1,12 +1,14 @@
 // NvrStandIn: a stand-in for an NVR/CMS device, for the project's tests and for trying the program by hand.
 // It is not an NVR: the HTTP port answers POST/GET /cgi-bin/<name>.cgi from the XML files in device/ (read actions
-// get the file, write actions get <ErrInfo><error>0</error></ErrInfo>), and the stream port sends generated frames
-// in the protocol of VideoMediaElementCore.SolrevexVideoSourceReader. It holds no licence and refuses every
+// get the file, write actions get <ErrInfo><error>0</error></ErrInfo>), and the stream (data) port sends generated
+// frames in the protocol of VideoMediaElementCore.SolrevexVideoSourceReader, generated export files, and on its
+// device channel the device report, the events and GPS of device/push.xml. It holds no licence and refuses every
 // licence request.
 //   mono NvrStandIn.exe [httpport] [streamport]      (0 or nothing: a free port)
 //   var dev = Stubs.NvrStandIn.Start(); ... dev.HttpPort, dev.StreamPort, dev.last_body("camera.cgi") ... dev.Stop();
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -236,10 +238,19 @@ namespace Stubs
         }
 
         // ---- stream port ----
-        // Little-endian u32 words; a FourCC is c0<<24|c1<<16|c2<<8|c3. Hello "CLTP" + "NVRL" (live) or "NVRR"
-        // (playback); requests "SORQ" + (type<<24|seq<<16|len) + payload; replies "SACK" + (type<<24|len) + payload.
-        // Live: SETUP starts the push of frames (the reader may not get to send PLAY), PAUSE stops it, PLAY resumes it.
-        // Playback: TIMEOPEN(L)/SEEK answer CAMERA_NAME, then one frame per NEXT_FRAME, or a push after PLAY.
+        // Little-endian u32 words; a FourCC is c0<<24|c1<<16|c2<<8|c3. Hello "CLTP" + "NVRL" (live), "NVRR" (playback,
+        // export) or "CCMS" (the device channel); requests "SORQ" + (type<<24|seq<<16|len) + payload; replies "SACK" +
+        // (type<<24|len) + payload.
+        // Live: SETUP starts the push of frames (the reader may not get to send PLAY), PAUSE stops it, PLAY resumes it;
+        // a camera the device lacks (at or above cam_num) or has disabled gets DISABLE and no frames.
+        // Playback: TIMEOPEN(L)/SEEK answer CAMERA_NAME, then one frame per NEXT_FRAME, an I-frame per NEXT_IFRAME
+        // (1 s on) or PREV_IFRAME (1 s back), or a push after PLAY.
+        // Export: try (0x80, 0x83 in UTC) answers each camera's file size, do (0x81/0x84) sends one camera's file and
+        // its tags (see export); the watermark (0x88) gets no answer.
+        // Device channel: "CLTP" + "VMSW" on it asks for the device report; the items of push.xml go out at their
+        // seconds after the hello, and an alive (40) every 10 s.
+
+        const int export_rate = 100; // bytes of an exported file per second of its range
 
         static uint fourcc(string s)
         {
@@ -260,12 +271,43 @@ namespace Stubs
             send(s, fourcc("SACK"), (uint)type << 24 | (uint)payload.Length, payload);
         }
 
+        static void words(MemoryStream m, params int[] v)
+        {
+            foreach (int x in v)
+                m.Write(BitConverter.GetBytes(x), 0, 4);
+        }
+
+        // A string as the tree worker reads it: its length with the closing 0, then the UTF-8 bytes and the 0.
+        static void text(MemoryStream m, string v)
+        {
+            byte[] b = Encoding.UTF8.GetBytes(v + "\0");
+            m.WriteByte((byte)b.Length);
+            m.Write(b, 0, b.Length);
+        }
+
+        // Seconds since 1970 of a time as it stands (local or UTC).
+        static int secs(DateTime d)
+        {
+            return (int)(d - new DateTime(1970, 1, 1)).TotalSeconds;
+        }
+
+        int cam_num()
+        {
+            return int.Parse(load("sysvars").SelectSingleNode("/NVRInfo/cam_num").InnerText);
+        }
+
+        // The camera's element in camera.xml when the device has it enabled, else null.
+        XmlElement camera(int cam)
+        {
+            XmlElement e = (XmlElement)load("camera").SelectSingleNode("/CamInfo/camera[@id='" + cam + "']");
+            return cam < cam_num() && e != null && e["enable"].InnerText == "1" ? e : null;
+        }
+
         // VIDEO_DATA: codec, type (1 = I-frame), width, height as i32, frame time i64 (ms since 1970), then the data.
-        static void frame(Stream s, int n, long t)
+        static void frame(Stream s, int n, long t, bool iframe)
         {
             MemoryStream m = new MemoryStream();
-            foreach (int v in new[] { 0, n % 25 == 0 ? 1 : 0, 352, 240 })
-                m.Write(BitConverter.GetBytes(v), 0, 4);
+            words(m, 0, iframe || n % 25 == 0 ? 1 : 0, 352, 240);
             m.Write(BitConverter.GetBytes(t), 0, 8);
             for (int i = 0; i < 1000; i++)
                 m.WriteByte((byte)(n + i));
@@ -278,37 +320,81 @@ namespace Stubs
             byte[] hello = read(s, 8);
             if (hello == null) return;
             bool live = BitConverter.ToUInt32(hello, 4) == fourcc("NVRL");
-            bool video = live || BitConverter.ToUInt32(hello, 4) == fourcc("NVRR");
-            bool push = false;
+            bool channel = BitConverter.ToUInt32(hello, 4) == fourcc("CCMS");
+            bool push = false, pack = false;
             int n = 0;
             long t = 0;
+            DateTime start = DateTime.Now, alive = start.AddSeconds(10);
+            List<Tuple<double, XmlElement, bool>> due = new List<Tuple<double, XmlElement, bool>>();
+            if (channel)
+                foreach (XmlElement e in load("push").SelectNodes("/PushInfo/*"))
+                {
+                    double at = double.Parse(e.GetAttribute("at"), CultureInfo.InvariantCulture);
+                    due.Add(Tuple.Create(at, e, false));
+                    if (e.Name == "event") due.Add(Tuple.Create(at + int.Parse(e.GetAttribute("duration")), e, true));
+                }
             while (true)
             {
+                if (channel && c.Available < 8)
+                {
+                    foreach (Tuple<double, XmlElement, bool> d in due.ToArray())
+                        if ((DateTime.Now - start).TotalSeconds >= d.Item1)
+                        {
+                            due.Remove(d);
+                            if (d.Item2.Name == "gps")
+                                ack(s, (ReqType)65, gps(d.Item2));
+                            else
+                                ack(s, (ReqType)64, evt(d.Item2, start.AddSeconds(double.Parse(d.Item2.GetAttribute("at"), CultureInfo.InvariantCulture)), d.Item3, pack));
+                        }
+                    if (DateTime.Now >= alive)
+                    {
+                        ack(s, (ReqType)40, new byte[0]);
+                        alive = alive.AddSeconds(10);
+                    }
+                    Thread.Sleep(100);
+                    continue;
+                }
                 if (push && c.Available < 8)
                 {
-                    frame(s, n++, t += 40);
+                    frame(s, n++, t += 40, false);
                     Thread.Sleep(40);
                     continue;
                 }
                 byte[] h = read(s, 8);
-                if (h == null || BitConverter.ToUInt32(h, 0) != fourcc("SORQ")) return;
+                if (h == null) return;
                 uint w = BitConverter.ToUInt32(h, 4);
+                if (BitConverter.ToUInt32(h, 0) == fourcc("CLTP"))
+                {
+                    if (w == fourcc("VMSW")) report(s);
+                    continue;
+                }
+                if (BitConverter.ToUInt32(h, 0) != fourcc("SORQ")) return;
                 byte[] p = read(s, (int)(w & 0xffff));
                 ReqType r = (ReqType)(w >> 24);
                 if (p == null) return;
-                if (!video && r != ReqType.REQ_TERM) continue; // other hellos (event channel): only TERM is answered
+                if (channel)
+                {
+                    // 18 (protocol variable) "nvre": the client reads events in packs, as the tree worker does
+                    if (w >> 24 == 18 && p.Length >= 4 && BitConverter.ToUInt32(p, 0) == fourcc("nvre")) pack = true;
+                    if (r != ReqType.REQ_TERM) continue;
+                }
                 switch (r)
                 {
                     case ReqType.REQ_SETUP:
                     case ReqType.REQ_SETUP_FORCE:
+                        if (live && camera(p[0]) == null)
+                        {
+                            ack(s, ReqType.REQ_DISABLE, new byte[] { 0 });
+                            push = false;
+                            break;
+                        }
                         if (live)
                         {
                             // STREAM_INFO: bps, fps as f32; camera, record, motion, input states as i32.
                             MemoryStream m = new MemoryStream();
                             m.Write(BitConverter.GetBytes(512000f), 0, 4);
                             m.Write(BitConverter.GetBytes(25f), 0, 4);
-                            foreach (int v in new[] { (int)CamStat.CONNECTED, 0, 0, 0 })
-                                m.Write(BitConverter.GetBytes(v), 0, 4);
+                            words(m, (int)CamStat.CONNECTED, 0, 0, 0);
                             ack(s, ReqType.REQ_STREAM_INFO, m.ToArray());
                             t = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
                             push = true;
@@ -323,17 +409,39 @@ namespace Stubs
                         ack(s, ReqType.REQ_CAMERA_NAME, Encoding.UTF8.GetBytes("CAM" + (p[0] + 1)));
                         break;
                     case ReqType.REQ_NEXT_FRAME:
+                        frame(s, n++, t += 40, false);
+                        break;
                     case ReqType.REQ_NEXT_IFRAME:
-                        frame(s, n++, t += 40);
+                        frame(s, n++, t += 1000, true);
                         break;
                     case ReqType.REQ_PREV_IFRAME:
-                        frame(s, n++, t -= 1000);
+                        frame(s, n++, t -= 1000, true);
                         break;
                     case ReqType.REQ_PLAY:
                         push = true;
                         break;
                     case ReqType.REQ_PAUSE:
                         push = false;
+                        break;
+                    case (ReqType)0x80:
+                    case (ReqType)0x83:
+                        {
+                            // try: camera mask u64, from, seconds -> 0x0e [number of files][size of each]
+                            ulong mask = BitConverter.ToUInt64(p, 0);
+                            int nsecs = BitConverter.ToInt32(p, 12);
+                            List<int> sizes = new List<int>();
+                            for (int i = 0; i < 64; i++)
+                                if ((mask >> i & 1) != 0 && nsecs > 0 && camera(i) != null)
+                                    sizes.Add(nsecs * export_rate);
+                            MemoryStream m = new MemoryStream();
+                            words(m, sizes.Count);
+                            words(m, sizes.ToArray());
+                            ack(s, (ReqType)0x0e, m.ToArray());
+                        }
+                        break;
+                    case (ReqType)0x81:
+                    case (ReqType)0x84:
+                        export(s, BitConverter.ToInt32(p, 0), BitConverter.ToInt32(p, 4), p[8]);
                         break;
                     case ReqType.REQ_TERM:
                         send(s, fourcc("TERM"), fourcc("TERM"), new byte[0]);
@@ -342,6 +450,132 @@ namespace Stubs
                         return;
                 }
             }
+        }
+
+        // One camera's export: 0x0f [size][camera][from][to] + camera name, the file in 0x0f parts, then 0x13 [size of
+        // its tags] with the tags ("time_t text" lines of tag.xml inside the range) in 0x0f parts and 0x01 (done).
+        // A size of 0 ends it.
+        void export(Stream s, int from, int nsecs, int cam)
+        {
+            XmlElement e = camera(cam);
+            int size = nsecs > 0 && e != null ? nsecs * export_rate : 0;
+            MemoryStream m = new MemoryStream();
+            words(m, size, cam, from, from + nsecs);
+            byte[] name = Encoding.UTF8.GetBytes(e != null ? e["name"].InnerText : "");
+            m.Write(name, 0, name.Length);
+            ack(s, (ReqType)0x0f, m.ToArray());
+            if (size == 0) return;
+            parts(s, size, null);
+            StringBuilder tags = new StringBuilder();
+            foreach (XmlElement tag in load("tag").SelectNodes("/TagInfo/tag[@camid='" + cam + "']"))
+            {
+                long t = long.Parse(tag.GetAttribute("time_t"));
+                if (t >= from && t < from + nsecs) tags.Append(t + " " + tag.InnerText + "\n");
+            }
+            byte[] data = Encoding.UTF8.GetBytes(tags.ToString());
+            ack(s, (ReqType)0x13, BitConverter.GetBytes(data.Length));
+            if (data.Length == 0) return;
+            parts(s, data.Length, data);
+            ack(s, (ReqType)0x01, new byte[0]);
+        }
+
+        // Data in 0x0f parts of up to 64 KiB: [bytes left after this part] + the part (generated bytes when data is null).
+        static void parts(Stream s, int size, byte[] data)
+        {
+            for (int i = 0; i < size; i += 65536)
+            {
+                int n = Math.Min(65536, size - i);
+                MemoryStream m = new MemoryStream();
+                words(m, size - i - n);
+                for (int j = i; j < i + n; j++)
+                    m.WriteByte(data != null ? data[j] : (byte)j);
+                ack(s, (ReqType)0x0f, m.ToArray());
+            }
+        }
+
+        // The device report, as the tree worker reads it: 129 sys_var [cameras][I/O boxes][inputs][outputs][has GPS],
+        // then per box of dio.xml [inputs<<7|outputs i16] + address, then per box its kind (3, an I/O box) and the
+        // number and name of each of its inputs and outputs; 130 each camera's name; 133 each camera's state (1 on,
+        // 2 disabled); then 40 (alive), which ends the worker's first read.
+        void report(Stream s)
+        {
+            XmlDocument sys = load("sysvars"), dio = load("dio");
+            XmlNodeList boxes = dio.SelectNodes("/DioInfo/devs/dev");
+            MemoryStream m = new MemoryStream();
+            m.WriteByte((byte)cam_num());
+            m.WriteByte((byte)boxes.Count);
+            m.WriteByte(byte.Parse(sys.SelectSingleNode("/NVRInfo/din_num").InnerText));
+            m.WriteByte(byte.Parse(sys.SelectSingleNode("/NVRInfo/dout_num").InnerText));
+            m.WriteByte((byte)(load("push").SelectNodes("/PushInfo/gps").Count > 0 ? 1 : 0));
+            foreach (XmlElement b in boxes)
+            {
+                m.Write(BitConverter.GetBytes((short)(int.Parse(b["num_di"].InnerText) << 7 | int.Parse(b["num_do"].InnerText))), 0, 2);
+                text(m, b["ipaddr"].InnerText);
+            }
+            int[] next = { 0, 0 };
+            foreach (XmlElement b in boxes)
+            {
+                m.WriteByte(3);
+                for (int k = 0; k < 2; k++)
+                    for (int i = 0; i < int.Parse(b[k == 0 ? "num_di" : "num_do"].InnerText); i++, next[k]++)
+                    {
+                        m.WriteByte((byte)next[k]);
+                        text(m, dio.SelectNodes(k == 0 ? "/DioInfo/din_names/name" : "/DioInfo/dout_names/name")[next[k]].InnerText);
+                    }
+            }
+            ack(s, (ReqType)129, m.ToArray());
+            MemoryStream names = new MemoryStream(), states = new MemoryStream();
+            foreach (XmlElement e in load("camera").SelectNodes("/CamInfo/camera"))
+            {
+                int id = int.Parse(e.GetAttribute("id"));
+                if (id >= cam_num()) continue;
+                names.WriteByte((byte)id);
+                text(names, e["name"].InnerText);
+                states.WriteByte((byte)id);
+                states.WriteByte((byte)(camera(id) != null ? 1 : 2));
+            }
+            ack(s, (ReqType)130, names.ToArray());
+            ack(s, (ReqType)133, states.ToArray());
+            ack(s, (ReqType)40, new byte[0]);
+        }
+
+        // An event as the readers take it: type, arg, UTC and local seconds of its start, duration (0 at the start, its
+        // length at its end) as i32, reason[64], host[32], address[64], device name[64], uuid[16]. A client that asked
+        // for packs gets [number of parts] + per part [length][kind][data]: 66 the event, 69 its remark (0-ended).
+        static byte[] evt(XmlElement e, DateTime start, bool end, bool pack)
+        {
+            byte[] b = new byte[260];
+            MemoryStream m = new MemoryStream();
+            words(m, int.Parse(e.GetAttribute("type")), int.Parse(e.GetAttribute("arg")), secs(start.ToUniversalTime()), secs(start),
+                  end ? int.Parse(e.GetAttribute("duration")) : 0);
+            m.ToArray().CopyTo(b, 0);
+            Encoding.UTF8.GetBytes(e.GetAttribute("reason")).CopyTo(b, 20);
+            Encoding.UTF8.GetBytes(e.GetAttribute("devname")).CopyTo(b, 180);
+            if (!pack) return b;
+            byte[] remark = Encoding.UTF8.GetBytes(e.GetAttribute("remark") + "\0");
+            m = new MemoryStream();
+            words(m, remark.Length > 1 ? 2 : 1, b.Length, 66);
+            m.Write(b, 0, b.Length);
+            if (remark.Length > 1)
+            {
+                words(m, remark.Length, 69);
+                m.Write(remark, 0, remark.Length);
+            }
+            return m.ToArray();
+        }
+
+        // GPS (ack 0x41): N/S and E/W as one byte each, direction i16, time (local seconds) i32, speed, latitude,
+        // longitude, altitude as f64.
+        static byte[] gps(XmlElement e)
+        {
+            MemoryStream m = new MemoryStream();
+            m.WriteByte((byte)e.GetAttribute("nors")[0]);
+            m.WriteByte((byte)e.GetAttribute("eorw")[0]);
+            m.Write(BitConverter.GetBytes(short.Parse(e.GetAttribute("direction"))), 0, 2);
+            words(m, secs(DateTime.Now));
+            foreach (string a in new[] { "speed", "latitude", "longitude", "altitude" })
+                m.Write(BitConverter.GetBytes(double.Parse(e.GetAttribute(a), CultureInfo.InvariantCulture)), 0, 8);
+            return m.ToArray();
         }
     }
 }

@@ -59,6 +59,35 @@ namespace NVR_Win.Tests
         }
 
         [Fact]
+        public void live_camera_the_device_lacks_shows_disabled_with_no_frames()
+        {
+            NvrStandIn dev = NvrStandIn.Start();
+            SolrevexVideoSourceReader r = new SolrevexVideoSourceReader(1, SourceType.REMOTE_LIVE);
+            try
+            {
+                r.set_server("127.0.0.1", dev.StreamPort, string.Empty, string.Empty, string.Empty);
+                r.set_stream(5, 1, 0, 0);
+                float bps, fps;
+                int cam, rec, mot, din;
+                string name = string.Empty;
+                for (int i = 0; i < 250 && name != "Camera6"; i++)
+                {
+                    Thread.Sleep(20);
+                    r.get_stream_info(out bps, out fps, out cam, out rec, out mot, out din, out name);
+                }
+                Assert.Equal("Camera6", name);
+                Assert.True(r.is_no_signal());
+                Thread.Sleep(300);
+                Assert.True(r.get_video_frame(ReadMode.STREAM, new byte[1024 * 1024]) <= 0);
+            }
+            finally
+            {
+                r.close();
+                dev.Stop();
+            }
+        }
+
+        [Fact]
         public void playback_opens_at_the_time_and_steps_frames_with_rising_times()
         {
             NvrStandIn dev = NvrStandIn.Start();
