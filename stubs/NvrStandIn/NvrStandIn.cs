@@ -15,6 +15,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Xml;
+using TalvaTor;
 using VideoMediaElementCore;
 
 namespace Stubs
@@ -194,6 +195,8 @@ namespace Stubs
                 return err(-1);
             if (name == "login")
                 return login(form, action);
+            if (name == "cms_login" && !account(form))
+                return "<AccInfo><id>-1</id></AccInfo>"; // page_login reads an id below 1 as an authentication failure
             if (name == "account" && action == "check_passwd")
                 return err(get(form, "checkpass") == load("login").DocumentElement.GetAttribute("passwd") ? 0 : -1);
             if (action != "" && !action.StartsWith("get") && !action.StartsWith("list") && !action.StartsWith("query"))
@@ -212,9 +215,19 @@ namespace Stubs
             return doc;
         }
 
-        // login.xml holds the account in its root attributes (name, passwd) and the reply in its elements. The password
-        // or a session key handed out before logs in; the reply carries a session key ("SK" + digits, as the stream
-        // reader parses it).
+        // Whether name and passwd are login.xml's account (its root attributes name, passwd): the password as typed, as
+        // the client's crypto sends it (CMS-Pro logins send TalvaTor's ap_encrypt of it), or a session key handed out.
+        bool account(Dictionary<string, string> form)
+        {
+            XmlElement root = load("login").DocumentElement;
+            string pass = get(form, "passwd"), passwd = root.GetAttribute("passwd");
+            lock (keys)
+                return get(form, "name") == root.GetAttribute("name") &&
+                       (pass == passwd || pass == new SolrevexVideoCrypto().ap_encrypt(passwd) || keys.Contains(pass));
+        }
+
+        // login.xml holds the account in its root attributes and the reply in its elements. The account logs in; the
+        // reply carries a session key ("SK" + digits, as the stream reader parses it).
         string login(Dictionary<string, string> form, string action)
         {
             string pass = get(form, "passwd");
@@ -227,7 +240,7 @@ namespace Stubs
                 }
                 XmlDocument doc = load("login");
                 XmlElement root = doc.DocumentElement;
-                if (get(form, "name") != root.GetAttribute("name") || (pass != root.GetAttribute("passwd") && !keys.Contains(pass)))
+                if (!account(form))
                     return "<LoginInfo><errno>-1</errno></LoginInfo>";
                 string key = keys.Contains(pass) ? pass : "SK" + rnd.Next(100000, int.MaxValue);
                 keys.Add(key);
