@@ -1,9 +1,10 @@
 // NvrStandIn: a stand-in for an NVR/CMS device, for the project's tests and for trying the program by hand.
-// It is not an NVR: the HTTP port answers POST/GET /cgi-bin/<name>.cgi from the XML files in device/ (read actions
-// get the file, write actions get <ErrInfo><error>0</error></ErrInfo>), and the stream (data) port sends generated
-// frames in the protocol of VideoMediaElementCore.SolrevexVideoSourceReader, generated export files, and on its
-// device channel the device report, the events and GPS of device/push.xml. It holds no licence and refuses every
-// licence request.
+// It is not an NVR: the HTTP port checks the account of device/login.xml on each CGI and answers POST/GET
+// /cgi-bin/<name>.cgi from the XML files in device/ (read actions get the file, write actions get
+// <ErrInfo><error>0</error></ErrInfo>), the recordings of reclist.xml as asked, and keeps the e-map it is sent in
+// device/map/; the stream (data) port sends generated frames in the protocol of
+// VideoMediaElementCore.SolrevexVideoSourceReader, generated export files, and on its device channel the device
+// report, the events and GPS of device/push.xml. It holds no licence and refuses every licence request.
 //   mono NvrStandIn.exe [httpport] [streamport]      (0 or nothing: a free port)
 //   var dev = Stubs.NvrStandIn.Start(); ... dev.HttpPort, dev.StreamPort, dev.last_body("camera.cgi") ... dev.Stop();
 using System;
@@ -12,7 +13,10 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security;
+using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 using TalvaTor;
@@ -29,6 +33,7 @@ namespace Stubs
         TcpListener http, stream;
         readonly Dictionary<string, string> bodies = new Dictionary<string, string>();
         readonly HashSet<string> keys = new HashSet<string>();
+        bool alarm_report;
         static readonly Random rnd = new Random();
 
         static void Main(string[] args)
@@ -124,14 +129,18 @@ namespace Stubs
             string[] lines = head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             string[] req = lines[0].Split(' ');
             int len = 0;
+            string type = "";
             foreach (string h in lines)
             {
                 if (h.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
                     len = int.Parse(h.Substring(15).Trim());
+                else if (h.StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase))
+                    type = h.Substring(13).Trim();
                 else if (h.StartsWith("Expect:", StringComparison.OrdinalIgnoreCase))
                     s.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"), 0, 25);
             }
-            string body = Encoding.UTF8.GetString(read(s, len) ?? new byte[0]);
+            byte[] raw = read(s, len) ?? new byte[0];
+            string body = Encoding.UTF8.GetString(raw);
             string path = req[1], query = "";
             int q = path.IndexOf('?');
             if (q >= 0)
@@ -141,14 +150,20 @@ namespace Stubs
             }
 
             byte[] reply = null;
+            bool refused = false;
             if (path.StartsWith("/cgi-bin/"))
             {
-                string cgi = path.Substring(9);
-                string form = query.Length > 0 && body.Length > 0 ? query + "&" + body : query + body;
+                string cgi = path.Substring(9), name = cgi.Replace(".cgi", "");
+                // a multipart body (a map upload) is the file; the fields are in the query
+                string form = type.StartsWith("multipart/") || body.Length == 0 ? query : query.Length > 0 ? query + "&" + body : body;
                 lock (bodies)
                     bodies[cgi] = form;
-                string xml = answer_cgi(cgi.Replace(".cgi", ""), parse_form(form));
-                if (xml != null) reply = Encoding.UTF8.GetBytes(xml);
+                Dictionary<string, string> fields = parse_form(form);
+                string xml = refusal(name, fields);
+                if (name == "upload_map" || name == "download_map")
+                    reply = (refused = xml != null) ? null : map_file(fields, raw, type); // the map control reads only the status
+                else if ((xml = xml ?? answer_cgi(name, fields)) != null)
+                    reply = Encoding.UTF8.GetBytes(xml);
             }
             else
             {
@@ -156,7 +171,7 @@ namespace Stubs
                 if (!path.Contains("..") && File.Exists(f)) reply = File.ReadAllBytes(f);
             }
 
-            string status = reply != null ? "200 OK" : "404 Not Found";
+            string status = reply != null ? "200 OK" : refused ? "403 Forbidden" : "404 Not Found";
             reply = reply ?? new byte[0];
             byte[] hdr = Encoding.ASCII.GetBytes(string.Format(
                 "HTTP/1.0 {0}\r\nContent-Type: text/xml; charset=utf-8\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n",
@@ -187,7 +202,24 @@ namespace Stubs
             return "<ErrInfo><error>" + code + "</error></ErrInfo>";
         }
 
-        // The reply to <name>.cgi: null (404) when no file holds it.
+        // null when the request may be answered, else the error form its parser reads (errno/error -1). Every CGI needs
+        // the account of login.xml but login.cgi (its own check), license.cgi (refused anyway), checksession.cgi (its
+        // session key) and debug.cgi (the patch list is asked for with no account).
+        string refusal(string name, Dictionary<string, string> form)
+        {
+            if (name == "login" || name == "license" || name == "checksession" || name == "debug" || account(form))
+                return null;
+            switch (name)
+            {
+                case "vmslogin": return "<ServerInfo><error>-1</error></ServerInfo>";
+                case "devinfo": return "<DeviceInfo><error>-1</error></DeviceInfo>";
+                case "view": return "<ViewInfo><error>-1</error></ViewInfo>";
+                case "cms_login": return "<AccInfo><id>-1</id></AccInfo>"; // page_login reads an id below 1 as an authentication failure
+            }
+            return err(-1);
+        }
+
+        // The reply to <name>.cgi: null (404) when the device has none.
         string answer_cgi(string name, Dictionary<string, string> form)
         {
             string action = get(form, "action");
@@ -195,17 +227,124 @@ namespace Stubs
                 return err(-1);
             if (name == "login")
                 return login(form, action);
-            if (name == "cms_login" && !account(form))
-                return "<AccInfo><id>-1</id></AccInfo>"; // page_login reads an id below 1 as an authentication failure
+            if (name == "checksession")
+                lock (keys)
+                    return err(keys.Contains(get(form, "session")) ? 0 : -1);
             if (name == "account" && action == "check_passwd")
                 return err(get(form, "checkpass") == load("login").DocumentElement.GetAttribute("passwd") ? 0 : -1);
-            if (action != "" && !action.StartsWith("get") && !action.StartsWith("list") && !action.StartsWith("query"))
-                return err(0);
-            // A "type" may pick its own file (statinfo type=event answers /EventInfo, type=status /StatusInfo).
-            string f = Path.Combine(dir, name + "_" + get(form, "type") + ".xml");
-            if (!File.Exists(f)) f = Path.Combine(dir, name + ".xml");
-            if (!File.Exists(f)) return null;
-            return File.ReadAllText(f).Replace("$HTTP_PORT", HttpPort.ToString()).Replace("$STREAM_PORT", StreamPort.ToString());
+            // the alarm report to a CMS: 1 while it is set (update), 0 once removed
+            if (name == "system" && action.StartsWith("alarm_report_"))
+                return err((alarm_report = action == "alarm_report_update" || action == "alarm_report_query" && alarm_report) ? 1 : 0);
+            if (name == "querynvr")
+                return "<NVRInfo><cam_num>" + cam_num() + "</cam_num></NVRInfo>";
+            if (name == "reclist")
+                return reclist(form);
+            if (name == "check_map")
+                return check_map();
+            // A type or an action may have its own file (statinfo type=event: statinfo_event.xml, ipbpx action=query_stat:
+            // ipbpx_query_stat.xml); else read actions (get..., list..., query..., none) get <name>.xml, write actions
+            // <ErrInfo><error>0</error></ErrInfo>.
+            bool read = action == "" || action.StartsWith("get") || action.StartsWith("list") || action.StartsWith("query");
+            foreach (string f in read ? new[] { name + "_" + get(form, "type"), name + "_" + action, name } : new[] { name + "_" + action })
+                if (File.Exists(Path.Combine(dir, f + ".xml")))
+                    return File.ReadAllText(Path.Combine(dir, f + ".xml")).Replace("$HTTP_PORT", HttpPort.ToString()).Replace("$STREAM_PORT", StreamPort.ToString());
+            return read ? null : err(0);
+        }
+
+        // reclist.cgi from the recorded periods of reclist.xml (cam_id, stream, stime and etime in UTC seconds, fname,
+        // keep; the device's clock is UTC) of the asked stream (0 if none is asked). mode=3: the files of the cameras in
+        // cam_mask (every camera without one) that overlap from_t..to_t, none for an empty or reversed range. A day
+        // (year, month, day) or a month (mode 1 or 2): each day with hasrec and each camera's periods in seconds of the day.
+        string reclist(Dictionary<string, string> form)
+        {
+            List<XmlElement> periods = new List<XmlElement>();
+            foreach (XmlElement p in load("reclist").SelectNodes("/reclist/period"))
+                if (p.GetAttribute("stream") == (get(form, "stream") == "" ? "0" : get(form, "stream")))
+                    periods.Add(p);
+            DateTime epoch = new DateTime(1970, 1, 1);
+            StringBuilder x = new StringBuilder("<reclist>");
+            if (get(form, "mode") == "3")
+            {
+                long from = long.Parse(get(form, "from_t")), to = long.Parse(get(form, "to_t"));
+                ulong mask = get(form, "cam_mask") == "" ? ulong.MaxValue : ulong.Parse(get(form, "cam_mask"));
+                XmlDocument cams = load("camera");
+                foreach (XmlElement p in periods)
+                {
+                    long s = long.Parse(p.GetAttribute("stime")), e = long.Parse(p.GetAttribute("etime"));
+                    int cam = int.Parse(p.GetAttribute("cam_id"));
+                    XmlNode name = cams.SelectSingleNode("/CamInfo/camera[@id='" + cam + "']/name");
+                    if (from < to && s <= to && e > from && (mask >> cam & 1) != 0)
+                        x.AppendFormat(CultureInfo.InvariantCulture, "<period cam_id=\"{0}\" cam_name=\"{1}\" stime=\"{2}\" etime=\"{3}\" fname=\"{4}\" keep=\"{5}\">{6:yyyy/MM/dd HH:mm:ss}-{7:yyyy/MM/dd HH:mm:ss}</period>",
+                                       cam, SecurityElement.Escape(name != null ? name.InnerText : ""), s, e, SecurityElement.Escape(p.GetAttribute("fname")),
+                                       p.GetAttribute("keep"), epoch.AddSeconds(s), epoch.AddSeconds(e));
+                }
+                return x + "</reclist>";
+            }
+            int y = int.Parse(get(form, "year")), m = int.Parse(get(form, "month"));
+            int first = get(form, "day") != "" ? int.Parse(get(form, "day")) : 1, last = get(form, "day") != "" ? first : DateTime.DaysInMonth(y, m);
+            x.AppendFormat("<month id=\"{0}\" year=\"{1}\">", m, y);
+            for (int d = first; d <= last; d++)
+            {
+                long day = secs(new DateTime(y, m, d));
+                SortedDictionary<int, StringBuilder> cams = new SortedDictionary<int, StringBuilder>();
+                foreach (XmlElement p in periods)
+                {
+                    long s = long.Parse(p.GetAttribute("stime")) - day, e = long.Parse(p.GetAttribute("etime")) - day;
+                    int cam = int.Parse(p.GetAttribute("cam_id"));
+                    if (s >= 86400 || e <= 0) continue;
+                    if (!cams.ContainsKey(cam)) cams[cam] = new StringBuilder();
+                    cams[cam].AppendFormat("<period stime=\"{0}\" etime=\"{1}\"/>", Math.Max(s, 0), Math.Min(e, 86400));
+                }
+                x.AppendFormat("<date id=\"{0}\" time_t=\"{1}\" hasrec=\"{2}\">", d, day, cams.Count > 0 ? 1 : 0);
+                foreach (KeyValuePair<int, StringBuilder> c in cams)
+                    x.AppendFormat("<cam id=\"{0}\">{1}</cam>", c.Key, c.Value);
+                x.Append("</date>");
+            }
+            return x + "</month></reclist>";
+        }
+
+        // ---- e-map: kept in device/map/ (map.xml and each map's image under its uuid) ----
+
+        // upload_map.cgi keeps the multipart file of upload_xml (as map.xml) or upload_map (under its file name);
+        // download_map.cgi answers the kept file of download_xml or download_map (map_file), 404 when absent.
+        byte[] map_file(Dictionary<string, string> form, byte[] body, string type)
+        {
+            string folder = Path.Combine(dir, "map"), action = get(form, "action");
+            if (action == "upload_xml" || action == "upload_map")
+            {
+                string text = Encoding.GetEncoding(28591).GetString(body); // one char per byte
+                int b = type.IndexOf("boundary="), head = text.IndexOf("\r\n\r\n") + 4;
+                Match fname = Regex.Match(text.Substring(0, Math.Max(head, 0)), "filename=\"([^\"]*)\"");
+                string file = action == "upload_xml" ? "map.xml" : Path.GetFileName(fname.Groups[1].Value.Replace('\\', '/'));
+                int end = b < 0 || head < 4 ? -1 : text.IndexOf("\r\n--" + type.Substring(b + 9).Trim('"'), head);
+                if (end < 0 || file == "")
+                    return Encoding.UTF8.GetBytes(err(-1));
+                Directory.CreateDirectory(folder);
+                using (FileStream f = File.Create(Path.Combine(folder, file)))
+                    f.Write(body, head, end - head);
+                return Encoding.UTF8.GetBytes(err(0));
+            }
+            string path = Path.Combine(folder, action == "download_xml" ? "map.xml" : Path.GetFileName(get(form, "map_file")));
+            return File.Exists(path) ? File.ReadAllBytes(path) : null;
+        }
+
+        // check_map.cgi: the uuids of the maps in the kept map.xml whose image the device lacks or holds with another
+        // checksum (MD5 as "AA-BB-...", as the map control writes it), which the control then uploads.
+        string check_map()
+        {
+            string folder = Path.Combine(dir, "map");
+            StringBuilder x = new StringBuilder("<Map>");
+            XmlDocument doc = new XmlDocument();
+            if (File.Exists(Path.Combine(folder, "map.xml")))
+                doc.Load(Path.Combine(folder, "map.xml"));
+            foreach (XmlElement m in doc.SelectNodes("//Map[@uuid]"))
+            {
+                string f = Path.Combine(folder, Path.GetFileName(m.GetAttribute("uuid")));
+                using (MD5 md5 = MD5.Create())
+                    if (!File.Exists(f) || BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(f))) != m.GetAttribute("checksum"))
+                        x.Append("<uuid>" + SecurityElement.Escape(m.GetAttribute("uuid")) + "</uuid>");
+            }
+            return x + "</Map>";
         }
 
         XmlDocument load(string name)
@@ -216,14 +355,15 @@ namespace Stubs
         }
 
         // Whether name and passwd are login.xml's account (its root attributes name, passwd): the password as typed, as
-        // the client's crypto sends it (CMS-Pro logins send TalvaTor's ap_encrypt of it), or a session key handed out.
+        // the client's crypto sends it (CMS-Pro logins send TalvaTor's ap_encrypt of it), a session key handed out, or,
+        // while one is out, the placeholder "___XXX" that the calendar, map and setup code send for a logged-in client.
         bool account(Dictionary<string, string> form)
         {
             XmlElement root = load("login").DocumentElement;
             string pass = get(form, "passwd"), passwd = root.GetAttribute("passwd");
             lock (keys)
-                return get(form, "name") == root.GetAttribute("name") &&
-                       (pass == passwd || pass == new SolrevexVideoCrypto().ap_encrypt(passwd) || keys.Contains(pass));
+                return get(form, "name") == root.GetAttribute("name") && (pass == passwd || keys.Contains(pass) ||
+                       pass == new SolrevexVideoCrypto().ap_encrypt(passwd) || pass == "___XXX" && keys.Count > 0);
         }
 
         // login.xml holds the account in its root attributes and the reply in its elements. The account logs in; the

@@ -163,6 +163,14 @@ namespace NVR_Win.Tests
         }
 
         [Fact]
+        public void device_query_with_a_wrong_password_fails_and_keeps_the_counts()
+        {
+            int cam = 0, din = 0, dout = 0;
+            Assert.Equal(-1, new CGIRequest("127.0.0.1", dev.HttpPort, "admin", "4321", "sysvars.cgi").ParseXmlTo_DevCapacity(ref cam, ref din, ref dout));
+            Assert.Equal(new[] { 0, 0, 0 }, new[] { cam, din, dout });
+        }
+
+        [Fact]
         public void cms_device_list_turns_masks_into_index_lists()
         {
             var devs = new List<CMS_Device>();

@@ -29,7 +29,8 @@ namespace NVR_Win.Tests
         {
             List<int> hasrec = new List<int>();
             Assert.Equal(0, request("reclist.cgi").ParseXmlToRecMonthData(hasrec, new DateTime(2024, 1, 15)));
-            Assert.Equal(new[] { 1 }, hasrec);
+            Assert.Equal(31, hasrec.Count);
+            Assert.Equal(new[] { 1, 1, 0, 0, 1, 0 }, hasrec.GetRange(0, 6));
             Assert.Contains("action=list&mode=1&year=2024&month=1", dev.last_body("reclist.cgi"));
         }
 
