@@ -46,6 +46,8 @@ namespace Window_Main_Control
 
         public delegate void NVREventReceivedHandler(int event_type, int event_duration, int event_arg, int event_ltime, string devname, string event_reason, string remark, string picpath);
         public event NVREventReceivedHandler NVREventReceived;
+        public delegate void NVRGpsReceivedHandler(string addr, int dataport, byte[] data);
+        public event NVRGpsReceivedHandler NVRGpsReceived;
         public delegate void ActionViewTriggerHandler(string uuid, int event_type, int event_arg, string title, ulong act_arg, int act_opt);
         public event ActionViewTriggerHandler ActionViewTrigger;
         public delegate void NVROfflineEventHandler(bool is_shutdown);
@@ -1813,6 +1815,16 @@ namespace Window_Main_Control
                                             }
                                         }
                                     } // ACK_STATUS_PACK_VIDEO_EVENT
+                                    else if (ack_type == 65/*ACK_GPS_DATA*/)
+                                    {
+                                        try
+                                        {
+                                            NVRGpsReceived(server_viewmodel.ServerAddr, server_viewmodel.ServerDataPort, bt2);
+                                        }
+                                        catch
+                                        {
+                                        }
+                                    }
                                 }
                             }
                         }	// 8-byte header

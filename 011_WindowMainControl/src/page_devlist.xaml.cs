@@ -1005,6 +1005,8 @@ namespace Window_Main_Control
                 {
                     load_bitmap_file();
                 }
+                TreeViewStateWorker.Instance.NVRGpsReceived -= nvr_gps_received;
+                TreeViewStateWorker.Instance.NVRGpsReceived += nvr_gps_received;
                 if (AppInfo.Type == AppType.TYPE_NVR || AppInfo.Type == AppType.TYPE_VDU)
                 {
                     if (m_TreeViewListViewModel == null)
@@ -2333,62 +2335,7 @@ namespace Window_Main_Control
                     }
                     else if (acktype == (int)AckType.ACK_GPS_DATA)
                     {
-                        string nors = System.Text.Encoding.ASCII.GetString(bytebuf, 0, 1);
-                        string eorw = System.Text.Encoding.ASCII.GetString(bytebuf, 1, 1);
-                        Int16 direction = BitConverter.ToInt16(bytebuf, 2);
-                        Int32 time = BitConverter.ToInt32(bytebuf, 4);
-                        double speed = BitConverter.ToDouble(bytebuf, 8);
-                        double latitude = BitConverter.ToDouble(bytebuf, 16);
-                        double longitude = BitConverter.ToDouble(bytebuf, 24);
-                        double altitude = BitConverter.ToDouble(bytebuf, 32);
-                        System.Console.WriteLine(string.Format("page_devlist NvrInfoWorkerThread receive gps\nNorS={0}\nEorW={1}\ndirection={2}\ntime={3}\nspeed={4}\nlatitude={5}\nlongitude={6}\naltitude={7} from {8}\n", nors, eorw, direction, time, speed, latitude, longitude, altitude, ni.addr));
-                        int tmpi1 = 0;
-                        foreach (gpsinfo tmpg1 in m_NvrGpsInfoList.ToArray())
-                        {
-                            System.Console.WriteLine("#{0}:{1}:{2} - {3} / {4} / {5} / {6} / {7} / {8} / {9} / {10}", tmpi1++, tmpg1.addr, tmpg1.dataport, tmpg1.nors, tmpg1.eorw, tmpg1.direction, tmpg1.time, tmpg1.speed, tmpg1.latitude, tmpg1.longitude, tmpg1.altitude);
-                        }
-
-                        int found = 0;
-                        foreach (gpsinfo g in m_NvrGpsInfoList.ToArray())
-                        {
-                            if (g.addr == ni.addr && g.dataport == ni.port)
-                            {
-                                g.nors = nors;
-                                g.eorw = eorw;
-                                g.direction = direction;
-                                g.time = time;
-                                g.speed = speed;
-                                g.latitude = latitude;
-                                g.longitude = longitude;
-                                g.altitude = altitude;
-                                found = 1;
-                                break;
-                            }
-                        }
-                        System.Console.WriteLine("page_devlist NvrInfoWorkerThread gpsinfolist found {0} addr {1}", found, ni.addr);
-                        tmpi1 = 0;
-                        foreach (gpsinfo tmpg1 in m_NvrGpsInfoList.ToArray())
-                        {
-                            System.Console.WriteLine("#{0}:{1} - {2} / {3} / {4} / {5} / {6} / {7} / {8} / {9}", tmpi1++, tmpg1.addr, tmpg1.nors, tmpg1.eorw, tmpg1.direction, tmpg1.time, tmpg1.speed, tmpg1.latitude, tmpg1.longitude, tmpg1.altitude);
-                        }
-                        if (found == 0)
-                        {
-                            gpsinfo g = new gpsinfo(ni.addr, ni.port, nors, eorw, direction, time, speed, latitude, longitude, altitude);
-                            m_NvrGpsInfoList.Add(g);
-                        }
-
-                        if (!string.IsNullOrEmpty(AppInfo.serverAddr) && AppInfo.serverAddr == ni.addr)
-                        {
-                            System.Console.WriteLine("selected addr {0} , update gps", ni.addr);
-                            this.Dispatcher.Invoke(new System.Action(() =>
-                            {
-                                try
-                                {
-                                    UpdateNvrGpsInfoHanlder(nors, eorw, direction, time, speed, latitude, longitude, altitude);
-                                }
-                                catch (Exception) { }
-                            }));
-                        }
+                        nvr_gps_received(ni.addr, ni.port, bytebuf);
                     }
                 }
                 Thread.Sleep(500);
@@ -2406,6 +2353,67 @@ namespace Window_Main_Control
                 System.Console.WriteLine(string.Format("page_devlist NvrInfoWorkerThread close socket get exception {0} id {1}.", e.Message, Thread.CurrentThread.ManagedThreadId));
             }
             System.Console.WriteLine("page_devlist NvrInfoWorkerThread leave with addr {0} port {1} user {2} pass {3} id {4}", ni.addr, ni.port, ni.user, "***", Thread.CurrentThread.ManagedThreadId);
+        }
+
+        // A GPS packet (ack 0x41) of the device at addr and its data port: from NvrInfoWorkerThread or TreeViewStateWorker
+        private void nvr_gps_received(string addr, int dataport, byte[] bytebuf)
+        {
+            string nors = System.Text.Encoding.ASCII.GetString(bytebuf, 0, 1);
+            string eorw = System.Text.Encoding.ASCII.GetString(bytebuf, 1, 1);
+            Int16 direction = BitConverter.ToInt16(bytebuf, 2);
+            Int32 time = BitConverter.ToInt32(bytebuf, 4);
+            double speed = BitConverter.ToDouble(bytebuf, 8);
+            double latitude = BitConverter.ToDouble(bytebuf, 16);
+            double longitude = BitConverter.ToDouble(bytebuf, 24);
+            double altitude = BitConverter.ToDouble(bytebuf, 32);
+            System.Console.WriteLine(string.Format("page_devlist NvrInfoWorkerThread receive gps\nNorS={0}\nEorW={1}\ndirection={2}\ntime={3}\nspeed={4}\nlatitude={5}\nlongitude={6}\naltitude={7} from {8}\n", nors, eorw, direction, time, speed, latitude, longitude, altitude, addr));
+            int tmpi1 = 0;
+            foreach (gpsinfo tmpg1 in m_NvrGpsInfoList.ToArray())
+            {
+                System.Console.WriteLine("#{0}:{1}:{2} - {3} / {4} / {5} / {6} / {7} / {8} / {9} / {10}", tmpi1++, tmpg1.addr, tmpg1.dataport, tmpg1.nors, tmpg1.eorw, tmpg1.direction, tmpg1.time, tmpg1.speed, tmpg1.latitude, tmpg1.longitude, tmpg1.altitude);
+            }
+
+            int found = 0;
+            foreach (gpsinfo g in m_NvrGpsInfoList.ToArray())
+            {
+                if (g.addr == addr && g.dataport == dataport)
+                {
+                    g.nors = nors;
+                    g.eorw = eorw;
+                    g.direction = direction;
+                    g.time = time;
+                    g.speed = speed;
+                    g.latitude = latitude;
+                    g.longitude = longitude;
+                    g.altitude = altitude;
+                    found = 1;
+                    break;
+                }
+            }
+            System.Console.WriteLine("page_devlist NvrInfoWorkerThread gpsinfolist found {0} addr {1}", found, addr);
+            tmpi1 = 0;
+            foreach (gpsinfo tmpg1 in m_NvrGpsInfoList.ToArray())
+            {
+                System.Console.WriteLine("#{0}:{1} - {2} / {3} / {4} / {5} / {6} / {7} / {8} / {9}", tmpi1++, tmpg1.addr, tmpg1.nors, tmpg1.eorw, tmpg1.direction, tmpg1.time, tmpg1.speed, tmpg1.latitude, tmpg1.longitude, tmpg1.altitude);
+            }
+            if (found == 0)
+            {
+                gpsinfo g = new gpsinfo(addr, dataport, nors, eorw, direction, time, speed, latitude, longitude, altitude);
+                m_NvrGpsInfoList.Add(g);
+            }
+
+            if (!string.IsNullOrEmpty(AppInfo.serverAddr) && AppInfo.serverAddr == addr)
+            {
+                System.Console.WriteLine("selected addr {0} , update gps", addr);
+                this.Dispatcher.Invoke(new System.Action(() =>
+                {
+                    try
+                    {
+                        UpdateNvrGpsInfoHanlder(nors, eorw, direction, time, speed, latitude, longitude, altitude);
+                    }
+                    catch (Exception) { }
+                }));
+            }
         }
 
         private void NvrSessionUpdateWorkerThread(object data)
