@@ -38,13 +38,6 @@ namespace TalbeRa
             }
         }
 
-        /// <summary>
-        /// Where the search request goes: the devices' multicast group, or a single responder's
-        /// unicast address (e.g. 127.0.0.1), which answers the port the request came from.
-        /// </summary>
-        public static string group_addr = "225.0.0.1";
-        public static int group_port = 1111;
-
         int m_timeout = 10;
         /// <summary>
         /// Created once per instance, so every probe from the same instance sends the same msgid;
@@ -82,10 +75,9 @@ namespace TalbeRa
             int report_end = 0;    //探测设备结束，返回原因
             int endpoint_bind_fail = 0;
             
-            IPAddress MulticastAddress = IPAddress.Parse(group_addr);
-            bool multicast = (MulticastAddress.GetAddressBytes()[0] & 0xF0) == 0xE0;
-            IPEndPoint localEP = new IPEndPoint(IPAddress.Any, multicast ? group_port : 0);
-            IPEndPoint destEP  = new IPEndPoint(MulticastAddress, group_port);
+            IPAddress MulticastAddress = IPAddress.Parse("225.0.0.1");
+            IPEndPoint localEP = new IPEndPoint(IPAddress.Any, 1111);
+            IPEndPoint destEP  = new IPEndPoint(MulticastAddress, 1111);
 
             #region 创建 UDP socket
             Socket sockfd = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
@@ -120,8 +112,7 @@ namespace TalbeRa
             sockfd.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, 3 /* hops */ );
 
             //设置 IP_ADD_MEMBERSHIP
-            if (multicast)
-                sockfd.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(MulticastAddress));
+            sockfd.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(MulticastAddress));
             #endregion
 
             #region 预定义一些数值
