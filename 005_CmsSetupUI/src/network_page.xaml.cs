@@ -442,6 +442,8 @@ namespace CmsSetupUI
         private void get_sys_auth_data()
         {
             SetupUI.CGIRequest myCgiReq = new SetupUI.CGIRequest(nvr_ip, web_port, login_name, login_passwd, "system.cgi");
+            if (global_vars.use_https) myCgiReq.https_set_cgi_path(nvr_ip, global_vars.https_port, login_name, login_passwd, "system.cgi");
+            else myCgiReq.set_cgi_path(nvr_ip, web_port, login_name, login_passwd, "system.cgi");
             int sysadmin = -1, operatorr = -1, viewonly = -1, viewonly_enable = -1;
             int sshd_port = -1, nvrstate_port = -1;
             int multicast_start = -1, multicast_end = -1;
@@ -496,6 +498,8 @@ namespace CmsSetupUI
         private void get_sys_redundant_info_data()
         {
             SetupUI.CGIRequest myCgiReq = new SetupUI.CGIRequest(nvr_ip, web_port, login_name, login_passwd, "system.cgi");
+            if (global_vars.use_https) myCgiReq.https_set_cgi_path(nvr_ip, global_vars.https_port, login_name, login_passwd, "system.cgi");
+            else myCgiReq.set_cgi_path(nvr_ip, web_port, login_name, login_passwd, "system.cgi");
             int cgi_ret;
             string nvrstate_ip = "";
             string nvrstate_netmask = "";
@@ -529,6 +533,8 @@ namespace CmsSetupUI
         private void apply_rtsp_hls_auth()
         {
             SetupUI.CGIRequest myTcpReq = new SetupUI.CGIRequest(nvr_ip, web_port, login_name, login_passwd, "system.cgi");
+            if (global_vars.use_https) myTcpReq.https_set_cgi_path(nvr_ip, global_vars.https_port, login_name, login_passwd, "system.cgi");
+            else myTcpReq.set_cgi_path(nvr_ip, web_port, login_name, login_passwd, "system.cgi");
             int sshd_port = -1, nvrstate_port = -1;
 
             if (int.TryParse(tbox_sshd_port.Text, out sshd_port))

@@ -1554,7 +1554,7 @@ namespace Window_Main_Control
                                         Buffer.BlockCopy(ui1, 0, bt1, 0, 2 * sizeof(UInt32));
                                         Buffer.BlockCopy(System.Text.Encoding.ASCII.GetBytes(server_viewmodel.ServerSSKey), 0, bt1, 2 * sizeof(UInt32), (int)ulParamLength - 1);
                                         w_len = 8 + (int)ulParamLength;
-                                        bt1[w_len] = 0;
+                                        bt1[w_len - 1] = 0;
                                         j = 0;
                                         while ((w_len > 0) && (!(AppInfo.AppQuit)))
                                         {
