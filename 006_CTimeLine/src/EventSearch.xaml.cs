@@ -59,8 +59,8 @@ namespace CTimeLine
             ELogCondition cond = new ELogCondition();
             cond.from_t = from_t.ToString();
             cond.to_t = to_t.ToString();
-            cond.from_ln = 1;
-            cond.to_ln = 500;
+            cond.from_ln = 0;
+            cond.to_ln = 499;
 
             shown.Clear();
             list_result.Items.Clear();

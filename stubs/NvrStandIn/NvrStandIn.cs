@@ -1,10 +1,13 @@
 // NvrStandIn: a stand-in for an NVR/CMS device, for the project's tests and for trying the program by hand.
 // It is not an NVR: the HTTP port checks the account of device/login.xml on each CGI and answers POST/GET
-// /cgi-bin/<name>.cgi from the XML files in device/ (read actions get the file, write actions get
-// <ErrInfo><error>0</error></ErrInfo>), the recordings of reclist.xml as asked, and keeps the e-map it is sent in
-// device/map/; the stream (data) port sends generated frames in the protocol of
+// /cgi-bin/<name>.cgi from the XML files in device/ (<name>_<vendor|type|action>.xml or <name>.xml for reads,
+// <name>_<action>.xml or <ErrInfo><error>0</error></ErrInfo> for writes); it computes the recordings of reclist.xml,
+// the tags of tag.xml, the logs of eventlog.xml and the MAC repeats of camera.xml and probe_ipcam.xml as asked, the
+// clock of statinfo, and keeps the e-map it is sent in device/map/. login.cgi, vmslogin.cgi and clogin.cgi (the token
+// of clogin.xml) hand out session keys. The stream (data) port sends generated frames in the protocol of
 // VideoMediaElementCore.SolrevexVideoSourceReader, generated export files, and on its device channel the device
-// report, the events and GPS of device/push.xml. It holds no licence and refuses every licence request.
+// report, the events and GPS of device/push.xml; a key it is sent must be one handed out. It holds no licence and
+// refuses every licence request.
 //   mono NvrStandIn.exe [httpport] [streamport]      (0 or nothing: a free port)
 //   var dev = Stubs.NvrStandIn.Start(); ... dev.HttpPort, dev.StreamPort, dev.last_body("camera.cgi") ... dev.Stop();
 using System;
@@ -151,6 +154,7 @@ namespace Stubs
 
             byte[] reply = null;
             bool refused = false;
+            string ctype = "text/xml; charset=utf-8";
             if (path.StartsWith("/cgi-bin/"))
             {
                 string cgi = path.Substring(9), name = cgi.Replace(".cgi", "");
@@ -162,6 +166,12 @@ namespace Stubs
                 string xml = refusal(name, fields);
                 if (name == "upload_map" || name == "download_map")
                     reply = (refused = xml != null) ? null : map_file(fields, raw, type); // the map control reads only the status
+                else if (name == "debug" && get(fields, "action") == "screen_dump")
+                {
+                    // the screen of a TV wall box, shown by a browser control or loaded as a JPEG: a blank image
+                    reply = File.ReadAllBytes(Path.Combine(dir, "debug_screen_dump.jpg"));
+                    ctype = "image/jpeg";
+                }
                 else if ((xml = xml ?? answer_cgi(name, fields)) != null)
                     reply = Encoding.UTF8.GetBytes(xml);
             }
@@ -174,8 +184,8 @@ namespace Stubs
             string status = reply != null ? "200 OK" : refused ? "403 Forbidden" : "404 Not Found";
             reply = reply ?? new byte[0];
             byte[] hdr = Encoding.ASCII.GetBytes(string.Format(
-                "HTTP/1.0 {0}\r\nContent-Type: text/xml; charset=utf-8\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n",
-                status, reply.Length));
+                "HTTP/1.0 {0}\r\nContent-Type: {2}\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n",
+                status, reply.Length, ctype));
             s.Write(hdr, 0, hdr.Length);
             if (req[0] != "HEAD") s.Write(reply, 0, reply.Length);
         }
@@ -203,11 +213,11 @@ namespace Stubs
         }
 
         // null when the request may be answered, else the error form its parser reads (errno/error -1). Every CGI needs
-        // the account of login.xml but login.cgi (its own check), license.cgi (refused anyway), checksession.cgi (its
-        // session key) and debug.cgi (the patch list is asked for with no account).
+        // the account of login.xml but login.cgi and clogin.cgi (their own checks), license.cgi (refused anyway),
+        // checksession.cgi (its session key) and debug.cgi (the patch list is asked for with no account).
         string refusal(string name, Dictionary<string, string> form)
         {
-            if (name == "login" || name == "license" || name == "checksession" || name == "debug" || account(form))
+            if (name == "login" || name == "clogin" || name == "license" || name == "checksession" || name == "debug" || account(form))
                 return null;
             switch (name)
             {
@@ -227,6 +237,16 @@ namespace Stubs
                 return err(-1);
             if (name == "login")
                 return login(form, action);
+            // the cloud login's token is checked by a sign-in service; the stand-in takes the token of clogin.xml
+            if (name == "clogin")
+                return get(form, "token") == load("clogin").DocumentElement.GetAttribute("token") ? login_reply("") : "<LoginInfo><errno>-1</errno></LoginInfo>";
+            if (name == "vmslogin")
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(text("vmslogin"));
+                doc.SelectSingleNode("/ServerInfo/AccInfo/sskey").InnerText = session(get(form, "passwd"));
+                return doc.OuterXml;
+            }
             if (name == "checksession")
                 lock (keys)
                     return err(keys.Contains(get(form, "session")) ? 0 : -1);
@@ -241,14 +261,140 @@ namespace Stubs
                 return reclist(form);
             if (name == "check_map")
                 return check_map();
-            // A type or an action may have its own file (statinfo type=event: statinfo_event.xml, ipbpx action=query_stat:
-            // ipbpx_query_stat.xml); else read actions (get..., list..., query..., none) get <name>.xml, write actions
-            // <ErrInfo><error>0</error></ErrInfo>.
+            if (name == "mac_repeat" && action == "check")
+                return mac_repeat(get(form, "iplist"));
+            if (name == "tag" && action == "get")
+                return tags(form);
+            if (name == "eventlog" && (action == "get" || action == "list"))
+                return action == "get" ? event_log(form) : cms_event_log(form);
+            // storage.cgi raid_create: the asked level over the disks of storage.xml
+            if (name == "storage" && action == "raid_create")
+                return "<StorageInfo><error>0</error><ret_raid_level>" + get(form, "raid_level") + "</ret_raid_level><ret_disk_num>" +
+                       load("storage").SelectNodes("/StorageInfo/disk").Count + "</ret_disk_num></StorageInfo>";
+            // event.cgi set_usr_event_name: the user event names of event.xml with those it is sent
+            if (name == "event" && action == "set_usr_event_name")
+            {
+                StringBuilder x = new StringBuilder("<EventCfg>");
+                for (int i = 1; i <= 3; i++)
+                    x.AppendFormat("<user{0}_event>{1}</user{0}_event>", i, SecurityElement.Escape(form.ContainsKey("usr" + i + "_name") ?
+                                   Uri.UnescapeDataString(form["usr" + i + "_name"]) : load("event").SelectSingleNode("/EventCfg/user" + i + "_event").InnerText));
+                return x + "</EventCfg>";
+            }
+            // the text of one patch of the list (debug_patchinfo.xml): <fname>.txt, empty for another name
+            if (name == "debug" && action == "patchinfo" && form.ContainsKey("patch_fname"))
+            {
+                string f = Path.Combine(dir, Path.GetFileName(Uri.UnescapeDataString(get(form, "patch_fname"))) + ".txt");
+                return File.Exists(f) ? File.ReadAllText(f) : "";
+            }
+            // ptz.cgi asks with a flag (get_options=1, get_config=1) instead of an action
+            foreach (KeyValuePair<string, string> kv in form)
+                if (action == "" && kv.Key.StartsWith("get_") && kv.Value == "1")
+                    action = kv.Key;
+            // A vendor, a type or an action may have its own file (eclog vendor=upcc: eclog_upcc.xml, statinfo type=event:
+            // statinfo_event.xml, ipbpx action=query_stat: ipbpx_query_stat.xml); else read actions (get..., list...,
+            // query..., none) get <name>.xml, write actions <name>_<action>.xml or <ErrInfo><error>0</error></ErrInfo>.
+            // A write's type is not looked up: <name>_<type>.xml is the reply of its get (system.cgi set type=ip_wlist).
             bool read = action == "" || action.StartsWith("get") || action.StartsWith("list") || action.StartsWith("query");
-            foreach (string f in read ? new[] { name + "_" + get(form, "type"), name + "_" + action, name } : new[] { name + "_" + action })
+            foreach (string f in read ? new[] { name + "_" + get(form, "vendor"), name + "_" + get(form, "type"), name + "_" + action, name } : new[] { name + "_" + action })
                 if (File.Exists(Path.Combine(dir, f + ".xml")))
-                    return File.ReadAllText(Path.Combine(dir, f + ".xml")).Replace("$HTTP_PORT", HttpPort.ToString()).Replace("$STREAM_PORT", StreamPort.ToString());
+                    return name == "statinfo" ? Regex.Replace(text(f), "<sys_time>[^<]*</sys_time>", "<sys_time>" + clock(DateTime.UtcNow) + "</sys_time>") : text(f);
             return read ? null : err(0);
+        }
+
+        // A device file with the ports put in.
+        string text(string f)
+        {
+            return File.ReadAllText(Path.Combine(dir, f + ".xml")).Replace("$HTTP_PORT", HttpPort.ToString()).Replace("$STREAM_PORT", StreamPort.ToString());
+        }
+
+        // The device's clock (UTC) as its replies write a time.
+        static string clock(DateTime t)
+        {
+            return t.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
+        }
+
+        // mac_repeat.cgi check, iplist "cam:ip,...": each asked camera's RepeatID is the id of another camera whose address
+        // has the same MAC, else -1. The cameras are those of camera.xml at their addresses, the asked ones at the asked
+        // addresses; the MAC of an address is that of the device probe_ipcam.xml finds there (none: no repeat).
+        string mac_repeat(string iplist)
+        {
+            Dictionary<string, string> macs = new Dictionary<string, string>();
+            foreach (XmlElement d in load("probe_ipcam").SelectNodes("/NVRInfo/dev_list/device"))
+                macs[d["IP"].InnerText] = d["MAC"].InnerText;
+            SortedDictionary<int, string> addrs = new SortedDictionary<int, string>();
+            foreach (XmlElement c in load("camera").SelectNodes("/CamInfo/camera"))
+                addrs[int.Parse(c.GetAttribute("id"))] = c["dev_attr"]["addr"].InnerText;
+            List<string[]> asked = new List<string[]>();
+            foreach (string item in iplist.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                asked.Add(item.Split(new[] { ':' }, 2));
+                addrs[int.Parse(asked[asked.Count - 1][0])] = asked[asked.Count - 1][1];
+            }
+            StringBuilder x = new StringBuilder("<MacInfo>");
+            foreach (string[] a in asked)
+            {
+                string mac = macs.ContainsKey(a[1]) ? macs[a[1]] : "";
+                int repeat = -1;
+                foreach (KeyValuePair<int, string> c in addrs)
+                    if (repeat == -1 && mac != "" && c.Key != int.Parse(a[0]) && macs.ContainsKey(c.Value) && macs[c.Value] == mac)
+                        repeat = c.Key;
+                x.AppendFormat("<RepeatID cam_id=\"{0}\" ip=\"{1}\" mac=\"{2}\">{3}</RepeatID>", a[0], SecurityElement.Escape(a[1]), mac, repeat);
+            }
+            return x + "</MacInfo>";
+        }
+
+        // tag.cgi get: the tags of tag.xml (camid, time_t in UTC seconds) within from_t..to_t, of the cameras in cam_mask
+        // (bit n: camera n; every camera without one).
+        string tags(Dictionary<string, string> form)
+        {
+            long from = long.Parse(get(form, "from_t")), to = long.Parse(get(form, "to_t"));
+            ulong mask = get(form, "cam_mask") == "" ? ulong.MaxValue : ulong.Parse(get(form, "cam_mask"));
+            StringBuilder x = new StringBuilder("<TagInfo>");
+            foreach (XmlElement t in load("tag").SelectNodes("/TagInfo/tag"))
+            {
+                long at = long.Parse(t.GetAttribute("time_t"));
+                if (at >= from && at <= to && (mask >> int.Parse(t.GetAttribute("camid")) & 1) != 0)
+                    x.Append(t.OuterXml);
+            }
+            return x + "</TagInfo>";
+        }
+
+        // eventlog.cgi get (NVR): the logs of eventlog.xml (stime in device time) that start within from_t..to_t, lines
+        // from_ln..to_ln of them counted from 0 (the setup log page asks page * lines up to the next page). nlog_all
+        // counts the logs within the range, nlog_event those answered.
+        string event_log(Dictionary<string, string> form)
+        {
+            long from = long.Parse(get(form, "from_t")), to = long.Parse(get(form, "to_t"));
+            List<XmlElement> logs = new List<XmlElement>();
+            foreach (XmlElement l in load("eventlog").SelectNodes("/EventLog/log"))
+            {
+                long s = secs(DateTime.ParseExact(l["stime"].InnerText, "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
+                if (s >= from && s <= to)
+                    logs.Add(l);
+            }
+            int first = int.Parse(get(form, "from_ln")), last = Math.Min(int.Parse(get(form, "to_ln")), logs.Count - 1);
+            StringBuilder x = new StringBuilder();
+            for (int i = first; i <= last; i++)
+                x.Append(logs[i].OuterXml);
+            return string.Format("<EventLog><nlog_event>{0}</nlog_event><nlog_all>{1}</nlog_all>{2}</EventLog>", Math.Max(last - first + 1, 0), logs.Count, x);
+        }
+
+        // eventlog.cgi list (CMS): the Log elements of eventlog.xml of the asked type (-1: every type) whose utime is
+        // within from..to; nlogs counts them.
+        string cms_event_log(Dictionary<string, string> form)
+        {
+            long from = long.Parse(get(form, "from")), to = long.Parse(get(form, "to"));
+            StringBuilder x = new StringBuilder();
+            int n = 0;
+            foreach (XmlElement l in load("eventlog").SelectNodes("/EventLog/Log"))
+            {
+                long t = long.Parse(l.GetAttribute("utime"));
+                if (t < from || t > to || get(form, "type") != "-1" && l.GetAttribute("type") != get(form, "type"))
+                    continue;
+                x.Append(l.OuterXml);
+                n++;
+            }
+            return "<EventLog><nlogs>" + n + "</nlogs>" + x + "</EventLog>";
         }
 
         // reclist.cgi from the recorded periods of reclist.xml (cam_id, stream, stime and etime in UTC seconds, fname,
@@ -367,7 +513,7 @@ namespace Stubs
         }
 
         // login.xml holds the account in its root attributes and the reply in its elements. The account logs in; the
-        // reply carries a session key ("SK" + digits, as the stream reader parses it).
+        // reply carries a session key.
         string login(Dictionary<string, string> form, string action)
         {
             string pass = get(form, "passwd");
@@ -378,15 +524,28 @@ namespace Stubs
                     keys.Remove(pass);
                     return err(0);
                 }
-                XmlDocument doc = load("login");
-                XmlElement root = doc.DocumentElement;
-                if (!account(form))
-                    return "<LoginInfo><errno>-1</errno></LoginInfo>";
+                return account(form) ? login_reply(pass) : "<LoginInfo><errno>-1</errno></LoginInfo>";
+            }
+        }
+
+        // The elements of login.xml with the session key of pass.
+        string login_reply(string pass)
+        {
+            XmlDocument doc = load("login");
+            doc.DocumentElement.RemoveAllAttributes();
+            doc.SelectSingleNode("/LoginInfo/sskey").InnerText = session(pass);
+            return doc.OuterXml;
+        }
+
+        // The session key of a login: the password when it is a key handed out, else a new one ("SK" + digits, as the
+        // stream reader parses it), kept until logout.
+        string session(string pass)
+        {
+            lock (keys)
+            {
                 string key = keys.Contains(pass) ? pass : "SK" + rnd.Next(100000, int.MaxValue);
                 keys.Add(key);
-                root.RemoveAllAttributes();
-                doc.SelectSingleNode("/LoginInfo/sskey").InnerText = key;
-                return doc.OuterXml;
+                return key;
             }
         }
 
@@ -395,15 +554,25 @@ namespace Stubs
         // export) or "CCMS" (the device channel); requests "SORQ" + (type<<24|seq<<16|len) + payload; replies "SACK" +
         // (type<<24|len) + payload.
         // Live: SETUP starts the push of frames (the reader may not get to send PLAY), PAUSE stops it, PLAY resumes it;
-        // a camera the device lacks (at or above cam_num) or has disabled gets DISABLE and no frames.
+        // a camera the device lacks (at or above cam_num) or has disabled gets DISABLE and no frames until another SETUP.
         // Playback: TIMEOPEN(L)/SEEK answer CAMERA_NAME, then one frame per NEXT_FRAME, an I-frame per NEXT_IFRAME
-        // (1 s on) or PREV_IFRAME (1 s back), or a push after PLAY.
+        // (1 s on) or PREV_IFRAME (1 s back), or a push after PLAY. TIMEOPEN(L) carries the session key.
+        // Session keys: only TIMEOPEN(L) and the device channel's 8 send one (live SETUP, SEEK and export send none; a
+        // reader with no key sends -1 in TIMEOPEN); a
+        // key login.cgi or vmslogin.cgi did not hand out gets TERM and the connection closes (the reader quits on TERM;
+        // the tree worker, with no alive for 60 s, takes the NVR as rebooting and logs in again).
         // Export: try (0x80, 0x83 in UTC) answers each camera's file size, do (0x81/0x84) sends one camera's file and
         // its tags (see export); the watermark (0x88) gets no answer.
         // Device channel: "CLTP" + "VMSW" on it asks for the device report; the items of push.xml go out at their
-        // seconds after the hello, and an alive (40) every 10 s.
+        // seconds after the hello, and an alive (40) every 10 s, which the tree worker answers with 8 and its key.
 
         const int export_rate = 100; // bytes of an exported file per second of its range
+
+        bool handed_out(string key)
+        {
+            lock (keys)
+                return keys.Contains(key);
+        }
 
         static uint fourcc(string s)
         {
@@ -474,7 +643,7 @@ namespace Stubs
             if (hello == null) return;
             bool live = BitConverter.ToUInt32(hello, 4) == fourcc("NVRL");
             bool channel = BitConverter.ToUInt32(hello, 4) == fourcc("CCMS");
-            bool push = false, pack = false;
+            bool push = false, pack = false, on = true;
             int n = 0;
             long t = 0;
             DateTime start = DateTime.Now, alive = start.AddSeconds(10);
@@ -529,13 +698,20 @@ namespace Stubs
                 {
                     // 18 (protocol variable) "nvre": the client reads events in packs, as the tree worker does
                     if (w >> 24 == 18 && p.Length >= 4 && BitConverter.ToUInt32(p, 0) == fourcc("nvre")) pack = true;
+                    // 8: the tree worker's answer to each alive, its session key (0-ended); another key ends the channel
+                    if (r == ReqType.REQ_LOGIN && !handed_out(Encoding.ASCII.GetString(p).TrimEnd('\0')))
+                    {
+                        send(s, fourcc("TERM"), fourcc("TERM"), new byte[0]);
+                        return;
+                    }
                     if (r != ReqType.REQ_TERM) continue;
                 }
                 switch (r)
                 {
                     case ReqType.REQ_SETUP:
                     case ReqType.REQ_SETUP_FORCE:
-                        if (live && camera(p[0]) == null)
+                        on = !live || camera(p[0]) != null;
+                        if (!on)
                         {
                             ack(s, ReqType.REQ_DISABLE, new byte[] { 0 });
                             push = false;
@@ -558,20 +734,27 @@ namespace Stubs
                     case ReqType.REQ_TIMEOPENL:
                     case ReqType.REQ_SEEKL:
                     case ReqType.REQ_SEEKU:
+                        // a time-open carries the session key (i32: the digits of "SK...", -1 when the reader has none, as in
+                        // a CMS's playback); another key ends the session
+                        if ((r == ReqType.REQ_TIMEOPEN || r == ReqType.REQ_TIMEOPENL) && BitConverter.ToInt32(p, 10) != -1 && !handed_out("SK" + BitConverter.ToInt32(p, 10)))
+                        {
+                            send(s, fourcc("TERM"), fourcc("TERM"), new byte[0]);
+                            return;
+                        }
                         t = BitConverter.ToInt64(p, 1) * 1000;
                         ack(s, ReqType.REQ_CAMERA_NAME, Encoding.UTF8.GetBytes("CAM" + (p[0] + 1)));
                         break;
                     case ReqType.REQ_NEXT_FRAME:
-                        frame(s, n++, t += 40, false);
+                        if (on) frame(s, n++, t += 40, false);
                         break;
                     case ReqType.REQ_NEXT_IFRAME:
-                        frame(s, n++, t += 1000, true);
+                        if (on) frame(s, n++, t += 1000, true);
                         break;
                     case ReqType.REQ_PREV_IFRAME:
-                        frame(s, n++, t -= 1000, true);
+                        if (on) frame(s, n++, t -= 1000, true);
                         break;
                     case ReqType.REQ_PLAY:
-                        push = true;
+                        push = on;
                         break;
                     case ReqType.REQ_PAUSE:
                         push = false;

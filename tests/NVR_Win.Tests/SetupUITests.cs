@@ -110,6 +110,21 @@ namespace NVR_Win.Tests
             Assert.Equal(new[] { 0, 1, 2, 3 }, page.camids);
         }
 
+        // Camera_Page's apply asks about one camera and its new address; CAM4 of camera.xml is at the address whose MAC
+        // probe_ipcam.xml gives.
+        [Fact]
+        public void mac_repeat_check_names_the_other_camera_with_the_same_mac()
+        {
+            Func<int, string, int> repeat = (cam, ip) =>
+            {
+                var info = new List<RepeatMacInfo> { new RepeatMacInfo { cam_id = cam, ip = ip } };
+                Assert.Equal(0, request("mac_repeat.cgi").CheckRepeatedMacXml(info));
+                return info[0].repeated_id;
+            };
+            Assert.Equal(3, repeat(0, "127.0.0.2"));
+            Assert.Equal(-1, repeat(3, "127.0.0.2"));
+        }
+
         [Fact]
         public void licence_list_and_activation_give_no_success_without_a_licence()
         {
@@ -125,28 +140,19 @@ namespace NVR_Win.Tests
         [Fact]
         public void reboot_schedule_is_read_from_the_system_reply()
         {
-            string f = System.IO.Path.Combine(dev.dir, "system_reboot.xml");
-            System.IO.File.WriteAllText(f, "<SysInfo><RebootInfo><reboot_mode>2</reboot_mode><wday>3</wday>" +
-                                           "<reboot_at_hour>4</reboot_at_hour><reboot_at_min>30</reboot_at_min></RebootInfo></SysInfo>");
-            try
-            {
-                var cr = new SetupHelperDll.CGIRequest("127.0.0.1", dev.HttpPort, 0, "admin", "1234", "system.cgi", false);
-                cr.set_cgi_param("name", "admin");
-                cr.set_cgi_param("passwd", "1234");
-                cr.set_cgi_param("action", "get");
-                cr.set_cgi_param("type", "reboot");
-                Assert.Equal(0, cr.GetResponse(5));
-                CGIRequest parser = request("system.cgi");
-                parser.xml_doc = cr.xml_doc;
-                var cfgs = new List<SysConfig>();
-                parser.ParseXmlToConfigData(cfgs);
-                SysConfig cfg = Assert.Single(cfgs);
-                Assert.Equal(new[] { 2, 3, 4, 30 }, new[] { cfg.reboot_mode, cfg.wday, cfg.reboot_at_hour, cfg.reboot_at_min });
-            }
-            finally
-            {
-                System.IO.File.Delete(f);
-            }
+            var cr = new SetupHelperDll.CGIRequest("127.0.0.1", dev.HttpPort, 0, "admin", "1234", "system.cgi", false);
+            cr.set_cgi_param("name", "admin");
+            cr.set_cgi_param("passwd", "1234");
+            cr.set_cgi_param("action", "get");
+            cr.set_cgi_param("type", "reboot");
+            Assert.Equal(0, cr.GetResponse(5));
+            CGIRequest parser = request("system.cgi");
+            parser.xml_doc = cr.xml_doc;
+            var cfgs = new List<SysConfig>();
+            parser.ParseXmlToConfigData(cfgs);
+            SysConfig cfg = Assert.Single(cfgs);
+            // system_reboot.xml: every day (7) at 03:00
+            Assert.Equal(new[] { 1, 7, 3, 0 }, new[] { cfg.reboot_mode, cfg.wday, cfg.reboot_at_hour, cfg.reboot_at_min });
         }
 
         [Fact]

@@ -94,7 +94,7 @@ namespace NVR_Win.Tests
         [Fact]
         public void event_search_sends_only_the_chosen_event_filters_and_reads_the_log()
         {
-            ELogCondition cond = new ELogCondition { from_t = "1704067200", to_t = "1704153599", from_ln = 1, to_ln = 500, n_events = 1 };
+            ELogCondition cond = new ELogCondition { from_t = "1704067200", to_t = "1704153599", from_ln = 0, to_ln = 499, n_events = 1 };
             cond.events[0] = "1";
             cond.arg[0] = "0";
             CGIRequest req = request("eventlog.cgi");
@@ -105,7 +105,7 @@ namespace NVR_Win.Tests
             List<EventLog> logs = new List<EventLog>();
             EvelogConfig cfg = new EvelogConfig();
             Assert.Equal(2, req.ParseXmlToConfigData(logs, cfg));
-            Assert.Equal(5, cfg.total_num);
+            Assert.Equal(2, cfg.total_num);
             Assert.Equal(2, logs.Count);
             Assert.Equal(-1, logs[0].event_cam);
             Assert.Equal(2, logs[1].type);

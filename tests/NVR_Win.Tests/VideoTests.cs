@@ -58,8 +58,9 @@ namespace NVR_Win.Tests
             }
         }
 
+        // The tile sets the camera up, then polls frames in stream mode, which sends PLAY.
         [Fact]
-        public void live_camera_the_device_lacks_shows_disabled_with_no_frames()
+        public void live_camera_the_device_lacks_shows_disabled_and_plays_no_frames()
         {
             NvrStandIn dev = NvrStandIn.Start();
             SolrevexVideoSourceReader r = new SolrevexVideoSourceReader(1, SourceType.REMOTE_LIVE);
@@ -77,8 +78,11 @@ namespace NVR_Win.Tests
                 }
                 Assert.Equal("Camera6", name);
                 Assert.True(r.is_no_signal());
-                Thread.Sleep(300);
-                Assert.True(r.get_video_frame(ReadMode.STREAM, new byte[1024 * 1024]) <= 0);
+                for (int i = 0; i < 100; i++)
+                {
+                    Assert.True(r.get_video_frame(ReadMode.STREAM, new byte[1024 * 1024]) <= 0);
+                    Thread.Sleep(10);
+                }
             }
             finally
             {
@@ -95,7 +99,12 @@ namespace NVR_Win.Tests
             try
             {
                 long seek = 1700000000L;
-                r.set_server("127.0.0.1", dev.StreamPort, string.Empty, string.Empty, "SK1234");
+                // the session key of login.cgi, as page_video hands it to the playback element
+                TalvaTor.SolrevexVideoCGIRequest login = new TalvaTor.SolrevexVideoCGIRequest("127.0.0.1", dev.HttpPort, "admin", "1234", "login.cgi");
+                login.set_cgi_param("name", "admin");
+                login.set_cgi_param("passwd", "1234");
+                Assert.Equal(0, login.GetResponse(5));
+                r.set_server("127.0.0.1", dev.StreamPort, string.Empty, string.Empty, login.xml_doc.SelectSingleNode("/LoginInfo/sskey").InnerText);
                 r.set_stream_l(0, seek);
                 byte[] buf = new byte[1024 * 1024];
                 long last = seek * 1000;
