@@ -133,6 +133,7 @@ namespace LanriVik
             for (int i = 0; i < maxCamsPerPage; i++)
             {
                 cvpage[i] = canvass[i];
+                cvnull[i].Visibility = Visibility.Hidden;
             }
         }
 
@@ -143,6 +144,8 @@ namespace LanriVik
         public void set_view(int view, int[] camlist, string ip, int port)
         {
             Console.WriteLine("Element set_view single live mode view = {0}", view);
+            // Ends any reconnect loop started by an earlier multi-server live view.
+            check_alive_id++;
             sourceType = 0;
             int i = 0, ncol = 1, nrow = 1;
             byte use_2nd_stream = 0;
@@ -340,6 +343,8 @@ namespace LanriVik
                 viewMode == 31 ||
                 viewMode == 121)
             {
+                // Ends any reconnect loop started by an earlier plain grid view.
+                check_alive_id++;
                 // In 1+5, tiles 1 and 2 take column 2, rows 0 and 1. Tiles 3 to 5 fill the bottom
                 // row at column i % 3, so tile 3 lands in column 0 and tile 5 in column 2.
                 if (viewMode == 51)
@@ -735,6 +740,7 @@ namespace LanriVik
         public void set_view(int view, int[] camlist, string ip, int port, long seek_time)
         {
             sourceType = 1;
+            check_alive_id++;
             int i = 0, ncol = 1, nrow = 1;
 
             viewMode = view;
@@ -814,6 +820,7 @@ namespace LanriVik
         public void set_view(int view, int[] camlist, string[] ip, int[] port, long seek_time)
         {
             Console.WriteLine("Element set_view play mode view {0}",view);
+            check_alive_id++;
             sourceType = 1;
             int i = 0, ncol = 1, nrow = 1;
 
@@ -889,8 +896,8 @@ namespace LanriVik
         /// A camlist entry of -1 gets an empty placeholder canvas in place of a video tile. Real
         /// cameras take core tiles in order of appearance. For example, the list {5, -1, 7} maps
         /// slot 0 to core tile 0, slot 1 to placeholder 0 and slot 2 to core tile 1. Slots are
-        /// placed by a later set_view call; this method only rebuilds the row and column
-        /// definitions.
+        /// placed by a later set_view call; this method adds the placeholders to the grid, hides
+        /// the tiles it leaves unused and rebuilds the row and column definitions.
         /// </summary>
         public void set_grid_view(int view, int[] camlist)
         {
@@ -909,11 +916,24 @@ namespace LanriVik
                 if (camlist[i] == -1)
                 {
                     cvpage[i] = cvnull[idx_null++];
+                    if (!topgrid.Children.Contains(cvpage[i]))
+                    {
+                        topgrid.Children.Add(cvpage[i]);
+                    }
                 }
                 else
                 {
                     cvpage[i] = canvass[idx_core++];
                 }
+            }
+
+            for (int i = idx_core; i < viewMode; i++)
+            {
+                canvass[i].Visibility = Visibility.Hidden;
+            }
+            for (int i = idx_null; i < cvnull.Length; i++)
+            {
+                cvnull[i].Visibility = Visibility.Hidden;
             }
 
             assign_grid_view();
@@ -956,6 +976,10 @@ namespace LanriVik
                 if (camlist[i] == -1)
                 {
                     cvpage[i] = cvnull[idx_null++];
+                    if (!topgrid.Children.Contains(cvpage[i]))
+                    {
+                        topgrid.Children.Add(cvpage[i]);
+                    }
                 }
                 else
                 {
@@ -966,6 +990,15 @@ namespace LanriVik
                         child.change_source(0, ip, port, camlist[i], 1, 0, 1);
                     }
                 }
+            }
+
+            for (int i = idx_core; i < viewMode; i++)
+            {
+                canvass[i].Visibility = Visibility.Hidden;
+            }
+            for (int i = idx_null; i < cvnull.Length; i++)
+            {
+                cvnull[i].Visibility = Visibility.Hidden;
             }
 
             assign_grid_view();
@@ -1569,17 +1602,30 @@ namespace LanriVik
         }
 
         /// <summary>
-        /// The snapshot is taken from core[focusIdx]. After a split-layout zoom has swapped cores,
-        /// that array index follows the swapped order. The image arrives later through
+        /// The snapshot is taken from the core in the canvas at position focusIdx in
+        /// topgrid.Children, which is the selected tile. The image arrives later through
         /// core_snapshot_cb.
         /// </summary>
         public void do_snapshot()
         {
             Console.WriteLine("Element do_snapshot focusIdx = {0}.", focusIdx);
-            if (focusIdx >= 0 && focusIdx < this.viewMode)
+            Canvas cv = focused_canvas();
+            if (cv != null)
             {
-                core[focusIdx].set_snap_shot();
+                foreach (MediaElementCore child in cv.Children)
+                {
+                    child.set_snap_shot();
+                }
             }
+        }
+
+        private Canvas focused_canvas()
+        {
+            if (focusIdx >= 0 && focusIdx < this.viewMode && focusIdx < topgrid.Children.Count)
+            {
+                return topgrid.Children[focusIdx] as Canvas;
+            }
+            return null;
         }
 
         public void set_snapshot_cb(SnapShotCB cb)
@@ -1622,18 +1668,22 @@ namespace LanriVik
         public void set_audio(int mode)
         {
             playAudio = mode;
+            Canvas cv = focused_canvas();
 
             for (int i = 0; i < maxCamsPerPage; i++)
             {
-                if (focusIdx != i)
+                if (cv == null || core[i].Parent != cv)
                 {
                     core[i].play_audio(0);
                 }
             }
 
-            if (focusIdx >= 0 && focusIdx < this.viewMode) 
+            if (cv != null) 
             {
-                core[focusIdx].play_audio(mode);
+                foreach (MediaElementCore child in cv.Children)
+                {
+                    child.play_audio(mode);
+                }
             }
         }
 
@@ -4157,8 +4207,8 @@ namespace LanriVik
 
         /// <summary>
         /// Adds every page canvas to topgrid once, at the page maximum. Later layouts only move and
-        /// hide these children; they never add or remove them. Every walk over topgrid.Children
-        /// depends on that fixed order.
+        /// hide these children; only set_grid_view appends placeholder canvases after them, and
+        /// none are removed. Every walk over topgrid.Children depends on that fixed order.
         /// </summary>
         private void init_grid_view()
         {
