@@ -533,6 +533,16 @@ namespace VideoMediaElementCore
                                 count += m;
                                 tmp -= (UInt32)m;
                             }
+                            else
+                            {
+                                // connection closed by the server
+                                clientState = ClientState.STATE_DISCONNBYSERV;
+                                break;
+                            }
+                        }
+                        if (tmp > 0)
+                        {
+                            break;
                         }
                         // process acks
                         Buffer.BlockCopy(recvDBuf, 0, ackHeader, 0, 8);
@@ -877,12 +887,22 @@ namespace VideoMediaElementCore
                                 n += m;
                                 tmp -= (UInt32)m;
                             }
+                            else
+                            {
+                                // connection closed by the server
+                                clientState = ClientState.STATE_DISCONNBYSERV;
+                                break;
+                            }
 
                             // simulate disconnect
                             if (clientState == ClientState.STATE_TRYDISCONN)
                             {
                                 break;
                             }
+                        }
+                        if (clientState == ClientState.STATE_DISCONNBYSERV)
+                        {
+                            break;
                         }
 
                         // process acks
