@@ -633,7 +633,8 @@ namespace VideoMediaElementCore
 							int new_raw_size = stride * sinfo.height;
 							
 							// The message box runs on its own background thread so the worker is
-							// not blocked. Decoder setup still goes ahead after it.
+							// not blocked, once per invalid size. The frame is then skipped and
+							// decoder setup is tried again.
 							if (new_raw_size <= 0)
 							{
 							   Thread t = new Thread((ThreadStart)(() => {
@@ -641,7 +642,12 @@ namespace VideoMediaElementCore
 								}));
 								
 								t.IsBackground = true;
-								t.Start();
+								if (o_raw_size != new_raw_size)
+									t.Start();
+								o_raw_size = new_raw_size;
+								sinfo.video_codec = -1;
+								Thread.Sleep(interval);
+								continue;
 							}
 							
                             vDecoder.video_decoder_init(index, sinfo.video_codec, sinfo.width, sinfo.height, sinfo.ofmt);
@@ -816,6 +822,12 @@ namespace VideoMediaElementCore
                                 if (print_msg >= 0)
                                     Console.WriteLine(String.Format("Core {0} snapshot request, snapshotpath = {1} {2}", index, snapShotPath, m_caminfo.MyVideoTimeStampStr));
 
+                                var snap_data = video_raw_data.ToArray();
+                                var snap_size = raw_size;
+                                var snap_w = sinfo.width;
+                                var snap_h = sinfo.height;
+                                var snap_fmt = sinfo.ofmt;
+
                                 // A path goes to save_snapshot_file, and the overload depends on
                                 // whether snapshotcb3 is set. With no path, the snapshotcb
                                 // callback receives the raw data.
@@ -825,14 +837,14 @@ namespace VideoMediaElementCore
                                     {
                                         this.Dispatcher.BeginInvoke(new Action(() =>
                                         {
-                                            save_snapshot_file(video_raw_data, raw_size, sinfo.width, sinfo.height, sinfo.ofmt);
+                                            save_snapshot_file(snap_data, snap_size, snap_w, snap_h, snap_fmt);
                                         }));
                                     }
                                     else
                                     {
                                         this.Dispatcher.BeginInvoke(new Action(() =>
                                         {
-                                            save_snapshot_file(m_caminfo.MyVideoTimeStampStr, video_raw_data, raw_size, sinfo.width, sinfo.height, sinfo.ofmt);
+                                            save_snapshot_file(m_caminfo.MyVideoTimeStampStr, snap_data, snap_size, snap_w, snap_h, snap_fmt);
                                         }));
                                     }
                                 }
@@ -840,7 +852,7 @@ namespace VideoMediaElementCore
                                 {
                                     this.Dispatcher.BeginInvoke(new Action(() =>
                                     {
-                                        snapshotcb(sinfo.camid, sinfo.cname, m_caminfo.MyVideoTimeStampStr, video_raw_data, raw_size, sinfo.width, sinfo.height, sinfo.ofmt);
+                                        snapshotcb(sinfo.camid, sinfo.cname, m_caminfo.MyVideoTimeStampStr, snap_data, snap_size, snap_w, snap_h, snap_fmt);
                                     }));
                                 }
                             }
@@ -992,20 +1004,23 @@ namespace VideoMediaElementCore
                         if (print_msg > 0)
                             Console.WriteLine(String.Format("Core {0} snapshot request, snapshotpath = {1}", index, snapShotPath));
 
+                        byte[] snap_data = (video_raw_data == null) ? null : (byte[])video_raw_data.Clone();
+                        int snap_size = raw_size;
+
                         if (!string.IsNullOrEmpty(snapShotPath))
                         {
                             if (snapshotcb3 != null)
                             {
                                 this.Dispatcher.BeginInvoke(new Action(() =>
                                 {
-                                    save_snapshot_file(video_raw_data, raw_size, sinfo.width, sinfo.height, sinfo.ofmt);
+                                    save_snapshot_file(snap_data, snap_size, sinfo.width, sinfo.height, sinfo.ofmt);
                                 }));
                             }
                             else
                             {
                                 this.Dispatcher.BeginInvoke(new Action(() =>
                                 {
-                                    save_snapshot_file(m_caminfo.MyVideoTimeStampStr, video_raw_data, raw_size, sinfo.width, sinfo.height, sinfo.ofmt);
+                                    save_snapshot_file(m_caminfo.MyVideoTimeStampStr, snap_data, snap_size, sinfo.width, sinfo.height, sinfo.ofmt);
                                 }));
                             }
                         }
@@ -1013,7 +1028,7 @@ namespace VideoMediaElementCore
                         {
                             this.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                snapshotcb(sinfo.camid, sinfo.cname, m_caminfo.MyVideoTimeStampStr, video_raw_data, raw_size, sinfo.width, sinfo.height, sinfo.ofmt);
+                                snapshotcb(sinfo.camid, sinfo.cname, m_caminfo.MyVideoTimeStampStr, snap_data, snap_size, sinfo.width, sinfo.height, sinfo.ofmt);
                             }));
                         }
                     }
