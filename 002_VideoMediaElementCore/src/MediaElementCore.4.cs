@@ -406,6 +406,7 @@ namespace VideoMediaElementCore
                     {
                         if(playSyncMode == 1)
                         {
+                            sync_seq = 0;
                             if (raw_size == 1)
                             {
                                 // In sync mode a skipped frame sets sync_seq so it is not
@@ -513,6 +514,7 @@ namespace VideoMediaElementCore
                                 }
                             }
                             sync_search_backup = sinfo.searchTime64;
+                            sync_base_backup = sinfo.syncBaseTime64;
                         }
                         else
                         {
