@@ -792,6 +792,10 @@ namespace VideoMediaElementCore
             DateTime t0 = DateTime.Now.AddSeconds( 5.0 );
             
             if (type == SourceType.REMOTE_LIVE) {
+                Thread recvThr = m_ThrRecvLive;
+                Thread decThr = m_ThrDecLive;
+                Thread renderThr = m_ThrRenderLive;
+                Thread tagThr = m_ThrTagLive;
                 if (m_ThrRecvLiveStat != 0)
                     m_ThrRecvLiveStat = -1;
            
@@ -814,31 +818,38 @@ namespace VideoMediaElementCore
                     Thread.Sleep(500);
                 } while (!m_appQuit);
 
-                if (m_ThrRecvLive != null) {
-                    m_ThrRecvLive.Abort();
-                    m_ThrRecvLive.Join();
-                    m_ThrRecvLive = null;
+                if (recvThr != null) {
+                    recvThr.Abort();
+                    recvThr.Join();
+                    if (m_ThrRecvLive == recvThr)
+                        m_ThrRecvLive = null;
                 }
-                if (m_ThrDecLive != null) {
-                    m_ThrDecLive.Abort();
-                    m_ThrDecLive.Join();
-                    m_ThrDecLive = null;
+                if (decThr != null) {
+                    decThr.Abort();
+                    decThr.Join();
+                    if (m_ThrDecLive == decThr)
+                        m_ThrDecLive = null;
                 }
-                if (m_ThrRenderLive != null) {
-                    m_ThrRenderLive.Abort();
-                    m_ThrRenderLive.Join();
-                    m_ThrRenderLive = null;
+                if (renderThr != null) {
+                    renderThr.Abort();
+                    renderThr.Join();
+                    if (m_ThrRenderLive == renderThr)
+                        m_ThrRenderLive = null;
                 }
-                if( m_ThrTagLive != null ) {
-                     m_ThrTagLive.Abort();
-                     m_ThrTagLive.Join();
-                      m_ThrTagLive = null;
+                if( tagThr != null ) {
+                     tagThr.Abort();
+                     tagThr.Join();
+                      if (m_ThrTagLive == tagThr)
+                          m_ThrTagLive = null;
 
-                      // These are UI elements touched from the stopping thread. Callers in this
-                      // file invoke StopMainThread on background threads.
-                      tagSTBlock.Text = String.Empty;
-                      tagBgBorder.Visibility = System.Windows.Visibility.Hidden;
-                      tagSTBlock.Visibility = System.Windows.Visibility.Hidden;
+                      // These are UI elements, so they are updated through the Dispatcher.
+                      // Callers in this file invoke StopMainThread on background threads.
+                      this.Dispatcher.BeginInvoke(new Action(() =>
+                      {
+                          tagSTBlock.Text = String.Empty;
+                          tagBgBorder.Visibility = System.Windows.Visibility.Hidden;
+                          tagSTBlock.Visibility = System.Windows.Visibility.Hidden;
+                      }));
                       }
 
             } else if (type == SourceType.REMOTE_FILE) {
