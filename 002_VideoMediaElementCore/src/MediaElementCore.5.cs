@@ -180,22 +180,25 @@ namespace VideoMediaElementCore
                             last_snapshotreq = snapShotReq;
                             if(print_msg >= 0) Console.WriteLine(String.Format("Core {0} snapshot request, snapshotpath = {1}", index, snapShotPath));
 
+                            byte[] snap_data = (video_raw_data == null) ? null : (byte[])video_raw_data.Clone();
+                            int snap_size = raw_size;
+
                             if (!String.IsNullOrEmpty(snapShotPath))
                             {
                                     if (snapshotcb3 != null)
                                     {
-                                        // These lambdas run later on the UI thread and read
-                                        // video_raw_data and raw_size as they are at that time.
+                                        // These lambdas run later on the UI thread, so they get
+                                        // a copy of video_raw_data and raw_size taken here.
                                         this.Dispatcher.BeginInvoke(new Action(() =>
                                         {
-                                            save_snapshot_file(video_raw_data, raw_size, sinfo.width, sinfo.height, sinfo.ofmt);
+                                            save_snapshot_file(snap_data, snap_size, sinfo.width, sinfo.height, sinfo.ofmt);
                                         }));
                                     }
                                     else
                                     {
                                         this.Dispatcher.BeginInvoke(new Action(() =>
                                         {
-                                            save_snapshot_file(m_caminfo.MyVideoTimeStampStr, video_raw_data, raw_size, sinfo.width, sinfo.height, sinfo.ofmt);
+                                            save_snapshot_file(m_caminfo.MyVideoTimeStampStr, snap_data, snap_size, sinfo.width, sinfo.height, sinfo.ofmt);
                                         }));
                                     }
                             }
@@ -203,7 +206,7 @@ namespace VideoMediaElementCore
                             {
                                 this.Dispatcher.BeginInvoke(new Action(() =>
                                 {
-                                    snapshotcb(sinfo.camid, sinfo.cname, m_caminfo.MyVideoTimeStampStr, video_raw_data, raw_size, sinfo.width, sinfo.height, sinfo.ofmt);
+                                    snapshotcb(sinfo.camid, sinfo.cname, m_caminfo.MyVideoTimeStampStr, snap_data, snap_size, sinfo.width, sinfo.height, sinfo.ofmt);
                                 }));
                             }
                         }
@@ -278,6 +281,11 @@ namespace VideoMediaElementCore
                             // gives (11264+7)/8 = 1408, and at 24 bpp (ofmt 2) it gives 2112.
                             stride = (sinfo.width * bitsPerPixel + 7) / 8;
                             int tmp_size = stride * sinfo.height;
+                            if (tmp_size <= 0)
+                            {
+                                sinfo.video_codec = -1;
+                                continue;
+                            }
 
                             vDecoder.video_decoder_init(index, sinfo.video_codec, sinfo.width, sinfo.height, sinfo.ofmt);
                             // The raw buffer is reallocated only when the frame byte size changes.
@@ -391,6 +399,7 @@ namespace VideoMediaElementCore
                             #region
                             if (playSyncMode == 1)
                             {
+                                decode_skip = 0;
                                 if (raw_size == 1)
                                 {
                                     // Sync mode: a skipped frame sets decode_skip, so it is
@@ -504,6 +513,7 @@ namespace VideoMediaElementCore
                                 // Remember the search time that was seen, so the next frame only
                                 // restreams after a new change.
                                 video_it_searchtime64 = sinfo.searchTime64;
+                                video_it_syncbasetime64 = sinfo.syncBaseTime64;
 
                             }
                             else
@@ -643,20 +653,23 @@ namespace VideoMediaElementCore
                     last_snapshotreq = snapShotReq;
                     if(print_msg >= 0) Console.WriteLine(String.Format("Core {0} snapshot request, snapshotpath = {1}", index, snapShotPath));
 
+                    byte[] snap_data = (video_raw_data == null) ? null : (byte[])video_raw_data.Clone();
+                    int snap_size = raw_size;
+
                     if (!String.IsNullOrEmpty(snapShotPath))
                     {
                         if (snapshotcb3 != null)
                         {
                             this.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                save_snapshot_file(video_raw_data, raw_size, sinfo.width, sinfo.height, sinfo.ofmt);
+                                save_snapshot_file(snap_data, snap_size, sinfo.width, sinfo.height, sinfo.ofmt);
                             }));
                         }
                         else
                         {
                             this.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                save_snapshot_file(m_caminfo.MyVideoTimeStampStr, video_raw_data, raw_size, sinfo.width, sinfo.height, sinfo.ofmt);
+                                save_snapshot_file(m_caminfo.MyVideoTimeStampStr, snap_data, snap_size, sinfo.width, sinfo.height, sinfo.ofmt);
                             }));
                         }
                     }
@@ -664,7 +677,7 @@ namespace VideoMediaElementCore
                     {
                         this.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            snapshotcb(sinfo.camid, sinfo.cname, m_caminfo.MyVideoTimeStampStr, video_raw_data, raw_size, sinfo.width, sinfo.height, sinfo.ofmt);
+                            snapshotcb(sinfo.camid, sinfo.cname, m_caminfo.MyVideoTimeStampStr, snap_data, snap_size, sinfo.width, sinfo.height, sinfo.ofmt);
                         }));
                     }
 
