@@ -1271,6 +1271,7 @@ namespace VideoMediaElementCore
                             index, retrycnt));
                         saddr = this.serverAddr;
                         sport = this.serverPort;
+                        retrycnt = 0;
                         if (this.request_open != ReqType.REQ_UNDEF)
                         {
                             // This works only because the mailbox just took the request and is
@@ -1702,11 +1703,13 @@ namespace VideoMediaElementCore
                             }
                             if (n == 0)
                             {
-                                Thread.Sleep(1);
+                                good = false;
+                                break;
                             }
                             rsize -= n;
                             csize += n;
                         }
+                        if (good == false) break;
 
                         // Video payload layout: codec, type, width and height as int32 at offsets
                         // 0-15, then frameT as int64 at 16, then the frame data from byte 24.
@@ -2248,7 +2251,7 @@ namespace VideoMediaElementCore
                                 byte[] crypto = new byte[aes_key_len];
                                 byte[] message = new byte[aes_key_len];
                                 byte[] wp = new byte[aes_max_buf_len];
-                                int len = data_size - 24;
+                                int len = data_size - 28;
                                 // Encrypted layout: the plaintext size as int32 at byte 24, then
                                 // ciphertext from byte 28.
                                 int spos = 28, dn;
