@@ -178,7 +178,7 @@ namespace VideoMediaElementCore
 
             byte[] nvrHBuffer = new byte[nvrHSize];
 
-            fs = new FileStream(path, FileMode.Open);
+            fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
             fs.Read(nvrHBuffer, 0, nvrHBuffer.Length);
 
@@ -337,6 +337,7 @@ namespace VideoMediaElementCore
                 return -1;
             }
 
+            apfFrame.is_vframe = nvrFHead.header_id.ToString() == NVRH_VFR ? 1 : 0;
             apfFrame.pts = nvrFHead.pts;
             apfFrame.abs_pts = apfInfo.stime + nvrFHead.pts;
             apfFrame.is_ifr = nvrFHead.is_ifr;
@@ -394,7 +395,11 @@ namespace VideoMediaElementCore
             //frame header
             while (!eof)
             {
-                fs.Read(nvrFBuffer, 0, nvrFBuffer.Length);
+                if (fs.Read(nvrFBuffer, 0, nvrFBuffer.Length) < nvrFBuffer.Length)
+                {
+                    eof = true;
+                    break;
+                }
                 nvrFHead = ConvertToStruct<NvrFrameHeader>(nvrFBuffer);
 
                 if (nvrFHead.pts >= SearchSec)
