@@ -3275,6 +3275,8 @@ namespace TalvaTor
 
         public int CMS_Add_Event(int type, int arg, int time_utc, int time_local, int duration, string reason, string nvr_name, string nvr_addr, string device_name, string server_uuid)
         {
+            lock (eventdblock)
+            {
             int try_count = 0;
             int db_ret = 0;
 
@@ -3401,10 +3403,13 @@ namespace TalvaTor
             }
 
             return ret;
+            }
         }
 
         public List<CMS_Event> CMS_Lst_Event(int from, int to, int state)
         {
+            lock (eventdblock)
+            {
             int try_count = 0;
             int db_ret = 0;
 
@@ -3507,6 +3512,7 @@ namespace TalvaTor
             }
 
             return event_list;
+            }
         }
 
         public List<CMS_Event> CMS_Lst_Event(int event_type, int event_argu, int event_is_end, int from_time, int to_time, string nvr_name, string nvr_ip, string device_name, int order_by, int is_ascending, int start, int count, out int total_count)
@@ -3516,6 +3522,8 @@ namespace TalvaTor
 
         public List<CMS_Event> CMS_Lst_Event(int event_type, int event_argu, int event_is_end, int from_time, int to_time, string server_uuid, string nvr_name, string nvr_ip, string device_name, int order_by, int is_ascending, int start, int count, out int total_count)
         {
+            lock (eventdblock)
+            {
             total_count = 0;
 
             int try_count = 0;
@@ -3780,11 +3788,14 @@ namespace TalvaTor
             }
 
             return event_list;
+            }
         }
 
 
         public int CMS_Del_Event(List<int> idlist)
         {
+            lock (eventdblock)
+            {
             int try_count = 0;
             int db_ret = 0;
 
@@ -3858,6 +3869,7 @@ namespace TalvaTor
             }
 
             return ret;
+            }
         }
     }
 
