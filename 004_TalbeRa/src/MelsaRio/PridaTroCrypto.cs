@@ -329,6 +329,11 @@ namespace MelsaRio
 
             byte[] bytes = Encoding.UTF8.GetBytes(_input);
 
+            if (_input.Length > block.Length)
+            {
+                return string.Empty;
+            }
+
             Buffer.BlockCopy(bytes, 0, block, 0, _input.Length);
 
             ap_print_bytes(block, 32);
