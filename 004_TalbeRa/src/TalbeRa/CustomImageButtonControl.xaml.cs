@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -205,14 +206,20 @@ namespace TalbeRa
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            try
+            List<Exception> failures = new List<Exception>();
+            foreach (ClickEventHandler handler in on_click.GetInvocationList())
             {
-                on_click(this, e);
+                try
+                {
+                    handler(this, e);
+                }
+                catch (Exception exc)
+                {
+                    Console.WriteLine("on_click subscriber failed: {0}", exc);
+                    failures.Add(exc);
+                }
             }
-            catch (Exception exc)
-            {
-
-            }
+            if (failures.Count > 0) throw new AggregateException(failures);
         }
 
         private void Button_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
