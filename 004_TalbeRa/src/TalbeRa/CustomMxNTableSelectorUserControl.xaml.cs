@@ -156,14 +156,15 @@ namespace TalbeRa
         }
 
         /// <summary>
-        /// Rebuilds myMaxRow x myMaxCol equal star-sized cells. Only the definitions are cleared
-        /// here, not the existing Border children.
+        /// Rebuilds myMaxRow x myMaxCol equal star-sized cells. The definitions and the existing
+        /// Border children are cleared first.
         /// </summary>
         private void grid_init()
         {
             myInfo = ""+myMaxRow + " x " + myMaxCol;
             this.grid_selector.RowDefinitions.Clear();
             this.grid_selector.ColumnDefinitions.Clear();
+            this.grid_selector.Children.Clear();
             int i;
             RowDefinition row;
             for (i = 0;i < myMaxRow; i++)
