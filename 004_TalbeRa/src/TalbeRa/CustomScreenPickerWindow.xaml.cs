@@ -240,7 +240,12 @@ namespace TalbeRa
 			int row_num = (int)p.Y / (canvas_height / vertical_block);
 
 			// 7. get drag info
-			int function = int.Parse((e.Data.GetData(typeof(CustomImageButtonControl)) as CustomImageButtonControl).Tag.ToString());
+			CustomImageButtonControl dragged = e.Data.GetData(typeof(CustomImageButtonControl)) as CustomImageButtonControl;
+			if (null == dragged)
+			{
+				return;
+			}
+			int function = int.Parse(dragged.Tag.ToString());
 			Console.WriteLine("func {0}", function);
 
 
