@@ -81,6 +81,8 @@ namespace TalbeRa
 
             #region 创建 UDP socket
             Socket sockfd = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            try
+            {
             //设置 SO_REUSEADDR 选项
             sockfd.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 
@@ -301,7 +303,7 @@ namespace TalbeRa
                             {
                                 //发送探测设备的确认消息
                                 xPacket.proto_id = (int)PROTO_ID.PROTO_ID_SEARCH_ACK;
-                                xPacket.dest_addr = xPacket.src_addr;
+                                xPacket.dest_addr = rPacket.src_addr.Take(6).ToArray();
                                 xPacket.checksum = calculate_checksum(xPacket);
                                 Console.WriteLine("probe_device_worker calculate checksum {0}", xPacket.checksum);
 
@@ -344,11 +346,20 @@ namespace TalbeRa
             }
 
             sockfd.Shutdown(SocketShutdown.Both);
-            sockfd.Close();
+            }
+            catch (System.Exception ex)
+            {
+                Console.WriteLine("probe_device_worker {0} {1} socket exception {2}", startTime, m_guid, ex.Message);
+                report_end = -1;    //探测设备失败
+            }
+            finally
+            {
+                sockfd.Close();
+            }
 
             try
             {
-                // reason is 0 when the timeout ends the search and -1 when no MAC was found. A
+                // reason is 0 when the timeout ends the search and -1 when the search fails. A
                 // null or throwing handler is ignored.
                 probe_end(report_end);
             }
