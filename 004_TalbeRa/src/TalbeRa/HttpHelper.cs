@@ -78,7 +78,7 @@ public class HttpHelper {
                 return -1;
             }
             WebClient webClient = new WebClient();
-            Byte[] postData1 = Encoding.ASCII.GetBytes(cgi_param);
+            Byte[] postData1 = Encoding.ASCII.GetBytes(cgi_param ?? "");
             myReq.ContentLength = postData1.Length;
             Console.WriteLine("CGI Helper URL {0} , cgi_param {1}",URL,cgi_param);
             try
@@ -169,6 +169,7 @@ public class HttpHelper {
             headers.Add("Accept-Language:zh-TW");
             webRequest.UserAgent = "Mozilla/5.0 (compatible; MSIE 9.0; Windows NT 6.1; WOW64; Trident/5.0)";
             headers.Add("Accept-Encoding:gzip, deflate");
+            webRequest.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
             try
             {
                 webRespond = (HttpWebResponse)webRequest.GetResponse();
@@ -187,6 +188,10 @@ public class HttpHelper {
             finally
             {
                 webRequest = null;
+                if (xmlReader != null)
+                    xmlReader.Close();
+                if (webRespond != null)
+                    webRespond.Close();
                 webRespond = null;
                 xmlReader = null;
             }
