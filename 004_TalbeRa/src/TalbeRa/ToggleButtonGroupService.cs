@@ -85,7 +85,7 @@ namespace TalbeRa
         /// </summary>
         private static void UpdateButtonGroupMembers(object current, ToggleButton sourceButton, string sourceGroupName)
         {
-            foreach (var child in LogicalTreeHelper.GetChildren(current as UIElement))
+            foreach (var child in LogicalTreeHelper.GetChildren(current as DependencyObject))
             {
                 if (child is ToggleButton)
                 {
