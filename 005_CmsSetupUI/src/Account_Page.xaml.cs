@@ -651,7 +651,7 @@ namespace CmsSetupUI
                     dev_array[i] = dev_arr[i];
                 }
             }
-            else return;
+            else dev_array = new int[0];
 
             cam_array = cam_arr.ToArray();
             din_array = din_arr.ToArray();
@@ -1044,6 +1044,7 @@ namespace CmsSetupUI
 
                 list_user.Items.Add(data);
             }
+            initial_cbox_account();
         }
 
         private void ui_user_list_reload()
