@@ -319,16 +319,21 @@ namespace CmsSetupUI
                     {
                         string file = System.IO.Path.Combine(SetupHelperDll.ClientSettings.CLIENT_SETTING_PATH, System.IO.Path.GetFileName(tbox_snd_file.Text));
                         
-                        // The old sound file is deleted before the copy, so if both names are the
-                        // same the copy writes the file fresh.
-                        if (cs.snd_file != null && cs.snd_file != "")
-                        {
-                            File.Delete(System.IO.Path.Combine(SetupHelperDll.ClientSettings.CLIENT_SETTING_PATH,cs.snd_file ));
-                        }
+                        string old_file = (cs.snd_file != null && cs.snd_file != "") ? System.IO.Path.Combine(SetupHelperDll.ClientSettings.CLIENT_SETTING_PATH, cs.snd_file) : null;
 
                         // The copy overwrites any file of the same name, and any failure stops
                         // Apply before the settings are saved.
-                        File.Copy(tbox_snd_file.Text, file, true);
+                        if (!string.Equals(System.IO.Path.GetFullPath(tbox_snd_file.Text), System.IO.Path.GetFullPath(file), StringComparison.OrdinalIgnoreCase))
+                        {
+                            File.Copy(tbox_snd_file.Text, file, true);
+                        }
+
+                        // The old sound file is deleted only after the copy, and only when its
+                        // name differs from the new one.
+                        if (old_file != null && !string.Equals(System.IO.Path.GetFullPath(old_file), System.IO.Path.GetFullPath(file), StringComparison.OrdinalIgnoreCase))
+                        {
+                            File.Delete(old_file);
+                        }
                     }
                     catch ( Exception ex)
                     {
@@ -416,11 +421,14 @@ namespace CmsSetupUI
                 proc.Start();
 
                 // Screen 0 and screen indexes beyond the attached monitors are not looked up; only
-                // a secondary screen that exists is read here.
+                // a secondary screen that exists is moved to here.
                 if ( i_screen > 0 && allScreens.Count > i_screen)
                 {
                     var sT = allScreens[i_screen];
                     Console.WriteLine("WorkingArea.Right={0} WorkingArea.Width={1}", sT.WorkingArea.Right, sT.WorkingArea.Width);
+                    proc.WaitForInputIdle();
+                    proc.Refresh();
+                    MoveWindow(proc.MainWindowHandle, sT.WorkingArea.Left, sT.WorkingArea.Top, sT.WorkingArea.Width, sT.WorkingArea.Height, true);
                 }
             }
         }
