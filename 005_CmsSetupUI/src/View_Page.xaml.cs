@@ -618,16 +618,16 @@ namespace CmsSetupUI
             // The UI should be updated to reflect the layout in the database.
 
             // Change all ui view layout to view db layout.
-            for (int i = 0; cms_view_list != null && i < cms_view_list.Count; i++)
+            for (int i = 0, j = 0; cms_view_list != null && i < cms_view_list.Count; i++)
             {
-                // view_list and cms_view_list are matched by position. This holds only while every
-                // entry in cms_view_list passed the ownership filter when the list was built.
-                if (view_list != null && i < view_list.Count)
+                // view_list holds only the entries of cms_view_list that pass the ownership filter,
+                // so j advances only for those entries.
+                if (view_list != null && j < view_list.Count)
                 {
                     if (global_vars.cur_cmsUsr == null || 
                         string.Compare(global_vars.cur_cmsUsr.Group, "Admin", true) == 0 ||
                         global_vars.cur_cmsUsr.Id == cms_view_list[i].OwnerId)
-                        cms_view_to_viewcfg(cms_view_list[i], view_list[i]);
+                        cms_view_to_viewcfg(cms_view_list[i], view_list[j++]);
                 }
             }
 
@@ -1172,7 +1172,7 @@ namespace CmsSetupUI
                 if (page_list == null || page_list.Count() <= 0)
                     continue;
                 Thread thread = new Thread(() => {
-                    tvcgi_request.SaveTvPageData(page_list, split_list, page_num, cfg.dwell_time);
+                    tvcgi_request.SaveTvPageData(page_list, split_list, nPage_idx, cfg.dwell_time);
                 });
                 thread.Start();
             }
@@ -2748,6 +2748,7 @@ namespace CmsSetupUI
 
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             ViewListData data = list_view.Items[sel_idx] as ViewListData;
+            int sel_view_id = view_list[sel_idx].view_id;
             bool is_ok = false;
             for (int i = 0; i < cbox_account.Items.Count; i++)
             {
@@ -2763,15 +2764,21 @@ namespace CmsSetupUI
                 if (data.owner == "admin" && data.is_public == true)
                     continue;
 
-                // sel_idx indexes cms_view_list, so this relies on the list rows matching
-                // cms_view_list one to one. The same CMS_View object is changed in place for each
-                // target user.
-                CMS_View cms_view = cms_view_list[sel_idx];
+                // The selected view is looked up in cms_view_list by its id. Its owner is set to
+                // the target user for the add and then restored.
+                CMS_View cms_view = cms_view_list == null ? null : cms_view_list.Find(v => v.Id == sel_view_id);
+                if (cms_view == null)
+                    continue;
+                int orig_owner_id = cms_view.OwnerId;
                 cms_view.OwnerId = get_user_id_by_name(user_data.name);
                 if (cms_view.OwnerId == -1)
+                {
+                    cms_view.OwnerId = orig_owner_id;
                     continue;
+                }
                 
                 update_cms_view_to_db(cms_view, true);
+                cms_view.OwnerId = orig_owner_id;
                 is_ok = true;
             }
 
