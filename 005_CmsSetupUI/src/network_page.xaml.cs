@@ -256,7 +256,7 @@ namespace CmsSetupUI
                 tabItem_eth0_others.IsSelected = true;
                 // In DHCP mode the address is shown only when the recorder already runs DHCP (mode
                 // 1), since that address was leased, not typed.
-                if (netcfg_list[0].nic != null) {
+                if (netcfg_list != null && netcfg_list.Count > 0 && netcfg_list[0].nic != null) {
                     if (netcfg_list[0].nic[0].mode == 1) {
                         tbox_ipaddress0.Text = netcfg_list[0].nic[0].addr;
                         tbox_netmask0.Text = netcfg_list[0].nic[0].netmask;
@@ -299,7 +299,7 @@ namespace CmsSetupUI
             }
             else if (rad == rad_staticip0) {
                 tabItem_eth0_others.IsSelected = true;
-                if (netcfg_list[0].nic != null) {
+                if (netcfg_list != null && netcfg_list.Count > 0 && netcfg_list[0].nic != null) {
                     tbox_ipaddress0.Text = netcfg_list[0].nic[0].addr;
                     tbox_netmask0.Text = netcfg_list[0].nic[0].netmask;
                     tbox_gateway0.Text = netcfg_list[0].nic[0].gateway;
@@ -345,6 +345,8 @@ namespace CmsSetupUI
             if (network_page.IsInitialized == false)
                 return;
             if (rad.IsChecked == false)
+                return;
+            if (netcfg_list == null || netcfg_list.Count == 0 || netcfg_list[0].nic == null)
                 return;
 
             if (rad == rad_dhcp1) {
@@ -877,13 +879,12 @@ namespace CmsSetupUI
         }
 
         /// <summary>
-        /// Copies the form into netcfg. A non-empty port, bandwidth or SMTP port box must hold an
-        /// integer, because Convert.ToInt32 throws a FormatException or OverflowException
-        /// otherwise; empty boxes keep the previous value.
+        /// Copies the form into netcfg. A port, bandwidth or SMTP port box that is empty or does not
+        /// hold an integer keeps the previous value.
         /// </summary>
         private void ui_get_config_value(NetConfig netcfg)
         {
-            
+            int val;
             netcfg.hostname = tbox_hostname.Text;
 
             if (chk_SSH.IsChecked == true)
@@ -904,13 +905,13 @@ namespace CmsSetupUI
                 netcfg.upnp = 0;
             }
 
-            if (tbox_httpport.Text != "")
+            if (int.TryParse(tbox_httpport.Text, out val))
                 netcfg.http_port = System.Convert.ToInt32(tbox_httpport.Text);
 
-            if (tbox_httpsport.Text != "")
+            if (int.TryParse(tbox_httpsport.Text, out val))
                 netcfg.https_port = System.Convert.ToInt32(tbox_httpsport.Text);
 
-            if (tbox_srteamingport.Text != "")
+            if (int.TryParse(tbox_srteamingport.Text, out val))
                 netcfg.streaming_port = System.Convert.ToInt32(tbox_srteamingport.Text);
 
             // A disabled bandwidth box means no limit, sent as 0; set_netcfg_ui reads 0 back as
@@ -918,7 +919,7 @@ namespace CmsSetupUI
             if (tbox_bandwidth.IsEnabled == false)
                 netcfg.max_out_kbps = 0;
 
-            if (tbox_bandwidth.Text != "" && tbox_bandwidth.IsEnabled == true)
+            if (int.TryParse(tbox_bandwidth.Text, out val) && tbox_bandwidth.IsEnabled == true)
                 netcfg.max_out_kbps = System.Convert.ToInt32(tbox_bandwidth.Text);
 
             // Bonding codes: -1 dual IP, 0 load balance, 1 failover; with no radio button checked,
@@ -1034,7 +1035,7 @@ namespace CmsSetupUI
             netcfg.smtp.pass = tbox_smpt_userpassword.Password;
             netcfg.smtp.from = tbox_smpt_from.Text;
 
-            if (tbox_smpt_port.Text != "")
+            if (int.TryParse(tbox_smpt_port.Text, out val))
                 netcfg.smtp.port = System.Convert.ToInt32(tbox_smpt_port.Text);
 
             netcfg.smtp.tls = (chk_smpt_tls.IsChecked == true) ? 1 : 0;
