@@ -198,7 +198,8 @@ namespace CmsSetupUI
                 s_cfg.reboot_at_min = cbox_min.SelectedIndex;
             }
 
-            save_rebootcfg(s_cfg);
+            if (save_rebootcfg(s_cfg) != 0)
+                MessageBox.Show(this.FindResource("Save Configuration Fail") as string);
         }
 
         private int save_rebootcfg(SetupUI.SysConfig cfg)
