@@ -199,7 +199,7 @@ namespace CmsSetupUI
                 page.MouseDoubleClick += (sender, e) => page_node_MouseDoubleClick(sender, e, i_tmp);
 
                 // A page without a video list still appears, just with no camera children.
-                if (cvp.VideoList == null)
+                if (cvp.VideoList == null || cvp.VideoList.Count == 0)
                 {
                     continue;
                 }
