@@ -225,8 +225,9 @@ namespace CmsSetupUI
 
             CGIRequest tvcgi = new CGIRequest(tvcfg.ip, tvcfg.web_port, "admin", "___XXX", "tvwall.cgi");
 
-            int pages = (int)(((double)nvr.ChannelList.Count / (double)tvcfg.split));
-            int mod = (((nvr.ChannelList.Count % tvcfg.split) == 0) ? 0 : 1);
+            int per_page = Math.Abs(tvcfg.split);
+            int pages = (int)(((double)nvr.ChannelList.Count / (double)per_page));
+            int mod = (((nvr.ChannelList.Count % per_page) == 0) ? 0 : 1);
             total_pages = pages + mod;
 
             pageset = new List<string>[total_pages];
@@ -236,7 +237,7 @@ namespace CmsSetupUI
             {
                 List<string> pagedata = new List<string>();
 
-                for (int n = 0; n < tvcfg.split && nch<nvr.ChannelList.Count; nch++, n++)
+                for (int n = 0; n < per_page && nch<nvr.ChannelList.Count; nch++, n++)
                 {
                     string d = "";
                     int ch = nvr.ChannelList[nch];
@@ -300,7 +301,7 @@ namespace CmsSetupUI
 
             if (pageset != null && pageset.Count() > 0)
             {
-                tvcgi.SaveTvPageData(pageset, pagemode, total_pages, tvcfg.dwell_time);
+                tvcgi.SaveTvPageData(pageset, pagemode, pages, tvcfg.dwell_time);
             }
         }
 
@@ -806,6 +807,11 @@ namespace CmsSetupUI
             {
                 tv = tvcfg_list[selected_no];
             }
+            int web_port, streaming_port;
+            if (!int.TryParse(tbox_web_port.Text, out web_port) || !int.TryParse(tbox_streaming_port.Text, out streaming_port))
+            {
+                return;
+            }
             TvWallCfg old_tvcfg = new TvWallCfg();
             tv.CopyTo(old_tvcfg);
 
@@ -814,8 +820,8 @@ namespace CmsSetupUI
             tv.name = tbox_name.Text;
             tv.ip = tbox_ip.Text;
 
-            tv.web_port = Convert.ToInt32(tbox_web_port.Text);
-            tv.streaming_port = Convert.ToInt32(tbox_streaming_port.Text);
+            tv.web_port = web_port;
+            tv.streaming_port = streaming_port;
 
             if (rad_type_view.IsChecked == true)
             {
@@ -1065,6 +1071,7 @@ namespace CmsSetupUI
                 CGIRequest tvcgi = new CGIRequest(global_vars.cms_ip, global_vars.cms_webport, global_vars.https_port, global_vars.cms_login_user, global_vars.cms_login_pass, "tvwall.cgi", global_vars.use_https);
 
                 int add_num = 0;
+                List<TvWallCfg> new_tvs = new List<TvWallCfg>();
 
                 foreach (SetupWizard.NVRList tmp in SetupWizard.global.tv_list)
                 {
@@ -1079,7 +1086,14 @@ namespace CmsSetupUI
                             var name = "TV" + (tvcfg_list.Count + add_num);
                             copy_probe_tv_data(tv, tmp, name);
                             tv.dwell_time = 30;
-                            tvcgi.AddTvCfg(tv);
+                            if (global_vars.CMS_SERVER)
+                            {
+                                tvcgi.AddTvCfg(tv);
+                            }
+                            else
+                            {
+                                new_tvs.Add(tv);
+                            }
                         }
                         else
                         {
@@ -1096,9 +1110,17 @@ namespace CmsSetupUI
                                 name = tv.name;
                             }
                             copy_probe_tv_data(tv, tmp, name);
-                            tvcgi.SaveConfigData(s, tvcfg_list[s]);
+                            if (global_vars.CMS_SERVER)
+                            {
+                                tvcgi.SaveConfigData(s, tvcfg_list[s]);
+                            }
                         }
                     }
+                }
+                if (!global_vars.CMS_SERVER)
+                {
+                    tvcfg_list.AddRange(new_tvs);
+                    tvwall.SaveConfig(tvcfg_list);
                 }
                 btn_cancel_Click(null, null);
             }
