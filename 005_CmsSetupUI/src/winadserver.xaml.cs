@@ -1282,6 +1282,7 @@ namespace CmsSetupUI
             }
 
             tree_aduser.Items.Clear();
+            prev_selected_tv = null;
 
             construct_ui_AD_tree(new_ad_tree, null);
             cur_ad_tree = new_ad_tree;
@@ -1431,18 +1432,16 @@ namespace CmsSetupUI
             TreeViewItem parent = tv.Parent as TreeViewItem;
             List<int> tv_path = new List<int>();
 
-            // When tv is a top-level item, the index comes from SelectedItem and not from tv
-            // itself. For any other top-level item the result is the selection's index.
+            // A top-level item stands for the AdUsrTree root itself, so its path is empty.
             if (parent == null)
             {
-                int index = tree_aduser.Items.IndexOf(tree_aduser.SelectedItem);
+                int index = tree_aduser.Items.IndexOf(tv);
                 if (index == -1)
                 {
                     // something wrong
                     return null;
                 }
 
-                tv_path.Add(index);
                 return tv_path;
             }
 
