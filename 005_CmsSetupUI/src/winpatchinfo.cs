@@ -165,13 +165,20 @@ namespace CmsSetupUI
                                                        : global_vars.cms_webport.ToString())
                              + "/cgi-bin/debug.cgi";
                 wc.QueryString = outgoingQueryString;
-                using (var response = wc.OpenRead(url))
+                try
                 {
-                    using (var sr = new StreamReader(response))
+                    using (var response = wc.OpenRead(url))
                     {
-                        var raw_data = sr.ReadToEnd();
-                        this.tbox_contents.Text = raw_data;
+                        using (var sr = new StreamReader(response))
+                        {
+                            var raw_data = sr.ReadToEnd();
+                            this.tbox_contents.Text = raw_data;
+                        }
                     }
+                }
+                catch (WebException we)
+                {
+                    MessageBox.Show(we.Message);
                 }
             }
             return;
@@ -225,26 +232,34 @@ namespace CmsSetupUI
                                                        : global_vars.cms_webport.ToString())
                              + "/cgi-bin/debug.cgi"; 
                 wc.QueryString = outgoingQueryString;
-                using (var response = wc.OpenRead(url))
+                try
                 {
-                    using (var sr = new StreamReader(response))
+                    using (var response = wc.OpenRead(url))
                     {
-                        var raw_data = sr.ReadToEnd();
-                        if (raw_data.IndexOf("have been removed") > 0)
+                        using (var sr = new StreamReader(response))
                         {
-                            ui_patch_info_reload();
-                            MessageBox.Show(p.fname + " " +
-                                            this.FindResource("has been removed.").ToString());
-                            return;
-                        }
-                        else
-                        {
-                            MessageBox.Show(this.FindResource("Failed to remove") as string
-                                            + " " + p.fname + "!");
-                            return;
+                            var raw_data = sr.ReadToEnd();
+                            if (raw_data.IndexOf("have been removed") > 0)
+                            {
+                                ui_patch_info_reload();
+                                MessageBox.Show(p.fname + " " +
+                                                this.FindResource("has been removed.").ToString());
+                                return;
+                            }
+                            else
+                            {
+                                MessageBox.Show(this.FindResource("Failed to remove") as string
+                                                + " " + p.fname + "!");
+                                return;
 
+                            }
                         }
                     }
+                }
+                catch (WebException we)
+                {
+                    MessageBox.Show(we.Message);
+                    return;
                 }
             }
         }
@@ -308,7 +323,7 @@ namespace CmsSetupUI
                 {
                     wc.QueryString = outgoingQueryString;
                     wc.DownloadFileCompleted += new AsyncCompletedEventHandler(webClient_DownloadFileCompleted);
-                    wc.DownloadFileAsync(new Uri(url), file_opts.FileName);
+                    wc.DownloadFileAsync(new Uri(url), file_opts.FileName, file_opts.FileName);
                 }
             }
 
@@ -318,6 +333,23 @@ namespace CmsSetupUI
         private void webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             Mouse.OverrideCursor = null;
+            if (e.Error != null || e.Cancelled)
+            {
+                string fname = e.UserState as string;
+                try
+                {
+                    if (!string.IsNullOrEmpty(fname) && File.Exists(fname))
+                        File.Delete(fname);
+                }
+                catch (IOException)
+                {
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
+                MessageBox.Show(e.Error != null ? e.Error.Message : "Download cancelled.");
+                return;
+            }
             MessageBox.Show(this.FindResource("Patch file has been downloaded.") as string);
         }
 
@@ -347,24 +379,32 @@ namespace CmsSetupUI
                                                        : global_vars.cms_webport.ToString())
                              + "/cgi-bin/debug.cgi";
                 wc.QueryString = outgoingQueryString;
-                using (var response = wc.OpenRead(url))
+                try
                 {
-                    using (var sr = new StreamReader(response))
+                    using (var response = wc.OpenRead(url))
                     {
-                        var raw_data = sr.ReadToEnd();
-                        if (raw_data.IndexOf("have been removed") > 0)
+                        using (var sr = new StreamReader(response))
                         {
-                            MessageBox.Show(this.FindResource("All the patch files have been removed.") as string);
-                            ui_patch_info_reload();
-                            return;
-                        }
-                        else
-                        {
-                            MessageBox.Show(this.FindResource("Failed to remove all the patch files!") as string);
-                            return;
+                            var raw_data = sr.ReadToEnd();
+                            if (raw_data.IndexOf("have been removed") > 0)
+                            {
+                                MessageBox.Show(this.FindResource("All the patch files have been removed.") as string);
+                                ui_patch_info_reload();
+                                return;
+                            }
+                            else
+                            {
+                                MessageBox.Show(this.FindResource("Failed to remove all the patch files!") as string);
+                                return;
 
+                            }
                         }
                     }
+                }
+                catch (WebException we)
+                {
+                    MessageBox.Show(we.Message);
+                    return;
                 }
             }
         }
@@ -388,7 +428,7 @@ namespace CmsSetupUI
             }
             dataView.SortDescriptions.Clear();
             CollectionViewSource.GetDefaultView(this.listView_patch.ItemsSource).SortDescriptions
-            .Add(new SortDescription(key_name, ListSortDirection.Descending));
+            .Add(new SortDescription(key_name, direction));
             dataView.Refresh();
         }
 
