@@ -537,7 +537,8 @@ namespace CTimeLine
 			foreach (XmlNode node in doc_node.ChildNodes){
 				if (node.NodeType == XmlNodeType.Element ){
 					if( node.Name == "errno" || node.Name == "error" ){
-						int err_code = Convert.ToInt32( node.InnerText );
+						int err_code;
+						if( !int.TryParse( node.InnerText, out err_code ) ){ continue; }
 						Console.WriteLine("error code={0}", err_code );
 						return err_code;
 					}
@@ -586,6 +587,8 @@ namespace CTimeLine
 			int yy = Convert.ToInt32( doc_node.Attributes["year"].Value );
 			int month = Convert.ToInt32( doc_node.Attributes["id"].Value );
 			doc_node = doc.SelectSingleNode("/reclist/month/date");
+			if (doc_node == null)
+				return 0;
 			int day = Convert.ToInt32( doc_node.Attributes["id"].Value );
 			UInt32 base_time_t = Convert.ToUInt32( doc_node.Attributes["time_t"].Value );
 			DateTime cur_d = new DateTime( yy, month, day );
@@ -841,6 +844,7 @@ namespace CTimeLine
 		// 0: sucess
 		// -1: http error
 		public int SaveConfigData(ELogCondition elogcdtn, string lang) {
+			clear_cgi_param();
 			
 			set_cgi_param_list(elogcdtn, lang);
 
