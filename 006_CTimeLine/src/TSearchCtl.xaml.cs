@@ -411,9 +411,8 @@ namespace CTimeLine
             if ( stpan_date_time_select.Visibility == Visibility.Visible ) {
                 if (timeline_ctl != null) {
                     timeline_ctl.cur_time_level = (int)TIME_LEVEL.TIME_LEVEL_SMALL;
-                    // Throws if the chosen day is past the month's end.
-                    // combo_date_SelectionChanged can leave the day index at -1, and then day
-                    // becomes 0.
+                    // combo_date_SelectionChanged can leave the day index at -1, and then the
+                    // month's last day is used.
                     timeline_ctl.TimeLineSearch(get_combo_date_select_date_info(), cam_mask_select);
 
                     uint time_level = 0;
@@ -1354,13 +1353,17 @@ namespace CTimeLine
 
         /// <summary>
         /// Index arithmetic mirrors initial_date_time_select: year = index + 2012, month and day =
-        /// index + 1, and the time fields equal their index.
+        /// index + 1, and the time fields equal their index. With no day selected, the month's
+        /// last day is used.
         /// </summary>
         private DateTime get_combo_date_select_date_info()
         {
             int year = combo_date_year.SelectedIndex + 2012;
             int month = combo_date_mon.SelectedIndex + 1;
             int day = combo_date_day.SelectedIndex + 1;
+            if (day < 1) {
+                day = DateTime.DaysInMonth(year, month);
+            }
             int hh = combo_date_hh.SelectedIndex;
             int mm = combo_date_mm.SelectedIndex;
             int ss = combo_date_ss.SelectedIndex;
