@@ -868,8 +868,7 @@ namespace MapCtl
                 return 0;
             if (obj.dev_type == 2)
             {
-                call_dahua_player(obj, is_live);
-                return 0;
+                return call_dahua_player(obj, is_live);
             }
             string process_name = @"PlaybackApp.exe";
             string current_dir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
@@ -918,7 +917,7 @@ namespace MapCtl
 
         private void cam_playback_Click(object sender, RoutedEventArgs e)
         {
-            MessageBox.Show("use_playback_exe : " + use_playback_exe.ToString());
+            Console.WriteLine("use_playback_exe : " + use_playback_exe.ToString());
             if (use_playback_exe)
             {
                 // A result of 0 means the external player took the request, or that nothing
