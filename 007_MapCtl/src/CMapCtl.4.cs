@@ -100,6 +100,7 @@ namespace MapCtl
             {
                 foreach (LineObj line in cur_map.line_list)
                 {
+                    line.stpan_lab = null;
                     canvas_draw_line(line);
                 }
             }
