@@ -378,8 +378,6 @@ namespace MapCtl
                 return;
             }
 
-            popup_line_object.IsOpen = false;
-
             cur_line_obj.name = tbox_line_name.Text;
             // This is the reverse of the mapping in popup_line_object_set_info: index 0 becomes 2
             // and index 1 becomes 8.
@@ -391,6 +389,8 @@ namespace MapCtl
             {
                 cur_line_obj.db_id = dev_list[dev_idx].NvrId;
             }
+
+            popup_line_object.IsOpen = false;
 
             event_draw_line = 0;
 
@@ -476,7 +476,7 @@ namespace MapCtl
 
         private void root_menu_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
-            MessageBox.Show("menu opening....");
+            Console.WriteLine("menu opening....");
         }
 
         private void cbox_related_event_type_SelectionChanged(object sender, SelectionChangedEventArgs e)
