@@ -349,7 +349,7 @@ namespace MapCtl
                 Point currentpoint = System.Windows.Input.Mouse.GetPosition( canvas_root );
                 // 20.11.27 객체 흔들림 방지
                 if(       Math.Abs(lastMousPosition.X - currentpoint.X) <= DRAG_THRESH
-                    || Math.Abs(lastMousPosition.Y - currentpoint.Y) <= DRAG_THRESH)
+                    && Math.Abs(lastMousPosition.Y - currentpoint.Y) <= DRAG_THRESH)
                 {
                     return;
                 }
