@@ -641,7 +641,7 @@ namespace MapCtl
                     return;
                 }
                     // Saving works on a copy of the bitmap, and any error while writing is
-                    // ignored.
+                    // shown to the user.
                     BitmapSource img = (BitmapSource)snapBmp.Clone();
 
                     using (FileStream stream = new FileStream(dlg.FileName, FileMode.Create))
@@ -653,8 +653,9 @@ namespace MapCtl
                         stream.Close();
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show("Snapshot Save Error :" + ex.Message);
                 }
             }
         }
