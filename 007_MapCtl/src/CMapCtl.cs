@@ -446,9 +446,9 @@ namespace MapCtl
 
             cms_diocfg_list = new List<DioConfig>();
             req.ParseXmlToConfigData(cms_diocfg_list);
-            // has_cms_dio_data is only ever set to true, never cleared. A later fetch that returns
-            // no devices replaces cms_diocfg_list but leaves the flag set from the earlier
-            // success.
+            // has_cms_dio_data reflects the most recent successful fetch. A later fetch that
+            // returns no devices replaces cms_diocfg_list and clears the flag.
+            this.has_cms_dio_data = false;
             if (cms_diocfg_list != null && cms_diocfg_list.Count > 0 &&
                 cms_diocfg_list[0].dev != null) 
             {
