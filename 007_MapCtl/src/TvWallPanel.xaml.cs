@@ -215,7 +215,7 @@ namespace MapCtl
 
             if ((source_units != null) && (source_units.Count() > 0))
             {
-                cgi.SaveTvPageData(source_units, source_layout_mode, source_page_count, tvcfg.dwell_time);
+                cgi.SaveTvPageData(source_units, source_layout_mode, source_unit_count, tvcfg.dwell_time);
             }
 
         }
@@ -971,12 +971,12 @@ namespace MapCtl
                 return;
             }
 
-            tvwall.SaveConfig(tvcfg_list);
-
             if (tv.view_group_type == 1 && cbox_split.SelectedIndex != -1)
             {
                 tv.split = layout_type_value[cbox_split.SelectedIndex];
             }
+
+            tvwall.SaveConfig(tvcfg_list);
             set_tvcfg_cfg_to_TvWall(tv);
         }
     }
