@@ -507,7 +507,7 @@ namespace MapCtl
                         else
                         {
                             int alarms = 0;
-                            foreach (MapObj it1 in obj.cur_mapinfo.obj_list)
+                            foreach (MapObj it1 in obj.mapinfo.obj_list)
                             {
                                 if (it1.type != IconTab.OBJ_TYPE.OBJ_MAP && it1.status == 1)
                                 {
@@ -594,7 +594,7 @@ namespace MapCtl
                 Console.WriteLine("WARNING...DeleteCurMapNode : cur_map_node == null!!");
                 return;
             }
-            TreeViewItem parent_node = (TreeViewItem)cur_map_node.Parent;
+            TreeViewItem parent_node = cur_map_node.Parent as TreeViewItem;
             if (parent_node == null)
             {
                 Console.WriteLine("WARNING...DeleteCurMapNode : parent_node == null!!");
@@ -677,7 +677,7 @@ namespace MapCtl
 
             item.BringIntoView();
 
-            if (rename_node != null)
+            if (rename_node != null && check_node_in_edit_mode(rename_node) == true)
             {
                 unset_node_header_editable(rename_node);
             }
@@ -722,7 +722,7 @@ namespace MapCtl
         {
             TreeViewItem node = (TreeViewItem)sender;
 
-            if (rename_node != null)
+            if (rename_node != null && check_node_in_edit_mode(rename_node) == true)
             {
                 unset_node_header_editable(rename_node);
             }
