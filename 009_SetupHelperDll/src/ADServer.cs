@@ -61,6 +61,8 @@ namespace SetupHelperDll
         public bool login_check(string adlogin_name, string passwd)
         {
             err_msg = "";
+            if (string.IsNullOrEmpty(passwd))
+                return false;
             if (this.ParseConfig() != 0)
                 return false;
 
@@ -223,7 +225,7 @@ namespace SetupHelperDll
                             else if (key == "user")
                                 this.user = t[1].Trim();
                             else if (key == "pass")
-                                this.pass = t[1].Trim();
+                                this.pass = str.IndexOf('=') >= 0 ? str.Substring(str.IndexOf('=') + 1).Trim() : t[1].Trim();
                         }
                         str = tr.ReadLine();
                     }
@@ -247,7 +249,7 @@ namespace SetupHelperDll
                 {
                     char[] chars = { '\n', '=', '\r', '\t', '@' };
                     string str = tr.ReadLine();
-                    while (str != null && str != "")
+                    while (str != null)
                     {
                         string[] t = str.Split(chars, System.StringSplitOptions.RemoveEmptyEntries);
                         if (t != null && t.Count<string>() > 1 && t[0][0] != '#')
@@ -283,7 +285,7 @@ namespace SetupHelperDll
                 {
                     char[] chars = { '\n', '=', '\r', '\t', '@' };
                     str = tr.ReadLine();
-                    while (str != null && str != "")
+                    while (str != null)
                     {
                         string[] t = str.Split(chars, System.StringSplitOptions.RemoveEmptyEntries);
                         if (t != null && t.Count<string>() > 1)
