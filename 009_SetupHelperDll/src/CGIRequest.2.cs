@@ -259,6 +259,7 @@ namespace SetupHelperDll {
             XmlDocument xdoc = xml_doc;
             if (adsvr != null) {
                 XmlNode srv_node = xdoc.SelectSingleNode("/AdUsers/Server"); 
+                if (srv_node == null) return -1;
                 foreach (XmlNode node in srv_node.ChildNodes) {
                     if (node.NodeType == XmlNodeType.Element) {
                         if (node.Name == "ip") {
