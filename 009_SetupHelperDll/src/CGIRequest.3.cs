@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml;
+using System.Reflection;
 
 
 namespace SetupHelperDll
@@ -818,8 +819,9 @@ namespace SetupHelperDll
             if (sysc.Count != 1)
                 return -1;
 
-            // The assignment replaces the local parameter reference with the parsed object.
-            sys = sysc[0];
+            // The parsed values are copied field by field into the caller's object.
+            foreach (FieldInfo f in typeof(SysConfig).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                f.SetValue(sys, f.GetValue(sysc[0]));
 
             return 0;
         }
