@@ -153,9 +153,9 @@ namespace SetupHelperDll
             set_cgi_param("name", name);
             set_cgi_param("passwd", passwd);
             set_cgi_param("action", "delete");
-            // The name goes out unescaped here, while add, update and save escape it with
+            // The name is escaped here, as add, update and save escape it with
             // Uri.EscapeDataString.
-            set_cgi_param("tv_name", tv.name);
+            set_cgi_param("tv_name", Uri.EscapeDataString(tv.name));
 
             if (GetResponse(3) != 0) return -1;
             return 0;
@@ -608,9 +608,10 @@ namespace SetupHelperDll
                 set_cgi_param("dev_user" + i, camcfg.device.user);
                 set_cgi_param("dev_pass" + i, camcfg.device.pass);
 
-                    // Unlike the single-camera overload, opt is indexed here without a null or
-                    // count check, so every camera in cam_id_list must carry at least two stream
-                    // options or this throws.
+                // Stream options are sent only when at least two are present; otherwise the entry
+                // goes out without them.
+                if (camcfg.opt != null && camcfg.opt.Count >= 2)
+                {
                     set_cgi_param("codec0_" + i, camcfg.opt[0].codec.ToString());
                     set_cgi_param("protocol0_" + i, camcfg.opt[0].protocol.ToString());
                     set_cgi_param("stream0_" + i, camcfg.opt[0].profile_id.ToString());
@@ -642,6 +643,7 @@ namespace SetupHelperDll
                         else
                             set_cgi_param("url1_" + i, "");
                     }
+                }
             }
             // Saving many cameras in one request can take the device a while, so this waits up to
             // 60 against the shorter waits used by single-item requests.
