@@ -518,6 +518,11 @@ namespace SetupHelperDll
 
             root_Node = xml_doc.SelectSingleNode("/reclist/month/date");
 
+            if (root_Node == null)
+            {
+                return 0;
+            }
+
 
 
             // The day is taken from the first date node only, so the reply is expected to hold
