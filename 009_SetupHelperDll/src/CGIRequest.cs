@@ -965,11 +965,11 @@ namespace SetupHelperDll
                     }
                     else if(n.Name == "dev_list0")
                     {
-                        tree_node.usr_node.dev_list0 = (UInt32)Convert.ToInt32(n.InnerText);
+                        tree_node.usr_node.dev_list0 = Convert.ToUInt32(n.InnerText);
                     }
                     else if (n.Name == "dev_list1")
                     {
-                        tree_node.usr_node.dev_list1 = (UInt32)Convert.ToInt32(n.InnerText);
+                        tree_node.usr_node.dev_list1 = Convert.ToUInt32(n.InnerText);
                     }
                     else if (n.Name == "principal")
                     {
@@ -1091,11 +1091,11 @@ namespace SetupHelperDll
                             }
                             else if (cn.Name == "dev_list0")
                             {
-                                usr.dev_list0 = (UInt32)Convert.ToInt32(cn.InnerText.Trim());
+                                usr.dev_list0 = Convert.ToUInt32(cn.InnerText.Trim());
                             }
                             else if (cn.Name == "dev_list1")
                             {
-                                usr.dev_list1 = (UInt32)Convert.ToInt32(cn.InnerText.Trim());
+                                usr.dev_list1 = Convert.ToUInt32(cn.InnerText.Trim());
                             }
                         }
                     }
