@@ -92,12 +92,19 @@ namespace SetupHelperDll {
 			try {
 				string path = (cms_lite ? 
 						LITE_CLIENT_SETTING_FILE : CLIENT_SETTING_FILE);
+				if (ParseScreenConfig() != 0)
+					return -1;
 				TextWriter file = new StreamWriter(path);
 
 				file.WriteLine("[Alarm_Sound]");
 				file.WriteLine("enable={0}", enable.ToString());
 				file.WriteLine("snd_file={0}", snd_file);
 				file.WriteLine("play_time={0}", play_time.ToString());
+				file.WriteLine("[Multi-Screen]");
+				for(int i=0; i<4; i++) {
+					file.WriteLine("screen{0}={1}", i+1, live_screen_args[i]);
+				}
+				file.WriteLine("switch_time={0}", switch_time.ToString());
 				file.Flush();
 				file.Close();
 				file = null;
