@@ -291,8 +291,7 @@ namespace SetupHelperDll
 
         /// <summary>
         /// Returns null when the vendor is unknown or the model index is past the end of the list.
-        /// A negative model_id, such as the one decoded from -1, is not caught by the count check
-        /// and throws.
+        /// A negative model_id, such as the one decoded from -1, also returns null.
         /// </summary>
         public static String get_model_string(int device_id)
         {
@@ -302,7 +301,7 @@ namespace SetupHelperDll
             {
                 if (vendor_id == (int)(entry.vendor_id))
                 {
-                    if (model_id < entry.model_list.Count())
+                    if ((model_id >= 0) && (model_id < entry.model_list.Count()))
                     {
                         return entry.model_list[model_id];
                     }
