@@ -610,6 +610,12 @@ namespace SetupUI
 				//set account to nvr's account.xml through account.cgi
 				int save_result = save_reccfg_data(save_acccfg);
 
+                if (save_result != 0)
+                {
+                    MessageBox.Show("Account settings could not be saved!");
+                    return;
+                }
+
                 // logout if admin's login name is changed
                 if (save_result == 0 && save_acccfg.type == 3 && login_name == acccfg_list[0].name && save_acccfg.name != acccfg_list[0].name)
                 {
@@ -622,6 +628,7 @@ namespace SetupUI
                 account_group.IsEnabled = false;
 				get_reccfg_data();	// for show new account in listview
                 listView.SelectedIndex = -1;
+                sync_account_combo();
             }
             
             // Apply and Cancel are disabled afterwards only when both password fields match and
@@ -659,6 +666,7 @@ namespace SetupUI
                             delete_acccfg_data(the_item.account_name);
                     }
                     get_reccfg_data();
+                    sync_account_combo();
                 }
             }
             else
@@ -983,7 +991,7 @@ namespace SetupUI
                 CheckSelectItem(account_index);
 
                 // make sure admin can only change password 
-                if (acccfg_list[account_index].name == "admin")
+                if (acccfg_list[account_index].type == 3)
                 {
                     stackPanel_rad.IsEnabled = false;
                     cbx_enable.IsEnabled = false;
@@ -1259,6 +1267,16 @@ namespace SetupUI
         {
             // The account picker is shown only while the Copy Access toggle is pressed.
             stpan_copy.Visibility = (btn_auth_copy.IsChecked == true) ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private void sync_account_combo()
+        {
+            cbox_account.Items.Clear();
+            if (acccfg_list != null)
+            {
+                foreach (AccConfig acccfg in acccfg_list)
+                    cbox_account.Items.Add(acccfg.name);
+            }
         }
 
         private void cbox_account_SelectionChanged(object sender, SelectionChangedEventArgs e)
