@@ -169,7 +169,7 @@ namespace SetupUI
                 set_cgi_param("enable" + i.ToString(), camcfg.enable.ToString());
                 set_cgi_param("audio" + i.ToString(), camcfg.audio.ToString());
                 // The camera name is percent-escaped because it may contain separators or
-                // non-ASCII text. The device user and password below are sent without escaping.
+                // non-ASCII text. The device user and password below are escaped the same way.
                 set_cgi_param("cam_name" + i.ToString(), Uri.EscapeDataString(camcfg.name));
                 set_cgi_param("info_enable" + i.ToString(), camcfg.info.enable.ToString());
                 set_cgi_param("info_position" + i.ToString(), camcfg.info.position.ToString());
@@ -179,8 +179,8 @@ namespace SetupUI
                 set_cgi_param("dev_addr" + i.ToString(), camcfg.device.addr);
                 set_cgi_param("dev_port" + i.ToString(), camcfg.device.port.ToString());
                 set_cgi_param("dev_chan_idx" + i.ToString(), camcfg.device.chan_idx.ToString());
-                set_cgi_param("dev_user" + i.ToString(), camcfg.device.user);
-                set_cgi_param("dev_pass" + i.ToString(), camcfg.device.pass);
+                set_cgi_param("dev_user" + i.ToString(), Uri.EscapeDataString(camcfg.device.user ?? ""));
+                set_cgi_param("dev_pass" + i.ToString(), Uri.EscapeDataString(camcfg.device.pass ?? ""));
                 set_cgi_param("codec0_" + i.ToString(), camcfg.opt[0].codec.ToString());
                 set_cgi_param("protocol0_" + i.ToString(), camcfg.opt[0].protocol.ToString());
                 set_cgi_param("stream0_" + i.ToString(), camcfg.opt[0].profile_id.ToString());
@@ -455,7 +455,7 @@ namespace SetupUI
                 // can have gaps.
                 if(url_list[i] == "" || url_list[i] == null || url_list[i] == "failed" || url_list[i] == "done" || url_list[i] == "No Stream2")
                     continue;
-                set_cgi_param("url" + i.ToString(), url_list[i]);
+                set_cgi_param("url" + i.ToString(), Uri.EscapeDataString(url_list[i]));
             }
             // A short 3-second timeout is used here and in stream2_disable_all.
             if (GetResponse(3) != 0)
@@ -503,8 +503,8 @@ namespace SetupUI
                 set_cgi_param("dev_addr" + idx.ToString(), camcfg.device.addr);
             set_cgi_param("dev_port" + idx.ToString(), camcfg.device.port.ToString());
             set_cgi_param("dev_chan_idx" + idx.ToString(), camcfg.device.chan_idx.ToString());
-            set_cgi_param("dev_user" + idx.ToString(), camcfg.device.user);
-            set_cgi_param("dev_pass" + idx.ToString(), camcfg.device.pass);
+            set_cgi_param("dev_user" + idx.ToString(), Uri.EscapeDataString(camcfg.device.user ?? ""));
+            set_cgi_param("dev_pass" + idx.ToString(), Uri.EscapeDataString(camcfg.device.pass ?? ""));
             // opt may be null, empty or hold a single stream. Stream 0 keys are sent only when the
             // first entry exists, and stream 1 keys only when a second one does.
             if (camcfg.opt != null && camcfg.opt.Count > 0)
