@@ -240,7 +240,7 @@ namespace SetupUI
                                         }
                                         else if (nic_childnode.Name == "ppp")
                                         {
-                                            XmlNodeList ppp_node_list = xml_doc.SelectNodes("/NetInfo/nic/ppp");
+                                            XmlNodeList ppp_node_list = nic_node.SelectNodes("ppp");
                                             foreach (System.Xml.XmlNode ppp_node in ppp_node_list)
                                             {
                                                 foreach (System.Xml.XmlNode ppp_childnode in ppp_node.ChildNodes)
@@ -293,8 +293,8 @@ namespace SetupUI
             set_cgi_param("name", name);
             set_cgi_param("passwd", passwd);
             set_cgi_param("action", "set");
-            // Only hostname, ddns_user and smtp_user are percent-escaped here. The other strings,
-            // including passwords and addresses, are passed to set_cgi_param unchanged.
+            // Only hostname, ddns_user, smtp_user and the passwords are percent-escaped here. The
+            // other strings, such as addresses, are passed to set_cgi_param unchanged.
             set_cgi_param("hostname", Uri.EscapeDataString(netcfg.hostname));
             set_cgi_param("http_port", netcfg.http_port.ToString());
             // https_port is sent only when it is positive. A zero or negative value leaves the
@@ -315,7 +315,7 @@ namespace SetupUI
             set_cgi_param("ddns_nic_idx", netcfg.ddns.nic_idx.ToString());
             set_cgi_param("ddns_provider", netcfg.ddns.provider);
             set_cgi_param("ddns_user", Uri.EscapeDataString(netcfg.ddns.user));
-            set_cgi_param("ddns_pass", netcfg.ddns.pass);
+            set_cgi_param("ddns_pass", Uri.EscapeDataString(netcfg.ddns.pass ?? ""));
             set_cgi_param("ddns_domain_name", netcfg.ddns.domain_name);
             set_cgi_param("ddns_update_period", netcfg.ddns.update_period.ToString());
             #endregion
@@ -323,7 +323,7 @@ namespace SetupUI
             #region - SMTP -
             set_cgi_param("smtp_server", netcfg.smtp.server);
             set_cgi_param("smtp_user", Uri.EscapeDataString(netcfg.smtp.user));
-            set_cgi_param("smtp_pass", netcfg.smtp.pass);
+            set_cgi_param("smtp_pass", Uri.EscapeDataString(netcfg.smtp.pass ?? ""));
             set_cgi_param("smtp_from", netcfg.smtp.from);
             set_cgi_param("smtp_port", netcfg.smtp.port.ToString());
             set_cgi_param("smtp_tls", netcfg.smtp.tls.ToString());
@@ -369,7 +369,7 @@ namespace SetupUI
                 var = String.Format("nic{0}_ppp_user", i);
                 set_cgi_param(var, netcfg.nic[i].ppp.user);
                 var = String.Format("nic{0}_ppp_pass", i);
-                set_cgi_param(var, netcfg.nic[i].ppp.pass);
+                set_cgi_param(var, Uri.EscapeDataString(netcfg.nic[i].ppp.pass ?? ""));
             }
             #endregion
         }
