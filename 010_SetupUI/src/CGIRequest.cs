@@ -163,7 +163,7 @@ namespace SetupUI
             req.UseDefaultCredentials = true;
             req.KeepAlive = true;
 
-            byte[] bytes_param = Encoding.ASCII.GetBytes(cgi_param);
+            byte[] bytes_param = Encoding.UTF8.GetBytes(cgi_param);
             req.ContentLength = bytes_param.Length;
 
             try
@@ -521,6 +521,8 @@ namespace SetupUI
                 return "";
             
             XmlNode logineds = login_info.SelectSingleNode("/LoginInfo");
+            if (logineds == null)
+                return null;
             int errno = -1;
             string sskey = null;
             
@@ -1011,12 +1013,12 @@ namespace SetupUI
                     {
                         if (dev_list_id == 0)
                         {
-                            acc.dev_list_0 = (uint)Convert.ToInt32(node.InnerText);
+                            acc.dev_list_0 = Convert.ToUInt32(node.InnerText);
                         }
 
                         if (dev_list_id == 1)
                         {
-                            acc.dev_list_1 = (uint)Convert.ToInt32(node.InnerText);
+                            acc.dev_list_1 = Convert.ToUInt32(node.InnerText);
                         }
 
                         dev_list_id++;
