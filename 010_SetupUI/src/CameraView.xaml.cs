@@ -381,7 +381,7 @@ namespace SetupUI
 			// selection is restored by index, which assumes the reloaded list keeps the same order
 			// and is at least as long.
 			renralio_gbox_caminfo.IsEnabled = (current_selected_index == -1) ? false : true;
-            if (current_selected_index == -1)
+            if (current_selected_index == -1 || current_selected_index >= camcfg_list.Count)
             {
                 return;
             }
@@ -613,7 +613,7 @@ namespace SetupUI
                 int location = str.IndexOf(info.vendor, StringComparison.OrdinalIgnoreCase);
                 if (location >= 0)
                 {
-                    ret = str.Remove(location, info.vendor.Length-1);
+                    ret = str.Remove(location, info.vendor.Length);
                     break;
                 }
             }
@@ -646,7 +646,7 @@ namespace SetupUI
                     {
                         new_model = info.new_model;
                     }
-                    else if (String.Compare(model.Trim(), info.model, true) >= 0)	// Alias model name
+                    else if (String.Compare(model.Trim(), info.model, true) == 0)	// Alias model name
                     {
                         new_model = info.new_model;
                     }
@@ -659,10 +659,11 @@ namespace SetupUI
         void do_get_change_vendor_model_list()
         {
             CGIRequest cgi_request = new CGIRequest(nvr_ip, setupui_globals.web_port, login_name, login_passwd, CAMCONFIG_CGI_URL);
-            // A new list is assigned before filling, so readers on other threads see either the
+            // A new list is filled before being assigned, so readers on other threads see either the
             // old list or the new one.
-            name_list = new List<DevInfoStr>();
-            cgi_request.get_change_vendor_model_list(name_list);
+            List<DevInfoStr> new_list = new List<DevInfoStr>();
+            cgi_request.get_change_vendor_model_list(new_list);
+            name_list = new_list;
             if (name_list.Count > 0)
             {
                 // pass to CameraSearch
