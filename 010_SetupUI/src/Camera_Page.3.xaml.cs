@@ -548,9 +548,8 @@ namespace SetupUI
                 }
                 else {
                     if (canvas_cam != canvas_cam0) {
-                        // This assigns renralio_canvas_cam although the check compares against
-                        // canvas_cam0.
-                        canvas_cam = renralio_canvas_cam;
+                        // Other vendors display on the generic canvas again.
+                        canvas_cam = canvas_cam0;
                     }
 
                     if (stpan_scview.Children[0] == renralio_gbox_caminfo) {
@@ -846,10 +845,13 @@ namespace SetupUI
                 ui_load_stream2_ui(enc_list[1].profile_id);
                 ui_stream2_set_enc(enc_list[1]);
             }));
-            // Set from the worker thread after the last Invoke returns. It tells
-            // ui_get_camcfg_data whether codec options can be written back, and it is set even
-            // when the selection changed during loading.
-            stream_info_loaded = true;
+            // Set on the UI thread after the last Invoke returns. It tells
+            // ui_get_camcfg_data whether codec options can be written back, and it is set only
+            // while camera idx is still selected.
+            this.Dispatcher.Invoke(new Action(() => {
+                if (listView_cam.SelectedIndex == idx)
+                    stream_info_loaded = true;
+            }));
         }
     }
 }
