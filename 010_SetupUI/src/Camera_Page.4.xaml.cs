@@ -904,7 +904,7 @@ namespace SetupUI
             }
             else if (cb == this.chk_blc)
             {
-                ws.set_adv_advance_cfg_shm(idx, "blclmode", 1);
+                ws.set_adv_advance_cfg_shm(idx, "blcmode", 1);
                 ws.set_adv_advance_cfg_shm(idx, "blclevel", (int)this.scale_blclevel.Value);
             }
         }
