@@ -30,7 +30,7 @@ namespace SetupUI
             {
                 // Unchecking any of these options writes 0 to its matching field. Only these three
                 // checkboxes are handled; any other sender sends nothing.
-                cgi_request.set_adv_advance_cfg_shm(selected_idx, "wdrlmode", 0);
+                cgi_request.set_adv_advance_cfg_shm(selected_idx, "wdrmode", 0);
             }
             else if (chk == chk_hsblc)
             {
@@ -38,7 +38,7 @@ namespace SetupUI
             }
             else if (chk == chk_blc)
             {
-                cgi_request.set_adv_advance_cfg_shm(selected_idx, "blclmode", 0);
+                cgi_request.set_adv_advance_cfg_shm(selected_idx, "blcmode", 0);
             }
         }
         private void rad_shutter_auto_Checked(object sender, RoutedEventArgs e)
@@ -796,9 +796,9 @@ namespace SetupUI
             }
 
             // stream gop
-            if (cbox_stream1_gop.SelectedValue != null)
+            if (cbox_stream2_gop.SelectedValue != null)
             {
-                enc.gop = (int)cbox_stream1_gop.SelectedValue;
+                enc.gop = (int)cbox_stream2_gop.SelectedValue;
             }
         }
 
