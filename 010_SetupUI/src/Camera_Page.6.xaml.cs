@@ -766,13 +766,13 @@ namespace SetupUI
             tbox_tour_name.Text = "";
             ui_load_ptz_config (idx);
 
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; cur_ptz_cfg == null && i < 256; i++)
             {
                 cbox_preset.Items.Add((i + 1).ToString() + ".");
             }
             this.cbox_preset.SelectedIndex = 0;
 
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; cur_ptz_cfg == null && i < 256; i++)
             {
                 cbox_tour_preset.Items.Add((i + 1).ToString() + ".");
             }
@@ -916,7 +916,7 @@ namespace SetupUI
 
         private void btn_preset_add_Click(object sender, RoutedEventArgs e)
         {
-            if (cbox_tour_preset.SelectedIndex == -1 || cbox_dwell_time.SelectedIndex == -1)
+            if (cur_ptz_cfg == null || cbox_tour_preset.SelectedIndex == -1 || cbox_dwell_time.SelectedIndex == -1)
             {
                 return;
             }
