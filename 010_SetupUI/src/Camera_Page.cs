@@ -507,9 +507,9 @@ namespace SetupUI
                 return -1;
 
             for (int i = 0; i < fish_info2.suported_mount_modes.Count; i++) {
-                // The display index is resolved within the mount mode the camera currently
-                // reports, not the one shown in the mount combo.
-                if (fish_info2.suported_mount_modes[i].mount_mode == fish_info2.mount_mode) {
+                // The display index is resolved within the mount mode shown in the mount combo,
+                // whose items follow the same order as this list.
+                if (i == cbox_fish_mount_mode.SelectedIndex) {
                     if (fish_info2.suported_mount_modes[i].support_display_modes == null)
                         return -1;
                     if (mode >= fish_info2.suported_mount_modes[i].support_display_modes.Count)
