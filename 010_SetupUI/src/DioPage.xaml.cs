@@ -258,9 +258,12 @@ namespace SetupUI {
                 "/images/tree_di.png", "pack://application:,,,/SetupUIDll;component/images/tree_di.png"));
             src.EndInit();
 
-            // tbox_diname is cleared here, but rad_no, rad_nc and tbox_di_mac are not. Callers
-            // replace those lists first, so index i matches row i.
+            // tbox_diname, rad_no, rad_nc and tbox_di_mac are all cleared here, so index i
+            // matches row i.
             tbox_diname.Clear();
+            rad_no.Clear();
+            rad_nc.Clear();
+            tbox_di_mac.Clear();
             for (int i = 0; i < num; i++) {
                 StackPanel sp1 = new StackPanel();
                 sp1.Orientation = Orientation.Horizontal;
@@ -411,10 +414,11 @@ namespace SetupUI {
                 "/images/tree_dout.png", "pack://application:,,,/SetupUIDll;component/images/tree_dout.png"));
             src.EndInit();
 
-            // Here both the name and MAC lists are cleared, but btn_on and btn_off are not.
-            // Callers replace those lists first, so button i matches output i.
+            // Here the name, MAC and button lists are all cleared, so button i matches output i.
             tbox_doname.Clear();
             tbox_do_mac.Clear();
+            btn_on.Clear();
+            btn_off.Clear();
             for (int i = 0; i < num; i++) {
                 StackPanel sp1 = new StackPanel();
                 sp1.Orientation = Orientation.Horizontal;
@@ -857,8 +861,8 @@ namespace SetupUI {
             req.set_cgi_param("ipaddr", this.diocfg_Add.ipaddr);
             req.set_cgi_param("port_di", this.diocfg_Add.port_di);
             req.set_cgi_param("port_do", this.diocfg_Add.port_do);
-            req.set_cgi_param("user", this.diocfg_Add.user);
-            req.set_cgi_param("pass", this.diocfg_Add.pass);
+            req.set_cgi_param("user", Uri.EscapeDataString(this.diocfg_Add.user));
+            req.set_cgi_param("pass", Uri.EscapeDataString(this.diocfg_Add.pass));
             req.set_cgi_param("di_rs485_id", this.diocfg_Add.di_rs485_id.ToString());
             req.set_cgi_param("do_rs485_id", this.diocfg_Add.do_rs485_id.ToString());
             req.set_cgi_param("din_nc_strs", this.diocfg_Add.din_is_nc);
@@ -932,8 +936,8 @@ namespace SetupUI {
             req.set_cgi_param("ipaddr", this.diocfg_Modify.ipaddr);
             req.set_cgi_param("port_di", this.diocfg_Modify.port_di);
             req.set_cgi_param("port_do", this.diocfg_Modify.port_do);
-            req.set_cgi_param("user", this.diocfg_Modify.user);
-            req.set_cgi_param("pass", this.diocfg_Modify.pass);
+            req.set_cgi_param("user", Uri.EscapeDataString(this.diocfg_Modify.user));
+            req.set_cgi_param("pass", Uri.EscapeDataString(this.diocfg_Modify.pass));
             req.set_cgi_param("di_rs485_id", this.diocfg_Modify.di_rs485_id.ToString());
             req.set_cgi_param("do_rs485_id", this.diocfg_Modify.do_rs485_id.ToString());
             req.set_cgi_param("din_nc_strs", this.diocfg_Modify.din_is_nc);
@@ -1294,8 +1298,8 @@ namespace SetupUI {
                     this.set_DOInfo(dout_from_idx, dout_to_idx,
                         this.diocfg_list[0].dout_stats);
 
-                    for (int i = 0; i < this.diocfg_list[0].dev[idx].num_do;
-                            i++) {
+                    for (int i = 0; i < this.diocfg_list[0].dev[idx].num_do &&
+                            i < this.tbox_doname.Count; i++) {
                         this.tbox_doname[i].Text = this.diocfg_list[0].dout_name[
                             i + dout_from_idx];
 
@@ -1890,8 +1894,8 @@ namespace SetupUI {
                     this.set_DOInfo(dout_from_idx, dout_to_idx,
                         this.diocfg_list[0].dout_stats);
 
-                    for (int k = 0; k < this.diocfg_list[0].dev[i].num_do;
-                            k++) {
+                    for (int k = 0; k < this.diocfg_list[0].dev[i].num_do &&
+                            k < this.tbox_doname.Count; k++) {
                         this.tbox_doname[k].Text = this.diocfg_list[0].dout_name[k + dout_from_idx];
                         if (this.tbox_do_mac != null && this.tbox_do_mac.Count > 0) {
                             this.tbox_do_mac[k].Text = this.diocfg_list[0].dev[i].dout_mac[k];
@@ -1922,6 +1926,9 @@ namespace SetupUI {
             Button btn_ctl = sender as Button;
 
             int dev_idx = this.listView_module.SelectedIndex;
+            if (dev_idx == -1) {
+                return;
+            }
             int first_dout_idx = get_set_dout_idx(dev_idx);
 
             for (int i = 0; i < this.btn_on.Count; i++) {
@@ -1947,6 +1954,9 @@ namespace SetupUI {
             Button btn_ctl = sender as Button;
 
             int dev_idx = this.listView_module.SelectedIndex;
+            if (dev_idx == -1) {
+                return;
+            }
             int first_dout_idx = get_set_dout_idx(dev_idx);
 
             for (int i = 0; i < this.btn_off.Count; i++)
