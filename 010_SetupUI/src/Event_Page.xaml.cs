@@ -1020,6 +1020,7 @@ namespace SetupUI
             chk_ftp_enable.IsChecked = false;
             chk_recd_enable.IsChecked = false;
             chk_restore_enable.IsChecked = false;
+            chk_line_enable.IsChecked = false;
         }
 
         private void reset_event_content_area()
@@ -1588,7 +1589,7 @@ namespace SetupUI
                 int value = 0;
                 if (tbox.Text != "")
                 {
-                    value = Convert.ToInt32(tbox.Text);
+                    int.TryParse(tbox.Text, out value);
                 }
                 ac.ac_out.durations.Add(value);
             }
@@ -1599,7 +1600,7 @@ namespace SetupUI
                 int value = 0;
                 if (tbox.Text != "")
                 {
-                    value = Convert.ToInt32(tbox.Text);
+                    int.TryParse(tbox.Text, out value);
                 }
                 ac.ac_out.delays.Add(value);
             }
@@ -1768,8 +1769,8 @@ namespace SetupUI
             EventAction ac = new EventAction();
             ac.action = 10;
             ac.ac_view.cam_mask = get_popcam_mask();
-            // This cast requires a selected item, because SelectedValue is null otherwise.
-            ac.ac_view.nsecs = (int)cbox_pop_nsecs.SelectedValue;
+            // SelectedValue is null when no item is selected; the first item's value 0 is used then.
+            ac.ac_view.nsecs = (cbox_pop_nsecs.SelectedValue != null) ? (int)cbox_pop_nsecs.SelectedValue : 0;
             if (stpan_tvwall.Visibility == Visibility.Visible && chk_out_tvwall.IsChecked == true)
             {
                 ac.ac_view.tvwall = 1;
@@ -1796,7 +1797,7 @@ namespace SetupUI
             // An empty port leaves the port at its default value.
             if (tbox_cms_port.Text != "")
             {
-                ac.ac_cms.port = Convert.ToInt32(tbox_cms_port.Text);
+                int.TryParse(tbox_cms_port.Text, out ac.ac_cms.port);
             }
 
             acts.Add(ac);
@@ -1808,8 +1809,8 @@ namespace SetupUI
 
             EventAction ac = new EventAction();
             ac.action = 2;
-            // This cast requires a play-count item to be selected.
-            ac.ac_snd.ntimes = (int)cbox_play_times.SelectedValue;
+            // SelectedValue is null when no item is selected; the first item's value 1 is used then.
+            ac.ac_snd.ntimes = (cbox_play_times.SelectedValue != null) ? (int)cbox_play_times.SelectedValue : 1;
             acts.Add(ac);
         }
 
@@ -1889,6 +1890,7 @@ namespace SetupUI
             evcfg.event_type = event_type;
             evcfg.arg = arg;
             evcfg.active = (chk_active.IsChecked == true) ? 1 : 0;
+            evcfg.sche_active = (chk_sche_active.IsChecked == true) ? 1 : 0;
 
             // Only sche_active decides whether schedule periods are built; with it unset ntps is 0
             // and tps is left as it was.
