@@ -301,7 +301,7 @@ namespace SetupUI
             RadioButton sender1 = sender as RadioButton;
             // Checked can fire while the XAML is still loading, before netcfg_list exists. Only
             // the newly checked button is handled.
-            if (!network_page.IsInitialized)
+            if (!network_page.IsInitialized || netcfg_list == null || netcfg_list.Count == 0)
                 return;
             if (sender1.IsChecked == false)
                 return;
@@ -400,7 +400,7 @@ namespace SetupUI
         private void rad_eth1_mode_Checked(object sender, RoutedEventArgs e)
         {
             RadioButton sender1 = sender as RadioButton;
-            if (!network_page.IsInitialized)
+            if (!network_page.IsInitialized || netcfg_list == null || netcfg_list.Count == 0)
                 return;
             if (sender1.IsChecked == false)
                 return;
@@ -660,18 +660,18 @@ namespace SetupUI
                 if(chk_ipforward.Visibility == Visibility.Visible)
                     ip_forward = chk_ipforward.IsChecked == true ? 1 : 0;
                 // Int32.TryParse sets the out value to 0 when it fails. A port box that is empty
-                // or hidden therefore sends 0, not -1.
-                if (Int32.TryParse(tbox_rtsp_port.Text, out rtspd_port))
+                // or hidden is therefore set back to -1.
+                if (!Int32.TryParse(tbox_rtsp_port.Text, out rtspd_port))
                 {
-                    rtspd_port = Convert.ToInt32(tbox_rtsp_port.Text);
+                    rtspd_port = -1;
                 }
-                if (Int32.TryParse(tbox_sshd_port.Text, out sshd_port))
+                if (!Int32.TryParse(tbox_sshd_port.Text, out sshd_port))
                 {
-                    sshd_port = Convert.ToInt32(tbox_sshd_port.Text);
+                    sshd_port = -1;
                 }
-                if (Int32.TryParse(tbox_nvrstate_port.Text, out nvrstate_port))
+                if (!Int32.TryParse(tbox_nvrstate_port.Text, out nvrstate_port))
                 {
-                    nvrstate_port = Convert.ToInt32(tbox_nvrstate_port.Text);
+                    nvrstate_port = -1;
                 }
                 if(chk_enable_ftp.Visibility == Visibility.Visible)
                 {
@@ -1030,6 +1030,12 @@ namespace SetupUI
                 MessageBox.Show(this.FindResource("Http port invalid format : ") as string + tbox_httpport.Text);
                 return false;
             }
+            //https port
+            if (!setupui_globals.check_valid_input_format(tbox_httpsport.Text, setupui_globals.FIELD_ID.FIELD_NUM))
+            {
+                MessageBox.Show("Https port invalid format : " + tbox_httpsport.Text);
+                return false;
+            }
             //streaming port
             if (!setupui_globals.check_valid_input_format(tbox_srteamingport.Text, setupui_globals.FIELD_ID.FIELD_NUM))
             {
@@ -1184,8 +1190,8 @@ namespace SetupUI
 
                 cgi_req.set_cgi_param("ftp_host", Uri.EscapeDataString(tbox_ftp_ip.Text));
                 cgi_req.set_cgi_param("ftp_user", Uri.EscapeDataString(tbox_ftp_user.Text));
-                cgi_req.set_cgi_param("ftp_pass", tbox_ftp_pass.Password);
-                cgi_req.set_cgi_param("ftp_fpath", tbox_ftp_path.Text);
+                cgi_req.set_cgi_param("ftp_pass", Uri.EscapeDataString(tbox_ftp_pass.Password));
+                cgi_req.set_cgi_param("ftp_fpath", Uri.EscapeDataString(tbox_ftp_path.Text));
                 cgi_req.set_cgi_param("type", "backup");
 
                 cgi_req.GetResponse(3);
