@@ -295,6 +295,7 @@ namespace SetupUI
             }
             else
             {
+                this.cur_page_no = 0;
                 if (cur_viewcfg.page.Count > 0)
                 {
                     this.cur_view_page = cur_viewcfg.page[0];
@@ -467,6 +468,7 @@ namespace SetupUI
         private void btn_add_Click(object sender, RoutedEventArgs e)
         {
             cur_viewcfg = new ViewCfg();
+            cur_page_no = 0;
             cur_viewcfg.page = new List<ViewPage>();
             cur_view_page = new ViewPage();
             cur_viewcfg.page.Add(cur_view_page);
@@ -1321,13 +1323,15 @@ namespace SetupUI
                 return null;
             }
 
-            // cnt skips entries without a rectangle, so it counts only entries that have one.
+            // cnt counts every entry, including those without a rectangle, so it is the position
+            // in area_list.
             int cnt = 0;
 
             foreach (ViewPage.AreaEntry entry in cur_view_page.area_list)
             {
                 if (entry.area == null)
                 {
+                    cnt++;
                     continue;
                 }
 
@@ -1697,13 +1701,13 @@ namespace SetupUI
         }
 
         /// <summary>
-        /// Only drags carrying plain text are allowed; drags from the tree and from labels set only
-        /// custom formats.
+        /// Drags carrying the DeviceType format or plain text are allowed; drags from the tree and
+        /// from labels set only custom formats.
         /// </summary>
         private void canvas_DragOver(object sender, DragEventArgs e)
         {
             e.Effects = System.Windows.DragDropEffects.None;
-            if (e.Data.GetDataPresent(System.Windows.DataFormats.StringFormat))
+            if (e.Data.GetDataPresent("DeviceType") || e.Data.GetDataPresent(System.Windows.DataFormats.StringFormat))
             {
                 string s = e.Data.GetData(System.Windows.DataFormats.StringFormat) as string;
                 e.Effects = System.Windows.DragDropEffects.Move | System.Windows.DragDropEffects.Copy;
