@@ -274,6 +274,11 @@ namespace SetupUI
         private void webClient_UploadFileCompleted(object sender, System.Net.UploadFileCompletedEventArgs e)
         {
             Mouse.OverrideCursor = null;
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message);
+                return;
+            }
             btn_refresh_Click(null, null);
         }
     }
