@@ -11,9 +11,12 @@ namespace SetupUI
     {
         private class ScanData { public int chid { get; set; } public int freq { get; set; } public string img_path { get; set; } }
 
+        private volatile bool scan_stopped = false;
+
         public WinScanChannel()
         {
             InitializeComponent();
+            this.Closed += (s, e) => { scan_stopped = true; };
         }
 
         public void set_lang_dictionary(string lang)
@@ -42,6 +45,7 @@ namespace SetupUI
 
         private void btn_cancel_Click(object sender, RoutedEventArgs e)
         {
+            scan_stopped = true;
             Mouse.OverrideCursor = null;
             CGIRequest req = new CGIRequest(setupui_globals.nvr_ip, setupui_globals.web_port, setupui_globals.login_name, setupui_globals.login_passwd, "camera.cgi");
 
@@ -65,9 +69,9 @@ namespace SetupUI
             System.Threading.Thread.Sleep(15000);
 
             List<int> ch_stat_list = new List<int>();
-            int ret;
+            int ret = -1;
 
-            while ((ret = req.dtv_scan_channel_return(global_vars.dtv_select_cam, ch_stat_list)) != 0)
+            while (!scan_stopped && (ret = req.dtv_scan_channel_return(global_vars.dtv_select_cam, ch_stat_list)) != 0)
             {
                 System.Threading.Thread.Sleep(1500);
             }
@@ -132,6 +136,7 @@ namespace SetupUI
 
             Mouse.OverrideCursor = Cursors.Wait;
             System.Threading.Thread th = new System.Threading.Thread(do_scan_channel);
+            th.IsBackground = true;
             th.Start();
         }
     }
