@@ -462,7 +462,7 @@ namespace SetupUI
                 new ZoneEntry() { utc_offset = 1, zone_id = "Romance Standard Time", zone_file="Europe/Paris"},
                 new ZoneEntry() { utc_offset = 1, zone_id = "Namibia Standard Time", zone_file="Africa/Windhoek"},
                 new ZoneEntry() { utc_offset = 1, zone_id = "Central Europe Standard Time", zone_file="Europe/Sarajevo"},
-                new ZoneEntry() { utc_offset = 1, zone_id = "W. Europe Standard Time", zone_file="Europe/Amsterda"},
+                new ZoneEntry() { utc_offset = 1, zone_id = "W. Europe Standard Time", zone_file="Europe/Amsterdam"},
                 
                 new ZoneEntry() { utc_offset = 2, zone_id = "Turkey Standard Time", zone_file="Europe/Istanbul"},
                 new ZoneEntry() { utc_offset = 2, zone_id = "South Africa Standard Time", zone_file="Africa/Harare"},
@@ -519,7 +519,7 @@ namespace SetupUI
                 new ZoneEntry() { utc_offset = 10, zone_id = "Yakutsk Standard Time", zone_file="Asia/Yakutsk"},
                 new ZoneEntry() { utc_offset = 10, zone_id = "AUS Eastern Standard Time", zone_file="Australia/Sydney"},
                 new ZoneEntry() { utc_offset = 10, zone_id = "E. Australia Standard Time", zone_file="Australia/Brisbane"},
-                new ZoneEntry() { utc_offset = 10, zone_id = "West Pacific Standard Time", zone_file="Pacific/Guan"},
+                new ZoneEntry() { utc_offset = 10, zone_id = "West Pacific Standard Time", zone_file="Pacific/Guam"},
                 new ZoneEntry() { utc_offset = 10, zone_id = "Tasmania Standard Time", zone_file="Australia/Hobart"},
                 
                 new ZoneEntry() { utc_offset = 11, zone_id = "Vladivostok Standard Time", zone_file="Asia/Vladivostok"},
