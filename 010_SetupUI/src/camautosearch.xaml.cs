@@ -603,7 +603,7 @@ namespace SetupUI
                     new_vendor = entry.new_vendor;
                     if (entry.model == "" || entry.model == null)
                         new_model = entry.new_model;
-                    else if (String.Compare(model, entry.model, true) >= 0)
+                    else if (String.Compare(model, entry.model, true) == 0)
                     {
                         new_model = entry.new_model;
                     }
@@ -620,6 +620,8 @@ namespace SetupUI
         /// </summary>
         private void btn_search_Click(object sender, RoutedEventArgs e)
         {
+            if (get_cam_probe_data_thread != null && get_cam_probe_data_thread.IsAlive)
+                return;
             listView_probe.ItemsSource = null;
             global_vars.cam_probe_list.Clear();
             cam_probe_list.Clear();
@@ -951,11 +953,15 @@ namespace SetupUI
         private void win_auto_search_Loaded(object sender, RoutedEventArgs e)
         {
             loadActuralBitmap();
+            // Loading the globals also replaces the merged dictionaries with the language file. It
+            // must run before set_ui_new_style, because that method adds the style dictionary
+            // afterwards and Clear would remove it.
+            initial_global_variables();
 
             timeout_load_data();
             // Shows rows from the last search, because global_vars.cam_probe_list outlives the
-            // dialog. This runs before initial_global_variables, so the nvr_ip filter and the
-            // camera names use the values set earlier.
+            // dialog. This runs after initial_global_variables, so the nvr_ip filter and the
+            // camera names use the loaded values.
             ui_set_cam_probe_data(0);
             listView_probe.ItemsSource = item_source_list;
             if (listView_probe.Items.Count > 0)
@@ -970,10 +976,6 @@ namespace SetupUI
             
             chk_onvif.IsChecked = global_vars.use_onvif;
             chk_enable_stream2.IsChecked = STREAM2_ENABLE;
-            // Loading the globals also replaces the merged dictionaries with the language file. It
-            // must run before set_ui_new_style, because that method adds the style dictionary
-            // afterwards and Clear would remove it.
-            initial_global_variables();
             set_ui_new_style();
 
             tbox_default_user.Text = default_user;
