@@ -358,10 +358,15 @@ namespace SetupUI
             cgi_request.set_cgi_param("name", login_name);
             cgi_request.set_cgi_param("passwd", login_passwd);
             cgi_request.set_cgi_param("action", "get");
-            // When the request fails it returns before the Dispatcher call, so reccfg_list keeps
-            // its old data and the wait cursor set by the caller is never cleared.
+            // When the request fails it only clears the wait cursor set by the caller, so
+            // reccfg_list keeps its old data.
             if (cgi_request.GetResponse(5) != 0)
             {
+                Dispatcher.Invoke(new Action(() =>
+                {
+                    System.Windows.Input.Mouse.OverrideCursor = null;
+                }
+                ));
                 return;
             }
             // A new list is assigned and filled here on the worker thread; no lock is taken around
@@ -824,7 +829,7 @@ namespace SetupUI
                cfg.alarm_vstream_num = (bool)rad_event_stream2.IsChecked ? 1 : 0;
 
                cfg.pre_ev_secs = cbox_pre_alarm_time.SelectedIndex;
-               cfg.post_ev_secs = (int)cbox_post_alarm_min_time.SelectedValue * 60 + (int)cbox_post_alarm_time.SelectedValue;
+               cfg.post_ev_secs = (int)cbox_post_alarm_min_time.SelectedValue * 60 + (cbox_post_alarm_time.SelectedValue != null ? (int)cbox_post_alarm_time.SelectedValue : (cur_reccfg != null ? cur_reccfg.post_ev_secs % 60 : 0));
 
                UInt64 mask = 0;
                for (int i = 0; i < cam_num; i++)
