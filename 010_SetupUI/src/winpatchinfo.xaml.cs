@@ -226,11 +226,18 @@ namespace SetupUI
                     (setupui_globals.using_https ? setupui_globals.https_port.ToString() : Convert.ToString(setupui_globals.web_port)) + "/cgi-bin/debug.cgi";
 
                 client2.QueryString = nvc;
+                try
+                {
                 using (Stream stream = client2.OpenRead(url))
                 using (StreamReader reader = new StreamReader(stream))
                 {
                     string info = reader.ReadToEnd();
                     tbox_contents.Text = info;
+                }
+                }
+                catch (WebException ex)
+                {
+                    MessageBox.Show(ex.Message);
                 }
             }
         }
@@ -309,6 +316,8 @@ namespace SetupUI
                     (setupui_globals.using_https ? setupui_globals.https_port.ToString() : Convert.ToString(setupui_globals.web_port)) + "/cgi-bin/debug.cgi";
 
                 client.QueryString = nvc;
+                try
+                {
                 using (Stream stream = client.OpenRead(url))
                 using (StreamReader reader = new StreamReader(stream))
                 {
@@ -325,6 +334,11 @@ namespace SetupUI
                     {
                         do_reboot();
                     }
+                }
+                }
+                catch (WebException ex)
+                {
+                    MessageBox.Show(ex.Message);
                 }
             }
         }
@@ -396,6 +410,11 @@ namespace SetupUI
         {
             Mouse.OverrideCursor = null;
 
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message);
+                return;
+            }
             MessageBox.Show(this.FindResource("Patch file has been downloaded.") as string);
         }
 
@@ -421,6 +440,8 @@ namespace SetupUI
                 string url = (setupui_globals.using_https ? "https://" : "http://") + setupui_globals.nvr_ip + ":" +
                     (setupui_globals.using_https ? setupui_globals.https_port.ToString() : Convert.ToString(setupui_globals.web_port)) + "/cgi-bin/debug.cgi";
                 client.QueryString = nvc;
+                try
+                {
                 using (Stream stream = client.OpenRead(url))
                 using (StreamReader reader = new StreamReader(stream))
                 {
@@ -433,6 +454,12 @@ namespace SetupUI
                     {
                         MessageBox.Show(this.FindResource("Failed to remove all the patch files!") as string);
                     }
+                }
+                }
+                catch (WebException ex)
+                {
+                    MessageBox.Show(ex.Message);
+                    return;
                 }
                 if (MessageBox.Show(this.FindResource("Reboot now ?") as string, this.FindResource("Reboot") as string, MessageBoxButton.YesNoCancel, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
@@ -455,7 +482,7 @@ namespace SetupUI
                 return;
 
                 dataView.SortDescriptions.Clear();
-            CollectionViewSource.GetDefaultView(listView_patch.ItemsSource).SortDescriptions.Add(new SortDescription(bind_target, ListSortDirection.Descending));
+            CollectionViewSource.GetDefaultView(listView_patch.ItemsSource).SortDescriptions.Add(new SortDescription(bind_target, direction));
             dataView.Refresh();
         }
 
