@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -88,6 +89,46 @@ namespace Window_Main_Control
         private void RaisePropertyChanged(object param)
         {
             base.OnPropertyChanged((PropertyChangedEventArgs)param);
+        }
+
+        /// <summary>
+        /// Runs the given change on the creator thread and waits for it to finish.
+        /// </summary>
+        private void RunOnCreatorThread(Action action)
+        {
+            if (System.Threading.SynchronizationContext.Current == _synchronizationContext)
+            {
+                action();
+            }
+            else
+            {
+                _synchronizationContext.Send(_ => action(), null);
+            }
+        }
+
+        protected override void InsertItem(int index, T item)
+        {
+            RunOnCreatorThread(() => base.InsertItem(index, item));
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            RunOnCreatorThread(() => base.RemoveItem(index));
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            RunOnCreatorThread(() => base.SetItem(index, item));
+        }
+
+        protected override void MoveItem(int oldIndex, int newIndex)
+        {
+            RunOnCreatorThread(() => base.MoveItem(oldIndex, newIndex));
+        }
+
+        protected override void ClearItems()
+        {
+            RunOnCreatorThread(() => base.ClearItems());
         }
         #endregion
     }
