@@ -62,9 +62,8 @@ namespace Window_Main_Control
 		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			if (AppInfo.AppQuit == true) {
-				// close() calls Close() again from inside Closing; WPF throws when Close is called
-				// while the window is already closing.
-				close();
+				// The window is already closing, so mark it as quitting and let the close proceed.
+				m_Quit = 1;
 			} else {
 				if (m_Quit == 0) {			         
 					e.Cancel = true;
