@@ -2732,14 +2732,18 @@ namespace Window_Main_Control
                 // 0 closes the selection popup, pairing with the 1 sent when the right mouse
                 // button opens it.
                 LayoutSelectionHandler(0);
+                bool fixed_shown = btn_layout1.IsChecked == true ||
+                    btn_layout2.IsChecked == true ||
+                    btn_layout3.IsChecked == true ||
+                    btn_layout4.IsChecked == true;
                 btn_layout1.IsChecked = false;
                 btn_layout2.IsChecked = false;
                 btn_layout3.IsChecked = false;
                 btn_layout4.IsChecked = false;
                 btn_layout_opt.IsChecked = true;
-                // The layout change goes out only when the pick differs from the current option
-                // layout. Re-picking the same one just re-checks the button.
-                if (opt_layout != m_CurOptLayout)
+                // The layout change goes out when the pick differs from the current option
+                // layout or a fixed layout was showing. Otherwise it just re-checks the button.
+                if (opt_layout != m_CurOptLayout || fixed_shown)
                 {
                     m_CurOptLayout = opt_layout;
                     LayoutChangeHandler(m_CurOptLayout, 1);
