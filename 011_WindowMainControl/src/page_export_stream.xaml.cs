@@ -289,7 +289,8 @@ namespace Window_Main_Control
             {
                 if (!String.IsNullOrEmpty(s))
                 {
-                    ch = (int)int.Parse(s);
+                    if (!int.TryParse(s, out ch))
+                        continue;
 
                     if (ch >= 1 && ch <= AppInfo.numCams)
                     {
@@ -888,7 +889,7 @@ namespace Window_Main_Control
                                         stat_tbox.Text = finishedString + runningString;
                                     });
 
-                                    fs = new FileStream(fname, FileMode.OpenOrCreate);
+                                    fs = new FileStream(fname, FileMode.Create);
                                     stage = ExportStage.EXPORT_DO_RECEIVING;
                                 }
                             }
@@ -971,7 +972,7 @@ namespace Window_Main_Control
                     t_sock.Close();
                 }
 
-                if (selCam == 0)
+                if (selCam == 0 || !is_alive)
                     break;
 
                 Console.WriteLine("export go to export next file {0}", selCam);
