@@ -257,7 +257,7 @@ namespace Window_Main_Control
 		{
 			Console.WriteLine("page_func2 update_gps_panel with mode {0}", mode);
 			
-			m_GpsMode = 0;
+			m_GpsMode = (mode == 1) ? 1 : 0;
 			if (mode == 0)
 				tab_main.SelectedIndex = 0;
 			if (m_TabGps != null)
