@@ -182,6 +182,10 @@ namespace Window_Main_Control
             // Runs on every Loaded, not just the first, so returning to this page always selects
             // the event tab even when playback mode had selected the timeline.
             tab_main.SelectedIndex = 0;
+            if (!m_PageLoaded)
+            {
+                function_changed();
+            }
             m_PageLoaded = true;
         }
 
