@@ -968,15 +968,24 @@ namespace Window_Main_Control
 
 				AppInfo.serverAddr = tbox_ip.Text;
 
+				int port;
+				if (!int.TryParse(tbox_port.Text, out port))
+				{
+					System.Windows.MessageBox.Show(Window_Main_Control.Properties.Resources.string_err_port_empty);
+					m_LoginProceeding = false;
+					m_ReturnPressed = false;
+					return;
+				}
+
 				if (chbox_ssl.IsChecked == true)
 				{
-					AppInfo.httpsPort = int.Parse(tbox_port.Text);
+					AppInfo.httpsPort = port;
 					AppInfo.webPort = AppInfo.httpsPort;
 					AppInfo.useSSL = 1;
 				}
 				else
 				{
-					AppInfo.httpPort = int.Parse(tbox_port.Text);
+					AppInfo.httpPort = port;
 					AppInfo.webPort = AppInfo.httpPort;
 					AppInfo.useSSL = 0;
 				}
@@ -1337,15 +1346,18 @@ namespace Window_Main_Control
 					}
 				}
 
-				if (cbox_resolution.SelectedIndex == 0)
+				if (cbox_resolution != null)
 				{
-					AppInfo.AppWidth = 1366;
-					AppInfo.AppHeight = 768;
-				}
-				else
-				{
-					AppInfo.AppWidth = 1920;
-					AppInfo.AppHeight = 1080;
+					if (cbox_resolution.SelectedIndex == 0)
+					{
+						AppInfo.AppWidth = 1366;
+						AppInfo.AppHeight = 768;
+					}
+					else
+					{
+						AppInfo.AppWidth = 1920;
+						AppInfo.AppHeight = 1080;
+					}
 				}
 
 				LoginOKHandler(this);
@@ -2669,15 +2681,24 @@ namespace Window_Main_Control
 
 				AppInfo.serverAddr = tbox_ip.Text;
 
+				int port;
+				if (!int.TryParse(tbox_port.Text, out port))
+				{
+					System.Windows.MessageBox.Show(Window_Main_Control.Properties.Resources.string_err_port_empty);
+					m_LoginProceeding = false;
+					m_ReturnPressed = false;
+					return;
+				}
+
 				if (chbox_ssl.IsChecked == true)
 				{
-					AppInfo.httpsPort = int.Parse(tbox_port.Text);
+					AppInfo.httpsPort = port;
 					AppInfo.webPort = AppInfo.httpsPort;
 					AppInfo.useSSL = 1;
 				}
 				else
 				{
-					AppInfo.httpPort = int.Parse(tbox_port.Text);
+					AppInfo.httpPort = port;
 					AppInfo.webPort = AppInfo.httpPort;
 					AppInfo.useSSL = 0;
 				}
