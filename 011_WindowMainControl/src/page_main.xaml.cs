@@ -1428,7 +1428,7 @@ namespace Window_Main_Control
 
                 /* ISPD-506: update server's layout and video on changing to new pane */
                 if (AppInfo.Type != AppType.TYPE_CMS && AppInfo.Type != AppType.TYPE_CMS_P)
-                    if (AppInfo.Type == AppType.TYPE_NVR_IPUX)
+                    if (AppInfo.Type == AppType.TYPE_NVR_IPUX && m_CurDevice != null)
                         nvr_display_set_server(m_CurDevice);
 
                 if (AppInfo.Container_Type == AppContainerType.CONTAINER_STANDALONE)
@@ -2570,6 +2570,7 @@ namespace Window_Main_Control
                                         {
                                             this.Dispatcher.BeginInvoke((Action)(() =>
                                             {
+                                                if (pwin == null) return;
                                                 pwin.popup_talkvideo(AppInfo.serverAddr, AppInfo.streamPort, event_arg, 60);
                                                 pwin.Show();
 
@@ -2905,6 +2906,8 @@ namespace Window_Main_Control
                                         AppInfo.CMS_User.Device[idx].devstat.storage.mode = 0;
                                         AppInfo.CMS_User.Device[idx].devstat.storage.stat = 0;
                                         AppInfo.CMS_User.Device[idx].devstat.storage.hdnum = 0;
+                                        AppInfo.CMS_User.Device[idx].devstat.video.Clear();
+                                        AppInfo.CMS_User.Device[idx].devstat.record.Clear();
                                         for (int i = 0; i < AppInfo.CMS_User.Device[idx].ChannelNum; ++i)
                                         {
                                             AppInfo.CMS_User.Device[idx].devstat.video.Add(0);
