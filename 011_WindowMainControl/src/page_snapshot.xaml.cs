@@ -185,7 +185,8 @@ namespace Window_Main_Control
             // Taken from the dialog rather than the text box. The box is read-only and is only
             // filled from this dialog, so the two agree.
             dstDir = dlg.SelectedPath;
-            DateTime dt = DateTime.Parse(imgTime);
+            DateTime dt;
+            DateTime.TryParse(imgTime, out dt);
             // A throwaway file named from the camera number and the image ticks. It is created and
             // then deleted only to prove the folder is writable before any encoding starts.
             string probe = dstDir + "\\" + (camId + 1).ToString() + "_" + dt.Ticks.ToString();
@@ -271,6 +272,7 @@ namespace Window_Main_Control
             catch (Exception se)
             {
                 System.Console.WriteLine("save_click exception = {0}", se.Message);
+                MessageBox.Show(se.Message);
             }
         }
 
