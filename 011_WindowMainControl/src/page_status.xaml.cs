@@ -361,6 +361,8 @@ namespace Window_Main_Control
 
                 if (ret == 0)
                 {
+                  try
+                  {
                     XmlDocument aXmlDoc = httpReq.xml_doc;
 
                     XmlNodeList _nodeList;
@@ -450,6 +452,14 @@ namespace Window_Main_Control
                         if (AppInfo.curFunc != AppFunction.FUNC_PLAY)
                             this.Dispatcher.BeginInvoke(new UpdateStatusCB(update_status), null);
                     }
+                  }
+                  catch (FormatException)
+                  {
+                      // A field that cannot be read leaves the remaining values until the next cycle.
+                  }
+                  catch (OverflowException)
+                  {
+                  }
                 }
 
                 Thread.Sleep(10000);
