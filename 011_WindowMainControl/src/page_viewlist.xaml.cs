@@ -1497,6 +1497,8 @@ namespace Window_Main_Control
                         // m_CurVideoIdx == -1 means a whole page is shown, so the rotation steps
                         // through pages of the current view. Any other value means a single camera
                         // is enlarged, so it steps through the cameras of the current page.
+                        lock (m_viewCreateLock)
+                        {
                         if (m_CurVideoIdx == -1)
                         {
 
@@ -1533,10 +1535,10 @@ namespace Window_Main_Control
                                     // current page was the last one or was not found at all. In
                                     // that case the rotation wraps to the first page, unless that
                                     // first page is already the one shown. If the view has no
-                                    // pages, child_device[0] throws here.
+                                    // pages, nothing changes.
                                     if (m_CurPageId != -1)
                                     {
-                                        if (m_CurPageId == view.child_device[0].id)
+                                        if (view.child_device.Count == 0 || m_CurPageId == view.child_device[0].id)
                                         {
                                         }
                                         else
@@ -1613,6 +1615,7 @@ namespace Window_Main_Control
                                 }
                             }
 
+                        }
                         }
                         Console.WriteLine("page_viewlist SwitchWorkerThread ViewId:{0} PageId:{1} VideoIdx:{2}", m_CurViewId, m_CurPageId, m_CurVideoIdx);
                     }
