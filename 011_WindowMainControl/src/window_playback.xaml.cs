@@ -68,7 +68,12 @@ namespace Window_Main_Control
             // is allowed to close.
             if (AppInfo.AppQuit)
             {
-                close();
+                if (m_Quit == 0)
+                {
+                    m_Quit = 1;
+                    m_Video_playback.stop();
+                    m_Video_playback.quit();
+                }
             }
             else
             {
