@@ -632,6 +632,12 @@ namespace VideoMediaElementCore
                     {
                         // if the receive count = 0, 
                         // this network may be down
+                        if (rcved == 0)
+                        {
+                            clientState = ClientState.STATE_DISCONNBYSERV;
+                            recvThrQuit = 1;
+                            return temp;
+                        }
                     }
                                        
                 }
