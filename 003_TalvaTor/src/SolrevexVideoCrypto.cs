@@ -285,6 +285,9 @@ namespace TalvaTor
             for (int i = 0; i < aes_key_len; i++)
                 input_bytes[i] = 0x00;
 
+            if (input_enc.Length > aes_key_len)
+                return string.Empty;
+
             Buffer.BlockCopy(Encoding.UTF8.GetBytes(input_enc), 0, input_bytes, 0, input_enc.Length);
             ap_print_bytes(input_bytes, aes_key_len);
 
