@@ -879,7 +879,9 @@ namespace CmsSetupUI
 			if (gbox_dev_info.IsEnabled == false) return;
 
 			// The password is not part of this check.
-			if (tbox_ip.Text == "" || tbox_login_name.Text == "" || tbox_port.Text == "")
+			int port_val;
+			if (tbox_ip.Text == "" || tbox_login_name.Text == "" || !int.TryParse(tbox_port.Text, out port_val)
+				|| (global_vars.CMS_SERVER && !int.TryParse(tbox_https_port.Text, out port_val)))
 			{
 				MessageBox.Show(FindResource("Insufficient Data: IP, Port, Login name and Password are needed!") as string);
 				return;
