@@ -889,7 +889,10 @@ namespace Window_Main_Control
             if (string.IsNullOrEmpty(preset_tbox.Text) == false)
             {
                 m_MouseDown = false;
-                PTZPreset = int.Parse(preset_tbox.Text);
+                int preset;
+                if (!int.TryParse(preset_tbox.Text, out preset))
+                    return;
+                PTZPreset = preset;
                 var ptz = new PTZControl();
 
                 ptz.camId = m_CamId;
@@ -924,7 +927,10 @@ namespace Window_Main_Control
             if (string.IsNullOrEmpty(preset_tbox.Text) == false)
             {
                 m_MouseDown = false;
-                PTZPreset = int.Parse(preset_tbox.Text);
+                int preset;
+                if (!int.TryParse(preset_tbox.Text, out preset))
+                    return;
+                PTZPreset = preset;
                 var ptz = new PTZControl();
 
                 ptz.camId = m_CamId;
@@ -942,7 +948,10 @@ namespace Window_Main_Control
             if (string.IsNullOrEmpty(speed_tbox.Text) == false)
             {
                 m_MouseDown = false;
-                Speed = int.Parse(speed_tbox.Text);
+                int speed;
+                if (!int.TryParse(speed_tbox.Text, out speed))
+                    return;
+                Speed = speed;
                 var ptz = new PTZControl();
 
                 ptz.camId = m_CamId;
