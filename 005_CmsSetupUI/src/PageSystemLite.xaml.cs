@@ -288,8 +288,7 @@ namespace CmsSetupUI
 
         /// <summary>
         /// Returns the stored default_device value. It returns -1 when the file is missing, the key
-        /// is absent, or an exception occurs. Reading stops at the first empty line, so keys after
-        /// a blank line are never seen.
+        /// is absent, or an exception occurs.
         /// </summary>
         int get_default_deivce_idx()
         {
@@ -303,7 +302,7 @@ namespace CmsSetupUI
                     char[] splitchar = { '\n', '=', '\r', '\t' };
                     int id = (-1);
                     string s = sr.ReadLine(), val;
-                    while (s != null && s != "")
+                    while (s != null)
                     {
                         string[] strs = s.Split(splitchar, StringSplitOptions.RemoveEmptyEntries);
                         // RemoveEmptyEntries guarantees strs[0] is non-empty, so indexing [0] is
@@ -596,8 +595,7 @@ namespace CmsSetupUI
 
         /// <summary>
         /// Returns the has_status value, or -1 when the file or key is missing or on an exception.
-        /// As with default_device, an unparsable value yields 0, and reading stops at the first
-        /// blank line.
+        /// As with default_device, an unparsable value yields 0.
         /// </summary>
         int get_default_titlebar_config()
         {
@@ -612,7 +610,7 @@ namespace CmsSetupUI
                     char[] splitchar = { '\n', '=', '\r', '\t' };
 
                     string s = sr.ReadLine(), val;
-                    while (s != null && s != "")
+                    while (s != null)
                     {
                         string[] strs = s.Split(splitchar, StringSplitOptions.RemoveEmptyEntries);
                         if (strs != null && strs.Count() > 1 && strs[0][0] != '#')
