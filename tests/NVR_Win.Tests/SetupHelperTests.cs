@@ -282,5 +282,54 @@ namespace NVR_Win.Tests
             Assert.Equal(5, cgi.online_result());
             Assert.Equal(5, cgi.offline_result(new LicConfig()));
         }
+
+        [Fact]
+        public void adserver_domain_save_keeps_the_lines_after_a_blank_line()
+        {
+            File.WriteAllText(dir + @"\cms_config.ini", "default_device=2" + Environment.NewLine + Environment.NewLine + "has_status=1" + Environment.NewLine);
+            var ad = new AdServer(dir) { ip = "127.0.0.1", port = 389, domain = "corp.local", user = "ldap", pass = "secret" };
+            Assert.Equal(0, ad.SaveConfig(true));
+
+            Assert.Contains("has_status=1", File.ReadAllText(dir + @"\cms_config.ini"));
+            Assert.True(new AdServer(dir).get_domain_enabled());
+        }
+
+        [Fact]
+        public void adserver_password_with_an_equals_sign_reads_back_whole()
+        {
+            File.WriteAllText(dir + @"\cms_config.ini", "");
+            var ad = new AdServer(dir) { ip = "127.0.0.1", port = 389, domain = "corp.local", user = "ldap", pass = "se=cr=et" };
+            Assert.Equal(0, ad.SaveConfig(true));
+
+            var read = new AdServer(dir);
+            Assert.Equal(0, read.ParseConfig());
+            Assert.Equal("se=cr=et", read.pass);
+        }
+
+        [Fact]
+        public void client_sound_save_keeps_the_screen_layout()
+        {
+            ClientSettings.CLIENT_SETTING_FILE = Path.Combine(dir, "ClientSettings.ini");
+            var cs = new ClientSettings { switch_time = 30 };
+            cs.live_screen_args[0] = "cmsp 127.0.0.1 80 admin 1234 group 7 2x2";
+            Assert.Equal(0, cs.SaveConfig());
+
+            Assert.Equal(0, new ClientSettings().SaveSndConfig(1, "alarm.wav", 20));
+
+            var read = new ClientSettings();
+            Assert.Equal(0, read.ParseSndConfig());
+            Assert.Equal(0, read.ParseScreenConfig());
+            Assert.Equal(new object[] { 1, "alarm.wav", 20, cs.live_screen_args[0], 7, 30 },
+                new object[] { read.snd_enable, read.snd_file, read.play_time, read.live_screen_args[0],
+                               read.live_screen_group_id[0], read.switch_time });
+        }
+
+        [Fact]
+        public void ad_info_with_a_wrong_password_fails()
+        {
+            // As winadserver loads the AD settings from the CMS.
+            var cgi = new CGIRequest("127.0.0.1", dev.HttpPort, "admin", "4321", "aduser.cgi");
+            Assert.Equal(-1, cgi.ParseXmlToAdInfo(new AdServer(dir), new AdUsrTree()));
+        }
     }
 }

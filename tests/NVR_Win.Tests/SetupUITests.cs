@@ -162,5 +162,34 @@ namespace NVR_Win.Tests
             Assert.Equal(-1, req.GetXmlErrorCode());
             Assert.Equal(-1, request("nothing.cgi").GetConfigData(new List<View>()));
         }
+
+        [Fact]
+        public void camera_set_keeps_a_device_password_with_separators_in_one_value()
+        {
+            var cams = new List<CamCfg>();
+            request("camera.cgi").GetConfigData(cams);
+            cams[2].device.user = "admin";
+            cams[2].device.pass = "a&b=c";
+            Assert.Equal(0, request("camera.cgi").SaveConfigData(2, cams[2]));
+            string body = dev.last_body("camera.cgi");
+            Assert.Contains("&dev_user2=admin&", body);
+            Assert.Contains("&dev_pass2=a%26b%3Dc&", body);
+        }
+
+        [Fact]
+        public void non_ascii_login_name_reaches_the_device_as_utf8()
+        {
+            new CGIRequest("127.0.0.1", dev.HttpPort, "Jürgen", "1234", "login.cgi").ParseXmlToSectionKey();
+            Assert.StartsWith("name=Jürgen&passwd=1234", dev.last_body("login.cgi"));
+        }
+
+        [Fact]
+        public void west_europe_and_west_pacific_name_real_zone_files()
+        {
+            int i = SetupUI.ZoneTab.get_zone_info("W. Europe Standard Time");
+            Assert.Equal("Europe/Amsterdam", SetupUI.ZoneTab.zonelist[i].zone_file);
+            int j = SetupUI.ZoneTab.get_zone_info("West Pacific Standard Time");
+            Assert.Equal("Pacific/Guam", SetupUI.ZoneTab.zonelist[j].zone_file);
+        }
     }
 }

@@ -13,6 +13,13 @@ namespace NVR_Win.Tests
             Assert.Equal("ED1C5C9AD63669E52DCA4A3BBFF5FA2B" + new string('0', 32), enc);
             Assert.Equal("1234", new SolrevexVideoCrypto().ap_decrypt(enc + ":" + enc));
         }
+
+        [Fact]
+        public void a_password_too_long_for_the_block_with_its_suffix_encrypts_to_empty()
+        {
+            SolrevexVideoCrypto crypto = new SolrevexVideoCrypto();
+            Assert.Equal(string.Empty, crypto.ap_encrypt(new string('a', 30)));
+        }
     }
 }
 

@@ -113,5 +113,18 @@ namespace NVR_Win.Tests
             Assert.Equal("2024/01/01 00:20:00", logs[1].stime);
             Assert.Equal("gate", logs[1].remark);
         }
+
+        [Fact]
+        public void a_second_event_search_on_the_same_request_sends_each_filter_once()
+        {
+            ELogCondition cond = new ELogCondition { from_t = "1704067200", to_t = "1704153599", from_ln = 0, to_ln = 499, n_events = 1 };
+            cond.events[0] = "1";
+            cond.arg[0] = "0";
+            CGIRequest req = request("eventlog.cgi");
+            Assert.Equal(0, req.SaveConfigData(cond, "en-US"));
+            string first = dev.last_body("eventlog.cgi");
+            Assert.Equal(0, req.SaveConfigData(cond, "en-US"));
+            Assert.Equal(first, dev.last_body("eventlog.cgi"));
+        }
     }
 }

@@ -199,5 +199,68 @@ namespace NVR_Win.Tests
             parser.closeFile();
             File.Delete(path);
         }
+
+        [Fact]
+        public void a_connection_closed_in_the_middle_of_a_reply_ends_the_worker()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            SolrevexVideoSourceReader r = new SolrevexVideoSourceReader(1, SourceType.REMOTE_LIVE);
+            Socket s = null;
+            try
+            {
+                r.set_server("127.0.0.1", port, string.Empty, string.Empty, string.Empty);
+                s = l.AcceptSocket();
+                // a video reply ("SACK", type 2, 1000 bytes) of which only 100 bytes arrive, then the server ends its side
+                byte[] reply = new byte[8 + 100];
+                BitConverter.GetBytes(((uint)'S' << 24) | ((uint)'A' << 16) | ((uint)'C' << 8) | (uint)'K').CopyTo(reply, 0);
+                BitConverter.GetBytes((2u << 24) | 1000u).CopyTo(reply, 4);
+                s.Send(reply);
+                s.Shutdown(SocketShutdown.Send);
+                for (int i = 0; i < 250 && r.get_conn_stat() != ConnStat.CLOSED; i++)
+                {
+                    Thread.Sleep(20);
+                }
+                Assert.Equal(ConnStat.CLOSED, r.get_conn_stat());
+            }
+            finally
+            {
+                r.close();
+                if (s != null) s.Close();
+                l.Stop();
+            }
+        }
+
+        [Fact]
+        public void searching_past_the_last_frame_of_a_recording_returns()
+        {
+            string path = write_apf(1);
+            byte[] rest = new byte[24 + 2 * (24 + 10)];
+            rest[0] = 201;                                          // control header: next control at 1000000 ms
+            BitConverter.GetBytes(1000000).CopyTo(rest, 4);
+            for (int f = 0; f < 2; f++)
+            {
+                int at = 24 + f * (24 + 10);
+                rest[at] = 101;                                     // video frame header: pts, size 10
+                rest[at + 1] = (byte)(f == 0 ? 1 : 0);
+                BitConverter.GetBytes(f * 40).CopyTo(rest, at + 4);
+                BitConverter.GetBytes(10).CopyTo(rest, at + 8);
+                BitConverter.GetBytes((long)(f == 0 ? 0 : 34)).CopyTo(rest, at + 16);
+            }
+            using (FileStream fs = new FileStream(path, FileMode.Append))
+            {
+                fs.Write(rest, 0, rest.Length);
+            }
+            apfParser parser = new apfParser();
+            apfParser.ApfInfo info = new apfParser.ApfInfo();
+            Assert.Equal(0, parser.openFile(path, ref info));
+            apfParser.ApfFrame frame = new apfParser.ApfFrame();
+            Thread t = new Thread(() => parser.findIFrame(5000, info, ref frame)) { IsBackground = true };
+            t.Start();
+            Assert.True(t.Join(5000));
+            parser.closeFile();
+            File.Delete(path);
+        }
     }
 }
