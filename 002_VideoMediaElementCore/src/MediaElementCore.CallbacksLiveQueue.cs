@@ -21,15 +21,15 @@ namespace VideoMediaElementCore
         public delegate void SnapShotCB3(int pos, string path, int opendlg);
 
         /// <summary>
-        /// One frame of _display_video_image: bq runs on the UI thread and shows the frame's own
+        /// One frame of _display_video_image: show runs on the UI thread and shows the frame's own
         /// bitmap stretched over the canvas, the time stamp and a tag change.
         /// </summary>
-        private class o
+        private class FrameDisplayJob
         {
             public Image tg;
             public int ww;
             public int hh;
-            public MediaElementCore bo;
+            public MediaElementCore core;
             public WriteableBitmap bp;
             public int index;
             public int update;
@@ -38,7 +38,7 @@ namespace VideoMediaElementCore
             public bool tagchg;
             public string stampstr;
 
-            public void bq()
+            public void show()
             {
                 if (update == 1 || bp == null)
                 {
@@ -47,14 +47,14 @@ namespace VideoMediaElementCore
                     tg.Height = hh;
                     Canvas.SetLeft(tg, 0);
                     Canvas.SetTop(tg, 0);
-                    tg.RenderTransform = new ScaleTransform(bo.cv_video.ActualWidth / ww, bo.cv_video.ActualHeight / hh);
-                    bo.videoBmp = bmp;
+                    tg.RenderTransform = new ScaleTransform(core.cv_video.ActualWidth / ww, core.cv_video.ActualHeight / hh);
+                    core.videoBmp = bmp;
                 }
-                bo.m_caminfo.MyVideoTimeStampStr = stampstr;
+                core.m_caminfo.MyVideoTimeStampStr = stampstr;
                 if (tagchg)
                 {
-                    bo.tagBgBorder.Visibility = bo.tagisshow ? Visibility.Visible : Visibility.Hidden;
-                    bo.tagSTBlock.Visibility = bo.tagisshow ? Visibility.Visible : Visibility.Hidden;
+                    core.tagBgBorder.Visibility = core.tagisshow ? Visibility.Visible : Visibility.Hidden;
+                    core.tagSTBlock.Visibility = core.tagisshow ? Visibility.Visible : Visibility.Hidden;
                 }
             }
         }

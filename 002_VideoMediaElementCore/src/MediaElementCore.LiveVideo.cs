@@ -308,39 +308,39 @@ namespace VideoMediaElementCore
         }
 
         /// <summary>
-        /// Builds a fresh bitmap for this frame on the calling thread and hands it to tmpO.bq
+        /// Builds a fresh bitmap for this frame on the calling thread and hands it to job.show
         /// through a blocking Dispatcher.Invoke. Unlike display_video_image, a new WriteableBitmap
         /// is allocated for every call, whatever the previous size was.
         /// </summary>
         private void _display_video_image(int index, int ww, int hh, int bpp, int stride, int size, byte[] frame, Image tg, WriteableBitmap bp, int update)
         {
-            o tmpO = new o();
+            FrameDisplayJob job = new FrameDisplayJob();
 
-            tmpO.tg = tg;
+            job.tg = tg;
 
-            tmpO.ww = ww;
-            tmpO.hh = hh;
-            tmpO.bo = this;
-            tmpO.bp = bp;
-            tmpO.index = index;
-            tmpO.update = update;
-            tmpO.stride = stride;
+            job.ww = ww;
+            job.hh = hh;
+            job.core = this;
+            job.bp = bp;
+            job.index = index;
+            job.update = update;
+            job.stride = stride;
 
-            tmpO.bmp = null;
+            job.bmp = null;
 
             if (bpp == 24)
             {
-                tmpO.bmp = new WriteableBitmap(tmpO.ww, tmpO.hh, 96, 96, System.Windows.Media.PixelFormats.Rgb24, null);
+                job.bmp = new WriteableBitmap(job.ww, job.hh, 96, 96, System.Windows.Media.PixelFormats.Rgb24, null);
             }
             else
             {
-                tmpO.bmp = new WriteableBitmap(tmpO.ww, tmpO.hh, 96, 96, System.Windows.Media.PixelFormats.Bgr565, null);
+                job.bmp = new WriteableBitmap(job.ww, job.hh, 96, 96, System.Windows.Media.PixelFormats.Bgr565, null);
             }
 
-            tmpO.bmp.Lock();
-            tmpO.bmp.WritePixels(new Int32Rect(0, 0, tmpO.ww, tmpO.hh), frame.ToArray(), tmpO.stride, 0); 
-            tmpO.bmp.AddDirtyRect(new Int32Rect(0, 0, tmpO.ww, tmpO.hh));
-            tmpO.bmp.Unlock();
+            job.bmp.Lock();
+            job.bmp.WritePixels(new Int32Rect(0, 0, job.ww, job.hh), frame.ToArray(), job.stride, 0); 
+            job.bmp.AddDirtyRect(new Int32Rect(0, 0, job.ww, job.hh));
+            job.bmp.Unlock();
 
             // A pending aspect change resets the mode to 0, which means no aspect handling.
             if (keepAspectRatonChg == 1)
@@ -348,18 +348,18 @@ namespace VideoMediaElementCore
                 keepAspectRatio = 0;
             }
 
-            tmpO.tagchg = false;
+            job.tagchg = false;
             // The tag shows once videotime reaches tagstarttime and hides once it reaches
             // tagendtime. The end check runs second, so it wins when both apply.
             if (tagstarttime > 0 && !tagisshow && sinfo.videotime >= tagstarttime)
             {
-                tmpO.tagchg = true;
+                job.tagchg = true;
                 tagisshow = true;
             }
 
             if (tagendtime > 0 && sinfo.videotime >= tagendtime)
             {
-                tmpO.tagchg = true;
+                job.tagchg = true;
                 tagisshow = false;
             }
 
@@ -367,14 +367,14 @@ namespace VideoMediaElementCore
             int mm = (int)(sinfo.videotime % 1000);
             DateTime startDate = new DateTime(1970, 1, 1).AddSeconds(ss);
 
-            tmpO.stampstr = string.Empty;
+            job.stampstr = string.Empty;
             if (!isDemo)
             {
-                tmpO.stampstr = sinfo.vframe_num.ToString() + "/" + sinfo.dec_vframe_num.ToString();
+                job.stampstr = sinfo.vframe_num.ToString() + "/" + sinfo.dec_vframe_num.ToString();
             }
             else
             {
-                tmpO.stampstr = string.Format("{0:0000}", startDate.Year) + "/" +
+                job.stampstr = string.Format("{0:0000}", startDate.Year) + "/" +
                                                 string.Format("{0:00}", startDate.Month) + "/" +
                                                 string.Format("{0:00}", startDate.Day) + " " +
                                                 string.Format("{0:00}", startDate.Hour) + ":" +
@@ -382,7 +382,7 @@ namespace VideoMediaElementCore
                                                 string.Format("{0:00}", startDate.Second);
             }
             // Invoke blocks the worker until the UI thread has applied the frame.
-            this.Dispatcher.Invoke(new Action(tmpO.bq));      
+            this.Dispatcher.Invoke(new Action(job.show));      
         }
 
         /// <summary>

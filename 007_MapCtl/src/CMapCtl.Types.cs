@@ -114,7 +114,7 @@ namespace MapCtl
         public delegate void map_node_selected_Delegate(string node_uuid);
         public delegate void map_restored_Delegate();
 
-        private void ao()
+        private void redraw_all_labels()
         {
             // The wait cursor overrides every element while labels on the map and the tree are
             // redrawn; it must be cleared at the end, because an exception before the reset leaves
@@ -134,7 +134,7 @@ namespace MapCtl
         }
 
 
-        private void ap()
+        private void reload_current_map()
         {
             // With no map loaded there is nothing to reload, so the call is skipped.
             if (cur_map != null)

@@ -199,8 +199,8 @@ namespace SetupHelperDll
 
             // nlogs is written only when the reply carries it, so otherwise the caller's value
             // stays unchanged.
-            XmlNode avoid_node = xml_doc.SelectSingleNode("EventLog/nlogs");
-            if (avoid_node != null) nlogs = Convert.ToInt32(avoid_node.InnerText);
+            XmlNode nlogs_node = xml_doc.SelectSingleNode("EventLog/nlogs");
+            if (nlogs_node != null) nlogs = Convert.ToInt32(nlogs_node.InnerText);
 
             XmlNodeList eventlog_list = xml_doc.SelectNodes("EventLog/Log");
 

@@ -502,9 +502,9 @@ namespace SetupHelperDll {
 
             if (xml_doc == null) return -1;
 
-            XmlNode fin_list = xml_doc.SelectSingleNode("/PatchInfo");
-            if (fin_list == null) return -1;
-            foreach (XmlNode node in fin_list.ChildNodes)
+            XmlNode patch_root = xml_doc.SelectSingleNode("/PatchInfo");
+            if (patch_root == null) return -1;
+            foreach (XmlNode node in patch_root.ChildNodes)
             {
                 PatchInfo pinfo = new PatchInfo();
                 if (node.NodeType == XmlNodeType.Element)

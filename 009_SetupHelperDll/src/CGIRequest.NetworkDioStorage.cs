@@ -335,15 +335,15 @@ namespace SetupHelperDll
             // loaded, SelectSingleNode throws.
             XmlDocument doc = xml_doc;
 
-            XmlNode aTESTList = doc.SelectSingleNode("/StatusInfo");
+            XmlNode status_node = doc.SelectSingleNode("/StatusInfo");
 
-            if (aTESTList == null)
+            if (status_node == null)
             {
                 return -1;
             }
 
 
-            foreach (XmlNode node in aTESTList.ChildNodes)
+            foreach (XmlNode node in status_node.ChildNodes)
             {
                 if (node.NodeType == XmlNodeType.Element)
                 {

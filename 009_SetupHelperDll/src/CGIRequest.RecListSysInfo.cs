@@ -675,7 +675,7 @@ namespace SetupHelperDll
                     {
                         if (n_child.Name == "infomation")
                         {
-                            int _mac = 0;
+                            int mac_count = 0;
                             foreach (XmlNode infomation in n_child.ChildNodes)
                             {
                                 if (infomation.NodeType == XmlNodeType.Element)
@@ -696,16 +696,16 @@ namespace SetupHelperDll
                                     {
                                         // Only the first two mac elements are kept, as mac1 and
                                         // mac2. Any further ones are counted but dropped.
-                                        if (_mac == 0)
+                                        if (mac_count == 0)
                                         {
                                             syscfg.mac1 = infomation.InnerText.Trim();
                                         }
-                                        else if (_mac == 1)
+                                        else if (mac_count == 1)
                                         {
                                             syscfg.mac2 = infomation.InnerText.Trim();
 
                                         }
-                                        _mac++;
+                                        mac_count++;
                                     }
                                     else if (infomation.Name == "dev_num")
                                     {

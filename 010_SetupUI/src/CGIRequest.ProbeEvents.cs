@@ -146,22 +146,22 @@ namespace SetupUI
             // entries are skipped below and take no index, so nvr_num can be larger than the
             // number of failover_ipN groups actually sent.
             this.set_cgi_param("nvr_num", failover_info.nvr_failover_list.Count.ToString());
-            int num2 = 0;
+            int sent_idx = 0;
             foreach (NvrConfigInfo info in failover_info.nvr_failover_list)
             {
-                // Entries with an empty IP are skipped. num2 is not advanced for them, so the
+                // Entries with an empty IP are skipped. sent_idx is not advanced for them, so the
                 // indices of the entries that are sent stay contiguous from 0.
                 if (info.nvr_ip == "")
                 {
                     continue;
                 }
-                this.set_cgi_param("failover_ip" + num2.ToString(), info.nvr_ip);
-                this.set_cgi_param("failover_enable" + num2.ToString(), info.enable.ToString());
-                this.set_cgi_param("failover_cam_num" + num2.ToString(), info.cam_num.ToString());
-                this.set_cgi_param("failover_host" + num2.ToString(), info.host);
-                this.set_cgi_param("failover_model" + num2.ToString(), info.model);
-                this.set_cgi_param("failover_mac" + num2.ToString(), info.mac);
-                num2++;
+                this.set_cgi_param("failover_ip" + sent_idx.ToString(), info.nvr_ip);
+                this.set_cgi_param("failover_enable" + sent_idx.ToString(), info.enable.ToString());
+                this.set_cgi_param("failover_cam_num" + sent_idx.ToString(), info.cam_num.ToString());
+                this.set_cgi_param("failover_host" + sent_idx.ToString(), info.host);
+                this.set_cgi_param("failover_model" + sent_idx.ToString(), info.model);
+                this.set_cgi_param("failover_mac" + sent_idx.ToString(), info.mac);
+                sent_idx++;
             }
             if (this.GetResponse(3) != 0)
             {
@@ -470,7 +470,7 @@ namespace SetupUI
                 };
                 // The idx attribute is parsed as UInt16 and then widened to int. It is only used
                 // to build the XPath filters for this event's tps and actions.
-                int num = Convert.ToUInt16(node.Attributes["idx"].Value);
+                int event_idx = Convert.ToUInt16(node.Attributes["idx"].Value);
                 XmlNode node2 = null;
                 // Event types 0x33, 0x34 and 0x35 are mapped to the three user event names sent in
                 // the same response. Any other type leaves user_event_name unset.
@@ -514,8 +514,8 @@ namespace SetupUI
                         // The periods are selected again by an XPath built from the event's idx
                         // attribute, not read from the current child node. With two events sharing
                         // the same idx, both would receive the periods of every matching tps node.
-                        string str3 = "/EventCfg/event" + "[@idx='" + num.ToString() + "']" + "/tps";
-                        XmlNodeList nodeList2 = xml_doc.SelectNodes(str3);
+                        string tps_xpath = "/EventCfg/event" + "[@idx='" + event_idx.ToString() + "']" + "/tps";
+                        XmlNodeList nodeList2 = xml_doc.SelectNodes(tps_xpath);
                         int num2 = 0;
                         List<TimePeriod> list2 = new List<TimePeriod>();
                         foreach (XmlNode node4 in nodeList2)
@@ -569,8 +569,8 @@ namespace SetupUI
                         // As with tps, the actions are selected by the event's idx rather than
                         // taken from the child node. An event whose idx is missing throws before
                         // this point, and one whose idx is duplicated would share its actions.
-                        string str4 = "/EventCfg/event" + "[@idx='" + num.ToString() + "']" + "/actions";
-                        XmlNodeList nodeList3 = xml_doc.SelectNodes(str4);
+                        string actions_xpath = "/EventCfg/event" + "[@idx='" + event_idx.ToString() + "']" + "/actions";
+                        XmlNodeList nodeList3 = xml_doc.SelectNodes(actions_xpath);
                         int num3 = 0;
                         List<EventAction> list3 = new List<EventAction>();
                         foreach (XmlNode node6 in nodeList3)
