@@ -8,7 +8,7 @@ using Xunit;
 
 namespace NVR_Win.Tests
 {
-    // 006's CGI parsers against the device stand-in's reclist.cgi, tag.cgi and eventlog.cgi files, called the way
+    // CTimeLine's CGI parsers against the device stand-in's reclist.cgi, tag.cgi and eventlog.cgi files, called the way
     // the calendar (TSearchCtl), TimeLineCtl and the search dialogs call them.
     public class TimeLineTests : IDisposable
     {

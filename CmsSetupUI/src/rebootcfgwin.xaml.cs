@@ -124,7 +124,7 @@ namespace CmsSetupUI
 
             if (cr.GetResponse(5) != 0) return;
 
-            // The reply is read by 010's system parser, which has the RebootInfo section.
+            // The reply is read by SetupUI's system parser, which has the RebootInfo section.
             SetupUI.CGIRequest parser = new SetupUI.CGIRequest(nvr_ip, web_port, login_name, login_passwd, SYSTEM_CGI_URL);
             parser.xml_doc = cr.xml_doc;
             parser.ParseXmlToConfigData(syscfg_list);
