@@ -191,22 +191,22 @@ namespace CTimeLine
                             page_node.icon_path = "/CTimeLine;component/images/tree_NVR.png";
                             node.nodes.Add(page_node);
                         
-                            foreach (CMS_View_Video vv in page.VideoList)
+                            foreach (CMS_View_Video video in page.VideoList)
                             {
                                 // Only entries with a positive DevId and a non-negative VideoId
                                 // become camera nodes. The page node is still added even when none
                                 // qualify.
-                                if (vv.DevId > 0 && vv.VideoId >= 0 )
+                                if (video.DevId > 0 && video.VideoId >= 0 )
                                 {
-                                    string name = get_dev_camera_name(vv.DevId, vv.VideoId);
+                                    string name = get_dev_camera_name(video.DevId, video.VideoId);
 
                                     TreeNode cam_node = new TreeNode();
-                                    cam_node.dev_id = vv.DevId;
-                                    cam_node.cam_id = vv.VideoId;
+                                    cam_node.dev_id = video.DevId;
+                                    cam_node.cam_id = video.VideoId;
                                     // Channels are zero-based but shown one-based. With alias
                                     // "NVR1", a Camera resource "Camera" and VideoId 0, the label
                                     // is "NVR1 - Camera1".
-                                    cam_node.node_name = name == "" ? (get_device_name(vv.DevId) + " - " + this.FindResource("Camera").ToString() + (vv.VideoId + 1).ToString()) : name;
+                                    cam_node.node_name = name == "" ? (get_device_name(video.DevId) + " - " + this.FindResource("Camera").ToString() + (video.VideoId + 1).ToString()) : name;
                                     cam_node.icon_path = "/CTimeLine;component/images/tree_cam7.png";
                                     page_node.nodes.Add(cam_node);
                                 }
@@ -278,11 +278,11 @@ namespace CTimeLine
             {
                 if (node.nodes != null)
                 {
-                    foreach (TreeNode node2 in node.nodes)
+                    foreach (TreeNode page_node in node.nodes)
                     {
-                        if (node2.nodes != null)
+                        if (page_node.nodes != null)
                         {
-                            foreach (TreeNode cam in node2.nodes)
+                            foreach (TreeNode cam in page_node.nodes)
                             {
                                 string name = get_dev_camera_name(cam.dev_id, cam.cam_id);
                                 if (name != "")
@@ -497,7 +497,7 @@ namespace CTimeLine
         /// Entries are matched by the dev_id and cam_id pair, not by object. Returns the first
         /// index found, or -1.
         /// </summary>
-        private int check_node_existed(DeviceInfoData node)
+        private int check_node_existed(DeviceInfoData target)
         {
             if (list_camera_sel.Items == null)
             {
@@ -507,7 +507,7 @@ namespace CTimeLine
             for(int i = 0; i < list_camera_sel.Items.Count; i ++ ) 
             {
                 data = list_camera_sel.Items[i] as DeviceInfoData;
-                if (data.dev_id == node.dev_id && data.cam_id == node.cam_id)
+                if (data.dev_id == target.dev_id && data.cam_id == target.cam_id)
                 {
                     return i;
                 }
@@ -676,19 +676,19 @@ namespace CTimeLine
         /// Device mode stops at the first match because each camera appears once. Group mode keeps
         /// going because a camera can sit in several views or pages.
         /// </summary>
-        private void check_selected_cams(DeviceInfoData list_data, bool is_checked)
+        private void check_selected_cams(DeviceInfoData data, bool is_checked)
         {
             foreach (TreeNode node in tree_device.Items)
             {
                 if (node.nodes != null)
                 {
-                    foreach (TreeNode node2 in node.nodes)
+                    foreach (TreeNode child_node in node.nodes)
                     {
-                        if (node2.nodes != null && node2.nodes.Count > 0)
+                        if (child_node.nodes != null && child_node.nodes.Count > 0)
                         {
-                            foreach (TreeNode cam in node2.nodes)
+                            foreach (TreeNode cam in child_node.nodes)
                             {
-                                if (cam.dev_id == list_data.dev_id && cam.cam_id == list_data.cam_id)
+                                if (cam.dev_id == data.dev_id && cam.cam_id == data.cam_id)
                                 {
                                     if (cam.selected != is_checked)
                                         cam.selected = is_checked;
@@ -697,10 +697,10 @@ namespace CTimeLine
                         }
                         else
                         {
-                            if (node2.dev_id == list_data.dev_id && node2.cam_id == list_data.cam_id)
+                            if (child_node.dev_id == data.dev_id && child_node.cam_id == data.cam_id)
                             {
-                                if (node2.selected != is_checked)
-                                    node2.selected = is_checked;
+                                if (child_node.selected != is_checked)
+                                    child_node.selected = is_checked;
                                 if (mode_device == 1)
                                 {
                                     return;
@@ -722,10 +722,10 @@ namespace CTimeLine
             {
                 if (node.nodes != null)
                 {
-                    foreach (TreeNode node2 in node.nodes)
+                    foreach (TreeNode child_node in node.nodes)
                     {
-                        if (node2.selected)
-                            node2.selected = false;
+                        if (child_node.selected)
+                            child_node.selected = false;
                     }
                     if (node.selected)
                         node.selected = false;

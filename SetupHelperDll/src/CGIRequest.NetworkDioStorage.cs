@@ -36,18 +36,18 @@ namespace SetupHelperDll
 
             XmlDocument doc = xml_doc;
 
-            XmlNodeList aList = doc.SelectNodes("/NetInfo");
-            if (aList == null)
+            XmlNodeList netinfo_nodes = doc.SelectNodes("/NetInfo");
+            if (netinfo_nodes == null)
             {
                 return -1;
             }
 
-            foreach (XmlNode xn in aList)
+            foreach (XmlNode netinfo_node in netinfo_nodes)
             {
 
                 NetConfig conf = new NetConfig();
                 
-                foreach (XmlNode node in xn.ChildNodes)
+                foreach (XmlNode node in netinfo_node.ChildNodes)
                 {
                     if (node.NodeType == XmlNodeType.Element)
                     {
@@ -87,43 +87,43 @@ namespace SetupHelperDll
                         }
                         else if (node.Name == ("ddns"))
                         {
-                            // This is an absolute path from the document root, not from xn. Every
-                            // NetInfo entry therefore reads the same ddns block, and if there are
+                            // This is an absolute path from the document root, not from netinfo_node.
+                            // Every NetInfo entry therefore reads the same ddns block, and if there are
                             // several ddns elements, later ones overwrite earlier fields.
-                            XmlNodeList bList = doc.SelectNodes("/NetInfo/ddns");
-                            foreach (XmlNode xn1 in bList)
+                            XmlNodeList ddns_nodes = doc.SelectNodes("/NetInfo/ddns");
+                            foreach (XmlNode ddns_node in ddns_nodes)
                             {
-                                foreach (XmlNode node1 in xn1.ChildNodes)
+                                foreach (XmlNode ddns_field in ddns_node.ChildNodes)
                                 {
-                                    if (node1.NodeType == XmlNodeType.Element)
+                                    if (ddns_field.NodeType == XmlNodeType.Element)
                                     {
-                                        if (node1.Name == "enable")
+                                        if (ddns_field.Name == "enable")
                                         {
-                                            conf.ddns.enable = Convert.ToInt32(node1.InnerText);
+                                            conf.ddns.enable = Convert.ToInt32(ddns_field.InnerText);
                                         }
-                                        else if (node1.Name == "nic_idx")
+                                        else if (ddns_field.Name == "nic_idx")
                                         {
-                                            conf.ddns.nic_idx = Convert.ToInt32(node1.InnerText);
+                                            conf.ddns.nic_idx = Convert.ToInt32(ddns_field.InnerText);
                                         }
-                                        else if (node1.Name == "provider")
+                                        else if (ddns_field.Name == "provider")
                                         {
-                                            conf.ddns.provider = node1.InnerText.Trim();
+                                            conf.ddns.provider = ddns_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "user")
+                                        else if (ddns_field.Name == "user")
                                         {
-                                            conf.ddns.user = node1.InnerText.Trim();
+                                            conf.ddns.user = ddns_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "pass")
+                                        else if (ddns_field.Name == "pass")
                                         {
-                                            conf.ddns.pass = node1.InnerText.Trim();
+                                            conf.ddns.pass = ddns_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "domain_name")
+                                        else if (ddns_field.Name == "domain_name")
                                         {
-                                            conf.ddns.domain_name = node1.InnerText.Trim();
+                                            conf.ddns.domain_name = ddns_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "update_period")
+                                        else if (ddns_field.Name == "update_period")
                                         {
-                                            conf.ddns.update_period = Convert.ToInt32(node1.InnerText);
+                                            conf.ddns.update_period = Convert.ToInt32(ddns_field.InnerText);
                                         }
                                     }
                                 }
@@ -131,29 +131,29 @@ namespace SetupHelperDll
                         }
                         else if (node.Name == ("smtp"))
                         {
-                            XmlNodeList bList = doc.SelectNodes("/NetInfo/smtp");
-                            foreach (XmlNode xn1 in bList)
+                            XmlNodeList smtp_nodes = doc.SelectNodes("/NetInfo/smtp");
+                            foreach (XmlNode smtp_node in smtp_nodes)
                             {
                             
-                                foreach (XmlNode node1 in xn1.ChildNodes)
+                                foreach (XmlNode smtp_field in smtp_node.ChildNodes)
                                 {
-                                    if (node1.NodeType == XmlNodeType.Element)
+                                    if (smtp_field.NodeType == XmlNodeType.Element)
                                     {
-                                        if (node1.Name == "server")
+                                        if (smtp_field.Name == "server")
                                         {
-                                            conf.smtp.server = node1.InnerText.Trim();
+                                            conf.smtp.server = smtp_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "user")
+                                        else if (smtp_field.Name == "user")
                                         {
-                                            conf.smtp.user = node1.InnerText.Trim();
+                                            conf.smtp.user = smtp_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "pass")
+                                        else if (smtp_field.Name == "pass")
                                         {
-                                            conf.smtp.pass = node1.InnerText.Trim();
+                                            conf.smtp.pass = smtp_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "from")
+                                        else if (smtp_field.Name == "from")
                                         {
-                                            conf.smtp.from = node1.InnerText.Trim();
+                                            conf.smtp.from = smtp_field.InnerText.Trim();
                                         }
                                     }
                                 }
@@ -164,63 +164,63 @@ namespace SetupHelperDll
                             // This collects every /NetInfo/nic from the root. NIC order in the
                             // document becomes the index used in the nic{i}_ keys when the
                             // settings are saved.
-                            XmlNodeList bList = doc.SelectNodes("/NetInfo/nic");
+                            XmlNodeList nic_nodes = doc.SelectNodes("/NetInfo/nic");
                             List<NICConfig> nic_list = new List<NICConfig>();
-                            foreach (XmlNode xn1 in bList)
+                            foreach (XmlNode nic_node in nic_nodes)
                                 {
 
                                 NICConfig nic = new NICConfig();
                             
-                                foreach (XmlNode node1 in xn1.ChildNodes)
+                                foreach (XmlNode nic_field in nic_node.ChildNodes)
                                 {
-                                    if (node1.NodeType == XmlNodeType.Element)
+                                    if (nic_field.NodeType == XmlNodeType.Element)
                                     {
-                                        if (node1.Name == "mode")
+                                        if (nic_field.Name == "mode")
                                         {
-                                            nic.mode = Convert.ToInt32(node1.InnerText);
+                                            nic.mode = Convert.ToInt32(nic_field.InnerText);
                                         }
-                                        else if (node1.Name == "addr")
+                                        else if (nic_field.Name == "addr")
                                         {
-                                            nic.addr = node1.InnerText.Trim();
+                                            nic.addr = nic_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "netmask")
+                                        else if (nic_field.Name == "netmask")
                                         {
-                                            nic.netmask = node1.InnerText.Trim();
+                                            nic.netmask = nic_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "gateway")
+                                        else if (nic_field.Name == "gateway")
                                         {
-                                            nic.gateway = node1.InnerText.Trim();
+                                            nic.gateway = nic_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "pri_dns")
+                                        else if (nic_field.Name == "pri_dns")
                                         {
-                                            nic.pri_dns = node1.InnerText.Trim();
+                                            nic.pri_dns = nic_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "sec_dns")
+                                        else if (nic_field.Name == "sec_dns")
                                         {
-                                            nic.sec_dns = node1.InnerText.Trim();
+                                            nic.sec_dns = nic_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "ppp")
+                                        else if (nic_field.Name == "ppp")
                                         {
                                             // This is relative to the current nic element, so each
                                             // NIC only reads its own ppp child.
-                                            XmlNodeList cList = xn1.SelectNodes("ppp");
-                                            foreach (XmlNode xn2 in cList)
+                                            XmlNodeList ppp_nodes = nic_node.SelectNodes("ppp");
+                                            foreach (XmlNode ppp_node in ppp_nodes)
                                             {
-                                                foreach (XmlNode node2 in xn2.ChildNodes)
+                                                foreach (XmlNode ppp_field in ppp_node.ChildNodes)
                                                 {
-                                                    if (node2.NodeType == XmlNodeType.Element)
+                                                    if (ppp_field.NodeType == XmlNodeType.Element)
                                                     {
-                                                        if (node2.Name == "user")
+                                                        if (ppp_field.Name == "user")
                                                         {
-                                                            nic.ppp.user = node2.InnerText.Trim();
+                                                            nic.ppp.user = ppp_field.InnerText.Trim();
                                                         }
-                                                        else if (node2.Name == "pass")
+                                                        else if (ppp_field.Name == "pass")
                                                         {
-                                                            nic.ppp.pass = node2.InnerText.Trim();
+                                                            nic.ppp.pass = ppp_field.InnerText.Trim();
                                                         }
-                                                        else if (node2.Name == "addr")
+                                                        else if (ppp_field.Name == "addr")
                                                         {
-                                                            nic.ppp.addr = node2.InnerText.Trim();
+                                                            nic.ppp.addr = ppp_field.InnerText.Trim();
                                                         }
 
                                                     }
@@ -282,22 +282,22 @@ namespace SetupHelperDll
             // must not be null. ppp.addr is read but never sent.
             for (int i = 0; i < netcfg.nic.Count; ++i)
             {
-                string str = string.Format("nic{0}_mode", i);
-                set_cgi_param(str, netcfg.nic[i].mode.ToString());
-                str = string.Format("nic{0}_addr", i);
-                set_cgi_param(str, netcfg.nic[i].addr);
-                str = string.Format("nic{0}_netmask", i);
-                set_cgi_param(str, netcfg.nic[i].netmask);
-                str = string.Format("nic{0}_gateway", i);
-                set_cgi_param(str, netcfg.nic[i].gateway);
-                str = string.Format("nic{0}_pri_dns", i);
-                set_cgi_param(str, netcfg.nic[i].pri_dns);
-                str = string.Format("nic{0}_sec_dns", i);
-                set_cgi_param(str, netcfg.nic[i].sec_dns);
-                str = string.Format("nic{0}_ppp_user", i);
-                set_cgi_param(str, netcfg.nic[i].ppp.user);
-                str = string.Format("nic{0}_ppp_pass", i);
-                set_cgi_param(str, netcfg.nic[i].ppp.pass);
+                string param_name = string.Format("nic{0}_mode", i);
+                set_cgi_param(param_name, netcfg.nic[i].mode.ToString());
+                param_name = string.Format("nic{0}_addr", i);
+                set_cgi_param(param_name, netcfg.nic[i].addr);
+                param_name = string.Format("nic{0}_netmask", i);
+                set_cgi_param(param_name, netcfg.nic[i].netmask);
+                param_name = string.Format("nic{0}_gateway", i);
+                set_cgi_param(param_name, netcfg.nic[i].gateway);
+                param_name = string.Format("nic{0}_pri_dns", i);
+                set_cgi_param(param_name, netcfg.nic[i].pri_dns);
+                param_name = string.Format("nic{0}_sec_dns", i);
+                set_cgi_param(param_name, netcfg.nic[i].sec_dns);
+                param_name = string.Format("nic{0}_ppp_user", i);
+                set_cgi_param(param_name, netcfg.nic[i].ppp.user);
+                param_name = string.Format("nic{0}_ppp_pass", i);
+                set_cgi_param(param_name, netcfg.nic[i].ppp.pass);
             }
         }
 
@@ -352,40 +352,40 @@ namespace SetupHelperDll
                         char[] sep = { ',' };
                         // RemoveEmptyEntries drops empty items, so "1,,0" gives two entries and an
                         // empty element adds nothing. Items are not trimmed.
-                        string[] tmp = node.InnerText.Split(sep, StringSplitOptions.RemoveEmptyEntries);
+                        string[] items = node.InnerText.Split(sep, StringSplitOptions.RemoveEmptyEntries);
                         // The lists are created only when null and otherwise appended to. Calling
                         // this twice with the same evinfo doubles the entries, so callers must
                         // clear them first.
                         if (evinfo.cams == null)
                             evinfo.cams = new List<int>();
 
-                        foreach (string str in tmp)
+                        foreach (string item in items)
                         {
                             // Camera state is reduced to 0 or 1. Only the exact text "0" counts as
                             // 0, so " 0" with a space, or any other value, becomes 1.
-                            evinfo.cams.Add(str == "0" ? (int)0 : (int)1);
+                            evinfo.cams.Add(item == "0" ? (int)0 : (int)1);
                         }
                     }
                     else if (node.Name == "din")
                     {
                         char[] sep = { ',' };
-                        string[] tmp = node.InnerText.Split(sep, StringSplitOptions.RemoveEmptyEntries);
+                        string[] items = node.InnerText.Split(sep, StringSplitOptions.RemoveEmptyEntries);
                         if (evinfo.dins == null)
                             evinfo.dins = new List<int>();
-                        foreach (string str in tmp)
+                        foreach (string item in items)
                         {
-                            evinfo.dins.Add(Convert.ToInt32(str));
+                            evinfo.dins.Add(Convert.ToInt32(item));
                         }
                     }
                     else if (node.Name == "dout")
                     {
                         char[] sep = { ',' };
-                        string[] tmp = node.InnerText.Split(sep, StringSplitOptions.RemoveEmptyEntries);
+                        string[] items = node.InnerText.Split(sep, StringSplitOptions.RemoveEmptyEntries);
                         if (evinfo.douts == null)
                             evinfo.douts = new List<int>();
-                        foreach (string str in tmp)
+                        foreach (string item in items)
                         {
-                            evinfo.douts.Add(Convert.ToInt32(str));
+                            evinfo.douts.Add(Convert.ToInt32(item));
                         }
                     }
                 }
@@ -405,39 +405,39 @@ namespace SetupHelperDll
             XmlDocument doc = xml_doc;
             if (doc == null)
                 return -1;
-            // No null check is done on aList. SelectNodes on an XmlDocument returns an empty list,
-            // not null, when nothing matches, so this loop may run zero times.
-            XmlNodeList aList = doc.SelectNodes("/DioInfo");
+            // No null check is done on dioinfo_nodes. SelectNodes on an XmlDocument returns an empty
+            // list, not null, when nothing matches, so this loop may run zero times.
+            XmlNodeList dioinfo_nodes = doc.SelectNodes("/DioInfo");
             
-            foreach (XmlNode xn in aList)
+            foreach (XmlNode dioinfo_node in dioinfo_nodes)
             {
                 DioConfig conf = new DioConfig();
                 {
-                    foreach (XmlNode node in xn.ChildNodes)
+                    foreach (XmlNode node in dioinfo_node.ChildNodes)
                     {
                         if (node.NodeType == XmlNodeType.Element)
                         {
                             if (node.Name == "din_is_NC")
                             {
                                 char[] sep = { ',' };
-                                string[] tmp = node.InnerText.Split(sep, StringSplitOptions.RemoveEmptyEntries);
+                                string[] items = node.InnerText.Split(sep, StringSplitOptions.RemoveEmptyEntries);
                                 List<int> list = new List<int>();
 
-                                foreach (string str in tmp)
+                                foreach (string item in items)
                                 {
-                                    list.Add(Convert.ToInt32(str));
+                                    list.Add(Convert.ToInt32(item));
                                 }
                                 conf.din_is_nc = list;
                             }
                             else if (node.Name == "din_state")
                             {
                                 char[] sep = { ',' };
-                                string[] tmp = node.InnerText.Split(sep, StringSplitOptions.RemoveEmptyEntries);
+                                string[] items = node.InnerText.Split(sep, StringSplitOptions.RemoveEmptyEntries);
                                 List<int> list = new List<int>();
 
-                                foreach (string str in tmp)
+                                foreach (string item in items)
                                 {
-                                    list.Add(Convert.ToInt32(str));
+                                    list.Add(Convert.ToInt32(item));
                                 }
                                 conf.din_stats = list;
                             }
@@ -445,12 +445,12 @@ namespace SetupHelperDll
                             {
 
                                 char[] sep = { ',' };
-                                string[] tmp = node.InnerText.Split(sep, StringSplitOptions.RemoveEmptyEntries);
+                                string[] items = node.InnerText.Split(sep, StringSplitOptions.RemoveEmptyEntries);
                                 List<int> list = new List<int>();
 
-                                foreach (string str in tmp)
+                                foreach (string item in items)
                                 {
-                                    list.Add(Convert.ToInt32(str));
+                                    list.Add(Convert.ToInt32(item));
                                 }
                                 conf.dout_stats = list;
                             }
@@ -458,85 +458,85 @@ namespace SetupHelperDll
                             {
                                 // This selects every dev under /DioInfo/devs from the document
                                 // root, no matter which DioInfo entry is being parsed.
-                                XmlNodeList bList = doc.SelectNodes("/DioInfo/devs/dev");
+                                XmlNodeList dev_nodes = doc.SelectNodes("/DioInfo/devs/dev");
                                 List<DevConfig> devcfg_list = new List<DevConfig>();
-                                foreach (XmlNode xn1 in bList)
+                                foreach (XmlNode dev_node in dev_nodes)
                                 {
                                 
                                     DevConfig dev = new DevConfig();
-                                    foreach (XmlNode node1 in xn1.ChildNodes)
+                                    foreach (XmlNode dev_field in dev_node.ChildNodes)
                                     {
-                                        if (node1.NodeType == XmlNodeType.Element)
+                                        if (dev_field.NodeType == XmlNodeType.Element)
                                         {
-                                            if (node1.Name == "type")
+                                            if (dev_field.Name == "type")
                                             {
-                                                dev.type = Convert.ToInt32(node1.InnerText);
+                                                dev.type = Convert.ToInt32(dev_field.InnerText);
                                             }
-                                            else if (node1.Name == "ipaddr")
+                                            else if (dev_field.Name == "ipaddr")
                                             {
-                                                dev.ipaddr = node1.InnerText.Trim();
+                                                dev.ipaddr = dev_field.InnerText.Trim();
                                             }
-                                            else if (node1.Name == "port_di")
+                                            else if (dev_field.Name == "port_di")
                                             {
-                                                dev.port_di = node1.InnerText.Trim();
+                                                dev.port_di = dev_field.InnerText.Trim();
                                             }
-                                            else if (node1.Name == "port_do")
+                                            else if (dev_field.Name == "port_do")
                                             {
-                                                dev.port_do = node1.InnerText.Trim();
+                                                dev.port_do = dev_field.InnerText.Trim();
                                             }
-                                            else if (node1.Name == "num_di")
+                                            else if (dev_field.Name == "num_di")
                                             {
-                                                dev.num_di = Convert.ToInt32(node1.InnerText);
+                                                dev.num_di = Convert.ToInt32(dev_field.InnerText);
                                             }
-                                            else if (node1.Name == "num_do")
+                                            else if (dev_field.Name == "num_do")
                                             {
-                                                dev.num_do = Convert.ToInt32(node1.InnerText);
+                                                dev.num_do = Convert.ToInt32(dev_field.InnerText);
                                             }
-                                            else if (node1.Name == "user")
+                                            else if (dev_field.Name == "user")
                                             {
-                                                dev.user = node1.InnerText.Trim();
+                                                dev.user = dev_field.InnerText.Trim();
                                             }
-                                            else if (node1.Name == "pass")
+                                            else if (dev_field.Name == "pass")
                                             {
-                                                dev.pass = node1.InnerText.Trim();
+                                                dev.pass = dev_field.InnerText.Trim();
                                             }
-                                            else if (node1.Name == "di_rs485_id")
+                                            else if (dev_field.Name == "di_rs485_id")
                                             {
-                                                dev.di_rs485_id = Convert.ToInt32(node1.InnerText);
+                                                dev.di_rs485_id = Convert.ToInt32(dev_field.InnerText);
                                             }
-                                            else if (node1.Name == "do_rs485_id")
+                                            else if (dev_field.Name == "do_rs485_id")
                                             {
-                                                dev.do_rs485_id = Convert.ToInt32(node1.InnerText);
+                                                dev.do_rs485_id = Convert.ToInt32(dev_field.InnerText);
                                             }
-                                            else if (node1.Name == "din_mac")
+                                            else if (dev_field.Name == "din_mac")
                                             {
-                                                if (node1.NodeType == XmlNodeType.Element)
+                                                if (dev_field.NodeType == XmlNodeType.Element)
                                                 {
                                                     dev.din_mac = new List<string>();
-                                                    foreach (XmlNode node2 in node1.ChildNodes)
+                                                    foreach (XmlNode mac_child in dev_field.ChildNodes)
                                                     {
-                                                        // The check tests node1 (the din_mac element), not
-                                                        // node2. Any child named "mac" counts, and text or
+                                                        // The check tests dev_field (the din_mac element), not
+                                                        // mac_child. Any child named "mac" counts, and text or
                                                         // comment nodes are skipped only because their Name
                                                         // never equals "mac".
-                                                        if ((node1.NodeType == XmlNodeType.Element) && (node2.Name == "mac"))
+                                                        if ((dev_field.NodeType == XmlNodeType.Element) && (mac_child.Name == "mac"))
                                                         {
-                                                            dev.din_mac.Add(node2.InnerText.Trim());
+                                                            dev.din_mac.Add(mac_child.InnerText.Trim());
                                                         }
                                                     }
                                                 }
                                             }
-                                            else if (node1.Name == "dout_mac")
+                                            else if (dev_field.Name == "dout_mac")
                                             {
 
-                                                if (node1.NodeType == XmlNodeType.Element)
+                                                if (dev_field.NodeType == XmlNodeType.Element)
                                                 {
                                                     dev.dout_mac = new List<string>();
-                                                    foreach (XmlNode node2 in node1.ChildNodes)
+                                                    foreach (XmlNode mac_child in dev_field.ChildNodes)
                                                     {
-                                                        if ((node1.NodeType == XmlNodeType.Element) && (node2.Name == "mac"))
+                                                        if ((dev_field.NodeType == XmlNodeType.Element) && (mac_child.Name == "mac"))
                                                         {
-                                                            dev.dout_mac.Add(node2.InnerText.Trim());
+                                                            dev.dout_mac.Add(mac_child.InnerText.Trim());
                                                         }
                                                     }
                                                 }
@@ -549,27 +549,27 @@ namespace SetupHelperDll
                             }
                             else if (node.Name == ("din_names"))
                             {
-                                XmlNodeList bList = doc.SelectNodes("/DioInfo/din_names");
+                                XmlNodeList din_names_nodes = doc.SelectNodes("/DioInfo/din_names");
                                 List<string> din_name = new List<string>();
-                                foreach (XmlNode xn1 in bList)
+                                foreach (XmlNode din_names_node in din_names_nodes)
                                     {
-                                    // str is reset once per din_names block, not once per child.
+                                    // cur_name is reset once per din_names block, not once per child.
                                     // An element that is not "name" adds the last name seen again,
                                     // or "" if no name came before it.
-                                    string str = "";
-                                    foreach (XmlNode node1 in xn1.ChildNodes)
+                                    string cur_name = "";
+                                    foreach (XmlNode name_node in din_names_node.ChildNodes)
                                     {
-                                        if (node1.NodeType == XmlNodeType.Element)
+                                        if (name_node.NodeType == XmlNodeType.Element)
                                         {
-                                            if (node1.Name == "name")
+                                            if (name_node.Name == "name")
                                             {
-                                                str = node1.InnerText.Trim();
+                                                cur_name = name_node.InnerText.Trim();
                                             }
 
                                             // This runs for every element child, not just "name",
                                             // so the list indexes stay aligned with child
                                             // positions.
-                                            din_name.Add(str);
+                                            din_name.Add(cur_name);
                                         }
                                     }
                                 }
@@ -577,21 +577,21 @@ namespace SetupHelperDll
                             }
                             else if (node.Name == ("dout_names"))
                             {
-                                XmlNodeList bList = doc.SelectNodes("/DioInfo/dout_names");
+                                XmlNodeList dout_names_nodes = doc.SelectNodes("/DioInfo/dout_names");
                                 List<string> dout_name = new List<string>();
-                                foreach (XmlNode xn1 in bList)
+                                foreach (XmlNode dout_names_node in dout_names_nodes)
                                 {
-                                    string str = "";
-                                    foreach (XmlNode node1 in xn1.ChildNodes)
+                                    string cur_name = "";
+                                    foreach (XmlNode name_node in dout_names_node.ChildNodes)
                                     {
-                                        if (node1.NodeType == XmlNodeType.Element)
+                                        if (name_node.NodeType == XmlNodeType.Element)
                                         {
-                                            if (node1.Name == "name")
+                                            if (name_node.Name == "name")
                                             {
-                                                str = node1.InnerText.Trim();
+                                                cur_name = name_node.InnerText.Trim();
                                             }
 
-                                            dout_name.Add(str);
+                                            dout_name.Add(cur_name);
                                         }
                                     }
                                 }
@@ -620,18 +620,18 @@ namespace SetupHelperDll
 
             XmlDocument doc = xml_doc;
 
-            XmlNodeList aList = doc.SelectNodes("/StorageInfo");
-            if (aList == null)
+            XmlNodeList storage_nodes = doc.SelectNodes("/StorageInfo");
+            if (storage_nodes == null)
             {
                 return -1;
             }
 
-            foreach (XmlNode xn in aList)
+            foreach (XmlNode storage_node in storage_nodes)
             {
 
                 StorConfig conf = new StorConfig();
                 
-                foreach (XmlNode node in xn.ChildNodes)
+                foreach (XmlNode node in storage_node.ChildNodes)
                 {
                     if (node.NodeType == XmlNodeType.Element)
                     {
@@ -677,13 +677,13 @@ namespace SetupHelperDll
                         {
                             if (node.InnerText.Trim() != "")
                             {
-                                string str = string.Empty;
+                                string size_text = string.Empty;
                                 // all_total_100MB counts 100 MB units, so it is divided by 1024
                                 // and multiplied by 100 to get GB. For example, 30 units gives 30
                                 // / 1024 * 100 = 2.93, shown as "2.93 GB". The "#,0.##" format
                                 // adds thousands separators and keeps at most two decimals.
-                                str = String.Format("{0:#,0.##}", (Convert.ToDouble(node.InnerText) / 1024.0 * 100.0));
-                                conf.all_total_100MB = str + " GB";
+                                size_text = String.Format("{0:#,0.##}", (Convert.ToDouble(node.InnerText) / 1024.0 * 100.0));
+                                conf.all_total_100MB = size_text + " GB";
                             }
                             else
                             {
@@ -701,37 +701,37 @@ namespace SetupHelperDll
                         }
                         else if (node.Name == "disk")
                         {
-                            XmlNodeList bList = doc.SelectNodes("/StorageInfo/disk");
+                            XmlNodeList disk_nodes = doc.SelectNodes("/StorageInfo/disk");
                             List<DISKConfig> disk_list = new List<DISKConfig>();
-                            foreach (XmlNode xn1 in bList)
+                            foreach (XmlNode disk_node in disk_nodes)
                                 {
                                 
                                 DISKConfig disk = new DISKConfig();
-                                foreach (XmlNode node1 in xn1.ChildNodes)
+                                foreach (XmlNode disk_field in disk_node.ChildNodes)
                                     {
-                                    if (node1.NodeType == XmlNodeType.Element)
+                                    if (disk_field.NodeType == XmlNodeType.Element)
                                     {
-                                        if (node1.Name == "status")
+                                        if (disk_field.Name == "status")
                                         {
-                                            disk.status = node1.InnerText.Trim();
+                                            disk.status = disk_field.InnerText.Trim();
                                         }
-                                        else if (node1.Name == "total_100MB")
+                                        else if (disk_field.Name == "total_100MB")
                                         {
-                                            string str = string.Empty;
+                                            string size_text = string.Empty;
                                             // This uses the same 100 MB unit to GB conversion as
                                             // the total: 512 units gives 50 GB. Unlike
                                             // all_total_100MB there is no empty check, so an empty
                                             // total_100MB element throws a FormatException.
-                                            str = str = String.Format("{0:#,0.##}", (Convert.ToDouble(node1.InnerText) / 1024.0 * 100.0));
-                                            disk.total_100MB = str + " GB";
+                                            size_text = String.Format("{0:#,0.##}", (Convert.ToDouble(disk_field.InnerText) / 1024.0 * 100.0));
+                                            disk.total_100MB = size_text + " GB";
                                         }
-                                        else if (node1.Name == "free_100MB")
+                                        else if (disk_field.Name == "free_100MB")
                                         {
-                                            string str = string.Empty;
+                                            string size_text = string.Empty;
                                             // free_100MB is converted in the same way as
                                             // total_100MB, and an empty value throws here too.
-                                            str = str = String.Format("{0:#,0.##}", (Convert.ToDouble(node1.InnerText) / 1024.0 * 100.0));
-                                            disk.free_100MB = str + " GB";
+                                            size_text = String.Format("{0:#,0.##}", (Convert.ToDouble(disk_field.InnerText) / 1024.0 * 100.0));
+                                            disk.free_100MB = size_text + " GB";
                                         }
                                     }
                                 }
@@ -741,46 +741,46 @@ namespace SetupHelperDll
                         }
                         else if(node.Name == "smart_info")
                         {
-                            XmlNodeList bList = doc.SelectNodes("/StorageInfo/smart_info/disk");
+                            XmlNodeList smart_disk_nodes = doc.SelectNodes("/StorageInfo/smart_info/disk");
                             List<SMARTConfig> smart_list = new List<SMARTConfig>();
-                            foreach (XmlNode xn1 in bList)
+                            foreach (XmlNode smart_disk_node in smart_disk_nodes)
                                 
                             {
                             
                                 SMARTConfig smart = new SMARTConfig();
-                                foreach (XmlNode node1 in xn1.ChildNodes)
+                                foreach (XmlNode smart_field in smart_disk_node.ChildNodes)
                                 {
-                                    if (node1.NodeType == XmlNodeType.Element)
+                                    if (smart_field.NodeType == XmlNodeType.Element)
                                     {
-                                        if (node1.Name == "dev_name")
+                                        if (smart_field.Name == "dev_name")
                                         {
-                                            smart.dev_name = node1.InnerText.Trim();
+                                            smart.dev_name = smart_field.InnerText.Trim();
                                         }
-                                        if (node1.Name == "model")
+                                        if (smart_field.Name == "model")
                                         {
-                                            smart.model = node1.InnerText.Trim();
+                                            smart.model = smart_field.InnerText.Trim();
                                         }
-                                        if (node1.Name == "serial_no")
+                                        if (smart_field.Name == "serial_no")
                                         {
-                                            smart.serial_no = node1.InnerText.Trim();
+                                            smart.serial_no = smart_field.InnerText.Trim();
                                         }
-                                        if (node1.Name == "user_capacity")
+                                        if (smart_field.Name == "user_capacity")
                                         {
-                                            smart.user_capacity = node1.InnerText.Trim();
+                                            smart.user_capacity = smart_field.InnerText.Trim();
                                         }
-                                        if (node1.Name == "health")
+                                        if (smart_field.Name == "health")
                                         {
-                                            smart.health = node1.InnerText.Trim();
+                                            smart.health = smart_field.InnerText.Trim();
                                         }
                                         // These are plain ifs, not else-ifs, but the names are all
                                         // different, so at most one branch matches for each child.
-                                        if (node1.Name == "attribute")
+                                        if (smart_field.Name == "attribute")
                                         {
                                             DISK_Attribute attr = new DISK_Attribute();
                                             // This throws a NullReferenceException if an attribute
                                             // element has no "name" XML attribute.
-                                            attr.name  = node1.Attributes[ "name" ].InnerText.Trim();
-                                            attr.value = node1.InnerText.Trim();
+                                            attr.name  = smart_field.Attributes[ "name" ].InnerText.Trim();
+                                            attr.value = smart_field.InnerText.Trim();
                                             smart.attribute.Add(attr);
                                         }
                                     }
@@ -875,7 +875,7 @@ namespace SetupHelperDll
 
             XmlNode nlog_event = doc.SelectSingleNode("/EventLog/nlog_event");
             XmlNode nlog_all = doc.SelectSingleNode("/EventLog/nlog_all");
-            XmlNodeList aList = doc.SelectNodes("/EventLog/log");
+            XmlNodeList log_nodes = doc.SelectNodes("/EventLog/log");
 
             // The nlog_event element is required, but nlog_all is optional. total_num is only
             // updated when both logcfg and nlog_all exist.
@@ -894,14 +894,14 @@ namespace SetupHelperDll
             {
                 return -1;
             }
-            if (aList == null)
+            if (log_nodes == null)
             {
                 return -1;
             }
-            foreach (XmlNode xn in aList)
+            foreach (XmlNode log_node in log_nodes)
             {
                 EventLog event_log = new EventLog();
-                foreach (XmlNode node in xn.ChildNodes)
+                foreach (XmlNode node in log_node.ChildNodes)
                 {
                     if (node.NodeType == XmlNodeType.Element)
                     {

@@ -50,37 +50,37 @@ namespace SetupUI
             {
                 return -1;
             }
-            XmlNode node = xml_doc.SelectSingleNode("/OnvifInfo");
-            if (node == null)
+            XmlNode info_node = xml_doc.SelectSingleNode("/OnvifInfo");
+            if (info_node == null)
             {
                 return -1;
             }
-            foreach (XmlNode node2 in node)
+            foreach (XmlNode field_node in info_node)
             {
-                if (node2.NodeType != XmlNodeType.Element)
+                if (field_node.NodeType != XmlNodeType.Element)
                 {
                     continue;
                 }
-                switch (node2.Name)
+                switch (field_node.Name)
                 {
                     case "vendor":
-                        onvif_info.manufacture = node2.InnerText;
+                        onvif_info.manufacture = field_node.InnerText;
                         break;
 
                     case "model":
-                        onvif_info.model = node2.InnerText;
+                        onvif_info.model = field_node.InnerText;
                         break;
 
                     case "firmware":
-                        onvif_info.firmware_version = node2.InnerText;
+                        onvif_info.firmware_version = field_node.InnerText;
                         break;
 
                     case "serno":
-                        onvif_info.serial_no = node2.InnerText;
+                        onvif_info.serial_no = field_node.InnerText;
                         break;
 
                     case "hdid":
-                        onvif_info.hardwrae_id = node2.InnerText;
+                        onvif_info.hardwrae_id = field_node.InnerText;
                         break;
                 }
             }
@@ -239,31 +239,31 @@ namespace SetupUI
             {
                 return -1;
             }
-            XmlNode node = xml_doc.SelectSingleNode("/NVRInfo");
-            if (node == null)
+            XmlNode info_node = xml_doc.SelectSingleNode("/NVRInfo");
+            if (info_node == null)
             {
                 return -1;
             }
-            foreach (XmlNode node2 in node.ChildNodes)
+            foreach (XmlNode field_node in info_node.ChildNodes)
             {
-                if (node2.NodeType != XmlNodeType.Element)
+                if (field_node.NodeType != XmlNodeType.Element)
                 {
                     continue;
                 }
-                if (node2.Name == "manufacturer")
+                if (field_node.Name == "manufacturer")
                 {
                     // Empty values from the device are ignored, so a known manufacturer is never
                     // overwritten with an empty string.
-                    if ((node2.InnerText != "") && (cam.manufacturer != node2.InnerText))
+                    if ((field_node.InnerText != "") && (cam.manufacturer != field_node.InnerText))
                     {
-                        cam.manufacturer = node2.InnerText;
+                        cam.manufacturer = field_node.InnerText;
                         update = 1;
                     }
                     continue;
                 }
-                if ((node2.Name == "modelName") && ((node2.InnerText != "") && (cam.modelName != node2.InnerText)))
+                if ((field_node.Name == "modelName") && ((field_node.InnerText != "") && (cam.modelName != field_node.InnerText)))
                 {
-                    cam.modelName = node2.InnerText;
+                    cam.modelName = field_node.InnerText;
                     update = 1;
                 }
             }
@@ -305,73 +305,73 @@ namespace SetupUI
             }
             // Only device elements under /NVRInfo/dev_list are read. A response without that path
             // gives an empty result and still returns 0.
-            foreach (XmlNode node in xml_doc.SelectNodes("/NVRInfo/dev_list/device"))
+            foreach (XmlNode dev_node in xml_doc.SelectNodes("/NVRInfo/dev_list/device"))
             {
-                if (node.NodeType != XmlNodeType.Element)
+                if (dev_node.NodeType != XmlNodeType.Element)
                 {
                     continue;
                 }
-                CamProbe item = new CamProbe();
-                foreach (XmlNode node2 in node.ChildNodes)
+                CamProbe cam = new CamProbe();
+                foreach (XmlNode field_node in dev_node.ChildNodes)
                 {
-                    if (node2.NodeType != XmlNodeType.Element)
+                    if (field_node.NodeType != XmlNodeType.Element)
                     {
                         continue;
                     }
-                    string name = node2.Name;
-                    if (name == "IP")
+                    string elem_name = field_node.Name;
+                    if (elem_name == "IP")
                     {
-                        item.IP = node2.InnerText;
+                        cam.IP = field_node.InnerText;
                     }
-                    else if (name == "MAC")
+                    else if (elem_name == "MAC")
                     {
-                        item.mac = node2.InnerText;
+                        cam.mac = field_node.InnerText;
                     }
-                    else if (name == "web_port")
+                    else if (elem_name == "web_port")
                     {
                         // web_port is parsed as Int32. Text that is missing or not numeric throws
                         // from Convert instead of making the call return -1.
-                        item.web_port = Convert.ToInt32(node2.InnerText);
+                        cam.web_port = Convert.ToInt32(field_node.InnerText);
                     }
-                    else if (name == "location_url")
+                    else if (elem_name == "location_url")
                     {
-                        item.location_url = node2.InnerText;
+                        cam.location_url = field_node.InnerText;
                     }
-                    else if (name == "deviceType")
+                    else if (elem_name == "deviceType")
                     {
-                        item.deviceType = node2.InnerText;
+                        cam.deviceType = field_node.InnerText;
                     }
-                    else if (name == "manufacturer")
+                    else if (elem_name == "manufacturer")
                     {
-                        item.manufacturer = node2.InnerText;
+                        cam.manufacturer = field_node.InnerText;
                     }
-                    else if (name == "modelDescription")
+                    else if (elem_name == "modelDescription")
                     {
-                        item.modelDescription = node2.InnerText;
+                        cam.modelDescription = field_node.InnerText;
                     }
-                    else if (name == "modelName")
+                    else if (elem_name == "modelName")
                     {
-                        item.modelName = node2.InnerText;
+                        cam.modelName = field_node.InnerText;
                     }
-                    else if (name == "modelNumber")
+                    else if (elem_name == "modelNumber")
                     {
-                        item.modelNumber = node2.InnerText;
+                        cam.modelNumber = field_node.InnerText;
                     }
-                    else if (name == "target_url")
+                    else if (elem_name == "target_url")
                     {
                         // The target_url element is stored in presentationURL.
-                        item.presentationURL = node2.InnerText;
+                        cam.presentationURL = field_node.InnerText;
                     }
-                    else if (name == "friendName")
+                    else if (elem_name == "friendName")
                     {
-                        item.friendName = node2.InnerText;
+                        cam.friendName = field_node.InnerText;
                     }
-                    else if (name == "serialNo")
+                    else if (elem_name == "serialNo")
                     {
-                        item.serialNo = node2.InnerText;
+                        cam.serialNo = field_node.InnerText;
                     }
                 }
-                devs.Add(item);
+                devs.Add(cam);
             }
             return 0;
         }
@@ -396,8 +396,7 @@ namespace SetupUI
             {
                 return -1;
             }
-            XmlNode node = null;
-            node = xml_doc.SelectSingleNode("/EventCfg/user1_event");
+            XmlNode node = xml_doc.SelectSingleNode("/EventCfg/user1_event");
             if (node == null)
             {
                 return -1;
@@ -449,14 +448,14 @@ namespace SetupUI
             }
             // SelectNodes returns an empty list rather than null when nothing matches, so a
             // response with no event elements returns 0 and adds nothing to event_list.
-            XmlNodeList list = xml_doc.SelectNodes("/EventCfg/event");
-            if (list == null)
+            XmlNodeList event_nodes = xml_doc.SelectNodes("/EventCfg/event");
+            if (event_nodes == null)
             {
                 return -1;
             }
-            foreach (XmlNode node in list)
+            foreach (XmlNode event_node in event_nodes)
             {
-                if (node.NodeType != XmlNodeType.Element)
+                if (event_node.NodeType != XmlNodeType.Element)
                 {
                     continue;
                 }
@@ -464,63 +463,63 @@ namespace SetupUI
                 // Attributes returns null and .Value throws; text that is not a number, or one
                 // outside the UInt16 range, throws from Convert. Nothing here catches these, so
                 // one bad event stops the whole parse.
-                EventConfig item = new EventConfig {
-                    event_type = Convert.ToUInt16(node.Attributes["type"].Value),
-                    arg = Convert.ToUInt16(node.Attributes["arg"].Value)
+                EventConfig event_cfg = new EventConfig {
+                    event_type = Convert.ToUInt16(event_node.Attributes["type"].Value),
+                    arg = Convert.ToUInt16(event_node.Attributes["arg"].Value)
                 };
                 // The idx attribute is parsed as UInt16 and then widened to int. It is only used
                 // to build the XPath filters for this event's tps and actions.
-                int event_idx = Convert.ToUInt16(node.Attributes["idx"].Value);
-                XmlNode node2 = null;
-                // Event types 0x33, 0x34 and 0x35 are mapped to the three user event names sent in
-                // the same response. Any other type leaves user_event_name unset.
-                if (item.event_type == 0x33)
+                int event_idx = Convert.ToUInt16(event_node.Attributes["idx"].Value);
+                XmlNode user_event_node = null;
+                // Event types USER_EVENT1, USER_EVENT2 and USER_EVENT3 are mapped to the three user
+                // event names sent in the same response. Any other type leaves user_event_name unset.
+                if (event_cfg.event_type == (int)EventType.USER_EVENT1)
                 {
-                    node2 = xml_doc.SelectSingleNode("/EventCfg/user1_event");
+                    user_event_node = xml_doc.SelectSingleNode("/EventCfg/user1_event");
                 }
-                else if (item.event_type == 0x34)
+                else if (event_cfg.event_type == (int)EventType.USER_EVENT2)
                 {
-                    node2 = xml_doc.SelectSingleNode("/EventCfg/user2_event");
+                    user_event_node = xml_doc.SelectSingleNode("/EventCfg/user2_event");
                 }
-                else if (item.event_type == 0x35)
+                else if (event_cfg.event_type == (int)EventType.USER_EVENT3)
                 {
-                    node2 = xml_doc.SelectSingleNode("/EventCfg/user3_event");
+                    user_event_node = xml_doc.SelectSingleNode("/EventCfg/user3_event");
                 }
-                if (node2 != null)
+                if (user_event_node != null)
                 {
-                    item.user_event_name = node2.InnerText;
+                    event_cfg.user_event_name = user_event_node.InnerText;
                 }
-                foreach (XmlNode node3 in node.ChildNodes)
+                foreach (XmlNode child_node in event_node.ChildNodes)
                 {
-                    if (node3.NodeType != XmlNodeType.Element)
+                    if (child_node.NodeType != XmlNodeType.Element)
                     {
                         continue;
                     }
-                    string name = node3.Name;
-                    if (name == "active")
+                    string child_name = child_node.Name;
+                    if (child_name == "active")
                     {
-                        item.active = Convert.ToInt16(node3.InnerText);
+                        event_cfg.active = Convert.ToInt16(child_node.InnerText);
                     }
-                    else if (name == "sche_active")
+                    else if (child_name == "sche_active")
                     {
-                        item.sche_active = Convert.ToInt16(node3.InnerText);
+                        event_cfg.sche_active = Convert.ToInt16(child_node.InnerText);
                     }
-                    else if (name == "ntps")
+                    else if (child_name == "ntps")
                     {
-                        item.ntps = Convert.ToInt16(node3.InnerText);
+                        event_cfg.ntps = Convert.ToInt16(child_node.InnerText);
                     }
-                    else if (name == "tps")
+                    else if (child_name == "tps")
                     {
                         // The periods are selected again by an XPath built from the event's idx
                         // attribute, not read from the current child node. With two events sharing
                         // the same idx, both would receive the periods of every matching tps node.
                         string tps_xpath = "/EventCfg/event" + "[@idx='" + event_idx.ToString() + "']" + "/tps";
-                        XmlNodeList nodeList2 = xml_doc.SelectNodes(tps_xpath);
-                        int num2 = 0;
-                        List<TimePeriod> list2 = new List<TimePeriod>();
-                        foreach (XmlNode node4 in nodeList2)
+                        XmlNodeList tps_nodes = xml_doc.SelectNodes(tps_xpath);
+                        int tps_pos = 0;
+                        List<TimePeriod> tp_list = new List<TimePeriod>();
+                        foreach (XmlNode tps_node in tps_nodes)
                         {
-                            if (node4.NodeType != XmlNodeType.Element)
+                            if (tps_node.NodeType != XmlNodeType.Element)
                             {
                                 continue;
                             }
@@ -528,92 +527,92 @@ namespace SetupUI
                             // among the element nodes, counting from zero. A node whose idx is out
                             // of sequence is skipped, but the counter still moves on, so nodes
                             // after a gap can still match.
-                            if (node4.Attributes["idx"].Value == num2.ToString())
+                            if (tps_node.Attributes["idx"].Value == tps_pos.ToString())
                             {
                                 TimePeriod period = new TimePeriod();
-                                foreach (XmlNode node5 in node4.ChildNodes)
+                                foreach (XmlNode tp_field_node in tps_node.ChildNodes)
                                 {
-                                    if (node5.NodeType != XmlNodeType.Element)
+                                    if (tp_field_node.NodeType != XmlNodeType.Element)
                                     {
                                         continue;
                                     }
-                                    string str = node5.Name;
-                                    if (str == "wday")
+                                    string elem_name = tp_field_node.Name;
+                                    if (elem_name == "wday")
                                     {
-                                        period.wday = Convert.ToUInt16(node5.InnerText);
+                                        period.wday = Convert.ToUInt16(tp_field_node.InnerText);
                                     }
-                                    else if (str == "stime")
+                                    else if (elem_name == "stime")
                                     {
-                                        period.stime = Convert.ToUInt32(node5.InnerText);
+                                        period.stime = Convert.ToUInt32(tp_field_node.InnerText);
                                     }
-                                    else if (str == "etime")
+                                    else if (elem_name == "etime")
                                     {
-                                        period.etime = Convert.ToUInt32(node5.InnerText);
+                                        period.etime = Convert.ToUInt32(tp_field_node.InnerText);
                                     }
                                 }
-                                list2.Add(period);
+                                tp_list.Add(period);
                             }
                             // The counter moves on for every element node, whether it matched or
                             // not, so it always tracks the position and not the number of periods
                             // kept.
-                            num2++;
+                            tps_pos++;
                         }
-                        item.tps = list2;
+                        event_cfg.tps = tp_list;
                     }
-                    else if (name == "nacts")
+                    else if (child_name == "nacts")
                     {
-                        item.nacts = Convert.ToInt16(node3.InnerText);
+                        event_cfg.nacts = Convert.ToInt16(child_node.InnerText);
                     }
-                    else if (name == "actions")
+                    else if (child_name == "actions")
                     {
                         // As with tps, the actions are selected by the event's idx rather than
                         // taken from the child node. An event whose idx is missing throws before
                         // this point, and one whose idx is duplicated would share its actions.
                         string actions_xpath = "/EventCfg/event" + "[@idx='" + event_idx.ToString() + "']" + "/actions";
-                        XmlNodeList nodeList3 = xml_doc.SelectNodes(actions_xpath);
-                        int num3 = 0;
-                        List<EventAction> list3 = new List<EventAction>();
-                        foreach (XmlNode node6 in nodeList3)
+                        XmlNodeList actions_nodes = xml_doc.SelectNodes(actions_xpath);
+                        int actions_pos = 0;
+                        List<EventAction> action_list = new List<EventAction>();
+                        foreach (XmlNode actions_node in actions_nodes)
                         {
-                            if (node6.NodeType != XmlNodeType.Element)
+                            if (actions_node.NodeType != XmlNodeType.Element)
                             {
                                 continue;
                             }
                             // An actions node is only parsed when its idx attribute equals its
                             // position among the element nodes, counting from zero. Nodes out of
                             // sequence are left out of acts.
-                            if (node6.Attributes["idx"].Value == num3.ToString())
+                            if (actions_node.Attributes["idx"].Value == actions_pos.ToString())
                             {
                                 // EventAction is built with default(...), so any sub-action the
                                 // XML leaves out keeps its default value, and action stays 0
                                 // unless some block sets it.
                                 EventAction action = default(EventAction);
-                                foreach (XmlNode node7 in node6.ChildNodes)
+                                foreach (XmlNode block_node in actions_node.ChildNodes)
                                 {
-                                    if (node7.NodeType != XmlNodeType.Element)
+                                    if (block_node.NodeType != XmlNodeType.Element)
                                     {
                                         continue;
                                     }
-                                    if (node7.Name == "sound")
+                                    if (block_node.Name == "sound")
                                     {
-                                        foreach (XmlNode node8 in node7)
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if (node8.NodeType != XmlNodeType.Element)
+                                            if (param_node.NodeType != XmlNodeType.Element)
                                             {
                                                 continue;
                                             }
-                                            string str5 = node8.Name;
-                                            if (str5 == "action")
+                                            string elem_name = param_node.Name;
+                                            if (elem_name == "action")
                                             {
-                                                action.ac_snd.action = Convert.ToInt16(node8.InnerText);
+                                                action.ac_snd.action = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str5 == "sndfile")
+                                            else if (elem_name == "sndfile")
                                             {
-                                                action.ac_snd.sndfile = node8.InnerText;
+                                                action.ac_snd.sndfile = param_node.InnerText;
                                             }
-                                            else if (str5 == "ntimes")
+                                            else if (elem_name == "ntimes")
                                             {
-                                                action.ac_snd.ntimes = Convert.ToInt16(node8.InnerText);
+                                                action.ac_snd.ntimes = Convert.ToInt16(param_node.InnerText);
                                             }
                                         }
                                         // The sound block's own action value is copied into the
@@ -622,86 +621,86 @@ namespace SetupUI
                                         // action.
                                         action.action = action.ac_snd.action;
                                     }
-                                    else if (node7.Name == "email")
+                                    else if (block_node.Name == "email")
                                     {
-                                        foreach (XmlNode node9 in node7)
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if (node9.NodeType != XmlNodeType.Element)
+                                            if (param_node.NodeType != XmlNodeType.Element)
                                             {
                                                 continue;
                                             }
-                                            string str6 = node9.Name;
-                                            if (str6 == "action")
+                                            string elem_name = param_node.Name;
+                                            if (elem_name == "action")
                                             {
-                                                action.ac_eml.action = Convert.ToInt16(node9.InnerText);
+                                                action.ac_eml.action = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str6 == "to")
+                                            else if (elem_name == "to")
                                             {
-                                                action.ac_eml.to = node9.InnerText;
+                                                action.ac_eml.to = param_node.InnerText;
                                             }
-                                            else if (str6 == "cc")
+                                            else if (elem_name == "cc")
                                             {
-                                                action.ac_eml.cc = node9.InnerText;
+                                                action.ac_eml.cc = param_node.InnerText;
                                             }
-                                            else if (str6 == "cc2")
+                                            else if (elem_name == "cc2")
                                             {
-                                                action.ac_eml.cc2 = node9.InnerText;
+                                                action.ac_eml.cc2 = param_node.InnerText;
                                             }
-                                            else if (str6 == "cc3")
+                                            else if (elem_name == "cc3")
                                             {
-                                                action.ac_eml.cc3 = node9.InnerText;
+                                                action.ac_eml.cc3 = param_node.InnerText;
                                             }
-                                            else if (str6 == "cc4")
+                                            else if (elem_name == "cc4")
                                             {
-                                                action.ac_eml.cc4 = node9.InnerText;
+                                                action.ac_eml.cc4 = param_node.InnerText;
                                             }
-                                            else if (str6 == "subject")
+                                            else if (elem_name == "subject")
                                             {
-                                                action.ac_eml.subject = node9.InnerText;
+                                                action.ac_eml.subject = param_node.InnerText;
                                             }
-                                            else if (str6 == "cam")
+                                            else if (elem_name == "cam")
                                             {
-                                                action.ac_eml.cam = Convert.ToInt16(node9.InnerText);
+                                                action.ac_eml.cam = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str6 == "is_jpg")
+                                            else if (elem_name == "is_jpg")
                                             {
-                                                action.ac_eml.is_jpg = Convert.ToInt16(node9.InnerText);
+                                                action.ac_eml.is_jpg = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str6 == "duration")
+                                            else if (elem_name == "duration")
                                             {
-                                                action.ac_eml.duration = Convert.ToInt16(node9.InnerText);
+                                                action.ac_eml.duration = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str6 == "program")
+                                            else if (elem_name == "program")
                                             {
-                                                action.ac_eml.program = Convert.ToInt16(node9.InnerText);
+                                                action.ac_eml.program = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str6 == "n_group")
+                                            else if (elem_name == "n_group")
                                             {
-                                                action.ac_eml.to_face_group = Convert.ToInt16(node9.InnerText);
+                                                action.ac_eml.to_face_group = Convert.ToInt16(param_node.InnerText);
                                             }
                                         }
                                         action.action = action.ac_eml.action;
                                     }
-                                    else if (node7.Name == "dout")
+                                    else if (block_node.Name == "dout")
                                     {
-                                        foreach (XmlNode node10 in node7)
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if (node10.NodeType != XmlNodeType.Element)
+                                            if (param_node.NodeType != XmlNodeType.Element)
                                             {
                                                 continue;
                                             }
-                                            string str7 = node10.Name;
-                                            if (str7 == "action")
+                                            string elem_name = param_node.Name;
+                                            if (elem_name == "action")
                                             {
-                                                action.ac_out.action = Convert.ToInt16(node10.InnerText);
+                                                action.ac_out.action = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str7 == "douts")
+                                            else if (elem_name == "douts")
                                             {
-                                                List<int> ary = new List<int>();
+                                                List<int> dout_list = new List<int>();
                                                 // Encoding.Default is the system ANSI code page, so
                                                 // the bytes produced for anything other than plain
                                                 // digits depend on the machine running the client.
-                                                foreach (byte num4 in Encoding.Default.GetBytes(node10.InnerText))
+                                                foreach (byte ch_byte in Encoding.Default.GetBytes(param_node.InnerText))
                                                 {
                                                     // Each character of the douts text is turned into
                                                     // its byte value minus 0x30, so the digits '0' to
@@ -710,368 +709,368 @@ namespace SetupUI
                                                     // outside that range, and a character longer than
                                                     // one byte in the system code page gives more than
                                                     // one entry.
-                                                    ary.Add(num4 - 0x30);
+                                                    dout_list.Add(ch_byte - 0x30);
                                                 }
-                                                action.ac_out.douts = ary;
+                                                action.ac_out.douts = dout_list;
                                             }
-                                            else if (str7 == "durations")
+                                            else if (elem_name == "durations")
                                             {
-                                                char[] chArray = new char[] { ',' };
+                                                char[] separators = new char[] { ',' };
                                                 // The list is split on commas with empty entries
                                                 // removed, so for example "5,,10," gives [5, 10].
                                                 // Each value must fit in Int16, or Convert throws an
                                                 // OverflowException.
-                                                string[] strArray = node10.InnerText.Split(chArray, StringSplitOptions.RemoveEmptyEntries);
-                                                List<int> list5 = new List<int>();
-                                                foreach (string str8 in strArray)
+                                                string[] parts = param_node.InnerText.Split(separators, StringSplitOptions.RemoveEmptyEntries);
+                                                List<int> duration_list = new List<int>();
+                                                foreach (string part in parts)
                                                 {
-                                                    list5.Add(Convert.ToInt16(str8));
+                                                    duration_list.Add(Convert.ToInt16(part));
                                                 }
-                                                action.ac_out.durations = list5;
+                                                action.ac_out.durations = duration_list;
                                             }
-                                            else if (str7 == "delays")
+                                            else if (elem_name == "delays")
                                             {
-                                                char[] array2 = new char[] { ',' };
-                                                string[] strArray2 = node10.InnerText.Split(array2, StringSplitOptions.RemoveEmptyEntries);
-                                                List<int> list6 = new List<int>();
-                                                foreach (string str9 in strArray2)
+                                                char[] separators = new char[] { ',' };
+                                                string[] parts = param_node.InnerText.Split(separators, StringSplitOptions.RemoveEmptyEntries);
+                                                List<int> delay_list = new List<int>();
+                                                foreach (string part in parts)
                                                 {
-                                                    list6.Add(Convert.ToInt16(str9));
+                                                    delay_list.Add(Convert.ToInt16(part));
                                                 }
-                                                action.ac_out.delays = list6;
+                                                action.ac_out.delays = delay_list;
                                             }
                                         }
                                         action.action = action.ac_out.action;
                                     }
-                                    else if (node7.Name == "log")
+                                    else if (block_node.Name == "log")
                                     {
-                                        foreach (XmlNode node11 in node7)
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if ((node11.NodeType == XmlNodeType.Element) && (node11.Name == "action"))
+                                            if ((param_node.NodeType == XmlNodeType.Element) && (param_node.Name == "action"))
                                             {
                                                 // The log, push, popup, record, restore and line
                                                 // blocks write their action value straight to the
                                                 // top-level action, with no copy in a sub-structure.
-                                                action.action = Convert.ToInt16(node11.InnerText);
+                                                action.action = Convert.ToInt16(param_node.InnerText);
                                             }
                                         }
                                     }
-                                    else if (node7.Name == "push")
+                                    else if (block_node.Name == "push")
                                     {
-                                        foreach (XmlNode node20 in node7)
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if (node20.NodeType != XmlNodeType.Element)
+                                            if (param_node.NodeType != XmlNodeType.Element)
                                             {
                                                 continue;
                                             }
-                                            string str17 = node20.Name;
-                                            if (str17 == "action")
+                                            string elem_name = param_node.Name;
+                                            if (elem_name == "action")
                                             {
-                                                action.action = Convert.ToInt16(node20.InnerText);
+                                                action.action = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str17 == "mode")
+                                            else if (elem_name == "mode")
                                             {
-                                                action.ac_push.mode = Convert.ToInt16(node20.InnerText);
+                                                action.ac_push.mode = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str17 == "phone_no1")
+                                            else if (elem_name == "phone_no1")
                                             {
-                                                action.ac_push.phone_no1 = node20.InnerText;
+                                                action.ac_push.phone_no1 = param_node.InnerText;
                                             }
-                                            else if (str17 == "phone_no2")
+                                            else if (elem_name == "phone_no2")
                                             {
-                                                action.ac_push.phone_no2 = node20.InnerText;
+                                                action.ac_push.phone_no2 = param_node.InnerText;
                                             }
-                                            else if (str17 == "phone_no3")
+                                            else if (elem_name == "phone_no3")
                                             {
-                                                action.ac_push.phone_no3 = node20.InnerText;
+                                                action.ac_push.phone_no3 = param_node.InnerText;
                                             }
-                                            else if (str17 == "phone_no4")
+                                            else if (elem_name == "phone_no4")
                                             {
-                                                action.ac_push.phone_no4 = node20.InnerText;
+                                                action.ac_push.phone_no4 = param_node.InnerText;
                                             }
-                                            else if (str17 == "phone_no5")
+                                            else if (elem_name == "phone_no5")
                                             {
-                                                action.ac_push.phone_no5 = node20.InnerText;
+                                                action.ac_push.phone_no5 = param_node.InnerText;
                                             }
-                                            else if (str17 == "n_group")
+                                            else if (elem_name == "n_group")
                                             {
-                                                action.ac_push.to_face_group = Convert.ToInt16(node20.InnerText);
-                                            }
-                                        }
-                                    }
-                                    else if (node7.Name == "popup")
-                                    {
-                                        foreach (XmlNode node23 in node7)
-                                        {
-                                            if ((node23.NodeType == XmlNodeType.Element) && (node23.Name == "action"))
-                                            {
-                                                action.action = Convert.ToInt16(node23.InnerText);
+                                                action.ac_push.to_face_group = Convert.ToInt16(param_node.InnerText);
                                             }
                                         }
                                     }
-                                    else if (node7.Name == "ptz")
+                                    else if (block_node.Name == "popup")
                                     {
-                                        foreach (XmlNode node16 in node7)
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if (node16.NodeType != XmlNodeType.Element)
+                                            if ((param_node.NodeType == XmlNodeType.Element) && (param_node.Name == "action"))
+                                            {
+                                                action.action = Convert.ToInt16(param_node.InnerText);
+                                            }
+                                        }
+                                    }
+                                    else if (block_node.Name == "ptz")
+                                    {
+                                        foreach (XmlNode param_node in block_node)
+                                        {
+                                            if (param_node.NodeType != XmlNodeType.Element)
                                             {
                                                 continue;
                                             }
-                                            string str14 = node16.Name;
-                                            if (str14 == "action")
+                                            string elem_name = param_node.Name;
+                                            if (elem_name == "action")
                                             {
-                                                action.ac_ptz.action = Convert.ToInt16(node16.InnerText);
+                                                action.ac_ptz.action = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str14 == "cam")
+                                            else if (elem_name == "cam")
                                             {
-                                                action.ac_ptz.cam = Convert.ToInt16(node16.InnerText);
+                                                action.ac_ptz.cam = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str14 == "preset")
+                                            else if (elem_name == "preset")
                                             {
-                                                action.ac_ptz.preset = Convert.ToInt16(node16.InnerText);
+                                                action.ac_ptz.preset = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str14 == "duration")
+                                            else if (elem_name == "duration")
                                             {
-                                                action.ac_ptz.duration = Convert.ToInt16(node16.InnerText);
+                                                action.ac_ptz.duration = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str14 == "extra")
+                                            else if (elem_name == "extra")
                                             {
-                                                List<PtzSetting> list4 = new List<PtzSetting>();
-                                                foreach (XmlNode node17 in node16.ChildNodes)
+                                                List<PtzSetting> extra_list = new List<PtzSetting>();
+                                                foreach (XmlNode extra_node in param_node.ChildNodes)
                                                 {
-                                                    if ((node17.NodeType != XmlNodeType.Element) || (node17.Name != "extra_ptz"))
+                                                    if ((extra_node.NodeType != XmlNodeType.Element) || (extra_node.Name != "extra_ptz"))
                                                     {
                                                         continue;
                                                     }
                                                     PtzSetting setting = default(PtzSetting);
-                                                    foreach (XmlNode node18 in node17.ChildNodes)
+                                                    foreach (XmlNode extra_field_node in extra_node.ChildNodes)
                                                     {
-                                                        if (node18.NodeType != XmlNodeType.Element)
+                                                        if (extra_field_node.NodeType != XmlNodeType.Element)
                                                         {
                                                             continue;
                                                         }
-                                                        string str15 = node18.Name;
-                                                        if (str15 == "nvrid")
+                                                        string extra_name = extra_field_node.Name;
+                                                        if (extra_name == "nvrid")
                                                         {
-                                                            setting.nvrid = Convert.ToInt16(node18.InnerText);
+                                                            setting.nvrid = Convert.ToInt16(extra_field_node.InnerText);
                                                         }
-                                                        else if (str15 == "cam")
+                                                        else if (extra_name == "cam")
                                                         {
-                                                            setting.cam = Convert.ToInt16(node18.InnerText);
+                                                            setting.cam = Convert.ToInt16(extra_field_node.InnerText);
                                                         }
-                                                        else if (str15 == "preset")
+                                                        else if (extra_name == "preset")
                                                         {
-                                                            setting.preset = Convert.ToInt16(node18.InnerText);
+                                                            setting.preset = Convert.ToInt16(extra_field_node.InnerText);
                                                         }
-                                                        else if (str15 == "duration")
+                                                        else if (extra_name == "duration")
                                                         {
-                                                            setting.duration = Convert.ToInt16(node18.InnerText);
+                                                            setting.duration = Convert.ToInt16(extra_field_node.InnerText);
                                                         }
                                                     }
-                                                    list4.Add(setting);
+                                                    extra_list.Add(setting);
                                                 }
-                                                action.ac_ptz.extra_ptzs = list4;
+                                                action.ac_ptz.extra_ptzs = extra_list;
                                             }
                                         }
                                         action.action = action.ac_ptz.action;
                                     }
-                                    else if (node7.Name == "SMS")
+                                    else if (block_node.Name == "SMS")
                                     {
-                                        foreach (XmlNode node15 in node7)
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if (node15.NodeType != XmlNodeType.Element)
+                                            if (param_node.NodeType != XmlNodeType.Element)
                                             {
                                                 continue;
                                             }
-                                            string str13 = node15.Name;
-                                            if (str13 == "action")
+                                            string elem_name = param_node.Name;
+                                            if (elem_name == "action")
                                             {
-                                                action.ac_sms.action = Convert.ToInt16(node15.InnerText);
+                                                action.ac_sms.action = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str13 == "telno")
+                                            else if (elem_name == "telno")
                                             {
-                                                action.ac_sms.telno = node15.InnerText;
+                                                action.ac_sms.telno = param_node.InnerText;
                                             }
-                                            else if (str13 == "msg")
+                                            else if (elem_name == "msg")
                                             {
-                                                action.ac_sms.msg = node15.InnerText;
+                                                action.ac_sms.msg = param_node.InnerText;
                                             }
                                         }
                                         action.action = action.ac_sms.action;
                                     }
-                                    else if (node7.Name == "CMS")
+                                    else if (block_node.Name == "CMS")
                                     {
-                                        foreach (XmlNode node14 in node7)
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if (node14.NodeType != XmlNodeType.Element)
+                                            if (param_node.NodeType != XmlNodeType.Element)
                                             {
                                                 continue;
                                             }
-                                            string str12 = node14.Name;
-                                            if (str12 == "action")
+                                            string elem_name = param_node.Name;
+                                            if (elem_name == "action")
                                             {
-                                                action.ac_cms.action = Convert.ToInt16(node14.InnerText);
+                                                action.ac_cms.action = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str12 == "ipaddr")
+                                            else if (elem_name == "ipaddr")
                                             {
-                                                action.ac_cms.ipaddr = node14.InnerText;
+                                                action.ac_cms.ipaddr = param_node.InnerText;
                                             }
-                                            else if (str12 == "port")
+                                            else if (elem_name == "port")
                                             {
-                                                action.ac_cms.port = Convert.ToInt32(node14.InnerText);
+                                                action.ac_cms.port = Convert.ToInt32(param_node.InnerText);
                                             }
                                         }
                                         action.action = action.ac_cms.action;
                                     }
-                                    else if (node7.Name == "view")
+                                    else if (block_node.Name == "view")
                                     {
-                                        foreach (XmlNode node13 in node7)
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if (node13.NodeType != XmlNodeType.Element)
+                                            if (param_node.NodeType != XmlNodeType.Element)
                                             {
                                                 continue;
                                             }
-                                            string str11 = node13.Name;
-                                            if (str11 == "action")
+                                            string elem_name = param_node.Name;
+                                            if (elem_name == "action")
                                             {
-                                                action.ac_view.action = Convert.ToInt16(node13.InnerText);
+                                                action.ac_view.action = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str11 == "cam_mask")
+                                            else if (elem_name == "cam_mask")
                                             {
                                                 // cam_mask is read as hexadecimal text (base 0x10)
                                                 // into a 64-bit value. For example "ff" gives 255,
                                                 // so the mask can hold 64 bits.
-                                                action.ac_view.cam_mask = Convert.ToUInt64(node13.InnerText, 0x10);
+                                                action.ac_view.cam_mask = Convert.ToUInt64(param_node.InnerText, 0x10);
                                             }
-                                            else if (str11 == "nsecs")
+                                            else if (elem_name == "nsecs")
                                             {
-                                                action.ac_view.nsecs = Convert.ToInt16(node13.InnerText);
+                                                action.ac_view.nsecs = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str11 == "tvwall")
+                                            else if (elem_name == "tvwall")
                                             {
-                                                action.ac_view.tvwall = Convert.ToInt16(node13.InnerText);
+                                                action.ac_view.tvwall = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str11 == "tvwall_name")
+                                            else if (elem_name == "tvwall_name")
                                             {
-                                                action.ac_view.tvwall_name = node13.InnerText;
+                                                action.ac_view.tvwall_name = param_node.InnerText;
                                             }
-                                            else if (str11 == "tvwall_scr")
+                                            else if (elem_name == "tvwall_scr")
                                             {
-                                                action.ac_view.tvwall_scr = Convert.ToInt16(node13.InnerText);
+                                                action.ac_view.tvwall_scr = Convert.ToInt16(param_node.InnerText);
                                             }
                                         }
                                         action.action = action.ac_view.action;
                                     }
-                                    else if (node7.Name == "ftp")
+                                    else if (block_node.Name == "ftp")
                                     {
-                                        foreach (XmlNode node12 in node7)
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if (node12.NodeType != XmlNodeType.Element)
+                                            if (param_node.NodeType != XmlNodeType.Element)
                                             {
                                                 continue;
                                             }
-                                            string str10 = node12.Name;
-                                            if (str10 == "action")
+                                            string elem_name = param_node.Name;
+                                            if (elem_name == "action")
                                             {
-                                                action.ac_ftp.action = Convert.ToInt16(node12.InnerText);
+                                                action.ac_ftp.action = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str10 == "cam")
+                                            else if (elem_name == "cam")
                                             {
-                                                action.ac_ftp.cam = Convert.ToInt16(node12.InnerText);
+                                                action.ac_ftp.cam = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str10 == "is_jpg")
+                                            else if (elem_name == "is_jpg")
                                             {
-                                                action.ac_ftp.is_jpg = Convert.ToInt16(node12.InnerText);
+                                                action.ac_ftp.is_jpg = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str10 == "nsecs")
+                                            else if (elem_name == "nsecs")
                                             {
-                                                action.ac_ftp.nsecs = Convert.ToInt16(node12.InnerText);
+                                                action.ac_ftp.nsecs = Convert.ToInt16(param_node.InnerText);
                                             }
                                         }
                                         action.action = action.ac_ftp.action;
                                     }
-                                    else if (node7.Name == "record")
+                                    else if (block_node.Name == "record")
                                     {
-                                        foreach (XmlNode node21 in node7)
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if ((node21.NodeType == XmlNodeType.Element) && (node21.Name == "action"))
+                                            if ((param_node.NodeType == XmlNodeType.Element) && (param_node.Name == "action"))
                                             {
-                                                action.action = Convert.ToInt16(node21.InnerText);
+                                                action.action = Convert.ToInt16(param_node.InnerText);
                                             }
                                         }
                                     }
-                                    else if (node7.Name == "restore")
+                                    else if (block_node.Name == "restore")
                                     {
-                                        foreach (XmlNode node22 in node7)
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if (node22.NodeType != XmlNodeType.Element)
+                                            if (param_node.NodeType != XmlNodeType.Element)
                                             {
                                                 continue;
                                             }
-                                            string str18 = node22.Name;
-                                            if (str18 == "action")
+                                            string elem_name = param_node.Name;
+                                            if (elem_name == "action")
                                             {
-                                                action.action = Convert.ToInt16(node22.InnerText);
+                                                action.action = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str18 == "devtype")
+                                            else if (elem_name == "devtype")
                                             {
-                                                action.ac_restore.devtype = Convert.ToInt16(node22.InnerText);
+                                                action.ac_restore.devtype = Convert.ToInt16(param_node.InnerText);
                                             }
                                         }
                                     }
-                                    else if (node7.Name == "line")
+                                    else if (block_node.Name == "line")
                                     {
-                                        int num7 = 0;
-                                        foreach (XmlNode node19 in node7)
+                                        int group_pos = 0;
+                                        foreach (XmlNode param_node in block_node)
                                         {
-                                            if (node19.NodeType != XmlNodeType.Element)
+                                            if (param_node.NodeType != XmlNodeType.Element)
                                             {
                                                 continue;
                                             }
-                                            string str16 = node19.Name;
-                                            if (str16 == "action")
+                                            string elem_name = param_node.Name;
+                                            if (elem_name == "action")
                                             {
-                                                action.action = Convert.ToInt16(node19.InnerText);
+                                                action.action = Convert.ToInt16(param_node.InnerText);
                                             }
-                                            else if (str16 == "group")
+                                            else if (elem_name == "group")
                                             {
                                                 // The group elements are matched by their order, not
                                                 // by any attribute. The first five go to group1 to
                                                 // group5, and from the sixth on they are counted but
                                                 // dropped.
-                                                if (num7 == 0)
+                                                if (group_pos == 0)
                                                 {
-                                                    action.ac_line.group1 = node19.InnerText;
+                                                    action.ac_line.group1 = param_node.InnerText;
                                                 }
-                                                else if (num7 == 1)
+                                                else if (group_pos == 1)
                                                 {
-                                                    action.ac_line.group2 = node19.InnerText;
+                                                    action.ac_line.group2 = param_node.InnerText;
                                                 }
-                                                else if (num7 == 2)
+                                                else if (group_pos == 2)
                                                 {
-                                                    action.ac_line.group3 = node19.InnerText;
+                                                    action.ac_line.group3 = param_node.InnerText;
                                                 }
-                                                else if (num7 == 3)
+                                                else if (group_pos == 3)
                                                 {
-                                                    action.ac_line.group4 = node19.InnerText;
+                                                    action.ac_line.group4 = param_node.InnerText;
                                                 }
-                                                else if (num7 == 4)
+                                                else if (group_pos == 4)
                                                 {
-                                                    action.ac_line.group5 = node19.InnerText;
+                                                    action.ac_line.group5 = param_node.InnerText;
                                                 }
-                                                num7++;
+                                                group_pos++;
                                             }
                                         }
                                     }
                                 }
-                                list3.Add(action);
+                                action_list.Add(action);
                             }
-                            num3++;
+                            actions_pos++;
                         }
-                        item.acts = list3;
+                        event_cfg.acts = action_list;
                     }
                 }
-                event_list.Add(item);
+                event_list.Add(event_cfg);
             }
             return 0;
         }

@@ -130,16 +130,16 @@ namespace SetupUI
             // The text after "Device_" (7 characters) is parsed as a hexadecimal device type. For
             // example, "Device_1A" gives 26. The AB table is searched before the AC table, and the
             // first entry whose name resolves to a model wins.
-            int idx = model.IndexOf("Device_");
-            if (idx >= 0)
+            int prefix_pos = model.IndexOf("Device_");
+            if (prefix_pos >= 0)
             {
-                string str = model.Substring(idx + 7);
-                int value;
-                if (int.TryParse(str, System.Globalization.NumberStyles.HexNumber, null, out value))
+                string type_hex = model.Substring(prefix_pos + 7);
+                int device_type;
+                if (int.TryParse(type_hex, System.Globalization.NumberStyles.HexNumber, null, out device_type))
                 {
                     foreach (HuntDevEntry hunt_entry in HuntDevTab.AB_list)
                     {
-                        if (hunt_entry.device_type == value)
+                        if (hunt_entry.device_type == device_type)
                         {
                             int model_idx = DeviceTable.get_model_idx_by_similar_model_name(vendor_idx, hunt_entry.model_name);
                             if (model_idx >= 0)
@@ -148,7 +148,7 @@ namespace SetupUI
                     }
                     foreach (HuntDevEntry hunt_entry in HuntDevTab.AC_list)
                     {
-                        if (hunt_entry.device_type == value)
+                        if (hunt_entry.device_type == device_type)
                         {
                             int model_idx = DeviceTable.get_model_idx_by_similar_model_name(vendor_idx, hunt_entry.model_name);
                             if (model_idx >= 0)
@@ -174,14 +174,14 @@ namespace SetupUI
             if (ip == null || ip == "")
                 return "";
             char[] sep_char = { '.' };
-            string[] arr_ip = ip.Split(sep_char, StringSplitOptions.RemoveEmptyEntries);
-            string rt_ip = "";
-            for (int i = 0; i < arr_ip.Length; i++)
+            string[] octets = ip.Split(sep_char, StringSplitOptions.RemoveEmptyEntries);
+            string sort_addr = "";
+            for (int i = 0; i < octets.Length; i++)
             {
-                int ip_addr = Convert.ToInt32(arr_ip[i]);
-                rt_ip += ip_addr.ToString("000");
+                int octet = Convert.ToInt32(octets[i]);
+                sort_addr += octet.ToString("000");
             }
-            return rt_ip;
+            return sort_addr;
         }
 
         /// <summary>
@@ -342,17 +342,17 @@ namespace SetupUI
         private bool get_other_cam_list(List<CamProbe> probe_list, string probe_url, int timeout, int method, int protocol)
         {
             CGIRequest req = new CGIRequest(nvr_ip, setupui_globals.web_port, login_name, login_passwd, probe_url);
-            List<CamProbe> probe_list2 = new List<CamProbe>();
+            List<CamProbe> new_probes = new List<CamProbe>();
 
             bool exist_new = false;
-            if (req.ParseXmlToCamProbeData(probe_list2, timeout, method, protocol) != 0)
+            if (req.ParseXmlToCamProbeData(new_probes, timeout, method, protocol) != 0)
                 return false;
-            foreach (var probe in probe_list2)
+            foreach (var probe in new_probes)
             {
                 bool existed = false;
-                foreach (var lists in probe_list)
+                foreach (var known in probe_list)
                 {
-                    if (probe.IP == lists.IP)
+                    if (probe.IP == known.IP)
                     {
                         existed = true;
                         break;
@@ -436,32 +436,32 @@ namespace SetupUI
                 }
             }            
 
-            List<CamProbe> tmp_list = new List<CamProbe>();
+            List<CamProbe> sorted_list = new List<CamProbe>();
             foreach (var probe in cam_probe_list)
             {
                 bool found = false;
-                int idx = tmp_list.Count();
-                for (int k = 0; k < idx; k++)
+                int sorted_count = sorted_list.Count();
+                for (int k = 0; k < sorted_count; k++)
                 {
                     // Insertion happens before the first element that is greater, so probes with
                     // equal IPs keep their arrival order.
-                    if (ip_compare(probe.IP, tmp_list[k].IP) < 0)
+                    if (ip_compare(probe.IP, sorted_list[k].IP) < 0)
                     {
-                        tmp_list.Insert(k, probe);
+                        sorted_list.Insert(k, probe);
                         found = true;
                         break;
                     }
                 }
                 if (!found)
-                    tmp_list.Add(probe);                
+                    sorted_list.Add(probe);                
             }
             cam_probe_list.Clear();
             System.Console.WriteLine("==============> here cam_probe_list.Count={0} new_list.Count={1}", cam_probe_list.Count, new_list.Count);
-            foreach (var x in tmp_list)
+            foreach (var probe in sorted_list)
             {
-                cam_probe_list.Add(x);
+                cam_probe_list.Add(probe);
             }
-            System.Console.WriteLine("==============> here 2 cam_probe_list.Count={0} new_list2.Count={1}", cam_probe_list.Count, tmp_list.Count);
+            System.Console.WriteLine("==============> here 2 cam_probe_list.Count={0} new_list2.Count={1}", cam_probe_list.Count, sorted_list.Count);
             
         }
 
@@ -596,9 +596,9 @@ namespace SetupUI
                 return false;
             foreach (var entry in name_list)
             {
-                string str1 = vendor.ToLower();
-                string str2 = entry.vendor.ToLower();
-                if ( str1.Contains(str2))
+                string vendor_lower = vendor.ToLower();
+                string entry_vendor_lower = entry.vendor.ToLower();
+                if ( vendor_lower.Contains(entry_vendor_lower))
                 {
                     new_vendor = entry.new_vendor;
                     if (entry.model == "" || entry.model == null)
@@ -722,18 +722,18 @@ namespace SetupUI
 
             string repeated_str = "";
             string repeated_cam_id_str = "";
-            bool check_val = false;
+            bool has_repeated = false;
             foreach (var c in check_list)
             {
                 if (c.repeated_id != -1)
                 {
                     repeated_str += FindResource("Camera")?.ToString() + (c.cam_id + 1).ToString() + "/" + FindResource("Camera")?.ToString() + (c.repeated_id + 1).ToString() + " ";
                     repeated_cam_id_str += c.repeated_id.ToString() + ",";
-                    check_val = true;
+                    has_repeated = true;
                 }
             }
 
-            if (check_val)
+            if (has_repeated)
             {
                 repeated_str += " : " + FindResource("Repeated MAC Address")?.ToString() + ",\n" + FindResource("overwrite it ?")?.ToString();
                 MessageBoxResult result = System.Windows.MessageBox.Show(repeated_str, FindResource("Repeated MAC Address") as string, MessageBoxButton.OKCancel);
@@ -745,7 +745,7 @@ namespace SetupUI
                     return true;
             }
              
-            return check_val;
+            return has_repeated;
         }
 
         /// <summary>
@@ -800,7 +800,7 @@ namespace SetupUI
                         c.opt[0].protocol = device_entry.PROTO_RTSP;
                     
                     c.device.chan_idx = item.selected_channel_id;
-                    int pos = c.device.dev_id;
+                    int old_dev_id = c.device.dev_id;
                     c.device.dev_id = DeviceTable.get_device_id(item.vendor_id, item.model_id);
 
                     string default_user = "", default_pwd = "";
@@ -810,7 +810,7 @@ namespace SetupUI
                         // empty, or has changed device type, or when the user typed a default
                         // user. This keeps existing passwords on reapply.
                         if ((get_existed_camera_idx(item.addr) != item.selected_cam_id ) || ( ( c.device.user == "" && c.device.pass == "" ) || 
-                            pos != c.device.dev_id || tbox_default_user.Text != "" ))
+                            old_dev_id != c.device.dev_id || tbox_default_user.Text != "" ))
                         {
                             if (tbox_default_user.Text != "" )
                             {
@@ -830,12 +830,12 @@ namespace SetupUI
                     // over the vendor's model 0.
                     if ( item.vendor_id == -1 && global_vars.use_onvif)
                     {
-                        int idx = DeviceTable.get_vendor_idx_by_similar_vendor_name(item.vendor);
-                        if (idx < 0)
+                        int vendor_idx = DeviceTable.get_vendor_idx_by_similar_vendor_name(item.vendor);
+                        if (vendor_idx < 0)
                         {
-                            idx = DeviceTable.get_vendor_idx_by_similar_model_name(item.model);
+                            vendor_idx = DeviceTable.get_vendor_idx_by_similar_model_name(item.model);
                         }
-                        if (idx >= 0)
+                        if (vendor_idx >= 0)
                         {
                             if (tbox_default_user.Text != "")
                             {
@@ -844,15 +844,15 @@ namespace SetupUI
                             }
                             else
                             {
-                                c.device.user = DeviceTable.dev_list[idx].user;
-                                c.device.pass = DeviceTable.dev_list[idx].pass;
+                                c.device.user = DeviceTable.dev_list[vendor_idx].user;
+                                c.device.pass = DeviceTable.dev_list[vendor_idx].pass;
                             }
 
-                            int dev_id = req.check_module(DeviceTable.dev_list[idx].vendor_name, item.model);
+                            int dev_id = req.check_module(DeviceTable.dev_list[vendor_idx].vendor_name, item.model);
                             if (dev_id > 0)                            
                                 c.device.dev_id = dev_id;
                             else
-                                c.device.dev_id = DeviceTable.get_device_id((int)DeviceTable.dev_list[idx].vendor_id, 0); //onvif device 
+                                c.device.dev_id = DeviceTable.get_device_id((int)DeviceTable.dev_list[vendor_idx].vendor_id, 0); //onvif device 
                         }
                     }
 
@@ -876,7 +876,7 @@ namespace SetupUI
                     global_vars.cam_idx_list.Add(item.selected_cam_id);
                 }
             }
-            Cursor tmp_cur = Cursor;
+            Cursor saved_cursor = Cursor;
             Cursor = Cursors.Wait;
             // The entered credentials are kept in static fields so the next dialog instance fills
             // them in on load.
@@ -885,7 +885,7 @@ namespace SetupUI
             if (req.SaveConfigData(global_vars.camcfg_list, global_vars.cam_idx_list) != 0)
                 System.Windows.MessageBox.Show(FindResource("Failed To Save Camera Config Data!") as string);
             System.Console.WriteLine("param={0}", req.cgi_param);
-            Cursor = tmp_cur;
+            Cursor = saved_cursor;
             DialogResult = true;
         }
 
@@ -1008,20 +1008,20 @@ namespace SetupUI
             ComboBox combox = sender as ComboBox ;
             int sel_idx = combox.SelectedIndex;
 
-            int pos = -1;
+            int match_pos = -1;
             for (int i = 0; i < listView_probe.Items.Count; i++)
             {
                 CamProbeData item = listView_probe.Items[i] as CamProbeData;
                 if (item.selected_cam_id == sel_idx)
                 {
-                    pos = i;
-                    int pos2 = check_repeated_camcfg(sel_idx, item.addr, item.selected_channel_id);
-                    if (pos2 != -1)
+                    match_pos = i;
+                    int repeated_pos = check_repeated_camcfg(sel_idx, item.addr, item.selected_channel_id);
+                    if (repeated_pos != -1)
                     {
-                        if (MessageBox.Show(FindResource("Repeated Data :") as string + " " + item.addr + "(" + FindResource("Camera")?.ToString() + (pos2 + 1).ToString() + ")",
+                        if (MessageBox.Show(FindResource("Repeated Data :") as string + " " + item.addr + "(" + FindResource("Camera")?.ToString() + (repeated_pos + 1).ToString() + ")",
                                                        "", MessageBoxButton.OKCancel) == MessageBoxResult.Cancel)
                         {
-                            combox.SelectedIndex = pos2;
+                            combox.SelectedIndex = repeated_pos;
                             return;
                         }
                     }
@@ -1031,7 +1031,7 @@ namespace SetupUI
 
             for (int i = 0; i < listView_probe.Items.Count; i++)
             {
-                if (i != pos)
+                if (i != match_pos)
                 {
                     CamProbeData item = listView_probe.Items[i] as CamProbeData;
                     if (item.selected_cam_id == sel_idx)

@@ -48,27 +48,27 @@ namespace VideoMediaElementCore
                 }
                 // Min/max normalisation lets the drag go in any direction. For example, start
                 // (100,80) and end (40,120) give left 40, top 80, width 60, height 40.
-                double num = Math.Min(startPoint.X, endPoint.X);
-                double num1 = Math.Min(startPoint.Y, endPoint.Y);
-                double num2 = Math.Max(startPoint.X, endPoint.X) - num;
-                double num3 = Math.Max(startPoint.Y, endPoint.Y) - num1;
+                double rect_left = Math.Min(startPoint.X, endPoint.X);
+                double rect_top = Math.Min(startPoint.Y, endPoint.Y);
+                double rect_width = Math.Max(startPoint.X, endPoint.X) - rect_left;
+                double rect_height = Math.Max(startPoint.Y, endPoint.Y) - rect_top;
                 // Only the right and bottom edges are clamped here. Left and top come from Min,
                 // and the start point fixes them.
-                if (num1 + num3 > cv_video.ActualHeight)
+                if (rect_top + rect_height > cv_video.ActualHeight)
                 {
-                    num3 = cv_video.ActualHeight - num1;
+                    rect_height = cv_video.ActualHeight - rect_top;
                 }
-                if (num + num2 > cv_video.ActualWidth)
+                if (rect_left + rect_width > cv_video.ActualWidth)
                 {
-                    num2 = cv_video.ActualWidth - num;
+                    rect_width = cv_video.ActualWidth - rect_left;
                 }
-                ptzRect.Width = num2;
-                ptzRect.Height = num3;
-                Canvas.SetLeft(ptzRect, num);
-                Canvas.SetTop(ptzRect, num1);
+                ptzRect.Width = rect_width;
+                ptzRect.Height = rect_height;
+                Canvas.SetLeft(ptzRect, rect_left);
+                Canvas.SetTop(ptzRect, rect_top);
                 if (print_msg > 0)
                 {
-                    Console.WriteLine(string.Concat("Core ", index, " mouse_move startPoint = ", startPoint, " endPoint = ", endPoint, " Rect = ", num, " ", num1, " ", ptzRect.Width, " ", ptzRect.Height, " cv_video = ", cv_video.ActualWidth, " ", cv_video.ActualHeight, "."));
+                    Console.WriteLine(string.Concat("Core ", index, " mouse_move startPoint = ", startPoint, " endPoint = ", endPoint, " Rect = ", rect_left, " ", rect_top, " ", ptzRect.Width, " ", ptzRect.Height, " cv_video = ", cv_video.ActualWidth, " ", cv_video.ActualHeight, "."));
                 }
             }
             // The event is always marked handled, so parent elements never see these moves.
@@ -103,8 +103,8 @@ namespace VideoMediaElementCore
             }
             this.timeCur = DateTime.Now;
             this.rightClick = 1;
-            // DateTime ticks are 100 ns each. Dividing by 100000 gives units of 10 ms, so num < 40
-            // means two releases less than 400 ms apart.
+            // DateTime ticks are 100 ns each. Dividing by 100000 gives units of 10 ms, so
+            // elapsed < 40 means two releases less than 400 ms apart.
             long ticks = this.timeCur.Ticks - this.timeBase.Ticks;
             // The first release only records its time. A double click needs a previous release.
             if (this.lastRightUpTicks == 0)
@@ -113,12 +113,12 @@ namespace VideoMediaElementCore
             }
             else
             {
-                long num = ticks - this.lastRightUpTicks;
-                num = num / 100000;
+                long elapsed = ticks - this.lastRightUpTicks;
+                elapsed = elapsed / 100000;
                 this.lastRightUpTicks = ticks;
                 // rightClick becomes 2 only when a double click is seen and a callback is set.
                 // Otherwise it stays 1.
-                if (num < 40 && this.rscalecb != null)
+                if (elapsed < 40 && this.rscalecb != null)
                 {
                     this.rightClick = 2;
                     this.rscalecb(this);
@@ -136,16 +136,16 @@ namespace VideoMediaElementCore
             startPoint = Mouse.GetPosition(this);
             if (ptzRect.Width <= 0)
             {
-                bool c = true;
+                bool no_signal = true;
                 if (client != null)
                 {
                     if (!client.is_no_signal())
                     {
-                        c = false;
+                        no_signal = false;
                     }
                 }
 
-                if (!c)
+                if (!no_signal)
                 {
                     rectDrawing = true;
                     // With dewarping active (dewarp_type != 0), the rectangle stays hidden and the
@@ -190,22 +190,22 @@ namespace VideoMediaElementCore
                             endPoint.Y = cv_video.ActualHeight;
                         }
                     }
-                    double num = Math.Min(startPoint.X, endPoint.X);
-                    double num1 = Math.Min(startPoint.Y, endPoint.Y);
-                    double num2 = Math.Max(startPoint.X, endPoint.X) - num;
-                    double num3 = Math.Max(startPoint.Y, endPoint.Y) - num1;
-                    if (num1 + num3 > cv_video.ActualHeight)
+                    double rect_left = Math.Min(startPoint.X, endPoint.X);
+                    double rect_top = Math.Min(startPoint.Y, endPoint.Y);
+                    double rect_width = Math.Max(startPoint.X, endPoint.X) - rect_left;
+                    double rect_height = Math.Max(startPoint.Y, endPoint.Y) - rect_top;
+                    if (rect_top + rect_height > cv_video.ActualHeight)
                     {
-                        num3 = cv_video.ActualHeight - num1;
+                        rect_height = cv_video.ActualHeight - rect_top;
                     }
-                    if (num + num2 > cv_video.ActualWidth)
+                    if (rect_left + rect_width > cv_video.ActualWidth)
                     {
-                        num2 = cv_video.ActualWidth - num;
+                        rect_width = cv_video.ActualWidth - rect_left;
                     }
-                    ptzRect.Width = num2;
-                    ptzRect.Height = num3;
-                    Canvas.SetLeft(ptzRect, num);
-                    Canvas.SetTop(ptzRect, num1);
+                    ptzRect.Width = rect_width;
+                    ptzRect.Height = rect_height;
+                    Canvas.SetLeft(ptzRect, rect_left);
+                    Canvas.SetTop(ptzRect, rect_top);
                     // centerP is kept as the rectangle centre for later zoom use.
                     Point point = new Point(Canvas.GetLeft(ptzRect) + ptzRect.Width / 2, Canvas.GetTop(ptzRect) + ptzRect.Height / 2);
                     this.centerP.X = point.X;
@@ -213,19 +213,19 @@ namespace VideoMediaElementCore
                     return;
                 }
                 // Dewarped view: horizontal drag changes the pan angle at 5 pixels per degree. A
-                // 50-pixel drag to the right gives num4 = 10, so dewarp_pos = dewarp_base_pos -
-                // 10.
+                // 50-pixel drag to the right gives pan_delta = 10, so dewarp_pos =
+                // dewarp_base_pos - 10.
                 endPoint = Mouse.GetPosition(this);
-                int num4 = (int)((endPoint.X - startPoint.X) / 5);
-                dewarp_pos = dewarp_base_pos - (num4 + 360) % 360;
+                int pan_delta = (int)((endPoint.X - startPoint.X) / 5);
+                dewarp_pos = dewarp_base_pos - (pan_delta + 360) % 360;
                 // Vertical movement applies only when zoomed in (dewarp_scale != 1).
                 if (dewarp_scale != 1)
                 {
-                    // num5 is the drag direction (1 = down). Multiplying by it makes num6 a
-                    // non-negative magnitude, at half a pixel per pixel of drag.
-                    int num5 = (endPoint.Y > startPoint.Y ? 1 : -1);
-                    int num6 = (int)((endPoint.Y - startPoint.Y) / 2);
-                    num6 = num6 * num5;
+                    // drag_dir is the drag direction (1 = down). Multiplying by it makes drag_dist
+                    // a non-negative magnitude, at half a pixel per pixel of drag.
+                    int drag_dir = (endPoint.Y > startPoint.Y ? 1 : -1);
+                    int drag_dist = (int)((endPoint.Y - startPoint.Y) / 2);
+                    drag_dist = drag_dist * drag_dir;
                     // scaleFactor is the inverse of dewarp_scale. A dewarp_scale of 0.5 gives a
                     // factor of 2, so clipImage is drawn at twice the canvas size.
                     this.scaleFactor = 1.0f / dewarp_scale;
@@ -236,17 +236,17 @@ namespace VideoMediaElementCore
                     scaleTransform.ScaleY = cv_video.ActualHeight * scaleFactor / clipImage.Height;
                     int w = (int)clipImage.Width;
                     int h = (int)clipImage.Height;
-                    // With h and num6 both int, this division truncates before the result becomes
-                    // a double. For h = 720 and num6 = 10 the value is 20.
-                    double new_delta_y = h * num6 / 360;
+                    // With h and drag_dist both int, this division truncates before the result
+                    // becomes a double. For h = 720 and drag_dist = 10 the value is 20.
+                    double new_delta_y = h * drag_dist / 360;
                     // The limit is half of the image height that lies outside the zoomed window.
                     // For dewarp_scale 0.5 and h = 720 it is 180, negated when dragging down. This
                     // keeps the shifted window inside the image.
-                    int dewarp_base_y_max = (int)((1.0f - dewarp_scale) * h / 2.0f) * (num5 == 1 ? -1 : 1);
-                    dewarp_base_y += (int)(new_delta_y * (num5 == 1 ? -1 : 1));
+                    int dewarp_base_y_max = (int)((1.0f - dewarp_scale) * h / 2.0f) * (drag_dir == 1 ? -1 : 1);
+                    dewarp_base_y += (int)(new_delta_y * (drag_dir == 1 ? -1 : 1));
                     // Dragging down moves the offset negative and stops at -max. Dragging up is
                     // bounded by +max on whichever side the offset currently lies.
-                    if (num5 == 1)
+                    if (drag_dir == 1)
                     {
                         if (dewarp_base_y < dewarp_base_y_max)
                         {
@@ -282,7 +282,7 @@ namespace VideoMediaElementCore
                     // The clip covers the whole canvas, so the panned image fills the tile.
                     ClipRctGeo.Rect = new Rect(0, 0, cv_video.ActualWidth, cv_video.ActualHeight);
 
-                    System.Console.WriteLine(string.Format("cv_video_mouse_move {0} {1} {2} {3} {4} {5}/{6} {7}x{8} {9} - {10} {11} {12}", num5, dewarp_base_y, dewarp_base_y_max,
+                    System.Console.WriteLine(string.Format("cv_video_mouse_move {0} {1} {2} {3} {4} {5}/{6} {7}x{8} {9} - {10} {11} {12}", drag_dir, dewarp_base_y, dewarp_base_y_max,
                         clipCanvas.Width, clipCanvas.Height, dewarp_scale, scaleFactor, clipImage.Width, clipImage.Height,
                         (int)translateTransform.X, (int)translateTransform.Y, endPoint.Y, startPoint.Y));
                     // The start point is reset on each move, so the next move adds only the new

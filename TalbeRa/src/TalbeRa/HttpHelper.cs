@@ -78,8 +78,8 @@ public class HttpHelper {
                 return -1;
             }
             WebClient webClient = new WebClient();
-            Byte[] postData1 = Encoding.ASCII.GetBytes(cgi_param ?? "");
-            myReq.ContentLength = postData1.Length;
+            Byte[] post_data = Encoding.ASCII.GetBytes(cgi_param ?? "");
+            myReq.ContentLength = post_data.Length;
             Console.WriteLine("CGI Helper URL {0} , cgi_param {1}",URL,cgi_param);
             try
             {
@@ -88,7 +88,7 @@ public class HttpHelper {
                     try
                     {
                         // Send the data.
-                        stream.Write(postData1, 0, postData1.Length);
+                        stream.Write(post_data, 0, post_data.Length);
                     }
                     catch (Exception e)
                     {
@@ -210,9 +210,9 @@ public class HttpHelper {
                     Console.Write("{0}={1}, ", attr.Name, attr.Value);
                 }
                 Console.WriteLine();
-                foreach (XmlNode node1 in node)
+                foreach (XmlNode child_node in node)
                 {
-                    OutputNode(node1);
+                    OutputNode(child_node);
                 }
             }
         }
