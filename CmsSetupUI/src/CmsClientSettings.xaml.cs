@@ -420,8 +420,8 @@ namespace CmsSetupUI
                 proc.StartInfo = startInfo;
                 proc.Start();
 
-                // Screen 0 and screen indexes beyond the attached monitors are not looked up; only
-                // a secondary screen that exists is moved to here.
+                // Screen 0 and screen indexes beyond the attached monitors are not looked up; the
+                // window is moved only to a secondary screen that exists.
                 if ( i_screen > 0 && allScreens.Count > i_screen)
                 {
                     var sT = allScreens[i_screen];

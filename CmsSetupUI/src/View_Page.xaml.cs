@@ -1144,8 +1144,8 @@ namespace CmsSetupUI
                     List<string> entry_list;
                     CMS_Device device;
                     int split_idx;
-                    // Pages with no videos are skipped, but page_num still counts them. The
-                    // trailing slots of page_list and split_list therefore stay null or 0.
+                    // Pages with no videos are skipped, so only the first nPage_idx slots of
+                    // page_list and split_list are filled, and only those are sent.
                     if (cur_pg.VideoList == null || cur_pg.VideoList.Count  == 0)
                         continue;
                     entry_list = new List<string>();

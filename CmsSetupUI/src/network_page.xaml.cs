@@ -906,13 +906,13 @@ namespace CmsSetupUI
             }
 
             if (int.TryParse(tbox_httpport.Text, out val))
-                netcfg.http_port = System.Convert.ToInt32(tbox_httpport.Text);
+                netcfg.http_port = val;
 
             if (int.TryParse(tbox_httpsport.Text, out val))
-                netcfg.https_port = System.Convert.ToInt32(tbox_httpsport.Text);
+                netcfg.https_port = val;
 
             if (int.TryParse(tbox_srteamingport.Text, out val))
-                netcfg.streaming_port = System.Convert.ToInt32(tbox_srteamingport.Text);
+                netcfg.streaming_port = val;
 
             // A disabled bandwidth box means no limit, sent as 0; set_netcfg_ui reads 0 back as
             // the unchecked box.
@@ -920,7 +920,7 @@ namespace CmsSetupUI
                 netcfg.max_out_kbps = 0;
 
             if (int.TryParse(tbox_bandwidth.Text, out val) && tbox_bandwidth.IsEnabled == true)
-                netcfg.max_out_kbps = System.Convert.ToInt32(tbox_bandwidth.Text);
+                netcfg.max_out_kbps = val;
 
             // Bonding codes: -1 dual IP, 0 load balance, 1 failover; with no radio button checked,
             // dual IP (-1) is used.
@@ -1036,7 +1036,7 @@ namespace CmsSetupUI
             netcfg.smtp.from = tbox_smpt_from.Text;
 
             if (int.TryParse(tbox_smpt_port.Text, out val))
-                netcfg.smtp.port = System.Convert.ToInt32(tbox_smpt_port.Text);
+                netcfg.smtp.port = val;
 
             netcfg.smtp.tls = (chk_smpt_tls.IsChecked == true) ? 1 : 0;
 

@@ -226,7 +226,7 @@ namespace CmsSetupUI
             CGIRequest tvcgi = new CGIRequest(tvcfg.ip, tvcfg.web_port, "admin", "___XXX", "tvwall.cgi");
 
             int per_page = Math.Abs(tvcfg.split);
-            int pages = (int)(((double)nvr.ChannelList.Count / (double)per_page));
+            int pages = nvr.ChannelList.Count / per_page;
             int mod = (((nvr.ChannelList.Count % per_page) == 0) ? 0 : 1);
             total_pages = pages + mod;
 

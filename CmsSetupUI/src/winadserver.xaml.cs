@@ -1414,9 +1414,9 @@ namespace CmsSetupUI
         }
 
         /// <summary>
-        /// Gives the child index at each level from the top tree item down to tv.
-        /// get_AdUsrTree_by_path replays these indexes from the AdUsrTree root, which has no
-        /// matching item, so the UI tree and the data tree must have the same shape and order, as
+        /// Gives the child index at each level below the top tree item down to tv. The top tree
+        /// item stands for the AdUsrTree root, from which get_AdUsrTree_by_path replays these
+        /// indexes, so the UI tree and the data tree must have the same shape and order, as
         /// construct_ui_AD_tree builds them.
         /// </summary>
         private List<int> get_treeitem_index_string(TreeViewItem tv)

@@ -593,8 +593,8 @@ namespace LanriVik
             {
 
                 // The generation number captured here identifies this loop. A later call to this
-                // method increments check_alive_id, and this loop then exits at its next check, so
-                // only the latest view keeps reconnecting.
+                // method or to another set_view overload increments check_alive_id, and this loop
+                // then exits at its next check, so only the latest view keeps reconnecting.
                 int cid = check_alive_id;
                 int tsourcetype = sourceType;
                 byte tuse2ndstream = use_2nd_stream;

@@ -269,10 +269,10 @@ namespace MapCtl
                             // not stay marked as an alarm.
                             if (type == 8 || type == 6 || type == 7 || type == 7 || type == 51 || type == 52 || type == 53)
                             {
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     update_ui_obj_state(obj, 0);
-                                }));
+                                });
                             }
                         }
                     }
@@ -509,10 +509,10 @@ namespace MapCtl
             {
                 if (is_active == 1)
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         update_ui_obj_state(obj , 0);
-                    }));
+                    });
                 }
             }
         }

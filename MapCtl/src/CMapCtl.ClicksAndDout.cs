@@ -849,9 +849,10 @@ namespace MapCtl
         }
 
         /// <summary>
-        /// Launches the external player for the selected camera. It returns -1 only when the player
-        /// executable is missing, which makes callers fall back to the built-in pop-up. Every other
-        /// early exit returns 0 and launches nothing.
+        /// Launches the external player for the selected camera. It returns -1 when the player
+        /// executable is missing, or, for a device of type 2, when the camera's device is not in
+        /// dev_list; callers then fall back to the built-in pop-up. Every other early exit returns
+        /// 0 and launches nothing.
         /// </summary>
         private int call_playback_exe(bool is_live)
         {

@@ -234,7 +234,7 @@ namespace MapCtl
                     if (obj.type == IconTab.OBJ_TYPE.OBJ_CAM)
                     {
                         // Cameras are matched by source_index into camcfg_list. Icons whose index
-                        // is past the end keep their saved name and IP.
+                        // is negative or past the end keep their saved name and IP.
                         if (camcfg_list == null || camcfg_list.Count == 0 || obj.source_index < 0 || obj.source_index >= camcfg_list.Count)
                         {
                             continue;
@@ -323,8 +323,8 @@ namespace MapCtl
 
                 // Waits at most about 4.8 s, 6 passes of 800 ms, for get_nvr_configurations on
                 // another thread to set get_nvrcfg_ready. It blocks the calling thread, but runs
-                // pending dispatcher work between waits. After a
-                // timeout, names are filled from whatever lists have loaded by then.
+                // pending dispatcher work between waits. After a timeout, names are filled from
+                // whatever lists have loaded by then.
                 while (get_nvrcfg_ready == false && times <= 5)
                 {
                     this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => { }));

@@ -378,8 +378,8 @@ namespace SetupUI
 				cam_id++;
 			}
 			// The detail box stays disabled when nothing was selected before the reload. The old
-			// selection is restored by index, which assumes the reloaded list keeps the same order
-			// and is at least as long.
+			// selection is restored by index, which assumes the reloaded list keeps the same order;
+			// an index past the end of the reloaded list is not restored.
 			renralio_gbox_caminfo.IsEnabled = (current_selected_index == -1) ? false : true;
             if (current_selected_index == -1 || current_selected_index >= camcfg_list.Count)
             {

@@ -659,8 +659,8 @@ namespace SetupUI
                     this.hls_auth = chk_hls_auth.IsChecked == true ? 1 : 0;
                 if(chk_ipforward.Visibility == Visibility.Visible)
                     ip_forward = chk_ipforward.IsChecked == true ? 1 : 0;
-                // Int32.TryParse sets the out value to 0 when it fails. A port box that is empty
-                // or hidden is therefore set back to -1.
+                // Int32.TryParse sets the out value to 0 when it fails, so a port box that does
+                // not parse, such as an empty one, is set back to -1.
                 if (!Int32.TryParse(tbox_rtsp_port.Text, out rtspd_port))
                 {
                     rtspd_port = -1;

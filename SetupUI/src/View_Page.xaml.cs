@@ -1701,8 +1701,8 @@ namespace SetupUI
         }
 
         /// <summary>
-        /// Drags carrying the DeviceType format or plain text are allowed; drags from the tree and
-        /// from labels set only custom formats.
+        /// Drags carrying plain text or the DeviceType format, which drags from the tree and from
+        /// labels set, are allowed.
         /// </summary>
         private void canvas_DragOver(object sender, DragEventArgs e)
         {

@@ -358,8 +358,8 @@ namespace SetupUI
             cgi_request.set_cgi_param("name", login_name);
             cgi_request.set_cgi_param("passwd", login_passwd);
             cgi_request.set_cgi_param("action", "get");
-            // When the request fails it only clears the wait cursor set by the caller, so
-            // reccfg_list keeps its old data.
+            // When the request fails, reccfg_list keeps its old data and only the wait cursor set
+            // by the caller is cleared.
             if (cgi_request.GetResponse(5) != 0)
             {
                 Dispatcher.Invoke(new Action(() =>

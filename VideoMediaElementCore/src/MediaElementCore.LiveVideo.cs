@@ -814,8 +814,9 @@ namespace VideoMediaElementCore
 
                             // A snapshot request is detected as a change in the snapshotReq
                             // counter. It is served right after a good decode, so the raw buffer
-                            // holds this frame. The queued call reads the shared buffer later, so
-                            // a newer frame may already have overwritten it.
+                            // holds this frame. The queued call gets copies, taken here, of the
+                            // buffer, its size and the frame's dimensions and format, so a newer
+                            // frame cannot change what is saved.
                             if (snapShotReq != snapShotReqValue)
                             {
                                 snapShotReqValue = snapShotReq;

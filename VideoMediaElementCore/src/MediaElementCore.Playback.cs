@@ -510,8 +510,8 @@ namespace VideoMediaElementCore
                                             break;
                                     }
                                 }
-                                // Remember the search time that was seen, so the next frame only
-                                // restreams after a new change.
+                                // Remember the search time and sync base that were seen, so the
+                                // next frame only restreams after a new change.
                                 video_it_searchtime64 = sinfo.searchTime64;
                                 video_it_syncbasetime64 = sinfo.syncBaseTime64;
 

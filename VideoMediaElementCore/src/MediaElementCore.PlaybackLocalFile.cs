@@ -626,7 +626,7 @@ namespace VideoMediaElementCore
                             }
                             else
                             {
-                                dt = DateTime.Now.AddTicks((long)interval_ms * 10000);
+                                dt = DateTime.Now.AddTicks(interval_ms * TimeSpan.TicksPerMillisecond);
                             }
 
                             // The wait runs in slices so that stop, hide and new play commands
@@ -658,7 +658,7 @@ namespace VideoMediaElementCore
 
                                 // Milliseconds left until the deadline dt. It is zero or below
                                 // once the deadline has passed.
-                                int sleep_ms = (int)((DateTime.Now.Ticks - dt.Ticks) / 10000) * (-1);
+                                int sleep_ms = (int)((DateTime.Now.Ticks - dt.Ticks) / TimeSpan.TicksPerMillisecond) * (-1);
 
                                 if (sleep_ms > 25) //don't sleep too long, or can't break in play_speed change and other situation
                                 {
@@ -1081,7 +1081,7 @@ namespace VideoMediaElementCore
                         }
                         else
                         {
-                            dt = DateTime.Now.AddTicks((long)interval_ms * 10000);
+                            dt = DateTime.Now.AddTicks(interval_ms * TimeSpan.TicksPerMillisecond);
                         }
 
                         while (true)
@@ -1107,7 +1107,7 @@ namespace VideoMediaElementCore
                                 break; //jump out to wait loop
                             }
 
-                            int sleep_ms = (int)((DateTime.Now.Ticks - dt.Ticks) / 10000) * (-1);
+                            int sleep_ms = (int)((DateTime.Now.Ticks - dt.Ticks) / TimeSpan.TicksPerMillisecond) * (-1);
 
                             // The sleep cap here is setupPanelStat, not the fixed 25 ms used in
                             // the stream loop, so how fast stop and command changes are noticed

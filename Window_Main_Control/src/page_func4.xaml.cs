@@ -180,7 +180,8 @@ namespace Window_Main_Control
             }
 
             // Runs on every Loaded, not just the first, so returning to this page always selects
-            // the event tab even when playback mode had selected the timeline.
+            // the event tab even when playback mode had selected the timeline. On the first
+            // Loaded, function_changed then sets the tabs for the mode the app is already in.
             tab_main.SelectedIndex = 0;
             if (!m_PageLoaded)
             {

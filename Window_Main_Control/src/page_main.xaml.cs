@@ -260,7 +260,7 @@ namespace Window_Main_Control
                     m_PageFunc3.PlayFuncClickHandler -= new page_func3.PlayFuncClickEventHandler(playback_func_trigger);
                     m_PageFunc3.PlayFuncClickHandler += new page_func3.PlayFuncClickEventHandler(playback_func_trigger);
 
-                    /* ISPD-506: add audio switch/talk function */
+                    /* add audio switch/talk function */
                     m_PageFunc3.AudioModeChangeHandler -= new page_func3.AudioModeChangeEventHandler(change_audio_mode);
                     m_PageFunc3.AudioModeChangeHandler += new page_func3.AudioModeChangeEventHandler(change_audio_mode);
                     m_PageFunc3.TalkModeChangeHandler -= new page_func3.TalkModeChangeEventHandler(change_talk_mode);
@@ -461,7 +461,7 @@ namespace Window_Main_Control
                     m_PageFunc3.PlayFuncClickHandler -= new page_func3.PlayFuncClickEventHandler(playback_func_trigger);
                     m_PageFunc3.PlayFuncClickHandler += new page_func3.PlayFuncClickEventHandler(playback_func_trigger);
 
-                    /* ISPD-506: add audio switch/talk function */
+                    /* add audio switch/talk function */
                     m_PageFunc3.AudioModeChangeHandler -= new page_func3.AudioModeChangeEventHandler(change_audio_mode);
                     m_PageFunc3.AudioModeChangeHandler += new page_func3.AudioModeChangeEventHandler(change_audio_mode);
                     m_PageFunc3.TalkModeChangeHandler -= new page_func3.TalkModeChangeEventHandler(change_talk_mode);
@@ -691,7 +691,7 @@ namespace Window_Main_Control
                     TreeViewStateWorker.Instance.DioStatUpdateHandler -= new TreeViewStateWorker.DioStatUpdateEventHandler(m_PageFunc3.update_dio_state);
                     TreeViewStateWorker.Instance.DioStatUpdateHandler += new TreeViewStateWorker.DioStatUpdateEventHandler(m_PageFunc3.update_dio_state);
 
-                    /* ISPD-506: add audio switch/talk function */
+                    /* add audio switch/talk function */
                     m_PageFunc3.AudioModeChangeHandler -= new page_func3.AudioModeChangeEventHandler(change_audio_mode);
                     m_PageFunc3.AudioModeChangeHandler += new page_func3.AudioModeChangeEventHandler(change_audio_mode);
                     m_PageFunc3.TalkModeChangeHandler -= new page_func3.TalkModeChangeEventHandler(change_talk_mode);
@@ -737,7 +737,7 @@ namespace Window_Main_Control
                     frame_func5.Resources.Add(m_GuidFunc5, m_PageFunc5);
                     frame_func5.Navigate(m_PageFunc5);
 
-                    // FixBug#ISPD-464, NVR start up into SysPage
+                    // NVR start up into SysPage
                     if (string.IsNullOrEmpty(AppInfo.TorreroToken))
                     {
                         m_PageMain = m_PageVideo;
@@ -813,7 +813,7 @@ namespace Window_Main_Control
                         pwin = new window_popupvideo();
                         pwin.Closed += new EventHandler(popup_window_closed);
 
-                        /*ISPD-838 popup window will focus TreeNode*/
+                        /* popup window will focus TreeNode*/
                         pwin.Left = AppInfo.ScreenWidth;
                         pwin.Top = AppInfo.ScreenHeight;
                         pwin.Show();
@@ -868,7 +868,7 @@ namespace Window_Main_Control
                         imageviewwin.InvalidateMeasure();
                     }
 
-                    /*ISPD-1065 - show page_panel after page_main load complete*/
+                    /* show page_panel after page_main load complete*/
                     m_PagePanel.FuncChangeHandler -= new page_panel.FunctionChangeEventHandler(function_change);
                     m_PagePanel.FuncChangeHandler += new page_panel.FunctionChangeEventHandler(function_change);
 
@@ -923,7 +923,7 @@ namespace Window_Main_Control
                     m_PageFunc3.SnapShotHandler -= new page_func3.SnapShotEventHandler(snapshot_request);
                     m_PageFunc3.SnapShotHandler += new page_func3.SnapShotEventHandler(snapshot_request);
 
-                    /* ISPD-506: add audio switch/talk function */
+                    /* add audio switch/talk function */
                     m_PageFunc3.AudioModeChangeHandler -= new page_func3.AudioModeChangeEventHandler(change_audio_mode);
                     m_PageFunc3.AudioModeChangeHandler += new page_func3.AudioModeChangeEventHandler(change_audio_mode);
 
@@ -932,7 +932,7 @@ namespace Window_Main_Control
                     frame_func3.Resources.Add(m_GuidFunc3, m_PageFunc3);
                     frame_func3.Navigate(m_PageFunc3);
 
-                    /* ISPD-541: disable func4 invoke */
+                    /* disable func4 invoke */
                     m_PageFunc4.function_changed();
 
                     frame_func4.Resources.Add(m_GuidFunc4, m_PageFunc4);
@@ -946,7 +946,7 @@ namespace Window_Main_Control
                     frame_main.Resources.Add(m_GuidMain, m_PageMain);
                     frame_main.Navigate(m_PageMain);
 
-                    m_PageVideo.TimelineCtl = m_PageFunc4.TimelineCtl; /* ISPD-541: disable func4 invoke */
+                    m_PageVideo.TimelineCtl = m_PageFunc4.TimelineCtl; /* disable func4 invoke */
                     m_PageVideo.Loaded -= new RoutedEventHandler(page_video_loaded);
                     m_PageVideo.Loaded += new RoutedEventHandler(page_video_loaded);
                     m_PageVideo.NormalResolutionHandler -= new page_video.NormalResolutionEventHandler(switch_screen_mode);
@@ -1085,7 +1085,7 @@ namespace Window_Main_Control
             m_PageFunc2.TimelineControl = m_PageFunc4.TimelineCtl;
 
             m_IsView = false;
-            /* ISPD-506: revert to default state */
+            /* revert to default state */
             m_PageFunc3.func1_tab_update("Device", m_IsView);
 
             m_FocusCamId = id;
@@ -1301,7 +1301,7 @@ namespace Window_Main_Control
             catch (System.Exception ex) { System.Console.WriteLine("page_main cms_display_set_server timeliniectl " + ex.Message); }
 
             m_IsView = false;
-            /* ISPD-506: revert to default state */
+            /* revert to default state */
             m_PageFunc3.func1_tab_update("Device", m_IsView);
 
             ThreadParameterPageVideo parm = new ThreadParameterPageVideo();
@@ -1426,7 +1426,7 @@ namespace Window_Main_Control
 
                 m_PageFunc5.update_playback_info(m_PageVideo.PlayTime, m_PageVideo.PlaySpeed, m_PageVideo.PlayState);
 
-                /* ISPD-506: update server's layout and video on changing to new pane */
+                /* update server's layout and video on changing to new pane */
                 if (AppInfo.Type != AppType.TYPE_CMS && AppInfo.Type != AppType.TYPE_CMS_P)
                     if (AppInfo.Type == AppType.TYPE_NVR_IPUX && m_CurDevice != null)
                         nvr_display_set_server(m_CurDevice);
@@ -1497,7 +1497,7 @@ namespace Window_Main_Control
                 frame_main.Navigate(m_PageMain);
 
                 Console.WriteLine("page_main function_change change to live check m_CurDevice");
-                /* ISPD-506: update server's layout and video on changing to new pane */
+                /* update server's layout and video on changing to new pane */
                 if ((AppInfo.Type == AppType.TYPE_NVR_IPUX || AppInfo.Type == AppType.TYPE_VDU) && m_CurNode != null) view_set_video(m_CurNode);
 
                 if (AppInfo.Container_Type == AppContainerType.CONTAINER_STANDALONE)
@@ -1590,7 +1590,7 @@ namespace Window_Main_Control
             m_PageFunc5.update_playback_info(m_PageVideo.PlayTime, m_PageVideo.PlaySpeed, m_PageVideo.PlayState);
         }
 
-        /* ISPD-502 change video to main/2nd stream */
+        /* change video to main/2nd stream */
         private void streamoption_changed()
         {
             m_PageVideo.PlayUse2ndStream = AppInfo.StreamOpt;
@@ -1628,7 +1628,7 @@ namespace Window_Main_Control
 
             if (AppInfo.Type == AppType.TYPE_CMS || AppInfo.Type == AppType.TYPE_CMS_P)
             {
-                /* ISPD-506: fix no server selection when change layout */
+                /* fix no server selection when change layout */
                 if (m_CurDevice != null)
                 {
                     // Updated before set_view so the focused block stays selected. With no device
@@ -2064,14 +2064,14 @@ namespace Window_Main_Control
             enable_app_control(m_IsSaveMode ? 1 : 0);
         }
 
-        /* ISPD-506: add audio switch/talk function */
+        /* add audio switch/talk function */
         private void change_audio_mode(int mode)
         {
             System.Console.WriteLine("page_main change_audio_mode {0}", mode);
             m_PageVideo.set_audio_mode(mode);
         }
 
-        /* ISPD-506: add audio switch/talk function */
+        /* add audio switch/talk function */
         private void change_talk_mode(int mode)
         {
             System.Console.WriteLine(string.Format("page_main change_talk_mode mode {0} focuscamid {1}", mode, m_FocusCamId));
@@ -2711,7 +2711,7 @@ namespace Window_Main_Control
 
                                             Console.WriteLine("page_main DeviceInfoWorkerThread receive cms action\ntype={0}\narg={1}\nlen={2}", act_type, act_arg, act_opt);
 
-                                            /*ISPD-1157 popup event video rule: action_type and src event_type*/
+                                            /* popup event video rule: action_type and src event_type*/
                                             if (AppInfo.Custom_Vendor == "airport" && AppInfo.can_popup_video() && event_type == 2 && event_duration == 0)
                                             {
                                                 int ix = 0;
@@ -2895,9 +2895,9 @@ namespace Window_Main_Control
                                     else
                                     {
                                         // For an offline device, cameras are taken from the
-                                        // configured ChannelNum, and zero video and record entries
-                                        // are appended for each one, so the tree still has a slot
-                                        // per channel.
+                                        // configured ChannelNum, and the video and record lists
+                                        // are refilled with a zero entry for each one, so the tree
+                                        // still has one slot per channel.
                                         AppInfo.CMS_User.Device[idx].devstat.num_cams = AppInfo.CMS_User.Device[idx].ChannelNum;
                                         AppInfo.CMS_User.Device[idx].devstat.num_diodevs = 0;
                                         AppInfo.CMS_User.Device[idx].devstat.num_dins = 0;

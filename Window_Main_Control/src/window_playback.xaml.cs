@@ -77,9 +77,9 @@ namespace Window_Main_Control
             }
             else
             {
-                // m_Quit is set only by close(), so an ordinary user close is cancelled and the
-                // window is hidden with playback stopped, keeping the player for the next
-                // playback_video call.
+                // Outside a quit, m_Quit is set only by close(), so an ordinary user close is
+                // cancelled and the window is hidden with playback stopped, keeping the player for
+                // the next playback_video call.
                 if (m_Quit == 0)
                 {
                     e.Cancel = true;
