@@ -534,7 +534,20 @@ namespace VideoMediaElementCore
 
                             while (ackLen > 0)
                             {
-                                rcved = tcpSock.Receive(recvDBuf, 0, (int)Math.Min(ackLen, (uint)recvDBuf.Length), 0);
+                                try
+                                {
+                                    rcved = tcpSock.Receive(recvDBuf, 0, (int)Math.Min(ackLen, (uint)recvDBuf.Length), 0);
+                                }
+                                catch (SocketException ex)
+                                {
+                                    // Time-out: the rest of the payload has not arrived yet
+                                    if (ex.ErrorCode != 10060)
+                                    {
+                                        recvThrQuit = 1;
+                                        return temp;
+                                    }
+                                    rcved = 0;
+                                }
 
                                 if (rcved > 0)
                                 {
@@ -556,17 +569,30 @@ namespace VideoMediaElementCore
 
                         while (ackLen > 0)
                         {
-                            if (buf_empty != -1)
+                            try
                             {
-                                rcved = tcpSock.Receive(vPool[buf_empty].buffer, tot_rcved_bytes, (int)ackLen, 0);
+                                if (buf_empty != -1)
+                                {
+                                    rcved = tcpSock.Receive(vPool[buf_empty].buffer, tot_rcved_bytes, (int)ackLen, 0);
+                                }
+                                else if (afbuf_empty != -1)
+                                {
+                                    rcved = tcpSock.Receive(aPool[afbuf_empty].buffer, tot_rcved_bytes, (int)ackLen, 0);
+                                }
+                                else if (ackType == (byte)ReqType.REQ_STREAM_INFO || ackType == (byte)ReqType.REQ_CAMERA_NAME)
+                                {
+                                    rcved = tcpSock.Receive(recvDBuf, tot_rcved_bytes, (int)ackLen, 0);
+                                }
                             }
-                            else if (afbuf_empty != -1)
+                            catch (SocketException ex)
                             {
-                                rcved = tcpSock.Receive(aPool[afbuf_empty].buffer, tot_rcved_bytes, (int)ackLen, 0);
-                            }
-                            else if (ackType == (byte)ReqType.REQ_STREAM_INFO || ackType == (byte)ReqType.REQ_CAMERA_NAME)
-                            {
-                                rcved = tcpSock.Receive(recvDBuf, tot_rcved_bytes, (int)ackLen, 0);
+                                // Time-out: the rest of the payload has not arrived yet
+                                if (ex.ErrorCode != 10060)
+                                {
+                                    recvThrQuit = 1;
+                                    return temp;
+                                }
+                                rcved = 0;
                             }
   
                             if (rcved > 0)      // update var only read ok from remote
