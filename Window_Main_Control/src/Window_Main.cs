@@ -887,8 +887,8 @@ namespace Window_Main_Control
             // nvr_close it has no try block, so a failing request stops cms_close from being
             // reached.
             var post = new TalvaTor.SolrevexVideoCGIRequest(AppInfo.cmsserverAddr,
-                    AppInfo.cmshttpPort, AppInfo.CMS_User.User, AppInfo.CMS_User.Password,
-                    "cms_login.cgi");
+                    AppInfo.cmswebPort, AppInfo.CMS_User.User, AppInfo.CMS_User.Password,
+                    "cms_login.cgi", AppInfo.cmsuseSSL);
             post.set_cgi_param("name", AppInfo.CMS_User.User);
             post.set_cgi_param("passwd", AppInfo.CMS_User.Password);
             post.set_cgi_param("action", "logout");

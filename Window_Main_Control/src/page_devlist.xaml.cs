@@ -1377,7 +1377,7 @@ namespace Window_Main_Control
                     System.Console.WriteLine("page_devlist create_cms_device_tree {0}:{1} device is null", AppInfo.CMS_User.User, "***");
                     AppInfo.CMS_User.Device = new List<CMS_Device>();
 
-                    SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest(AppInfo.cmsserverAddr, AppInfo.cmshttpPort, AppInfo.CMS_User.User, AppInfo.CMS_User.Password, "cms_login.cgi", AppInfo.AP_HTTP_MODE_HTTP);
+                    SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest(AppInfo.cmsserverAddr, AppInfo.cmswebPort, AppInfo.CMS_User.User, AppInfo.CMS_User.Password, "cms_login.cgi", AppInfo.cmsuseSSL);
                     cgi.set_cgi_param("name", AppInfo.CMS_User.User);
                     cgi.set_cgi_param("passwd", AppInfo.CMS_User.Password);
 
