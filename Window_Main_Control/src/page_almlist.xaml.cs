@@ -1089,7 +1089,7 @@ namespace Window_Main_Control {
             UdpClient udp_sock = null;
             do {
                 try {
-                    udp_sock = new UdpClient(udp_port);
+                    udp_sock = new UdpClient(new IPEndPoint(IPAddress.Loopback, udp_port));
                     break;
                 } catch (SocketException) {
                 }
