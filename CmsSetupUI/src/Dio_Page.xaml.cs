@@ -1369,6 +1369,9 @@ namespace CmsSetupUI
         private void btn_on_Click(object sender, RoutedEventArgs e)
         {
             Button b = sender as Button;
+            // In Add mode no module is selected yet, so there is no output to switch.
+            if (this.listView_module.SelectedIndex == -1)
+                return;
 
             for (int jj = 0; jj < btn_on.Count; jj++)
             {
@@ -1397,6 +1400,9 @@ namespace CmsSetupUI
         private void btn_off_Click(object sender, RoutedEventArgs e)
         {
             Button b = sender as Button;
+            // In Add mode no module is selected yet, so there is no output to switch.
+            if (this.listView_module.SelectedIndex == -1)
+                return;
 
             for (int jj = 0; jj < btn_off.Count; jj++)
             {
