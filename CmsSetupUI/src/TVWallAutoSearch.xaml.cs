@@ -130,10 +130,6 @@ namespace CmsSetupUI
                 } while (proto.RecvMore(3) == 0);
             }
             proto.Close();
-            
-            // The list is stored globally even without Apply, so a search replaces the saved
-            // devices even if the dialog is then closed with Return.
-            @global.tv_list = tv_list;
 
             this.Cursor = cursor;            
         }
