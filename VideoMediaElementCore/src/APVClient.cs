@@ -492,10 +492,10 @@ namespace VideoMediaElementCore
         // stream channel
         public int Recv_Loop()
         {
-            // Body of the receive thread. It runs until try_disconn, a TERM message or an oversize
-            // length, and it sets recvThrQuit to 1 on every exit. Video goes to vPool[0] for
-            // GetVFrame and audio to a free aPool slot. Info, camera-name and no-signal replies
-            // update the fields read by get_stream_info and nosig().
+            // Body of the receive thread. It runs until try_disconn, a TERM message, an oversize
+            // length or a server close, and it sets recvThrQuit to 1 on every exit. Video goes to
+            // vPool[0] for GetVFrame and audio to a free aPool slot. Info, camera-name and no-signal
+            // replies update the fields read by get_stream_info and nosig().
             if (clientState != ClientState.STATE_DISCONN)
             {
                 clientState = ClientState.STATE_PLAY;
@@ -670,6 +670,12 @@ namespace VideoMediaElementCore
                                 tmp -= (UInt32)m;
                                 recvTotalBytes += m;
                             }
+                            else
+                            {
+                                // connection closed by the server
+                                clientState = ClientState.STATE_DISCONNBYSERV;
+                                break;
+                            }
 
                             // simulate disconnect
                             if (clientState == ClientState.STATE_TRYDISCONN)
@@ -678,6 +684,10 @@ namespace VideoMediaElementCore
                             }
 
                             Thread.Sleep(1);
+                        }
+                        if (clientState == ClientState.STATE_DISCONNBYSERV)
+                        {
+                            break;
                         }
 
 
@@ -978,6 +988,12 @@ namespace VideoMediaElementCore
                                 tmp -= (UInt32)m;
                                 recvTotalBytes += m;
                             }
+                            else
+                            {
+                                // connection closed by the server
+                                clientState = ClientState.STATE_DISCONNBYSERV;
+                                break;
+                            }
 
                             // simulate disconnect
                             if (clientState == ClientState.STATE_TRYDISCONN)
@@ -986,6 +1002,13 @@ namespace VideoMediaElementCore
                             }
 
                             Thread.Sleep(1);
+                        }
+                        if (clientState == ClientState.STATE_DISCONNBYSERV)
+                        {
+                            // no frame was taken
+                            vlen = 0;
+                            isvideo = -1;
+                            break;
                         }
 
                         if (isvideo == 1)

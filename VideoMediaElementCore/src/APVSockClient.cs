@@ -368,7 +368,8 @@ namespace VideoMediaElementCore
                     vInfo.height = vFrameInfo[selidx].height;
                     vInfo.frame_t = vFrameInfo[selidx].frame_t;
 
-                    System.Buffer.BlockCopy(vPool[selidx].buffer, 0, enc_data, 0, bufsize);
+                    // the first 24 bytes of the buffer are the frame header; only the payload after it goes to the caller
+                    System.Buffer.BlockCopy(vPool[selidx].buffer, 24, enc_data, 0, bufsize);
 
                     // mark the buffer that is used by the reader
                     vPool[selidx].inuse = false;
@@ -417,6 +418,7 @@ namespace VideoMediaElementCore
                 int rcved = 0;
                 int tot_rcved_bytes = 0;
                 int last_rcv = 0;
+                int hdr_rcved = 0;
                 uint ackType = 0, ackLen = 0;
 
                 recvThrQuit = 0;
@@ -435,7 +437,7 @@ namespace VideoMediaElementCore
                     // read ACK header to see what's comming
                     try
                     {
-                        rcved = tcpSock.Receive(recvDBuf, 8, 0);
+                        rcved = tcpSock.Receive(recvDBuf, hdr_rcved, 8 - hdr_rcved, 0);
                     }
                     catch (SocketException ex)
                     {
@@ -444,7 +446,11 @@ namespace VideoMediaElementCore
                         System.Console.WriteLine("idx " + idx.ToString() + " receive get socketexception errcode " + ex.ErrorCode.ToString() + " timeout code " + timeout_code.ToString());
                         // Time-out
                         if (ex.ErrorCode == timeout_code)
+                        {
+                            if (clientState == ClientState.STATE_TRYDISCONN)
+                                break;
                             continue;
+                        }
                         else
                         {
                             recvThrQuit = 1;
@@ -452,8 +458,13 @@ namespace VideoMediaElementCore
                         }
                     }
 
-                    if (rcved == 8)
+                    // a short read keeps its bytes; the rest of the header is read on the next pass
+                    if (rcved > 0)
+                        hdr_rcved += rcved;
+
+                    if (hdr_rcved == 8)
                     {
+                        hdr_rcved = 0;
                         uint[] temp4 = new uint[2];
                         System.Buffer.BlockCopy(recvDBuf, 0, temp4, 0, 8);
 
@@ -546,13 +557,20 @@ namespace VideoMediaElementCore
                                         recvThrQuit = 1;
                                         return temp;
                                     }
-                                    rcved = 0;
+                                    rcved = -1;
                                 }
 
                                 if (rcved > 0)
                                 {
                                     ackLen -= (uint)rcved;
                                     recvTotalBytes += rcved;
+                                }
+                                else if (rcved == 0)
+                                {
+                                    // the server closed the connection
+                                    clientState = ClientState.STATE_DISCONNBYSERV;
+                                    recvThrQuit = 1;
+                                    return temp;
                                 }
 
                                 if (clientState == ClientState.STATE_TRYDISCONN)
@@ -592,7 +610,7 @@ namespace VideoMediaElementCore
                                     recvThrQuit = 1;
                                     return temp;
                                 }
-                                rcved = 0;
+                                rcved = -1;
                             }
   
                             if (rcved > 0)      // update var only read ok from remote
@@ -601,6 +619,13 @@ namespace VideoMediaElementCore
                                 ackLen -= (uint)rcved;
 
                                 recvTotalBytes += rcved;
+                            }
+                            else if (rcved == 0)
+                            {
+                                // the server closed the connection
+                                clientState = ClientState.STATE_DISCONNBYSERV;
+                                recvThrQuit = 1;
+                                return temp;
                             }
 
                             if (clientState == ClientState.STATE_TRYDISCONN)
