@@ -105,11 +105,11 @@ namespace TalvaTor
                     Console.WriteLine("create request get exception {0}", e.Message);
                     return -1;
                 }
-                bytes = Encoding.ASCII.GetBytes(cgi_param);
+                bytes = Encoding.ASCII.GetBytes(cgi_param ?? string.Empty);
                 request.ContentLength = bytes.Length;
 
 
-                Console.WriteLine("{3} -- CGI Helper URL {0} , cgi_param length {1}, request timeout {2}", URL, cgi_param.Length, request.Timeout, DateTime.Now);
+                Console.WriteLine("{3} -- CGI Helper URL {0} , cgi_param length {1}, request timeout {2}", URL, bytes.Length, request.Timeout, DateTime.Now);
                 try
                 {
                     using (Stream requestStream = request.GetRequestStream())

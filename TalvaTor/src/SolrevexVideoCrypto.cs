@@ -35,7 +35,7 @@ namespace TalvaTor
         static byte[] ap_aes_sbox_Inv = new byte[256];
         static byte[] ap_aes_shiftrowtab_Inv = new byte[16];
         static byte[] ap_aes_xtime = new byte[256];
-        static byte[] ap_aes_key = new byte[max_aes_key_len];    // use byte array as aes key
+        byte[] ap_aes_key = new byte[max_aes_key_len];    // use byte array as aes key
 
         int aes_inited = 0;
         int print_dbg_msg = 0;

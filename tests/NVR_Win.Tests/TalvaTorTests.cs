@@ -20,6 +20,19 @@ namespace NVR_Win.Tests
             SolrevexVideoCrypto crypto = new SolrevexVideoCrypto();
             Assert.Equal(string.Empty, crypto.ap_encrypt(new string('a', 30)));
         }
+
+        [Fact]
+        public void passwords_encrypted_on_several_threads_at_once_all_get_the_stored_form()
+        {
+            string expected = new SolrevexVideoCrypto().ap_encrypt("1234");
+            bool[] wrong = new bool[8];
+            System.Threading.Tasks.Parallel.For(0, 8, t =>
+            {
+                for (int n = 0; n < 2000; n++)
+                    wrong[t] |= new SolrevexVideoCrypto().ap_encrypt("1234") != expected;
+            });
+            Assert.DoesNotContain(true, wrong);
+        }
     }
 }
 
@@ -56,6 +69,13 @@ namespace NVR_Win.Tests
         {
             SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest("127.0.0.1", 1, "admin", "1234", "login.cgi");
             cgi.set_cgi_param("name", "admin");
+            Assert.Equal(-1, cgi.GetResponse(2));
+        }
+
+        [Fact]
+        public void a_request_with_no_parameters_set_is_sent_and_a_refused_connection_gives_minus_one()
+        {
+            SolrevexVideoCGIRequest cgi = new SolrevexVideoCGIRequest("127.0.0.1", 1, "admin", "1234", "login.cgi");
             Assert.Equal(-1, cgi.GetResponse(2));
         }
     }

@@ -32,7 +32,7 @@ namespace MelsaRio
 
         private static Byte[] ap_aes_xtime = new Byte[256];
 
-        private static Byte[] ap_aes_key = new Byte[ap_max_aes_key_len];
+        private Byte[] ap_aes_key = new Byte[ap_max_aes_key_len];
 
         private static string ap_key_append = ":coded";
 

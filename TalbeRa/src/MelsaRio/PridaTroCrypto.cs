@@ -464,7 +464,7 @@ namespace MelsaRio
 
                 string out_ = Encoding.Default.GetString(block);
 
-                if (tokens.Length == 2)
+                if (tokens.Length != 2)
                 {
                     output = out_;
                 }
