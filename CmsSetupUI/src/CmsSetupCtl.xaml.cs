@@ -660,8 +660,9 @@ namespace CmsSetupUI
 			}
 			else
 			{
-				// only send alarm server information
-				string dev_login_pass = new SolrevexVideoCrypto().ap_decrypt(login_pass + ":" + login_pass);
+				// only send alarm server information; as in btn_dev_query_Click, only a password of
+				// 32 or more characters is the stored encrypted form, shorter text is sent as typed.
+				string dev_login_pass = (login_pass.Length >= 32) ? new SolrevexVideoCrypto().ap_decrypt(login_pass + ":" + login_pass) : login_pass;
 				CGIRequest req = new CGIRequest(ip, port, login_name, dev_login_pass, "system.cgi");
 				// A positive https_port, which is set only when the HTTPS box was checked,
 				// switches the request to HTTPS.
@@ -913,10 +914,9 @@ namespace CmsSetupUI
 							dev_url = (chk_other_device.IsChecked == true) ? tbox_device_url.Text : "";
 						}
 
-						// The port texts are narrowed to Int16 for this call, and the streaming
-						// port is always sent as 8888.
+						// The streaming port is always sent as 8888.
 						rtn = rq.updateCmsDevice(0, tbox_dev_name.Text, tbox_ip.Text, (chk_using_https.IsChecked == true) ? 1 : 0,
-							Convert.ToInt16(tbox_port.Text), Convert.ToInt16(tbox_https_port.Text), (short)8888, 
+							Convert.ToInt32(tbox_port.Text), Convert.ToInt32(tbox_https_port.Text), 8888, 
 							tbox_login_name.Text, pbox_passwd.Password,
 							(chk_other_device.IsChecked == true) ? 0 : cbox_cam_num.SelectedIndex + 1,
 							(chk_other_device.IsChecked == true) ? 0 : cbox_din_num.SelectedIndex,
@@ -963,7 +963,7 @@ namespace CmsSetupUI
 						}
 
 						rtn = rq.updateCmsDevice(id, tbox_dev_name.Text, tbox_ip.Text, (chk_using_https.IsChecked == true) ? 1 : 0,
-							Convert.ToInt16(tbox_port.Text), Convert.ToInt16(tbox_https_port.Text), (short)8888, 
+							Convert.ToInt32(tbox_port.Text), Convert.ToInt32(tbox_https_port.Text), 8888, 
 							tbox_login_name.Text, pbox_passwd.Password,
 							(chk_other_device.IsChecked == true) ? 0 : cbox_cam_num.SelectedIndex + 1,
 							(chk_other_device.IsChecked == true) ? 0 : cbox_din_num.SelectedIndex,
@@ -1097,7 +1097,7 @@ namespace CmsSetupUI
 						CMS_Device cc = dev_list[idx];
 
 						cc.IPAddress = data.IP;
-						cc.HttpPort = Convert.ToInt16(data.port);
+						cc.HttpPort = Convert.ToInt32(data.port);
 						cc.ChannelNum = (short)data.channel_no;
 
 						if (global_vars.CMS_SERVER)
@@ -1121,7 +1121,7 @@ namespace CmsSetupUI
 							{
 								req.updateCmsDevice(0, "DVR" + nvr_no.ToString(),
 									data.IP, 0,
-									Convert.ToInt16(data.port), 443, 8888,
+									Convert.ToInt32(data.port), 443, 8888,
 									"admin", "1234",
 									data.channel_no, 0, 0);
 							}
@@ -1140,7 +1140,7 @@ namespace CmsSetupUI
 							{
 								req.updateCmsDevice(0, "NVR" + nvr_no.ToString(),
 									data.IP, 0,
-									Convert.ToInt16(data.port), 443, 8888,
+									Convert.ToInt32(data.port), 443, 8888,
 									"admin", "1234",
 									data.channel_no, 0, 0);
 							}

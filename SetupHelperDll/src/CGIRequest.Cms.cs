@@ -57,12 +57,10 @@ namespace SetupHelperDll
                                 }
                                 else if (device_node.Name == "httpsport")
                                 {
-                                    // Convert.ToInt16 throws OverflowException for port values
-                                    // above 32767, and that aborts the whole parse.
-                                    device_dummy.HttpsPort = Convert.ToInt16(device_node.InnerText);
+                                    device_dummy.HttpsPort = Convert.ToInt32(device_node.InnerText);
                                 }
-                                else if (device_node.Name == "webport") device_dummy.HttpPort = Convert.ToInt16(device_node.InnerText);
-                                else if (device_node.Name == "dataport") device_dummy.StreamingPort = Convert.ToInt16(device_node.InnerText);
+                                else if (device_node.Name == "webport") device_dummy.HttpPort = Convert.ToInt32(device_node.InnerText);
+                                else if (device_node.Name == "dataport") device_dummy.StreamingPort = Convert.ToInt32(device_node.InnerText);
                                 else if (device_node.Name == "user") device_dummy.LoginUser = device_node.InnerText;
                                 else if (device_node.Name == "pass") device_dummy.LoginPass = device_node.InnerText;
                                 else if (device_node.Name == "addr") device_dummy.IPAddress = device_node.InnerText;
@@ -430,7 +428,7 @@ namespace SetupHelperDll
 		/// Adds a device when id is 0 or negative, and updates the device with that id when id is
 		/// positive.
 		/// </summary>
-		public int updateCmsDevice(int id, string dev_name, string addr, int use_ssl, short port, short https_port, short data_port, string login_name, string login_passwd, int ch_num, int di_num, int do_num, int type = 0, string url = "")
+		public int updateCmsDevice(int id, string dev_name, string addr, int use_ssl, int port, int https_port, int data_port, string login_name, string login_passwd, int ch_num, int di_num, int do_num, int type = 0, string url = "")
 		{
 			clear_cgi_param ();
 			set_cgi_param("name", name);
@@ -534,11 +532,11 @@ namespace SetupHelperDll
                             }
                             else if (device_node.Name == "httpsport")
                             {
-                                device.HttpsPort = Convert.ToInt16(device_node.InnerText);
+                                device.HttpsPort = Convert.ToInt32(device_node.InnerText);
                             }
                             else if (device_node.Name == "webport")
-                                device.HttpPort = Convert.ToInt16(device_node.InnerText);
-			                else if(device_node.Name == "dataport") device.StreamingPort = Convert.ToInt16(device_node.InnerText);
+                                device.HttpPort = Convert.ToInt32(device_node.InnerText);
+			                else if(device_node.Name == "dataport") device.StreamingPort = Convert.ToInt32(device_node.InnerText);
 			                else if(device_node.Name == "addr") device.IPAddress = device_node.InnerText;
 			                else if(device_node.Name == "user") device.LoginUser = device_node.InnerText;
 			                else if(device_node.Name == "pass") device.LoginPass = device_node.InnerText;

@@ -49,8 +49,8 @@ namespace TalvaTor
         public int NvrId = -1;
         public string Alias = string.Empty;
         public string IPAddress = string.Empty;
-        public Int16 HttpPort = 80;
-        public Int16 StreamingPort = 8888;
+        public int HttpPort = 80;
+        public int StreamingPort = 8888;
         public string LoginUser = string.Empty;
         public string LoginPass = string.Empty;
         public Int16 ChannelNum;
@@ -61,7 +61,7 @@ namespace TalvaTor
         public List<Int16> DoutList;
         public string DeviceUUID = string.Empty;
         public string httpurl = string.Empty;
-        public Int16 HttpsPort = 443;
+        public int HttpsPort = 443;
         public int UseSSL;
         public int Type;
         public DeviceStat devstat = new DeviceStat();
@@ -70,7 +70,7 @@ namespace TalvaTor
         /// Channel, input and output counts stay 0 and their lists start empty. Callers fill them
         /// afterwards.
         /// </summary>
-        public CMS_Device(int id, int ownerid, int nvrid, string alias, string addr, Int16 port, Int16 dataport, string user, string pass)
+        public CMS_Device(int id, int ownerid, int nvrid, string alias, string addr, int port, int dataport, string user, string pass)
         {
             Id = id;
             OwnerId = ownerid;
@@ -91,7 +91,7 @@ namespace TalvaTor
         /// indexing throws. Int16.Parse throws on any non-numeric part. This constructor leaves
         /// StreamingPort at 8888.
         /// </summary>
-        public CMS_Device(int id, int ownerid, int nvrid, string alias, string addr, Int16 port,
+        public CMS_Device(int id, int ownerid, int nvrid, string alias, string addr, int port,
                           string user, string pass, string num, string channels, string dins, string douts)
         {
             Id = id;

@@ -1225,7 +1225,7 @@ namespace TalvaTor
                             {
                                 while (sqlite_reader.Read())
                                 {
-                                    CMS_Device device_ret = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), user_ret.Id, Int32.Parse(sqlite_reader["field_00"].ToString()), sqlite_reader["field_01"].ToString(), sqlite_reader["field_02"].ToString(), Int16.Parse(sqlite_reader["field_03"].ToString()), sqlite_reader["field_04"].ToString(), sqlite_reader["field_05"].ToString(), sqlite_reader["field_06"].ToString(), string.Empty, string.Empty, string.Empty);
+                                    CMS_Device device_ret = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), user_ret.Id, Int32.Parse(sqlite_reader["field_00"].ToString()), sqlite_reader["field_01"].ToString(), sqlite_reader["field_02"].ToString(), Int32.Parse(sqlite_reader["field_03"].ToString()), sqlite_reader["field_04"].ToString(), sqlite_reader["field_05"].ToString(), sqlite_reader["field_06"].ToString(), string.Empty, string.Empty, string.Empty);
                                     user_ret.Device.Add(device_ret);
                                 }
                             }
@@ -1241,7 +1241,7 @@ namespace TalvaTor
                             {
                                 while (sqlite_reader.Read())
                                 {
-                                    CMS_Device device_ret = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), user_ret.Id, Int32.Parse(sqlite_reader["field_02"].ToString()), sqlite_reader["field_03"].ToString(), sqlite_reader["field_04"].ToString(), Int16.Parse(sqlite_reader["field_05"].ToString()), sqlite_reader["field_06"].ToString(), sqlite_reader["field_07"].ToString(), sqlite_reader["field_08"].ToString(), sqlite_reader["field_09"].ToString(), sqlite_reader["field_10"].ToString(), sqlite_reader["field_11"].ToString());
+                                    CMS_Device device_ret = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), user_ret.Id, Int32.Parse(sqlite_reader["field_02"].ToString()), sqlite_reader["field_03"].ToString(), sqlite_reader["field_04"].ToString(), Int32.Parse(sqlite_reader["field_05"].ToString()), sqlite_reader["field_06"].ToString(), sqlite_reader["field_07"].ToString(), sqlite_reader["field_08"].ToString(), sqlite_reader["field_09"].ToString(), sqlite_reader["field_10"].ToString(), sqlite_reader["field_11"].ToString());
                                     user_ret.Device.Add(device_ret);
                                 }
                             }
@@ -1364,7 +1364,7 @@ namespace TalvaTor
                             {
                                 while (sqlite_reader.Read())
                                 {
-                                    CMS_Device device = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), user.Id, Int32.Parse(sqlite_reader["field_00"].ToString()), sqlite_reader["field_01"].ToString(), sqlite_reader["field_02"].ToString(), Int16.Parse(sqlite_reader["field_03"].ToString()), sqlite_reader["field_04"].ToString(), sqlite_reader["field_05"].ToString(), sqlite_reader["field_06"].ToString(), string.Empty, string.Empty, string.Empty);
+                                    CMS_Device device = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), user.Id, Int32.Parse(sqlite_reader["field_00"].ToString()), sqlite_reader["field_01"].ToString(), sqlite_reader["field_02"].ToString(), Int32.Parse(sqlite_reader["field_03"].ToString()), sqlite_reader["field_04"].ToString(), sqlite_reader["field_05"].ToString(), sqlite_reader["field_06"].ToString(), string.Empty, string.Empty, string.Empty);
                                     user.Device.Add(device);
                                 }
                             }
@@ -1380,7 +1380,7 @@ namespace TalvaTor
                             {
                                 while (sqlite_reader.Read())
                                 {
-                                    CMS_Device device = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), user.Id, Int32.Parse(sqlite_reader["field_02"].ToString()), sqlite_reader["field_03"].ToString(), sqlite_reader["field_04"].ToString(), Int16.Parse(sqlite_reader["field_05"].ToString()), sqlite_reader["field_06"].ToString(), sqlite_reader["field_07"].ToString(), sqlite_reader["field_08"].ToString(), sqlite_reader["field_09"].ToString(), sqlite_reader["field_10"].ToString(), sqlite_reader["field_11"].ToString());
+                                    CMS_Device device = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), user.Id, Int32.Parse(sqlite_reader["field_02"].ToString()), sqlite_reader["field_03"].ToString(), sqlite_reader["field_04"].ToString(), Int32.Parse(sqlite_reader["field_05"].ToString()), sqlite_reader["field_06"].ToString(), sqlite_reader["field_07"].ToString(), sqlite_reader["field_08"].ToString(), sqlite_reader["field_09"].ToString(), sqlite_reader["field_10"].ToString(), sqlite_reader["field_11"].ToString());
                                     user.Device.Add(device);
                                 }
                             }
@@ -1474,7 +1474,7 @@ namespace TalvaTor
                         {
                             if (user_id == 1) //// for admin
                             {
-                                device_ret = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), 1, Int32.Parse(sqlite_reader["field_00"].ToString()), sqlite_reader["field_01"].ToString(), sqlite_reader["field_02"].ToString(), Int16.Parse(sqlite_reader["field_03"].ToString()), sqlite_reader["field_04"].ToString(), sqlite_reader["field_05"].ToString(), sqlite_reader["field_06"].ToString(), string.Empty, string.Empty, string.Empty);
+                                device_ret = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), 1, Int32.Parse(sqlite_reader["field_00"].ToString()), sqlite_reader["field_01"].ToString(), sqlite_reader["field_02"].ToString(), Int32.Parse(sqlite_reader["field_03"].ToString()), sqlite_reader["field_04"].ToString(), sqlite_reader["field_05"].ToString(), sqlite_reader["field_06"].ToString(), string.Empty, string.Empty, string.Empty);
 
                                 if (!string.IsNullOrEmpty(sqlite_reader["field_07"].ToString()))
                                 {
@@ -1493,7 +1493,7 @@ namespace TalvaTor
                             }
                             else
                             {
-                                device_ret = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), Int32.Parse(sqlite_reader["field_01"].ToString()), Int32.Parse(sqlite_reader["field_02"].ToString()), sqlite_reader["field_03"].ToString(), sqlite_reader["field_04"].ToString(), Int16.Parse(sqlite_reader["field_05"].ToString()), sqlite_reader["field_06"].ToString(), sqlite_reader["field_07"].ToString(), sqlite_reader["field_08"].ToString(), sqlite_reader["field_09"].ToString(), sqlite_reader["field_10"].ToString(), sqlite_reader["field_11"].ToString());
+                                device_ret = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), Int32.Parse(sqlite_reader["field_01"].ToString()), Int32.Parse(sqlite_reader["field_02"].ToString()), sqlite_reader["field_03"].ToString(), sqlite_reader["field_04"].ToString(), Int32.Parse(sqlite_reader["field_05"].ToString()), sqlite_reader["field_06"].ToString(), sqlite_reader["field_07"].ToString(), sqlite_reader["field_08"].ToString(), sqlite_reader["field_09"].ToString(), sqlite_reader["field_10"].ToString(), sqlite_reader["field_11"].ToString());
 
                                 if (!string.IsNullOrEmpty(sqlite_reader["field_12"].ToString()))
                                 {
@@ -1595,7 +1595,7 @@ namespace TalvaTor
                         device_list = new List<CMS_Device>();
                         while (sqlite_reader.Read())
                         {
-                            CMS_Device device = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), Int32.Parse(sqlite_reader["field_01"].ToString()), Int32.Parse(sqlite_reader["field_02"].ToString()), sqlite_reader["field_03"].ToString(), sqlite_reader["field_04"].ToString(), Int16.Parse(sqlite_reader["field_05"].ToString()), sqlite_reader["field_06"].ToString(), sqlite_reader["field_07"].ToString(), sqlite_reader["field_08"].ToString(), sqlite_reader["field_09"].ToString(), sqlite_reader["field_10"].ToString(), sqlite_reader["field_11"].ToString());
+                            CMS_Device device = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), Int32.Parse(sqlite_reader["field_01"].ToString()), Int32.Parse(sqlite_reader["field_02"].ToString()), sqlite_reader["field_03"].ToString(), sqlite_reader["field_04"].ToString(), Int32.Parse(sqlite_reader["field_05"].ToString()), sqlite_reader["field_06"].ToString(), sqlite_reader["field_07"].ToString(), sqlite_reader["field_08"].ToString(), sqlite_reader["field_09"].ToString(), sqlite_reader["field_10"].ToString(), sqlite_reader["field_11"].ToString());
                             if (!string.IsNullOrEmpty(sqlite_reader["field_12"].ToString()))
                             {
                                 device.StreamingPort = Int16.Parse(sqlite_reader["field_12"].ToString());
@@ -1692,7 +1692,7 @@ namespace TalvaTor
                         device_list = new List<CMS_Device>();
                         while (sqlite_reader.Read())
                         {
-                            CMS_Device device = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), 1, Int32.Parse(sqlite_reader["field_00"].ToString()), sqlite_reader["field_01"].ToString(), sqlite_reader["field_02"].ToString(), Int16.Parse(sqlite_reader["field_03"].ToString()), sqlite_reader["field_04"].ToString(), sqlite_reader["field_05"].ToString(), sqlite_reader["field_06"].ToString(), string.Empty, string.Empty, string.Empty);
+                            CMS_Device device = new CMS_Device(Int32.Parse(sqlite_reader["field_00"].ToString()), 1, Int32.Parse(sqlite_reader["field_00"].ToString()), sqlite_reader["field_01"].ToString(), sqlite_reader["field_02"].ToString(), Int32.Parse(sqlite_reader["field_03"].ToString()), sqlite_reader["field_04"].ToString(), sqlite_reader["field_05"].ToString(), sqlite_reader["field_06"].ToString(), string.Empty, string.Empty, string.Empty);
                             if (!string.IsNullOrEmpty(sqlite_reader["field_07"].ToString()))
                             {
                                 device.StreamingPort = Int16.Parse(sqlite_reader["field_07"].ToString());

@@ -2013,7 +2013,7 @@ namespace Window_Main_Control
 
                     System.Console.WriteLine("create_cms_device_tree --- cms_device_list.count {0} device.count {1}", cms_device_list.Count, AppInfo.CMS_User.Device.Count);
 
-                    AppInfo.CMS_User.Device[cms_tree_idx++].StreamingPort = (short)ni.port;
+                    AppInfo.CMS_User.Device[cms_tree_idx++].StreamingPort = ni.port;
 
                     m_NvrInfoList.Add(ni);
                     if (m_FirstTreeViewDisplay)
@@ -2566,6 +2566,11 @@ namespace Window_Main_Control
                                 break;
                             }
                         }
+                        if (found == m_DeviceList.child_device.Count)
+                        {
+                            tree_control(true, AppInfo.AP_ACT_UPDATE_OP_FIN);
+                            break;
+                        }
 
                         device_list.id = m_DeviceList.child_device[found].id;
                         device_list.type = m_DeviceList.child_device[found].type;
@@ -2969,6 +2974,12 @@ namespace Window_Main_Control
                                 System.Console.WriteLine("page_devlist NvrSessionUpdateWorkerThread in offline @ {0} {1} {2} {3}", found, m_DeviceList.child_device[found].addr, m_DeviceList.child_device[found].httpport, m_DeviceList.child_device[found].dataport);
                                 break;
                             }
+                        }
+                        if (found == m_DeviceList.child_device.Count)
+                        {
+                            tree_control(true, AppInfo.AP_ACT_UPDATE_OP_FIN);
+                            Thread.Sleep(10000);
+                            continue;
                         }
                         m_DeviceList.child_device.RemoveAt(found);
                         m_DeviceList.child_device.Insert(found, device_list);

@@ -2871,15 +2871,15 @@ namespace Window_Main_Control
 										}
 										else if (info_node.Name == "webport")
 										{
-											device.HttpPort = (short)int.Parse(info_node.InnerText);
+											device.HttpPort = int.Parse(info_node.InnerText);
 										}
 										else if (info_node.Name == "dataport")
 										{
-											device.StreamingPort = (short)int.Parse(info_node.InnerText);
+											device.StreamingPort = int.Parse(info_node.InnerText);
 										}
 										else if (info_node.Name == "httpsport")
 										{
-											device.HttpsPort = (short)int.Parse(info_node.InnerText);
+											device.HttpsPort = int.Parse(info_node.InnerText);
 										}
 										else if (info_node.Name == "usessl")
 										{

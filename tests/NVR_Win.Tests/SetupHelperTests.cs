@@ -27,7 +27,7 @@ namespace NVR_Win.Tests
         {
             dev.Stop();
             // AdServer joins its folder and file names with '\'.
-            foreach (string f in new[] { dir + @"\adserver.cfg", dir + @"\cms_config.ini" })
+            foreach (string f in new[] { dir + @"\adserver.cfg", dir + @"\cms_config.ini", dir + @"\ad_user.xml" })
                 if (File.Exists(f)) File.Delete(f);
             Directory.Delete(dir, true);
         }
@@ -176,11 +176,30 @@ namespace NVR_Win.Tests
             var devs = new List<CMS_Device>();
             Assert.Equal(0, request("cms_device.cgi").ParseXmlToCMSDevInfo(devs));
             CMS_Device d = Assert.Single(devs);
-            Assert.Equal(new object[] { 1, "NVR1", "127.0.0.1", (short)dev.HttpPort, (short)dev.StreamPort },
+            Assert.Equal(new object[] { 1, "NVR1", "127.0.0.1", dev.HttpPort, dev.StreamPort },
                 new object[] { d.Id, d.Alias, d.IPAddress, d.HttpPort, d.StreamingPort });
             Assert.Equal(new short[] { 0, 1, 2, 3 }, d.ChannelList);
             Assert.Equal(new short[] { 0, 1 }, d.DinList);
             Assert.Equal(new short[] { 0, 1 }, d.DoutList);
+        }
+
+        [Fact]
+        public void cms_device_list_reads_a_port_above_32767()
+        {
+            // A device whose data port is 40000 or more, as a CMS may list.
+            NvrStandIn high = null;
+            for (int p = 40000; high == null; p++)
+                try { high = NvrStandIn.Start(0, p); } catch (SocketException) { }
+            try
+            {
+                var devs = new List<CMS_Device>();
+                Assert.Equal(0, new CGIRequest("127.0.0.1", high.HttpPort, "admin", "1234", "cms_device.cgi").ParseXmlToCMSDevInfo(devs));
+                Assert.Equal(high.StreamPort, Assert.Single(devs).StreamingPort);
+            }
+            finally
+            {
+                high.Stop();
+            }
         }
 
         [Fact]
@@ -330,6 +349,20 @@ namespace NVR_Win.Tests
             // As winadserver loads the AD settings from the CMS.
             var cgi = new CGIRequest("127.0.0.1", dev.HttpPort, "admin", "4321", "aduser.cgi");
             Assert.Equal(-1, cgi.ParseXmlToAdInfo(new AdServer(dir), new AdUsrTree()));
+        }
+
+        [Fact]
+        public void ad_config_save_fails_when_the_cms_does_not_answer()
+        {
+            // As winadserver saves the AD settings on a CMS server: written to a file, then uploaded.
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            var cgi = new CGIRequest("127.0.0.1", port, "admin", "1234", "sysmng.cgi");
+            cgi.SetAdConfigDir(dir);
+            var ad = new AdServer(dir) { ip = "127.0.0.1", port = 389, domain = "corp.local", user = "ldap", pass = "secret" };
+            Assert.Equal(-1, cgi.SaveAdConfig(ad, new AdUsrTree()));
         }
     }
 }
