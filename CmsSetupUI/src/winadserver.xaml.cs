@@ -1972,7 +1972,11 @@ namespace CmsSetupUI
             if (global_vars.CMS_SERVER == true)
             {
                 request.SetAdConfigDir(global_vars.sql_db_dir);
-                request.SaveAdConfig(adsrv,cur_ad_tree);
+                if (request.SaveAdConfig(adsrv,cur_ad_tree) != 0)
+                {
+                    MessageBox.Show(FindResource("Save Configuration Fail") as string);
+                    return;
+                }
             }
             else
             {

@@ -134,7 +134,7 @@ namespace SetupHelperDll {
             // The upload starts only after the writer is closed, so the file on disk is complete
             // before it is sent.
             if (save_adcfg_to_xml_file(ad_srv, adusr_tree) != 0) return -1;
-            upload_file_to_server(DEF_AD_CFG_FILE);
+            if (upload_file_to_server(DEF_AD_CFG_FILE) != 0) return -1;
             return 0;
         }
 
@@ -154,9 +154,15 @@ namespace SetupHelperDll {
             WebClient client=new WebClient();
             client.QueryString=parameters;
 
-            // The upload is asynchronous, so 0 here means only that the upload was started, not
-            // that it finished.
-            client.UploadFileAsync(new Uri(URL), "POST", fname);
+            // The upload waits for the server's reply, so 0 means the server accepted the file.
+            try
+            {
+                client.UploadFile(new Uri(URL), "POST", fname);
+            }
+            catch (System.Exception)
+            {
+                return -1;
+            }
             return 0;
         }
 
