@@ -483,8 +483,8 @@ namespace CmsSetupUI
 
         /// <summary>
         /// Copies the form into a new DioAdd. The loop bounds come from the selected type, so the
-        /// row lists must have been built for that same type. Returns false only when a name fails
-        /// the format check.
+        /// row lists must have been built for that same type. Returns false when an RS485 id is not
+        /// a number (after telling the user) or a name fails the format check.
         /// </summary>
         private bool get_ui_data_Add()
         {
@@ -495,12 +495,13 @@ namespace CmsSetupUI
             diocfg_Add.port_do = tbox_doport.Text;
 
             // An empty RS485 field leaves the id at the DioAdd default; any other non-numeric text
-            // makes Convert.ToInt32 throw.
-            if (tbox_485id.Text != "")
-                diocfg_Add.di_rs485_id = Convert.ToInt32(tbox_485id.Text);
-
-            if (tbox_do_485id.Text != "")
-                diocfg_Add.do_rs485_id = Convert.ToInt32(tbox_do_485id.Text);
+            // is reported and nothing is sent.
+            if ((tbox_485id.Text != "" && !int.TryParse(tbox_485id.Text, out diocfg_Add.di_rs485_id))
+                || (tbox_do_485id.Text != "" && !int.TryParse(tbox_do_485id.Text, out diocfg_Add.do_rs485_id)))
+            {
+                MessageBox.Show((string)this.FindResource("Invalid RS485 ID value!"));
+                return false;
+            }
 
             diocfg_Add.user = tbox_user.Text;
             diocfg_Add.pass = pbox_pass.Password;
@@ -552,10 +553,12 @@ namespace CmsSetupUI
             diocfg_Modify.ipaddr = tbox_ipaddress.Text;
             diocfg_Modify.port_di = tbox_diport.Text;
             diocfg_Modify.port_do = tbox_doport.Text;
-            if (tbox_485id.Text != "")
-                diocfg_Modify.di_rs485_id = Convert.ToInt32(tbox_485id.Text);
-            if (tbox_do_485id.Text != "")
-                diocfg_Modify.do_rs485_id = Convert.ToInt32(tbox_do_485id.Text);
+            if ((tbox_485id.Text != "" && !int.TryParse(tbox_485id.Text, out diocfg_Modify.di_rs485_id))
+                || (tbox_do_485id.Text != "" && !int.TryParse(tbox_do_485id.Text, out diocfg_Modify.do_rs485_id)))
+            {
+                MessageBox.Show((string)this.FindResource("Invalid RS485 ID value!"));
+                return false;
+            }
             diocfg_Modify.user = tbox_user.Text;
             diocfg_Modify.pass = pbox_pass.Password;
 
@@ -1289,12 +1292,17 @@ namespace CmsSetupUI
                 // Without a selected row there is no module to reload, so the form is left as is.
                 if (selected_idx == -1)
                     return;
+                // Fires cbox_type_SelectionChanged, which rebuilds default rows and blanks or
+                // defaults the connection fields, so the stored values are set after it; the row
+                // lists are reset and rebuilt with stored data right after.
+                cbox_type.SelectedValue = DioConfig.get_module_name(diocfg_list[0].dev[selected_idx].type);
                 tbox_ipaddress.Text = diocfg_list[0].dev[selected_idx].ipaddr;
+                tbox_user.Text = diocfg_list[0].dev[selected_idx].user;
+                pbox_pass.Password = diocfg_list[0].dev[selected_idx].pass;
                 tbox_diport.Text = diocfg_list[0].dev[selected_idx].port_di;
                 tbox_doport.Text = diocfg_list[0].dev[selected_idx].port_do;
-                // Fires cbox_type_SelectionChanged, which rebuilds default rows; the row lists are
-                // reset and rebuilt with stored data right after.
-                cbox_type.SelectedValue = DioConfig.get_module_name(diocfg_list[0].dev[selected_idx].type);
+                tbox_485id.Text = diocfg_list[0].dev[selected_idx].di_rs485_id.ToString();
+                tbox_do_485id.Text = diocfg_list[0].dev[selected_idx].do_rs485_id.ToString();
                 this.tbox_diname = new List<TextBox>();
                 this.tbox_doname = new List<TextBox>();
                 tbox_di_mac = new List<TextBox>();
