@@ -424,15 +424,17 @@ namespace CTimeLine
                 Thread.Sleep(200);
             }
 
-            // update node names for the current tree mode
-            if (mode_device == 1)
-            {
-                update_dev_tree_node_name();
-            }
-            else
-            {
-                update_group_tree_node_name();
-            }
+            // update node names for the current tree mode; the tree belongs to the UI thread
+            this.Dispatcher.Invoke(new Action(() => {
+                if (mode_device == 1)
+                {
+                    update_dev_tree_node_name();
+                }
+                else
+                {
+                    update_group_tree_node_name();
+                }
+            }));
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

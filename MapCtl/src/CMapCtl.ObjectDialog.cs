@@ -312,7 +312,7 @@ namespace MapCtl
                         if (obj_type == IconTab.OBJ_TYPE.OBJ_DIN)
                         {
                             if (diocfg_list[0].din_name == null || obj_index >= diocfg_list[0].din_name.Count)
-                                return dev.Alias + "-DI" + ((obj_index - diocfg_list[0].din_name.Count) + 1).ToString();
+                                return dev.Alias + "-DI" + ((obj_index - (diocfg_list[0].din_name == null ? 0 : diocfg_list[0].din_name.Count)) + 1).ToString();
                             else
                             {
                                 if (obj_index < diocfg_list[0].din_name.Count)
@@ -328,7 +328,7 @@ namespace MapCtl
                         else
                         {
                             if (diocfg_list[0].dout_name == null || obj_index >= diocfg_list[0].dout_name.Count)
-                                return dev.Alias + "-DO" + ((obj_index - diocfg_list[0].dout_name.Count) + 1).ToString();
+                                return dev.Alias + "-DO" + ((obj_index - (diocfg_list[0].dout_name == null ? 0 : diocfg_list[0].dout_name.Count)) + 1).ToString();
                             else
                             {
                                 if (obj_index < diocfg_list[0].dout_name.Count)

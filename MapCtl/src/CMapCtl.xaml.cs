@@ -989,12 +989,12 @@ namespace MapCtl {
             {
                 bitmap.BeginInit();
                 bitmap.StreamSource = fs;
-                bitmap.CacheOption = BitmapCacheOption.None;
+                bitmap.CacheOption = BitmapCacheOption.OnLoad;
                 bitmap.EndInit();
             }
 
-            // Frozen so it can be used from another thread and so it no longer depends on the
-            // closed stream.
+            // Frozen so it can be used from another thread. OnLoad above decoded it before the
+            // stream closed, so it no longer depends on the closed stream.
             bitmap.Freeze();
 
             int code = 0;
