@@ -642,10 +642,11 @@ namespace SetupUI
 				// This relies on cbox_roate holding exactly the entries of this source's
 				// support_list, in order.
 				rotate = rotate_list[img_src].support_list[rotate_sel];
-				img_src_idx = rotate_list[img_src].img_src_id;
-				if(img_src_idx == -1) {
-					img_src_idx = 0;
-				}
+			}
+
+			img_src_idx = rotate_list[img_src].img_src_id;
+			if(img_src_idx == -1) {
+				img_src_idx = 0;
 			}
             
 			// Here -1 means "leave unchanged": a hidden mirror box or an empty or hidden rotate

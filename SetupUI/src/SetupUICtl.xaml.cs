@@ -283,8 +283,8 @@ namespace SetupUI
 
         /// <summary>
         /// These handlers attach to static events on the pages, and the frame's Loaded event can
-        /// fire more than once. Every firing adds another handler, so forwarded events are raised
-        /// once per load.
+        /// fire more than once. Any earlier handlers are removed first, so each event is forwarded
+        /// once, and frame_setup_Unloaded removes them again so a closed control is not kept alive.
         /// </summary>
         private void frame_setup_Loaded(object sender, RoutedEventArgs e)
         {
@@ -293,6 +293,7 @@ namespace SetupUI
             if (frame_setup.Content == null)
                 frame_setup.Navigate(new setup_main());
 
+            frame_setup_Unloaded(sender, e);
             setup_main.map_page_switched += new setup_main.map_page_switch_Delegate(setup_tab_map_page_switched);
             setup_main.http_port_changed += new setup_main.http_port_changed_Delegate(setup_main_http_port_changed);
             setup_main.system_rebooted += new setup_main.system_rebooted_Delegate(setup_main_system_rebooted);
@@ -320,6 +321,37 @@ namespace SetupUI
             Eventlog_Page.return_clicked += new Eventlog_Page.btn_return_clicked_Delegate(tab_Pages_return_clicked);
             Page1.return_clicked += new Page1.btn_return_clicked_Delegate(tab_Pages_return_clicked);
             map_setup.return_clicked += new map_setup.btn_return_clicked_Delegate(tab_Pages_return_clicked);
+        }
+
+        private void frame_setup_Unloaded(object sender, RoutedEventArgs e)
+        {
+            setup_main.map_page_switched -= new setup_main.map_page_switch_Delegate(setup_tab_map_page_switched);
+            setup_main.http_port_changed -= new setup_main.http_port_changed_Delegate(setup_main_http_port_changed);
+            setup_main.system_rebooted -= new setup_main.system_rebooted_Delegate(setup_main_system_rebooted);
+            setup_main.video_osd_changed -= new setup_main.video_osd_changed_Delegate(setup_main_video_osd_changed);
+            Camera_Page.page_unloaded -= new Camera_Page.page_unloaded_Delegate(tab_SETUP_page_unloaded);
+            AccountPage.page_unloaded -= new AccountPage.page_unloaded_Delegate(tab_SETUP_page_unloaded);
+            Dio_Page.page_unloaded -= new Dio_Page.page_unloaded_Delegate(tab_SETUP_page_unloaded);
+            Event_Page.page_unloaded -= new Event_Page.page_unloaded_Delegate(tab_SETUP_page_unloaded);
+            Eventlog_Page.page_unloaded -= new Eventlog_Page.page_unloaded_Delegate(tab_SETUP_page_unloaded);
+            Page1.page_unloaded -= new Page1.page_unloaded_Delegate(tab_SETUP_page_unloaded);
+            map_setup.page_unloaded -= new map_setup.page_unloaded_Delegate(tab_SETUP_page_unloaded);
+            Network_Page.page_unloaded -= new Network_Page.page_unloaded_Delegate(tab_SETUP_page_unloaded);
+            Recd_Page.page_unloaded -= new Recd_Page.page_unloaded_Delegate(tab_SETUP_page_unloaded);
+            Storage_Page.page_unloaded -= new Storage_Page.page_unloaded_Delegate(tab_SETUP_page_unloaded);
+            SystemPage.page_unloaded -= new SystemPage.page_unloaded_Delegate(tab_SETUP_page_unloaded);
+            View_Page.page_unloaded -= new View_Page.page_unloaded_Delegate(tab_SETUP_page_unloaded);
+            Camera_Page.return_clicked -= new Camera_Page.btn_return_clicked_Delegate(tab_Pages_return_clicked);
+            Recd_Page.return_clicked -= new Recd_Page.btn_return_clicked_Delegate(tab_Pages_return_clicked);
+            Event_Page.return_clicked -= new Event_Page.btn_return_clicked_Delegate(tab_Pages_return_clicked);
+            AccountPage.return_clicked -= new AccountPage.btn_return_clicked_Delegate(tab_Pages_return_clicked);
+            Storage_Page.return_clicked -= new Storage_Page.btn_return_clicked_Delegate(tab_Pages_return_clicked);
+            Network_Page.return_clicked -= new Network_Page.btn_return_clicked_Delegate(tab_Pages_return_clicked);
+            SystemPage.return_clicked -= new SystemPage.btn_return_clicked_Delegate(tab_Pages_return_clicked);
+            Dio_Page.return_clicked -= new Dio_Page.btn_return_clicked_Delegate(tab_Pages_return_clicked);
+            Eventlog_Page.return_clicked -= new Eventlog_Page.btn_return_clicked_Delegate(tab_Pages_return_clicked);
+            Page1.return_clicked -= new Page1.btn_return_clicked_Delegate(tab_Pages_return_clicked);
+            map_setup.return_clicked -= new map_setup.btn_return_clicked_Delegate(tab_Pages_return_clicked);
         }
 
         private void tab_Pages_return_clicked()

@@ -196,6 +196,10 @@ namespace SetupUI
             public int dwell_time;
             public bool is_public;
             public List<ViewPage> page;
+            /// <summary>
+            /// Index of this view on the recorder, which counts the views of every user.
+            /// </summary>
+            public int rec_idx;
         }
 
         public class ViewPage
@@ -519,9 +523,20 @@ namespace SetupUI
 
             CGIRequest cgi_req = new CGIRequest( this.nvr_ip, setupui_globals.web_port,
                 this.login_name, this.login_passwd, CONFIG_CGI_URL);
-            if (cgi_req.DeleteViewConfig(idx) != 0)
+            int rec_idx = view_list[idx].rec_idx;
+            if (cgi_req.DeleteViewConfig(rec_idx) != 0)
             {
                 return;
+            }
+
+            // The recorder moves later views down one place, so their kept indices follow.
+            viewcfg_list.RemoveAt(rec_idx);
+            foreach (ViewCfg v in view_list)
+            {
+                if (v.rec_idx > rec_idx)
+                {
+                    v.rec_idx--;
+                }
             }
 
             list_view.Items.RemoveAt(idx);
@@ -547,6 +562,10 @@ namespace SetupUI
             {
                 return;
             }
+
+            // Other users' views may stay on the recorder, and new views are saved after them.
+            viewcfg_list = new List<View>();
+            cgi_req.GetConfigData(viewcfg_list);
 
             list_view.Items.Clear();
             if (view_list != null)
@@ -630,8 +649,8 @@ namespace SetupUI
         }
 
         /// <summary>
-        /// Reads views from the recorder and keeps only those owned by the logged-in user; list
-        /// position here must match the recorder's index used by save and delete.
+        /// Reads views from the recorder and keeps only those owned by the logged-in user; each
+        /// keeps its recorder index in rec_idx for save and delete, since the list skips the rest.
         /// </summary>
         private void parse_view_config_to_view_list()
         {
@@ -657,6 +676,7 @@ namespace SetupUI
                 }
 
                 cfg = new ViewCfg();
+                cfg.rec_idx = viewcfg_list.IndexOf(config);
                 cfg.name = config.name;
                 cfg.dwell_time = config.dewell;
                 cfg.is_public = ((config.is_public == 1) ? true : false);
@@ -711,8 +731,9 @@ namespace SetupUI
 
 
         /// <summary>
-        /// Builds the recorder record from cur_viewcfg. A new view is saved at the index of the row
-        /// just added, as Items.Count - 1, so this must run after ui_view_list_add_data.
+        /// Builds the recorder record from cur_viewcfg. A selected view is saved at its rec_idx; a
+        /// new view is saved after all the recorder's views, as viewcfg_list.Count, and keeps that
+        /// index.
         /// </summary>
         private void apply_cur_viewcfg_to_view_config()
         {
@@ -721,6 +742,7 @@ namespace SetupUI
 
             if (idx != -1)
             {
+                idx = view_list[idx].rec_idx;
                 if ((viewcfg_list != null) && (idx < viewcfg_list.Count))
                 {
                     cfg = viewcfg_list[idx];
@@ -728,11 +750,9 @@ namespace SetupUI
             }
             else
             {
-                idx = list_view.Items.Count - 1;
-                if (idx == -1)
-                {
-                    idx = 0;
-                }
+                idx = viewcfg_list.Count;
+                viewcfg_list.Add(cfg);
+                cur_viewcfg.rec_idx = idx;
             }
 
             cfg.name = cur_viewcfg.name;

@@ -39,8 +39,8 @@ namespace SetupUI
             frame_view.Navigate(new View_Page());
             frame_traffic.Navigate(new SetupUIDll.traffic());
 
-            // These are static events and this class never removes the handlers, so every
-            // constructed setup_main receives and forwards each event once.
+            // These are static events. page_setup_tab_Unloaded removes the handlers and
+            // Page_Loaded adds them back, so only a shown setup_main forwards each event.
             TabCursor.restoreCursor += new TabCursor.cursorChangedDelegate(tab_setup_restore_cursor);
             Network_Page.http_port_changed += new Network_Page.http_port_changed_Delegate(Network_Page_http_port_changed);
             RebootCfgWin.system_rebooted += new RebootCfgWin.system_rebooted_Delegate(RebootCfgWin_system_rebooted);
@@ -191,6 +191,21 @@ namespace SetupUI
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
+            TabCursor.restoreCursor -= new TabCursor.cursorChangedDelegate(tab_setup_restore_cursor);
+            TabCursor.restoreCursor += new TabCursor.cursorChangedDelegate(tab_setup_restore_cursor);
+            Network_Page.http_port_changed -= new Network_Page.http_port_changed_Delegate(Network_Page_http_port_changed);
+            Network_Page.http_port_changed += new Network_Page.http_port_changed_Delegate(Network_Page_http_port_changed);
+            RebootCfgWin.system_rebooted -= new RebootCfgWin.system_rebooted_Delegate(RebootCfgWin_system_rebooted);
+            RebootCfgWin.system_rebooted += new RebootCfgWin.system_rebooted_Delegate(RebootCfgWin_system_rebooted);
+            SystemPage.system_rebooted -= new SystemPage.system_rebooted_Delegate(SystemPage_system_rebooted);
+            SystemPage.system_rebooted += new SystemPage.system_rebooted_Delegate(SystemPage_system_rebooted);
+            Storage_Page.system_rebooted -= new Storage_Page.system_rebooted_Delegate(Storage_Page_system_rebooted);
+            Storage_Page.system_rebooted += new Storage_Page.system_rebooted_Delegate(Storage_Page_system_rebooted);
+            SystemPage.video_osd_changed -= new SystemPage.video_osd_changed_Delegate(SystemPage_video_osd_changed);
+            SystemPage.video_osd_changed += new SystemPage.video_osd_changed_Delegate(SystemPage_video_osd_changed);
+            Page1.system_rebooted -= new Page1.system_rebooted_Delegate(LicensePage_system_rebooted);
+            Page1.system_rebooted += new Page1.system_rebooted_Delegate(LicensePage_system_rebooted);
+
             set_lang_dictionary(setupui_globals.lang);
 
             tbItem_map.Visibility = (setupui_globals.map_enable ? Visibility.Visible : Visibility.Collapsed);
@@ -218,6 +233,14 @@ namespace SetupUI
 
         private void page_setup_tab_Unloaded(object sender, RoutedEventArgs e)
         {
+            TabCursor.restoreCursor -= new TabCursor.cursorChangedDelegate(tab_setup_restore_cursor);
+            Network_Page.http_port_changed -= new Network_Page.http_port_changed_Delegate(Network_Page_http_port_changed);
+            RebootCfgWin.system_rebooted -= new RebootCfgWin.system_rebooted_Delegate(RebootCfgWin_system_rebooted);
+            SystemPage.system_rebooted -= new SystemPage.system_rebooted_Delegate(SystemPage_system_rebooted);
+            Storage_Page.system_rebooted -= new Storage_Page.system_rebooted_Delegate(Storage_Page_system_rebooted);
+            SystemPage.video_osd_changed -= new SystemPage.video_osd_changed_Delegate(SystemPage_video_osd_changed);
+            Page1.system_rebooted -= new Page1.system_rebooted_Delegate(LicensePage_system_rebooted);
+
             tab_setup_restore_cursor();
 
             // Only the Wait cursor is cleared, and any other override is left as it is.
