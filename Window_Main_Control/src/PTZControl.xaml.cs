@@ -871,7 +871,10 @@ namespace Window_Main_Control
         {
             if (string.IsNullOrEmpty(preset_tbox.Text) == false)
             {
-                PTZPreset = int.Parse(preset_tbox.Text);
+                int preset;
+                if (!int.TryParse(preset_tbox.Text, out preset))
+                    return;
+                PTZPreset = preset;
                 var ptz = new PTZControl();
 
                 ptz.camId = m_CamId;
@@ -909,7 +912,10 @@ namespace Window_Main_Control
         {
             if (string.IsNullOrEmpty(preset_tbox.Text) == false)
             {
-                PTZPreset = int.Parse(preset_tbox.Text);
+                int preset;
+                if (!int.TryParse(preset_tbox.Text, out preset))
+                    return;
+                PTZPreset = preset;
                 var ptz = new PTZControl();
 
                 ptz.camId = m_CamId;

@@ -625,6 +625,11 @@ namespace Window_Main_Control
                                 r_len = 0;
                                 rt = 0;// peer closed
                             }
+                            if (rt == 0)
+                            {
+                                w_len = 0;
+                                r_len = 0;// peer closed
+                            }
                             w_len -= rt;
                             r_len += rt;
                         }
@@ -667,6 +672,11 @@ namespace Window_Main_Control
                                     w_len = 0;
                                     r_len = 0;
                                     rt = 0;// peer closed
+                                }
+                                if (rt == 0)
+                                {
+                                    w_len = 0;
+                                    r_len = 0;// peer closed
                                 }
                                 w_len -= rt;
                                 r_len += rt;
@@ -1221,6 +1231,11 @@ namespace Window_Main_Control
                                 r_len = 0;
                                 rt = 0;//peer closed
                             }
+                            if (rt == 0)
+                            {
+                                w_len = 0;
+                                r_len = 0;// peer closed
+                            }
                             w_len -= rt;
                             r_len += rt;
                         }
@@ -1267,6 +1282,11 @@ namespace Window_Main_Control
                                         w_len = 0;
                                         r_len = 0;
                                         rt = 0;// peer closed
+                                    }
+                                    if (rt == 0)
+                                    {
+                                        w_len = 0;
+                                        r_len = 0;// peer closed
                                     }
                                     w_len -= rt;
                                     r_len += rt;
@@ -1548,7 +1568,7 @@ namespace Window_Main_Control
                                     {
                                         Console.WriteLine("FetchServerState {0} get isalive, update sskey", server_viewmodel.ServerAddr);
                                         alivetime = DateTime.Now;
-                                        ulParamLength = (uint)server_viewmodel.ServerSSKey.Length + 1;
+                                        ulParamLength = (uint)Math.Min(server_viewmodel.ServerSSKey.Length, bt1.Length - 2 * sizeof(UInt32) - 1) + 1;
                                         ui1[0] = AppInfo.ToFourCC('S', 'O', 'R', 'Q');
                                         ui1[1] = AppInfo.MakeReqHdr(8/*REQ_STATUS_ISALIVE*/, 0, (UInt16)ulParamLength);
                                         Buffer.BlockCopy(ui1, 0, bt1, 0, 2 * sizeof(UInt32));

@@ -732,6 +732,12 @@ namespace Window_Main_Control
                                 is_alive = false;
                                 reason = oe.Message;
                             }
+                            if (ret == 0)
+                            {
+                                // the server closed the connection in the middle of the payload
+                                is_alive = false;
+                                reason = "Server Terminate connection";
+                            }
 
                             if (!is_alive)
                                 break;
@@ -742,6 +748,9 @@ namespace Window_Main_Control
                             data_to_get -= ret;
                             total_transfered += ret;
                         }
+
+                        if (!is_alive)
+                            goto QUIT;
 
                         if (ack_type == 0x0e) // export ack
                         {

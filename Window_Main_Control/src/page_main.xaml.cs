@@ -2526,6 +2526,12 @@ namespace Window_Main_Control
                                 }
 
                                 if (recvRcode == 0) System.Threading.Thread.Sleep(1);
+                                if (recvRcode == 0)
+                                {
+                                    // peer closed or failed: the payload is cut short, so none of the parsers below run on it
+                                    remainBytes = 0;
+                                    recvAckType = 0;
+                                }
                                 remainBytes -= recvRcode;
                                 currRecvByte += recvRcode;
                             }

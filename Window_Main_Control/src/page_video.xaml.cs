@@ -285,7 +285,7 @@ namespace Window_Main_Control
                     m_PlaySyncClockThr = null;
                     Thread.Sleep(1000);
                     m_PlayMe.set_sync_base_time(m_PlayTimeU);
-                    m_PlayMe.seek_stream(m_PlayTimeU);
+                    m_PlayMe.seek_stream_u(m_PlayTimeU);
                     Thread.Sleep(1000);
                     m_PlaySyncClockThr = new Thread(PlaySyncClockWorker);
                     m_PlaySyncClockThr.IsBackground = true;
@@ -293,7 +293,7 @@ namespace Window_Main_Control
                 }
                 else
                 {
-                    m_PlayMe.seek_stream(m_PlayTimeU);
+                    m_PlayMe.seek_stream_u(m_PlayTimeU);
                     // At speed 0 this path uses freeze value 1; any nonzero speed clears it.
                     if (PlaySpeed == 0)
                     {
